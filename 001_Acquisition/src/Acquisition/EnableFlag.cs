@@ -1,0 +1,8 @@
+namespace Acquisition
+{
+    public enum EnableFlag
+    {
+        Disabled,
+        Enabled
+    }
+}

@@ -1,0 +1,408 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Windows;
+using System.Windows.Input;
+using DCT.Settings;
+using GalbeVan;
+using DeviceScan;
+using MultiMonitor.VM;
+using MultiMonitor.VM.Core;
+using Utils.Core.GUI.Trending.Data;
+using Utils.Core.IO.Monitoring.Enums;
+using Utils.GUI.Common.MVVM;
+using Utils.GUI.Trending.AsyncWriter;
+using ContinuousMonitorError = Utils.GUI.Trending.AsyncWriter.ContinuousMonitor.ContinuousMonitorError;
+
+namespace App.Drives
+{
+    public class RecorderToolbarVM : MonitorToolbarVM
+    {
+        private readonly DriveSignalProvider _signalProvider;
+        private PointSourceCollectionRecorder _recorder;
+        private DelegateCommand _clearCommand;
+        private DelegateCommand _snapClickedCommand;
+        private DelegateCommand _clickCommand;
+        private readonly ICommand _detachCommand;
+        private readonly ICommand _detachFullScreenCommand;
+        private readonly ITargetSource _targetSource;
+        private readonly IList<IBaseValueConverter<double, Signal>> BaseFreqValueConverterCollection;
+        private bool _isSnapshotPopupOpen;
+        private string _snapshotPopupText;
+
+        public RecorderToolbarVM(MultiMonitorVM multiMonitorVm, ITargetSource targetSource, DriveSignalProvider signalProvider, PointDataSourceCollection collection, ICommand detachCommand, ICommand detachFullScreenCommand, IList<IBaseValueConverter<double, Signal>> collection1, ILogger logger) :
+            base(multiMonitorVm, collection, logger)
+        {
+            _targetSource = targetSource;
+            BaseFreqValueConverterCollection = collection1;
+            _signalProvider = signalProvider;
+            _detachCommand = detachCommand;
+            _detachFullScreenCommand = detachFullScreenCommand;
+            MinSampleInterval = (ulong)ConstantPool.ReadInt32(2644);
+            MaxSampleInterval = (ulong)ConstantPool.ReadInt32(2648);
+            Collection.DataSourceAdded += Collection_DataSourceAdded;
+            // Removal reuses the add handler, so the recording command re-evaluates its enabled
+            // state whenever the set of sources grows or shrinks, including down to empty.
+            Collection.DataSourceRemoved += Collection_DataSourceAdded;
+        }
+
+        void Collection_DataSourceAdded(IPointDataSourceCollection sender, IPointDataSource pointDataSource)
+        {
+            if (_clickCommand != null)
+                _clickCommand.RaiseCanExecuteChanged();
+        }
+
+        public override bool IsRecording
+        {
+            get
+            {
+                if (_recorder != null)
+                    return _recorder.IsRecording;
+                else return false;
+            }
+            set { }
+        }
+
+        public ICommand DetachFullScreenCommand
+        {
+            get { return _detachFullScreenCommand; }
+            set { }
+        }
+
+        public ICommand DetachCommand
+        {
+            get { return _detachCommand; }
+            set { }
+        }
+
+        protected override bool RecordingCanExecute(object sender)
+        {
+            return IsDynamic;
+        }
+        private void OnContinuousMonitorError(ContinuousMonitorError error)
+        {
+            switch (error)
+            {
+                case ContinuousMonitorError.DbPointAdded:
+                    Logger2.ReportInfo(new StatusMessage(AppHost.Localizer.Translate(StringPool.ReadString(11230)), (StatusMessage.ErrorSeverity)ConstantPool.ReadInt32(2336)));
+                    break;
+                case ContinuousMonitorError.DbCannotCreateTable:
+                    Logger2.ReportInfo(new StatusMessage(AppHost.Localizer.Translate(StringPool.ReadString(11283)), (StatusMessage.ErrorSeverity)ConstantPool.ReadInt32(2340)));
+
+                    // The table-creation failure stops the recording, but it is queued on the UI
+                    // dispatcher because this handler may run off the UI thread and the stop
+                    // updates bound command state. The return skips nothing further, since this
+                    // case ends the switch.
+                    System.Windows.Application.Current.Dispatcher.BeginInvoke(new Action(OnBackgroundDataLoaded), new object[0]);
+                    return;
+                case ContinuousMonitorError.SingleTon:
+                    Logger2.ReportInfo(new StatusMessage(AppHost.Localizer.Translate(StringPool.ReadString(11336)), (StatusMessage.ErrorSeverity)ConstantPool.ReadInt32(2348)));
+                    break;
+            }
+        }
+
+        protected override void Stop(object sender)
+        {
+            // The base stops first so the store is reopened only once recording has ended.
+            base.Stop(sender);
+            
+            if (_signalProvider.Store != null)
+                _signalProvider.Store.AllowRetrieveRecordings = true;
+            // Saving depends on whether recording has started, so the save button must be
+            // re-evaluated after every start or stop.
+            _saveCommand.RaiseCanExecuteChanged();
+        }
+
+        protected override void Start(object sender)
+        {
+            // Retrieval from the store is blocked before the base starts recording and allowed
+            // again only after the base stops, so stored recordings are never read while the
+            // recorder is writing.
+            if (_signalProvider.Store != null)
+                _signalProvider.Store.AllowRetrieveRecordings = false;
+            base.Start(sender);
+            _saveCommand.RaiseCanExecuteChanged();
+        }
+
+
+        public ICommand ClearCommand
+        {
+           get 
+            { 
+               if (_clearCommand != null)
+                   return _clearCommand;
+
+               _clearCommand = new DelegateCommand(ClearExecute, ClearCanExecute);
+
+               // hook up events to forward the can execute changed events provided by the base class to this DelegateCommand
+               base.ClearCommand.CanExecuteChanged += ClearCommandOnCanExecuteChanged;
+
+            return _clearCommand;
+            }
+        }
+
+        private bool ClearCanExecute(object sender)
+        {
+            // In dynamic mode clearing is refused while recording and also defers to the base
+            // command's rule. Otherwise it is always allowed.
+            if (IsDynamic)
+                return !IsRecording && base.ClearCommand.CanExecute(sender);
+            else return true;
+        }
+
+        private void ClearExecute(object sender)
+        {
+            // The store is emptied before the trend sources are reset and the base clear runs, so
+            // no stored samples remain to refill the curves.
+            if (_signalProvider.Store != null)
+                _signalProvider.Store.Clear();
+
+            // Only sources of this trend type are reset; other sources are left to the base clear.
+            var chunkDataLogger = Collection.DataSourcesVm.Where(o => o.DataSource is DriveTrendDataSource).Select(o => o.DataSource as DriveTrendDataSource);
+
+            foreach (var dataSourceVm in chunkDataLogger)
+            {
+                dataSourceVm.Reset();
+            }
+
+            base.ClearCommand.Execute(sender);
+        }
+
+        public override bool CanOpenFile(object sender)
+        {
+            return IsDynamic ? true : false;
+        }
+
+        public override bool CanSaveFile(object obj)
+        {
+            // Before recording starts, saving needs at least one data source, so an empty chart
+            // cannot be saved. Once started it is always allowed.
+            if (_isStarted == false)
+                return Collection.DataSources.Any();
+            else return true;
+        }
+
+        public  ICommand SettingsCommand
+        {
+            get { return DisabledCommand;}
+        }
+
+        public ICommand SnapShotCommand
+        {
+             get { return _snapClickedCommand ?? (_snapClickedCommand = new DelegateCommand(DoSnapClick, CanDoSnapClick)); }
+        }
+
+        private void DoSnapClick(object sender)
+        {
+            var failed = false;
+            // Blank options fall back to the process working directory and a default name, so the
+            // snapshot always has a target path.
+            var filepath = string.IsNullOrWhiteSpace(SnapFilePath) ? Environment.CurrentDirectory : SnapFilePath;
+            var fName = string.IsNullOrWhiteSpace(SnapFileName) ? StringPool.ReadString(11893) : SnapFileName;
+            var extension = ((MonitoringOptions.SnapShotFormats)ConstantPool.ReadInt32(2512)).ToString();
+            if (SnapShotFormat == ConstantPool.ReadInt32(2516))
+                extension = StringPool.ReadString(11902);
+            // A free file name is picked from the folder, name and extension so an earlier
+            // snapshot is not overwritten.
+            var snapFile = ReportExporter.NextAvailablePath(filepath, fName, extension);
+
+            if (SnapShotFormat == ConstantPool.ReadInt32(2520))
+            {
+                try
+                {
+                    SnapshotSource snapshotSource;
+                    var snapped = _targetSource.SnapToFile(snapFile, StringPool.ReadString(11909), out snapshotSource,
+                        ConstantPool.ReadInt32(2524) != 0);
+
+                    if (snapped)
+                    {
+                        // The data export is written only after the file snapshot succeeded, using
+                        // the overlay options it returned, and covers just the visible X range of
+                        // the view.
+                        var overlayOptions = _targetSource.ConvertOverlayOptionsDataBack(snapshotSource, ConstantPool.ReadInt32(2528) != 0);
+                        var collector = new TrendDataCollector(Collection, MultiMonitorVm.OverlayVm.State, Logger,
+                            overlayOptions, (TickUnit)ConstantPool.ReadInt32(2532));
+                        var state = MultiMonitorVm.OverlayVm.State;
+
+                        // An export returning false counts as a failure just like an exception, so
+                        // the success popup is suppressed.
+                        if (!collector.ExportRange(state.ViewAreaXmin, state.ViewAreaxMax))
+                        {
+                            failed = true;
+                            Logger2.ReportError(new StatusMessage(AppHost.Localizer.Translate(StringPool.ReadString(11836)),
+                                (StatusMessage.ErrorSeverity)ConstantPool.ReadInt32(2540)));
+                        }
+                    }
+                    else
+                    {
+                        failed = true;
+                        Logger2.ReportError(new StatusMessage(AppHost.Localizer.Translate(StringPool.ReadString(11836)),
+                            (StatusMessage.ErrorSeverity)ConstantPool.ReadInt32(2548)));
+                    }
+                }
+                catch (Exception e)
+                {
+                    failed = true;
+                    Logger2.ReportError(new StatusMessage(AppHost.Localizer.Translate(StringPool.ReadString(11836)),
+                        (StatusMessage.ErrorSeverity)ConstantPool.ReadInt32(2556)));
+                    Logger.Error(AppHost.Localizer.Translate(StringPool.ReadString(11836)) + StringPool.ReadString(11881)
+                                 + snapFile + StringPool.ReadString(11886) + e.Message);
+                }
+            }
+            else if (SnapShotFormat == 0)
+            {
+                // The image format needs the visual passed as the command parameter. Without one
+                // the method returns silently and shows no popup.
+                var snapShotVisual = sender as UIElement;
+                if (snapShotVisual == null)
+                    return;
+
+                try
+                {
+                    ReportExporter.SaveVisualToPng(snapShotVisual, snapFile);
+                }
+                catch (Exception ex)
+                {
+                    failed = true;
+                    Logger2.ReportError(new StatusMessage(AppHost.Localizer.Translate(StringPool.ReadString(11836)),
+                        (StatusMessage.ErrorSeverity)ConstantPool.ReadInt32(2588)));
+                    Logger.Error(AppHost.Localizer.Translate(StringPool.ReadString(11836)) + StringPool.ReadString(11881)
+                                 + snapFile + StringPool.ReadString(11886) + ex.Message);
+                }
+            }
+
+            // The popup with the saved path appears only when nothing failed. A format matching
+            // neither branch also reaches here and shows the popup although nothing was written.
+            if (failed == false)
+            {
+                SnapshotPopupText = AppHost.Localizer.Translate(StringPool.ReadString(11974)) + StringPool.ReadString(12027) + snapFile;
+                IsSnapshotPopupOpen = true;
+            }
+        }
+
+        private bool CanDoSnapClick(object sender)
+        {
+            // Only the configured folder is checked, so the command stays disabled while it does
+            // not exist even though execution would fall back to the working directory for a blank
+            // path.
+            return Directory.Exists(AppHost.AppOptions2.MonitorOptions.SnapFilePath);
+        }
+
+        public string SnapFilePath
+        {
+            get { return AppHost.AppOptions2.MonitorOptions.SnapFilePath; }
+            set
+            {
+                AppHost.AppOptions2.MonitorOptions.SnapFilePath = value;
+            }
+        }
+
+        public string SnapFileName
+        {
+            get { return AppHost.AppOptions2.MonitorOptions.SnapName; }
+            set
+            {
+                AppHost.AppOptions2.MonitorOptions.SnapName = value;
+            }
+        }
+
+        public int SnapShotFormat
+        {
+            get { return AppHost.AppOptions2.MonitorOptions.SnapShotFormat; }
+            set
+            {
+                AppHost.AppOptions2.MonitorOptions.SnapShotFormat = value;
+            }
+        }
+
+        public bool IsSnapshotPopupOpen
+        {
+            get { return _isSnapshotPopupOpen; }
+            set
+            {
+
+                if (_isSnapshotPopupOpen == value)
+                    return;
+                _isSnapshotPopupOpen = value;
+
+                // Notification is raised only on a real change, so setting the same value again
+                // causes no redundant UI update.
+                NotifyPropertyChanged(() => IsSnapshotPopupOpen);
+            }
+        }
+
+        public string SnapshotPopupText
+        {
+            get { return _snapshotPopupText; }
+            set
+            {
+
+                _snapshotPopupText = value;
+                NotifyPropertyChanged(() => SnapshotPopupText);
+            }
+        }
+
+        private string DefaultFileName
+        {
+            get
+            {
+                var now = DateTime.Now;
+                return StringPool.ReadString(12032) + now.ToString(StringPool.ReadString(12065)) + StringPool.ReadString(6180) + now.ToString(StringPool.ReadString(12082));
+            }
+        }
+
+        /// <summary>
+        /// Returns false when brand checks are enabled and the device is not in the allowed list.
+        /// The target is still handed back through the out parameter in that case.
+        /// </summary>
+        private bool CheckTargetFromFile(string filepath, out TargetInfo targetInfo, bool useCloudDriveStorageType)
+        {
+            var result = false;
+
+            ITargetInfoReader wFileRepository;
+            if (useCloudDriveStorageType)
+            {
+                wFileRepository = new WrappedTargetReader(new DriveTarget(new ChartLogger()));
+            }
+            else
+            {
+                wFileRepository = new DefaultTargetReader();
+            }
+
+            var target = wFileRepository.ReadTargetInfo(filepath);
+
+            // A file that yields no target information throws instead of returning false, so
+            // callers must handle the exception.
+            if (target == null)
+                throw new Exception(TextHelper.PrefixText(StringPool.ReadString(7945)));
+
+            if (AppHost.AppOptions2.AppOptions.IgnoreBrand == false &&
+                DeviceList.IsDeviceAllowed(target.DriveModelType, target.Brand, target.MCode,
+                                (int)target.DeviceType) == false)
+            {
+                Logger2.ReportError(new StatusMessage(TextHelper.PrefixText(StringPool.ReadString(7958)), (StatusMessage.ErrorSeverity)ConstantPool.ReadInt32(2632)));
+                result = false;
+            }
+            else
+                result = true;
+
+            targetInfo = target;
+            return result;
+        }
+
+        private void OnBackgroundDataLoaded()
+        {
+           // This relies on a recorder and the clear command already existing. It is reached only
+           // from the dispatcher callback after a table-creation failure.
+           _recorder.Stop();
+            NotifyPropertyChanged(() => IsRecording);
+            _clearCommand.RaiseCanExecuteChanged();
+        }
+
+        private void ClearCommandOnCanExecuteChanged(object sender, EventArgs eventArgs)
+        {
+            _clearCommand.RaiseCanExecuteChanged();
+        }
+    }
+}

@@ -1,0 +1,26 @@
+using System.Windows;
+
+using FileHandler;
+using RendaNia;
+using RendaNia.GeneralSettings;
+using RendaNia.DomainObjects;
+using RendaNia.EventReporting;
+using GalbeVan.DeviceTexts;
+
+namespace GalbeVan
+{
+    /// <summary>
+    /// The numeric values may be stored or compared, so keep them fixed.
+    /// </summary>
+    public enum DriveModel
+    {
+        Undefined   = 0,
+        MCA         = 1,
+        Micro       = 10, 
+        Twenty      = 20,
+        Mondeo      = 100,
+    }
+
+    public delegate void UpdateDriveNameEventDelegate();
+    public delegate void UpdateDriveTabHeaderEventDelegate();
+}

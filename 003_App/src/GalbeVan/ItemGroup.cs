@@ -1,0 +1,372 @@
+using System;
+using System.Collections.Generic;
+using FileHandler;
+using System.Data;
+using System.ComponentModel;
+using App;
+
+namespace GalbeVan
+{
+	[Serializable]
+	public class ItemGroup : Element , INotifyPropertyChanged
+	{
+        public delegate void ChildAddedHandler(ItemGroup sender, Element child);
+        public event ChildAddedHandler NewChild;
+		bool m_groupLoaded;
+		public ItemGroup(Drive drive, Int32 module, Int32 table, Int32 row)
+			: base( drive, module, table, row )
+		{
+			m_groupLoaded = false;
+			m_name = string.Empty;
+		}
+        public DataTable DataTable { get; set; }
+	    public bool AddChild(Element child)
+		{
+			m_children.Add(child);
+			return child.Parent != null;
+		}
+		/// <summary>
+		/// Only attributes, items and groups are adopted; each one is parented, added and announced
+		/// through NewChild before the name check runs.
+		/// </summary>
+		public override bool IsRelatedTo(Element child)
+		{
+			if( child is ItemAttribute || child is Item || child is ItemGroup )
+			{
+				child.Parent = this;
+				m_children.Add(child);
+				if( NewChild != null )
+				{
+					NewChild(this, child );
+				}
+				if( child is ItemAttribute )
+				{
+					// A new name attribute changes what GroupName returns, so the bound UI name is
+					// refreshed.
+					if( ((ItemAttribute)child).Name.Equals(Table1.PARAM_NAME) )
+						RefreshAndNotifyUI( Table1.UI_NAME );
+				}
+				return child.Parent != null;
+			}
+			return child.Parent != null;
+		}
+        public override void Accept(IItemGroupOperations operations)
+        {
+            operations.MergeGroups(Parent as ItemGroup, this);
+            // Children are visited in insertion order, after this group has been merged into its
+            // parent group.
+            for (int i = 0, Count = m_children.Count; i < Count; i+=((int)ExecuteType.NextItem))
+            {
+                m_children[i].Accept(operations);
+            }
+        }
+        /// <summary>
+        /// Counts only Item and ItemGroup siblings, starting the scan at the NextItem index, so
+        /// attributes do not shift the position.
+        /// </summary>
+        public override int GetPosition()
+		{
+	        if (IsFirstParent)
+	            return ((int)ExecuteType.Reset);
+	        int groupChildIndex = ((int)ExecuteType.Reset);
+	        int paramIndex = ((int)ExecuteType.NextItem);
+	        while (paramIndex < Parent.Children.Count)
+	        {
+	            Element element = Parent.Children[paramIndex];
+	            if (element is Item || element is ItemGroup )
+	                groupChildIndex+=((int)ExecuteType.NextItem);
+	            if (element == this)
+	                return groupChildIndex;
+	            paramIndex++;
+	        }
+	        // A group missing from its parent's children falls back to NextItem.
+	        return ((int)ExecuteType.NextItem);
+		}
+		string m_name;
+		public string DefaultName
+		{
+			get { return m_name; }
+			set { m_name = value; }
+		}
+	    public string UIName
+		{
+			get
+			{				
+				String Desc = String.Empty;
+				String ShortName = String.Empty;
+				bool ShortDesc = HasPathFlag(ref Desc );
+
+				// With a path description the result is the separator, the description, the right
+				// wrapper and the group name; without one it is the separator and the group name.
+				if (Desc != String.Empty)
+				{
+					ShortName = CommonUtilities.GROUP_SHORT_NAME_SEPARATOR + Desc + CommonUtilities.WRAPPER_CHARACTERS_RIGHT + GroupName;
+				}
+				else
+				{
+					ShortName = CommonUtilities.GROUP_SHORT_NAME_SEPARATOR + GroupName;
+				}
+
+				return ShortName;
+			}
+		}
+		public string GroupName
+		{
+			get { return GetName(); }
+		}
+        public string GroupHelp
+        {
+            get {
+
+                foreach (Element ele in Children)
+                {
+                    if (ele is ItemAttribute)
+                    {
+                        if (((ItemAttribute)ele).Name.Equals(Table1.HELP))
+                        {
+                            foreach (Element expression in ((ItemAttribute)ele).Children)
+                            {
+                                if (expression is DriveElement)
+                                {
+                                    if (((DriveElement)expression).Label.Equals(Table1.PARAM_NAME))
+                                    {
+                                        return (String)((DriveElement)expression).Value;
+                                    }
+                                }
+                            }
+                        }
+
+                    }                    
+                }
+                return null;
+            }
+        }
+		/// <summary>
+		/// Lookup order: display text for indexed groups, then the stored name, then the language
+		/// table name, then the name attribute. The application text provider for module 0, table 1
+		/// wins over the attribute child.
+		/// </summary>
+		private string GetName()
+		{
+			string Value = "";
+			if( m_name != string.Empty )
+				Value = m_name;
+
+			if( !NoIndex )
+			{
+				if( GetDisplayText() != null )
+				{
+					return GetDisplayText();
+				}
+				else
+				{
+					// When module and table values are to be shown, the stored name is returned
+					// and the language and attribute lookups are skipped.
+					if( m_drive != null && m_drive.CommunicationSettings.DisplaySettings.IncludeModuleTableValues() )
+						return Value;
+				}
+			}
+			if( m_drive != null )
+			{
+				if( m_drive.CommunicationSettings.m_languageType != TypeOfLanguage.NONE )
+				{
+					var DefaultLanguagename = LabelTable.GetTable(m_drive.CommunicationSettings.DisplaySettings.LanguageID);
+					String LanguageNameFromXml = DefaultLanguagename.GetItemNameFromTable(Module.ToString(), Table.ToString());
+					// An empty language-table entry keeps the earlier value.
+					if (LanguageNameFromXml != String.Empty)
+						Value = LanguageNameFromXml;
+				}
+			}
+
+			foreach (Element e in m_children)
+			{
+			    ItemAttribute Attribute = e as ItemAttribute;
+			    if (Attribute != null)
+			    {
+                    if (Attribute.Name.Equals(Table1.PARAM_NAME))
+			        {
+                        if (TextProviders.UseAppLanguageWithDrive)
+                        {
+                            ITextProvider provider = TextProviders.DefaultTextProvider;
+                            if (provider != null && Attribute.Row != 0)
+                            {
+                                if (Attribute.Module == 0 && Attribute.Table == 1)
+                                {
+                                    string strResourseName = provider.GetText(Attribute.Row);
+                                    if (strResourseName != null)
+                                    {
+                                        return strResourseName;
+                                    }
+                                }
+                            }
+                        }
+			            ItemAttribute NameAttribute = ((ItemAttribute) e);
+                        DriveElement Child = NameAttribute.FindChildByName(Table1.PARAM_NAME);
+			            // Only the first name attribute is used, even when it has no name child.
+			            if (Child == null)
+			                break;
+			            Value = (String) Child.Value;
+			            break;
+			        }
+			    }
+			}
+			return Value;
+		}
+		public void SetLocation( Int32 module, Int32 table, Int32 row, Object newValue )
+		{
+			UpdateAttributeValues(module, table, row, newValue);
+		}
+		public ItemGroup FindFirstGroup()
+		{
+			if( HasGroupFlag() )
+				return this;
+			List<Element> nestedGroups;
+			
+			nestedGroups = Children;
+			
+			// Depth-first search; this group is returned before any nested group is checked.
+			foreach (Element group in nestedGroups.FindAll(e => e is ItemGroup))
+			{
+				ItemGroup matchingGroup = ((ItemGroup)group).FindFirstGroup();
+				
+				if (matchingGroup != null)
+				{
+					return matchingGroup;
+				}
+			}
+			
+			return null;
+		}
+		public bool ContainsElement( Element elem )
+		{
+			foreach( Element E in Children )
+			{
+				// Elements match by module, table and row, not by reference.
+				if( elem.Module == E.Module && elem.Table == E.Table && elem.Row == E.Row )
+					return true;
+			}
+			return false;
+		}
+		public void Reload()
+		{
+			WriteAttributeReport();
+		}
+		public bool GroupLoadedFromDrive
+		{
+			get { return m_groupLoaded; }
+			set { m_groupLoaded = value;
+					// Notifies the derived property, because GroupLoadedFromDriveUI also depends
+					// on nested groups.
+					RefreshAndNotifyUI("GroupLoadedFromDriveUI");
+				}
+		}
+
+	    public bool GroupLoadedFromDriveUI
+	    {
+			get 
+			{
+			    return GetGroupLoadedFromDrive(this);
+			}
+	    }
+
+		public Item FindFirstItem()
+		{
+			Item retVal = null;
+			foreach( Element item in Children )
+			{
+				if (item is Item)
+				{
+					// An item that is not loaded is skipped, but the search still goes on into
+					// sibling groups.
+					if( ((Item)item).IsLoaded() )
+						return (Item)item;
+				}
+				if( item is ItemGroup )
+				{
+					Item it = ((ItemGroup)item).FindFirstItem();
+					if( it != null )
+						return it;
+				}
+			}
+			return retVal;
+		}
+		public bool HasVisibleChildren()
+		{
+			return HasVisibleChildren(false, false);
+		}
+		public bool HasVisibleChildren(bool isServiceView, bool showReadOnly)
+		{
+		    var Count = Children.Count;
+		    // Only direct Item children count; nested groups are not searched.
+		    for (int i = ((int)ExecuteType.Reset); i < Count; i+=((int)ExecuteType.NextItem))
+			{
+				Element elem = Children[i];
+				Item item = elem as Item;
+				if (item != null)
+				{
+					Item elempr = item;
+					if ((!elempr.IsServiceParameter() || isServiceView) &&
+						(!elempr.IsReadOnlyParameter() || showReadOnly) &&
+						elem.Visible)
+							return true;
+				}
+			}
+			return false;
+		}
+		public bool HasGroupFlag()
+		{
+		    try
+		    {
+		        // Locks the child list while scanning, so this must not run on a thread that is
+		        // adding children and holds the same lock.
+		        lock (Children)
+		        {
+			        foreach (Element element in Children)
+			        {
+				        ItemAttribute ie = element as ItemAttribute;
+				
+				        if (ie != null)
+				        {
+					        if (ie.Name.Equals( Table1.ACCESS_MODE ) || ie.Name.Equals( Table1.NEW_ACCESS_MODE ))
+					        {
+					            int int32 = 0;
+					            // A value that does not parse as an integer is ignored; only the
+					            // read bit of the access mode is tested.
+					            if (int.TryParse(ie.Value.ToString(), out int32) && (int32 & Table1.ACCESS_MODE_READ) != 0)
+					            {
+					                return true;
+					            }
+					        }
+				        }
+			        }
+		        }
+		    }
+		    catch (Exception )
+		    {
+		    }
+			
+			return false;
+		}
+		public event PropertyChangedEventHandler PropertyChanged;
+		private void RefreshAndNotifyUI(string propertyName)
+		{
+			if( PropertyChanged != null )
+				PropertyChanged(this, new PropertyChangedEventArgs(propertyName));
+		}
+		/// <summary>
+		/// A group counts as loaded only when it and every nested group are loaded.
+		/// </summary>
+		bool GetGroupLoadedFromDrive( ItemGroup group )
+		{
+			foreach (Element element in group.Children.FindAll(e => e is ItemGroup))
+			{
+				if((!GetGroupLoadedFromDrive((ItemGroup)element)))
+				{
+					return false;
+				}
+			}
+			
+			return group.GroupLoadedFromDrive;
+		}
+	}
+}

@@ -1,0 +1,9 @@
+using System;
+
+namespace App.Devices
+{
+    public class AssemblyInfoAttribute : Attribute
+    {
+        public AssemblyInfoAttribute(string str) { }
+    }
+}

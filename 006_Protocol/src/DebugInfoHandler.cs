@@ -1,0 +1,6 @@
+namespace Protocol;
+
+/// <summary>
+/// Signature for receiving debug text raised by a sender.
+/// </summary>
+public delegate void DebugInfoHandler(object sender, string debugInfo);

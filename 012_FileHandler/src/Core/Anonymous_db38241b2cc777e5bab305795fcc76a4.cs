@@ -1,0 +1,1 @@
+namespace Core { public interface IDigestProvider { byte[] ComputeDigest(); } }

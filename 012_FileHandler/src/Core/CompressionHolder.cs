@@ -1,0 +1,13 @@
+using System.Runtime.CompilerServices;
+using System.Security;
+
+namespace Core
+{
+	/// <summary>
+	/// Holds a single static instance with no members shown.
+	/// </summary>
+	internal sealed class CompressionHolder
+	{
+		protected internal static readonly CompressionHolder Instance;
+	}
+}
