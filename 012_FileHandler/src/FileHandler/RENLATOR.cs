@@ -5,6 +5,7 @@ using System.Diagnostics.CodeAnalysis;
 using System.IO;
 using System.Xml.Serialization;
 using System.Globalization;
+using PELDEBEX.CommUtils;
 
 namespace FileHandler
 {
@@ -171,9 +172,9 @@ namespace FileHandler
             {
                 type = name.Substring(0, name.IndexOf('_'));
                 
-                // The number is taken from the first '.' onward, so the text parsed includes that
-                // dot, and a name without '_' or '.' makes Substring or IndexOf throw.
-                string sNumber = name.Substring(name.IndexOf('.'), name.Length - name.IndexOf('.'));
+                // The number is the text after the first '.'; a name without '_' makes Substring
+                // throw.
+                string sNumber = name.Substring(name.IndexOf('.') + 1, name.Length - name.IndexOf('.') - 1);
                 if (int.TryParse(sNumber, out number))
                 {
                     return true;
@@ -181,23 +182,11 @@ namespace FileHandler
             }
             return false;
         }
-        private int countStream(Stream stream)
+        private int countStream(ZipEntry entry)
         {
-            ZipInputStream zis = new ZipInputStream(stream);
-            long count = 0;
-            long ret;
-            //  means to count the uncompressed entry size of a zip stream entry, whitout c&p-ing the input stream and causing evil memory consumation
-
-            if (stream.Length != 2048)
-                return (int)stream.Length;
-
-            do
-            {
-                ret = zis.Skip(2048);
-                count += ret;
-            }
-            while (ret > 0);
-            return (int)count;
+            // The uncompressed size of the entry comes from the archive's directory, so the entry
+            // stream is not read to count it.
+            return (int)entry.Size;
         }
 
         private void _readRenlator(string filePath)
@@ -219,10 +208,12 @@ namespace FileHandler
                         }
                         
                         ushort version = 0;
-                        // Entry names are split on backslash only; the first segment is the folder
-                        // key and the rest is the table name.
-                        string key = entry.Name.Split(new char[] { '\\' })[0];
-                        string file = entry.Name.Replace(key + "\\", "");
+                        // Zip entry names use '/' (as the package is written by Zip); they are
+                        // taken with backslashes, the first segment is the folder key and the rest
+                        // is the table name.
+                        string name = entry.Name.Replace('/', '\\');
+                        string key = name.Split(new char[] { '\\' })[0];
+                        string file = name.Replace(key + "\\", "");
                         if (file.Equals(cIdentificationInfoName))
                         {//the Identification File
                             ZipEntry zEntry = zf.GetEntry(cIdentificationInfoName);
@@ -237,14 +228,14 @@ namespace FileHandler
                                 // Each entry stream is opened twice: once to measure the size and
                                 // once to read the bytes, because the first read consumes its
                                 // stream.
-                                this.AddFile(key, version.ToString(), new VBNFile((uint)version, sconv.GetFileAsByteArray(zf.GetInputStream(entry), this.countStream(zf.GetInputStream(entry)))));
+                                this.AddFile(key, version.ToString(), new VBNFile((uint)version, sconv.GetFileAsByteArray(zf.GetInputStream(entry), this.countStream(entry))));
                             }
                         }
                         else if(file.ToLower().EndsWith(".vdb"))
                         {//if tabledatendatei
                             // Data files are keyed by name without ".vdb" while VDBFile keeps the
                             // full file name.
-                            this.AddFile(key, file.Replace(".vdb", ""), new VDBFile(sconv.GetFileAsByteArray(zf.GetInputStream(entry), this.countStream(zf.GetInputStream(entry))), file));
+                            this.AddFile(key, file.Replace(".vdb", ""), new VDBFile(sconv.GetFileAsByteArray(zf.GetInputStream(entry), this.countStream(entry)), file));
                         }
                     }
                 }

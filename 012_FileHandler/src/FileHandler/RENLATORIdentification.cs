@@ -8,7 +8,7 @@ namespace FileHandler {
   /// is used for the RENLATOR
   /// </summary>
   [System.Serializable]
-  public class RENLATORIdentification:Core.IDeviceInfo {
+  public class RENLATORIdentification:IVCGIdentification {
 
     /// <summary>
     /// Constructor
@@ -29,7 +29,7 @@ namespace FileHandler {
     /// </summary>
     /// <param name="module">Module to look for</param>
     /// <returns>Yes, if exists, No, if it does not exist</returns>
-    public bool ContainsModule(Core.Priority2 module) {
+    public bool ContainsModule(MicroModuleType module) {
 
       // ToList iterates over a snapshot, so the loop does not fail if the list is changed during
       // the enumeration; the first pair with the module decides.
@@ -49,7 +49,7 @@ namespace FileHandler {
     /// </summary>
     /// <param name="module">Module to look for</param>
     /// <returns>The folder of the module, null if none is assigned</returns>
-    public string GetFolder(Core.Priority2 module) {
+    public string GetFolder(MicroModuleType module) {
 
       // With duplicate pairs for one module, the folder of the first pair in list order is
       // returned.
@@ -111,29 +111,29 @@ namespace FileHandler {
 
 
     /// <summary>
-    /// Gets or sets FeatureBlock1 (fab code of the module manufacturer in 3-Byte ASCII). e.g. 056
+    /// Gets or sets FB1 (fab code of the module manufacturer in 3-Byte ASCII). e.g. 056
     /// </summary>
-    public string FeatureBlock1 { get; set; }
+    public string FB1 { get; set; }
 
     /// <summary>
-    /// Gets or sets FeatureBlock2 (LIN of the delivery in 10-Byte ASCII). e.g. NXR840       
+    /// Gets or sets FB2 (LIN of the delivery in 10-Byte ASCII). e.g. NXR840       
     /// </summary>
-    public string FeatureBlock2 { get; set; }
+    public string FB2 { get; set; }
 
     /// <summary>
-    /// Gets or sets FeatureBlock3 (okBereich in 10-Byte ASCII). e.g. V2210-CS57
+    /// Gets or sets FB3 (okBereich in 10-Byte ASCII). e.g. V2210-CS57
     /// </summary>
-    public string FeatureBlock3 { get; set; }
+    public string FB3 { get; set; }
 
     /// <summary>
-    /// Gets or sets FeatureBlock4 (LIN in 10-Byte ASCII)
+    /// Gets or sets FB4 (LIN in 10-Byte ASCII)
     /// </summary>
-    public string FeatureBlock4 { get; set; }
+    public string FB4 { get; set; }
 
     /// <summary>
-    /// Gets or sets FeatureBlock5 (K-Linie in 10-Byte ASCII)
+    /// Gets or sets FB5 (K-Linie in 10-Byte ASCII)
     /// </summary>
-    public string FeatureBlock5 { get; set; }
+    public string FB5 { get; set; }
 
     /// <summary>
     /// Gets or sets the ApplicationPartNo (izPrgramm in 5-Byte ASCII)
@@ -154,7 +154,7 @@ namespace FileHandler {
     /// <summary>
     /// Gets or sets the UUID
     /// </summary>
-    public string Uuid { get; set; }
+    public string UUID { get; set; }
 
 #endregion
 
@@ -165,7 +165,7 @@ namespace FileHandler {
     /// </summary>
     /// <param name="candDelInfos">Compare the candidate with </param>
     /// <returns>Yes, if binary is compatible, No, if not compatible</returns>
-    public bool MatchesIdentification(Core.IDeviceInfo candDelInfos) {
+    public bool MatchesIdentification(IVCGIdentification candDelInfos) {
 
       // A missing candidate never matches, even if every reference field is null.
       if (candDelInfos == null) {
@@ -235,42 +235,42 @@ namespace FileHandler {
         }
       }
 
-      // FeatureBlock1
-      if (FeatureBlock1 != null) {
-        if (candDelInfos.FeatureBlock1 == null ||
-          FeatureBlock1 != candDelInfos.FeatureBlock1) {
+      // FB1
+      if (FB1 != null) {
+        if (candDelInfos.FB1 == null ||
+          FB1 != candDelInfos.FB1) {
           return false;
         }
       }
 
-      // FeatureBlock2
-      if (FeatureBlock2 != null) {
-        if (candDelInfos.FeatureBlock2 == null ||
-          FeatureBlock2 != candDelInfos.FeatureBlock2) {
+      // FB2
+      if (FB2 != null) {
+        if (candDelInfos.FB2 == null ||
+          FB2 != candDelInfos.FB2) {
           return false;
         }
       }
 
-      // FeatureBlock3
-      if (FeatureBlock3 != null) {
-        if (candDelInfos.FeatureBlock3 == null ||
-          FeatureBlock3 != candDelInfos.FeatureBlock3) {
+      // FB3
+      if (FB3 != null) {
+        if (candDelInfos.FB3 == null ||
+          FB3 != candDelInfos.FB3) {
           return false;
         }
       }
 
-      // FeatureBlock4
-      if (FeatureBlock4 != null) {
-        if (candDelInfos.FeatureBlock4 == null ||
-          FeatureBlock4 != candDelInfos.FeatureBlock4) {
+      // FB4
+      if (FB4 != null) {
+        if (candDelInfos.FB4 == null ||
+          FB4 != candDelInfos.FB4) {
           return false;
         }
       }
 
-      // FeatureBlock5
-      if (FeatureBlock5 != null) {
-        if (candDelInfos.FeatureBlock5 == null ||
-          FeatureBlock5 != candDelInfos.FeatureBlock5) {
+      // FB5
+      if (FB5 != null) {
+        if (candDelInfos.FB5 == null ||
+          FB5 != candDelInfos.FB5) {
           return false;
         }
       }
@@ -301,9 +301,9 @@ namespace FileHandler {
       }
 
       // UUID
-      if (Uuid != null) {
-        if (candDelInfos.Uuid == null ||
-            Uuid != candDelInfos.Uuid) {
+      if (UUID != null) {
+        if (candDelInfos.UUID == null ||
+            UUID != candDelInfos.UUID) {
           return false;
         }
       }
@@ -355,7 +355,7 @@ namespace FileHandler {
     /// <summary>
     /// The module
     /// </summary>
-    public Core.Priority2 Module;
+    public MicroModuleType Module;
 
     /// <summary>
     /// The folder associated with the module
@@ -373,7 +373,7 @@ namespace FileHandler {
     /// </summary>
     /// <param name="module">The module</param>
     /// <param name="folder">The folder associated with the module</param>
-    public ModuleFolderPair(Core.Priority2 module, string folder) {
+    public ModuleFolderPair(MicroModuleType module, string folder) {
       Module = module;
       Folder = folder;
     }

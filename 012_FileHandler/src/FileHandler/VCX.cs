@@ -94,9 +94,8 @@ namespace FileHandler
                         if (zipEntry.Name.ToLower( new CultureInfo( "de-DE" ) ).Contains(".vb")) 
                         { 
                             StreamConverter zipConverter = new StreamConverter();
-                            // GetInputStream is called twice: the size count reads one stream to
-                            // its end, so the bytes are read from a second, fresh stream.
-                            byte[] archiveBytes = zipConverter.GetFileAsByteArray(m_zippArchive.GetInputStream(zipEntry), (int)GetUncompressedSize(m_zippArchive.GetInputStream(zipEntry)));
+                            // The size comes from the entry, and the bytes from its stream.
+                            byte[] archiveBytes = zipConverter.GetFileAsByteArray(m_zippArchive.GetInputStream(zipEntry), (int)GetUncompressedSize(zipEntry));
                             // Only the first entry that starts with a key and contains ".vb" is
                             // opened; all further reads come from this in-memory archive, and the
                             // outer file stays open until ReleaseVCX.
@@ -121,7 +120,7 @@ namespace FileHandler
                 if (child is VCXPackage)
                     if (IsProtectedVX((VCXPackage)child))
                         return true;
-            return element.ContentFile.UsedProtocol != ProtocolType.Plain ? true : false;
+            return element.ContentFile.UsedProtocol.ToString() != ProtocolType.Plain.ToString() ? true : false;
 
         }
 
@@ -152,12 +151,12 @@ namespace FileHandler
                         if (dtFiles.Columns.Contains("DataType"))
                             dctType = rFile["DataType"].ToString();
                         
-                        // Each GetStreamForFile call opens a new entry stream, because size
-                        // counting and byte reading each use one up.
+                        // Each GetStreamForFile call opens a new entry stream, because each
+                        // reading uses one up.
                         if (GetStreamForFile(fullFilename) != null)
                         {
                             byte[] fileBytes = null;
-                            int fileSize = GetUncompressedSize(GetStreamForFile(fullFilename));
+                            int fileSize = GetUncompressedSize(GetEntryForFile(fullFilename));
                             // Entries of size 0 are skipped and give no DCTTable.
                             if (fileSize != 0)
                             {
@@ -254,7 +253,7 @@ namespace FileHandler
                     String AESKey = string.Empty;
                     if (GetStreamForFile(infoFileName) != null)
                     {
-                        int fileSize = GetUncompressedSize(GetStreamForFile(infoFileName));
+                        int fileSize = GetUncompressedSize(GetEntryForFile(infoFileName));
                         if (fileSize != 0)
                         {
                             StreamConverter infoFileConverter = new StreamConverter();
@@ -273,7 +272,7 @@ namespace FileHandler
                         infoFileName = package.Path + "\\loader\\dct\\gvariables.vdb";
                         if (GetStreamForFile(infoFileName) != null)
                         {
-                            int fileSize = GetUncompressedSize(GetStreamForFile(infoFileName));
+                            int fileSize = GetUncompressedSize(GetEntryForFile(infoFileName));
                             if (fileSize != 0)
                             {
                                 StreamConverter infoFileConverter = new StreamConverter();
@@ -285,7 +284,7 @@ namespace FileHandler
                         infoFileName = package.Path + "\\loader\\dct\\gscales.vdb";
                         if (GetStreamForFile(infoFileName) != null)
                         {
-                            int fileSize = GetUncompressedSize(GetStreamForFile(infoFileName));
+                            int fileSize = GetUncompressedSize(GetEntryForFile(infoFileName));
                             if (fileSize != 0)
                             {
                                 StreamConverter infoFileConverter = new StreamConverter();
@@ -324,7 +323,7 @@ namespace FileHandler
                                                ContentVDB.GetStringFromList(rootFolder.ContentFile.LoaderPath, loaderCode),
                                                "", 
                                                ContentVDB.GetStringFromList(rootFolder.ContentFile.LoaderKey, loaderCode),
-                                               "", "", "", GetStreamForFile(stream), GetUncompressedSize(GetStreamForFile(stream))));
+                                               "", "", "", GetStreamForFile(stream), GetUncompressedSize(GetEntryForFile(stream))));
                 }
             }
             foreach (Component package in rootFolder.ContentFile.Packages)
@@ -354,7 +353,7 @@ namespace FileHandler
                     // as the stream.
                     if (GetStreamForFile(filePath) != null)
                     {
-                        fileSize = GetUncompressedSize(GetStreamForFile(filePath));
+                        fileSize = GetUncompressedSize(GetEntryForFile(filePath));
                     }
 
                     element = new VCXFile(filePath, fullFilePath, file.Attrib, file.Key, file.PreHook, file.PostHook, file.Action, GetStreamForFile(filePath), fileSize);
@@ -396,47 +395,38 @@ namespace FileHandler
         }
 
         /// <summary>
-        /// Reads the stream to find its length; afterwards the stream is used up.
+        /// The uncompressed size of the entry from the archive's directory; a null entry throws.
         /// </summary>
-        private int GetUncompressedSize(Stream stream)
+        private int GetUncompressedSize(ZipEntry entry)
         {
-            ZipInputStream zipStream = new ZipInputStream(stream);
-            long containedFileSize = 0;
-            long currentBlockSize = 512;
-            // Streams that report a non-zero Length return it at once; the block-counting path
-            // runs only when Length is zero.
-            if (stream.Length != 0)
-                return (int)stream.Length;
-            do
-            {
-                // Skips at most 512 bytes per step and adds what was skipped; the loop ends once a
-                // step skips nothing, e.g. 1200 bytes take steps of 512, 512, 176 and 0.
-                currentBlockSize = zipStream.Skip(512);
-                containedFileSize += currentBlockSize;
-            }
-            while (currentBlockSize > 0);
             // The total is cast to int, so contents over int.MaxValue bytes do not give a correct
             // size.
-            return (int)containedFileSize; 
+            return (int)entry.Size;
         }
 
         private Stream GetStreamForFile(String filename)
         {
-            ZipEntry containedFileEntry = m_archive.GetEntry(filename);
-            if (containedFileEntry == null)
-                containedFileEntry = m_archive.GetEntry(filename.Replace(@"/", @"\"));
-            if (containedFileEntry == null)
-                containedFileEntry = m_archive.GetEntry(filename.Replace(@"\", @"/"));
+            ZipEntry containedFileEntry = GetEntryForFile(filename);
             if (containedFileEntry == null)
                 return null;
             else
                 return m_archive.GetInputStream(containedFileEntry);
         }
 
+        private ZipEntry GetEntryForFile(String filename)
+        {
+            ZipEntry containedFileEntry = m_archive.GetEntry(filename);
+            if (containedFileEntry == null)
+                containedFileEntry = m_archive.GetEntry(filename.Replace(@"/", @"\"));
+            if (containedFileEntry == null)
+                containedFileEntry = m_archive.GetEntry(filename.Replace(@"\", @"/"));
+            return containedFileEntry;
+        }
+
         private void AddSpecialFileToLookupDictionary(ProjectFileLookupCode lfCode, String fileName)
         {
-            // Throws if the file is absent, since the size count gets a null stream.
-            int fileSize = GetUncompressedSize(GetStreamForFile(fileName));
+            // Throws if the file is absent, since the size count gets a null entry.
+            int fileSize = GetUncompressedSize(GetEntryForFile(fileName));
             VCXFile element = new VCXFile(fileName, "", "", "", "", "", "", GetStreamForFile(fileName), fileSize);
             if (lfCode == ProjectFileLookupCode.MbootLogicDLL)
                 _mbootLogicDLL = element;

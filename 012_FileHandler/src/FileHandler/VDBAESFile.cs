@@ -16,6 +16,10 @@ namespace FileHandler
 
             decryptAes.Key = GenerateAESKey(SALTKey);
             decryptAes.Mode = CipherMode.CBC;
+            // The file starts with the 16-byte IV; the encrypted text follows it.
+            var iv = new byte[16];
+            fileStream.Read(iv, 0, iv.Length);
+            decryptAes.IV = iv;
             ICryptoTransform decryptor = decryptAes.CreateDecryptor();
             var csDecrypt = new CryptoStream(fileStream, decryptor, CryptoStreamMode.Read);
 
@@ -24,23 +28,30 @@ namespace FileHandler
 
         private static byte[] GenerateAESKey(string key)
         {
-            var keySALT = HexStringToByteArray("OTIwMjAxMTcw");
+            // The key-encryption key is the SHA-256 hash of the fixed salt text (32 bytes).
+            var keySALT = SHA256.Create().ComputeHash(System.Text.Encoding.ASCII.GetBytes("OTIwMjAxMTcw"));
             var passwordBytes = HexStringToByteArray(key);
             var plainText = new byte[2000];
             var keyAes = new AesCryptoServiceProvider();
 
             keyAes.Key = keySALT;
             keyAes.Mode = CipherMode.CBC;
+            keyAes.IV = new byte[16];
 
             Stream stream = new MemoryStream(plainText, true);
 
             ICryptoTransform encryptor = keyAes.CreateEncryptor();
             var csAesEncryptPassword = new CryptoStream(stream, encryptor, CryptoStreamMode.Write);
             csAesEncryptPassword.Write(passwordBytes, 0, passwordBytes.Length);
+            csAesEncryptPassword.FlushFinalBlock();
 
             stream.Close();
-            
-            return plainText;
+
+            // The AES-256 key is the first 32 bytes of the encrypted SALT (zero-filled after a
+            // SALT shorter than 16 bytes).
+            var aesKey = new byte[32];
+            System.Array.Copy(plainText, aesKey, aesKey.Length);
+            return aesKey;
         }
 
         private static byte[] HexStringToByteArray(string hexString)

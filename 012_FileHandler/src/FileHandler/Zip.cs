@@ -236,10 +236,9 @@ namespace FileHandler
 
                     StreamConverter converter = new StreamConverter();
 
-                    // GetInputStream is called twice: the first stream supplies the bytes, the
-                    // second is used up only to measure the size, so the returned array length
-                    // depends on what getSizeOfZipEntry reports.
-                    bytes = converter.GetFileAsByteArray(outerZipFile.GetInputStream(innerZipEntry), getSizeOfZipEntry(outerZipFile.GetInputStream(innerZipEntry)));
+                    // The returned array length is the entry size that getSizeOfZipEntry
+                    // reports.
+                    bytes = converter.GetFileAsByteArray(outerZipFile.GetInputStream(innerZipEntry), getSizeOfZipEntry(innerZipEntry));
                 }
                 finally
                 {
@@ -252,32 +251,13 @@ namespace FileHandler
         /// <summary>
         /// Get the length of the given entry
         /// </summary>
-        /// <param name="zipEntryStream"></param>
+        /// <param name="zipEntry"></param>
         /// <returns>The size of the requested zip entry </returns>
-        private int getSizeOfZipEntry(Stream zipEntryStream)
-        {           
-            using (ZipInputStream zipEntryInputStream = new ZipInputStream(zipEntryStream))
-            {
-                long length = 0;
-                long thisRead = 0;
-
-                // When the entry stream reports a nonzero length, that value is used directly and
-                // the skip loop never runs.
-                if (zipEntryStream.Length != 0) 
-                    return (int)zipEntryStream.Length;
-
-                // Otherwise the length is counted by skipping forward in 4096-byte steps until
-                // Skip returns 0; an entry of 10000 bytes takes three steps (4096 + 4096 + 1808).
-                do
-                {
-                    thisRead = zipEntryInputStream.Skip(4096);
-                    length += thisRead;
-                } while (thisRead > 0);
-
-                // The long total is cast to int, so a size above int.MaxValue overflows into a
-                // wrong value.
-                return (int)length;
-            }
+        private int getSizeOfZipEntry(ZipEntry zipEntry)
+        {
+            // The uncompressed size comes from the archive's central directory. The long size is
+            // cast to int, so a size above int.MaxValue overflows into a wrong value.
+            return (int)zipEntry.Size;
         }
         #region ZipFileHandler Members     
         /// <summary>

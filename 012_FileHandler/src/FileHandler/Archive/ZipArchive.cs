@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
-using A;
+using VFC.CommInterfaces;
 
 namespace FileHandler.Archive
 {
@@ -10,16 +10,16 @@ namespace FileHandler.Archive
     /// </summary>
     public class ZipArchive : IArchive
     {
-        private ILogger m_Logger;
+        private ILog m_Logger;
         private readonly Dictionary<string,IArchiveEntry> m_Entries = new Dictionary<string, IArchiveEntry>();
-        public ZipArchive(ILogger logger)
+        public ZipArchive(ILog logger)
         {
             m_Logger = logger;
         }
         /// <summary>
         /// 构造一个ZipArchive对象
         /// </summary>
-        public ZipArchive(ILogger logger,IList<IArchiveEntry> files):this(logger)
+        public ZipArchive(ILog logger,IList<IArchiveEntry> files):this(logger)
         {
             // A duplicate path in the list makes Dictionary.Add throw, unlike AddEntry, which
             // replaces.

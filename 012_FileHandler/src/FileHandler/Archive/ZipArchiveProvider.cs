@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using A;
+using VFC.CommInterfaces;
 using ICSharpCode.SharpZipLib.Core;
 using ICSharpCode.SharpZipLib.Zip;
 
@@ -9,8 +9,8 @@ namespace FileHandler.Archive
 {
     public class ZipArchiveProvider : IArchiveProvider
     {
-        private ILogger m_Logger;
-        public ZipArchiveProvider(ILogger logger)
+        private ILog m_Logger;
+        public ZipArchiveProvider(ILog logger)
         {
             m_Logger = logger;
         }

@@ -72,6 +72,9 @@ namespace FileHandler.DCTArchiveFile
                         case 6:
                             file = new DCTFileVersion6(archive, _logger);
                             break;
+                        case 7:
+                            file = new DCTFileVersion7(archive, _logger);
+                            break;
                     }
                 }
                 return file;

@@ -1,5 +1,6 @@
 using System;
 using FileHandler.DCTArchiveFile.DTO;
+using File = VFC.CommInterfaces.IArchiveEntry;
 
 namespace FileHandler.DCTArchiveFile
 {
@@ -8,14 +9,14 @@ namespace FileHandler.DCTArchiveFile
     /// </summary>
     public class DCTFileVersion0 : DCTFileBase
     {
-        internal DCTFileVersion0(VersionInfo versionInfo, Interface.ILogger logger)
+        internal DCTFileVersion0(VersionInfo versionInfo, VFC.CommInterfaces.ILog logger)
             : base(versionInfo, logger)
         {
         }
         /// <summary>
         /// Opens an existing archive instead of starting a new one.
         /// </summary>
-        internal DCTFileVersion0(Interface.IARCHV3Archiv input, Interface.ILogger logger)
+        internal DCTFileVersion0(VFC.CommInterfaces.IArchive input, VFC.CommInterfaces.ILog logger)
             : base(input, logger)
         {
         }
@@ -29,9 +30,9 @@ namespace FileHandler.DCTArchiveFile
         /// <returns>Datalogger Filedaten in einem n Byte-Array</returns>
         public byte[] GetDataloggerFile(uint number)
         {
-            // The number is inserted into Constants.DataLoggerFileWithNumber, so each number
+            // The number is inserted into _dlFileName, so each number
             // addresses its own entry. Numbers are not checked against any range.
-            var file = GetFile(string.Format(Constants.DataLoggerFileWithNumber, number));
+            var file = GetFile(string.Format(_dlFileName, number));
             if (file == null)
             {
                 // A missing entry yields null rather than an empty array, so callers must check
@@ -50,7 +51,7 @@ namespace FileHandler.DCTArchiveFile
         {
             // The result of SetFileContent is not passed on, so the caller cannot tell whether the
             // write took place.
-            var result = SetFileContent(string.Format(Constants.DataLoggerFileWithNumber, number), content);
+            var result = SetFileContent(string.Format(_dlFileName, number), content);
         }
         #endregion
 
@@ -60,10 +61,10 @@ namespace FileHandler.DCTArchiveFile
         /// </summary>
         public File DataLoggerFile1
         {
-            get { return GetFile(Constants.DataLatmaxLoggerFileTypeOne); }
+            get { return GetFile(_dl1FileName); }
             // Only the Content of the given File is stored. A null value throws
             // NullReferenceException here, and the same holds for the other File setters below.
-            set { var result = SetFileContent(Constants.DataLatmaxLoggerFileTypeOne, value.Content); }
+            set { var result = SetFileContent(_dl1FileName, value.Content); }
         }
 
         /// <summary>
@@ -71,8 +72,8 @@ namespace FileHandler.DCTArchiveFile
         /// </summary>
         public File DataLoggerFile2
         {
-            get { return GetFile(Constants.DataLatmaxLoggerFileTypeTwo); }
-            set { var result = SetFileContent(Constants.DataLatmaxLoggerFileTypeTwo, value.Content); }
+            get { return GetFile(_dl2FileName); }
+            set { var result = SetFileContent(_dl2FileName, value.Content); }
         }
 
         /// <summary>
@@ -80,8 +81,8 @@ namespace FileHandler.DCTArchiveFile
         /// </summary>
         public File ParameterFile
         {
-            get { return GetFile(Constants.ParameterFile); }
-            set { var result = SetFileContent(Constants.ParameterFile, value.Content); }
+            get { return GetFile(_parameterFileName); }
+            set { var result = SetFileContent(_parameterFileName, value.Content); }
         }
 
         /// <summary>
@@ -89,8 +90,8 @@ namespace FileHandler.DCTArchiveFile
         /// </summary>
         public File UserSetFile
         {
-            get { return GetFile(Constants.UserSetFile); }
-            set { var result = SetFileContent(Constants.UserSetFile, value.Content); }
+            get { return GetFile(_userSetFileName); }
+            set { var result = SetFileContent(_userSetFileName, value.Content); }
         }
 
         /// <summary>
@@ -98,8 +99,8 @@ namespace FileHandler.DCTArchiveFile
         /// </summary>
         public File MonitoringFile
         {
-            get { return GetFile(Constants.MonitoringFile); }
-            set { var result = SetFileContent(Constants.MonitoringFile, value.Content); }
+            get { return GetFile(_monitoringFileName); }
+            set { var result = SetFileContent(_monitoringFileName, value.Content); }
         }
 
         /// <summary>
@@ -107,8 +108,8 @@ namespace FileHandler.DCTArchiveFile
         /// </summary>
         public File FaultFile
         {
-            get { return GetFile(Constants.FaultFile); }
-            set { var result = SetFileContent(Constants.FaultFile, value.Content); }
+            get { return GetFile(_faultsFileName); }
+            set { var result = SetFileContent(_faultsFileName, value.Content); }
         }
         #endregion
     }

@@ -34,15 +34,15 @@ namespace FileHandler.DCTArchiveFile
         /// <summary>
         /// New archives made this way are stamped as format version 1.0.
         /// </summary>
-        internal DCTFileVersion1(Interface.ILogger logger) :
-            this(new VersionInfo { Version = 1.0f }, logger)
+        internal DCTFileVersion1(VFC.CommInterfaces.ILog logger) :
+            this(new VersionInfo { Version = 1 }, logger)
         {
         }
-        internal DCTFileVersion1(VersionInfo versionInfo, Interface.ILogger logger)
+        internal DCTFileVersion1(VersionInfo versionInfo, VFC.CommInterfaces.ILog logger)
             : base(versionInfo, logger)
         {
         }
-        internal DCTFileVersion1(Interface.IARCHV3Archiv input, Interface.ILogger logger)
+        internal DCTFileVersion1(VFC.CommInterfaces.IArchive input, VFC.CommInterfaces.ILog logger)
             : base(input, logger)
         {
         }

@@ -25,15 +25,15 @@ namespace FileHandler.DCTArchiveFile
         /// <summary>
         /// New archives made this way are stamped as format version 2.0.
         /// </summary>
-        internal DCTFileVersion2(Interface.ILogger logger) :
-            this(new VersionInfo {Version = 2.0f }, logger)
+        internal DCTFileVersion2(VFC.CommInterfaces.ILog logger) :
+            this(new VersionInfo {Version = 2 }, logger)
         {
         }
-        internal DCTFileVersion2(VersionInfo versionInfo, Interface.ILogger logger)
+        internal DCTFileVersion2(VersionInfo versionInfo, VFC.CommInterfaces.ILog logger)
             : base(versionInfo, logger)
         {
         }
-        internal DCTFileVersion2(Interface.IARCHV3Archiv input, Interface.ILogger logger)
+        internal DCTFileVersion2(VFC.CommInterfaces.IArchive input, VFC.CommInterfaces.ILog logger)
             : base(input, logger)
         {
         }
@@ -59,8 +59,8 @@ namespace FileHandler.DCTArchiveFile
         /// </summary>
         public byte[] MonitoringSettings
         {
-            get { return GetFileContent(Constants.MonitoringSettings); }
-            set { var result = SetFileContent(Constants.MonitoringSettings, value); }
+            get { return GetFileContent(_monitoringSettings); }
+            set { var result = SetFileContent(_monitoringSettings, value); }
         }
 
         #endregion

@@ -27,15 +27,15 @@ namespace FileHandler.DCTArchiveFile
         /// <summary>
         /// New archives made this way are stamped as format version 3.0.
         /// </summary>
-        internal DCTFileVersion3(Interface.ILogger logger) :
-            this(new DTO.VersionInfo { Version = 3.0f }, logger)
+        internal DCTFileVersion3(VFC.CommInterfaces.ILog logger) :
+            this(new DTO.VersionInfo { Version = 3 }, logger)
         {
         }
-        internal DCTFileVersion3(DTO.VersionInfo versionInfo, Interface.ILogger logger)
+        internal DCTFileVersion3(DTO.VersionInfo versionInfo, VFC.CommInterfaces.ILog logger)
             : base(versionInfo, logger)
         {
         }
-        internal DCTFileVersion3(Interface.IARCHV3Archiv input, Interface.ILogger logger)
+        internal DCTFileVersion3(VFC.CommInterfaces.IArchive input, VFC.CommInterfaces.ILog logger)
             : base(input, logger)
         {
         }

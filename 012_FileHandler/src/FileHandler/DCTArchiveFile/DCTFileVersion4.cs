@@ -16,15 +16,15 @@ namespace FileHandler.DCTArchiveFile
         /// </summary>
         private const string PowerComponentInfoFileName = "PowerComponentInfo.xml";
         #endregion
-        internal DCTFileVersion4(Interface.ILogger logger) :
-            this(new VersionInfo(){Version = 4.0f }, logger)
+        internal DCTFileVersion4(VFC.CommInterfaces.ILog logger) :
+            this(new VersionInfo(){Version = 4 }, logger)
         {
         }
-        internal DCTFileVersion4(VersionInfo versionInfo, Interface.ILogger logger)
+        internal DCTFileVersion4(VersionInfo versionInfo, VFC.CommInterfaces.ILog logger)
             : base(versionInfo, logger)
         {
         }
-        internal DCTFileVersion4(Interface.IARCHV3Archiv input, Interface.ILogger logger)
+        internal DCTFileVersion4(VFC.CommInterfaces.IArchive input, VFC.CommInterfaces.ILog logger)
             : base(input, logger)
         {
         }

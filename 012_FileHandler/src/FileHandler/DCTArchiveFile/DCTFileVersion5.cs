@@ -21,16 +21,16 @@ namespace FileHandler.DCTArchiveFile
         /// <summary>
         /// New archives made this way are stamped as format version 5.0.
         /// </summary>
-        internal DCTFileVersion5(Interface.ILogger logger) :
-            this(new DTO.VersionInfo { Version = 5.0f }, logger)
+        internal DCTFileVersion5(VFC.CommInterfaces.ILog logger) :
+            this(new DTO.VersionInfo { Version = 5 }, logger)
         {
         }
-        internal DCTFileVersion5(DTO.VersionInfo versionInfo, Interface.ILogger logger)
+        internal DCTFileVersion5(DTO.VersionInfo versionInfo, VFC.CommInterfaces.ILog logger)
             : base(versionInfo, logger)
         {
         }
 
-        internal DCTFileVersion5(Interface.IARCHV3Archiv input, Interface.ILogger logger)
+        internal DCTFileVersion5(VFC.CommInterfaces.IArchive input, VFC.CommInterfaces.ILog logger)
             : base(input, logger)
         {
         }
