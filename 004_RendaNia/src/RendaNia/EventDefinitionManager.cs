@@ -14,6 +14,16 @@ namespace RendaNia
 
 
         static List<EventDefinition> EventDefinitions = new List<EventDefinition>();
+
+        /// <summary>
+        /// IDs of the definitions that callers name through a constant.
+        /// </summary>
+        public static class DefinitionKey
+        {
+            public const string MCC3 = "MCC3";
+            public const string US2 = "US2";
+        }
+
         /// <summary>
         /// When true, FormatException puts exception details into the returned message instead of
         /// logging them separately.

@@ -2,9 +2,6 @@ using System.IO;
 using System.Windows;
 using System.Net.Mail;
 using Microsoft.Win32;
-using VFCCommInterfaces;
-using VFCCommUtils;
-using VFCCommUtils.Setting;
 using System.Xml.XPath;
 
 namespace RendaNia
@@ -14,19 +11,41 @@ namespace RendaNia
     #region Module Directory
 
     /// <summary>
-    /// Values run zero-based from 0 to 8, so a member can serve directly as a column index.
+    /// The first values run zero-based from 0 to 8, so a member can serve directly as a column index.
     /// </summary>
     public enum ColumnName
     {
-        First = 0,
-        Second = 1,
-        Third = 2,
-        Fourth = 3,
-        Fifth = 4,
-        Sixth = 5,
-        Seventh = 6,
-        Eighth = 7,
-        Ninth = 8
+        Name = 0,
+        Description = 1,
+        Min = 2,
+        Max = 3,
+        Default = 4,
+        Scale = 5,
+        Unit = 6,
+        OffLineValue = 7,
+        OnLineValue = 8,
+        Comment,
+        AccessLevel,
+        Unique,
+        NonVolatile,
+        Dangerous,
+        ControlActive,
+        Index,
+        Help,
+        ASSIGNED_VALUE,
+        Date,
+        Hour,
+        Number,
+        Reset,
+        Value,
+        Factor,
+        DeWeiIndex,
+        StarPoint,
+        FactoryDefault,
+        PreInitialValue,
+        InitialValue,
+        VariableText,
+        ID
     };
 
     #endregion Module Directory

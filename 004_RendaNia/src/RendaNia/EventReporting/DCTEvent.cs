@@ -15,7 +15,21 @@ namespace RendaNia.EventReporting
         /// <summary>
         /// Only Error, Warning and Message have an icon; the Session* types make Image return null.
         /// </summary>
-        public enum EventType { Error = 0, Warning = 1, Message = 2, SessionLoad = 3, SessionUserAction = 4, SessionDebug = 5 }
+        public enum EventType
+        {
+            Error = 0, Warning = 1, Message = 2, SessionLoad = 3, SessionUserAction = 4, SessionDebug = 5,
+            // Other names the callers use for the same types.
+            ERROR = Error, SYSTEM_ERROR = Error, SYSTEM = Error, Light = Error, Unknown = Error, CommunicationAlarm = Error,
+            WARN = Warning, WARNING = Warning,
+            Info = Message, Information = Message, MESSAGE = Message,
+            USER = SessionUserAction, Debug = SessionDebug
+        }
+
+        /// <summary>
+        /// Names of the types as written in logs; the aliases above share values, so ToString
+        /// would not tell which name is given.
+        /// </summary>
+        private static readonly string[] m_typeNames = { "Error", "Warning", "Message", "SessionLoad", "SessionUserAction", "SessionDebug" };
 
         /// <summary>
         /// List the event sits in, used only to compute Index; it must be set before Index is read.
@@ -125,7 +139,7 @@ namespace RendaNia.EventReporting
         {
             get
             {
-                return m_type.ToString();
+                return m_typeNames[(int)m_type];
             }
         }
 

@@ -204,6 +204,16 @@ namespace RendaNia.EventReporting
         }
 
         /// <summary>
+        /// Writes log file with selected log items, the session loads and user actions among them.
+        /// </summary>
+        /// <param name="saveSessionLoads">if true saves session load events.</param>
+        /// <param name="saveSessionUserActions">if true saves session user action events.</param>
+        public static void WriteLogFile(bool saveErrors, bool saveWarnings, bool saveMessages, bool saveSessionLoads, bool saveSessionUserActions, string path, string applicationName)
+        {
+            new LogWriter(saveErrors, saveWarnings, saveMessages, saveSessionLoads, saveSessionUserActions, path, applicationName);
+        }
+
+        /// <summary>
         /// Writes log file of the session.
         /// </summary>
         /// <param name="path">if not empty, writes file to indicated path. If empty, writes file to default path.</param>

@@ -2,9 +2,9 @@ namespace RendaNia.EventReporting
 {
 
     /// <summary>
-    /// Both delegates take a single CALRILIOEvent report and share one signature.
+    /// Both delegates take a single DCTEvent report and share one signature.
     /// </summary>
-    public delegate void EventAdded(CALRILIOEvent report);
-    public delegate void ReportNowEvent(CALRILIOEvent report);
+    public delegate void EventAdded(DCTEvent report);
+    public delegate void ReportNowEvent(DCTEvent report);
 
 }

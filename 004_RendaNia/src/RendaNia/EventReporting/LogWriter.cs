@@ -60,7 +60,24 @@ namespace RendaNia.EventReporting
 
             // Passing false for the three session flags leaves their counts out of the header.
             InitializeWriter(WriteLogInfo(saveErrors, saveWarnings, saveMessages, false, false, false, date));
-            WriteLogToFile(saveErrors, saveWarnings, saveMessages, EventStorage.Events);
+            WriteLogToFile(saveErrors, saveWarnings, saveMessages, false, false, EventStorage.Events);
+
+            tw.Close();
+        }
+
+        /// <summary>
+        /// Writes log file with selected log items, taken from all events so that the selected
+        /// session types can be written too.
+        /// </summary>
+        public LogWriter(bool saveErrors, bool saveWarnings, bool saveMessages, bool saveSessionLoads, bool saveSessionUserActions, string path, string applicationName)
+        {
+            m_path = path;
+            m_name = applicationName;
+
+            string date = System.DateTime.Now.ToString("dd.MM.yyyy HH:mm:ss");
+
+            InitializeWriter(WriteLogInfo(saveErrors, saveWarnings, saveMessages, saveSessionLoads, saveSessionUserActions, false, date));
+            WriteLogToFile(saveErrors, saveWarnings, saveMessages, saveSessionLoads, saveSessionUserActions, EventStorage.AllEvents);
 
             tw.Close();
         }
@@ -243,7 +260,7 @@ namespace RendaNia.EventReporting
         /// <summary>
         /// Writes events from list of visible events to the log file.
         /// </summary>
-        private void WriteLogToFile(bool saveErrors, bool saveWarnings, bool saveMessages, List<DCTEvent> list)
+        private void WriteLogToFile(bool saveErrors, bool saveWarnings, bool saveMessages, bool saveSessionLoads, bool saveSessionUserActions, List<DCTEvent> list)
         {
             string logItem = string.Empty;
             bool logged = false;
@@ -252,9 +269,8 @@ namespace RendaNia.EventReporting
             {
                 DCTEvent e = list[i];
 
-                // Reset on every event, so only Error, Warning and Message entries that match
-                // their flag are written. Session types always fall through to default and are
-                // skipped.
+                // Reset on every event, so only entries whose type matches its flag are written.
+                // Session debug entries always fall through to default and are skipped.
                 logged = false;
 
                 switch (e.Type)
@@ -268,6 +284,12 @@ namespace RendaNia.EventReporting
                     case (DCTEvent.EventType.Message):
                         if (saveMessages) { logged = true; }
                         break;
+                    case (DCTEvent.EventType.SessionLoad):
+                        if (saveSessionLoads) { logged = true; }
+                        break;
+                    case (DCTEvent.EventType.SessionUserAction):
+                        if (saveSessionUserActions) { logged = true; }
+                        break;
                     default:
                         break;
                 }
@@ -276,7 +298,7 @@ namespace RendaNia.EventReporting
                 {
                     logItem = "[" + e.Timestamp + "] ";
                     logItem = logItem + e.DriveName + " ";
-                    logItem = logItem + e.Type.ToString() + ": ";
+                    logItem = logItem + e.TypeAsString + ": ";
                     logItem += e.Message;
 
                     tw.WriteLine(logItem);
@@ -297,7 +319,7 @@ namespace RendaNia.EventReporting
                 
                 logItem = "[" + e.Timestamp + "] ";
                 logItem = logItem + e.DriveName + " ";
-                logItem = logItem + e.Type.ToString() + ": ";
+                logItem = logItem + e.TypeAsString + ": ";
                 logItem += e.Message;
 
                 tw.WriteLine(logItem);
@@ -313,7 +335,7 @@ namespace RendaNia.EventReporting
 
             logItem = "[" + newEvent.Timestamp + "] ";
             // Unlike the full log lines, debug lines leave out DriveName.
-            logItem = logItem + newEvent.Type.ToString() + ": ";
+            logItem = logItem + newEvent.TypeAsString + ": ";
             logItem += newEvent.Message;
 
             tw.WriteLine(logItem);
