@@ -1,4 +1,7 @@
 using Recording.Models;
+using A;
+using Signal = Callbacks.SignalContext;
+using Device = Callbacks.IDevice;
 using System;
 using System.Threading;
 using System.Collections.Generic;

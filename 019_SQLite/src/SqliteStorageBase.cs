@@ -8,6 +8,19 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using Utils.Core.IO.Monitoring.Enums;
+using A;
+using Callbacks;
+using Recording.Models;
+using Utils.Core.GUI.Trending.Utils;
+using IEntity = System.Object;
+using IVariable = Callbacks.SignalContext;
+using DeviceInfo = Callbacks.IDevice;
+using IEvent = Callbacks.IBreakPoint;
+using Event = Recording.Models.DataItem;
+using EventType = Callbacks.BreakPointType;
+using VariableType = Utils.Core.IO.Monitoring.Enums.SignalType;
+using ISamplePoint = Recording.Models.SamplePoint;
+using ChartSettings = Recording.Models.ChartViewOptions;
 
 /// <summary>
 /// Base class for storing databases, devices, variables, sample points, events and chart settings in a SQLite file.

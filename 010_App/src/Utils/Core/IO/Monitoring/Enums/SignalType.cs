@@ -16,6 +16,12 @@ namespace Utils.Core.IO.Monitoring.Enums
         Firmware,
         MenuParameter,
         MenuValue,
-        Virtual
+        Virtual,
+        Field,
+        VirtualPort0,
+        Item,
+        ObsItem,
+        MenuId,
+        MenuIndex
     }
 }

@@ -2,6 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Data.SQLite;
 using A;
+using IEvent = Callbacks.IBreakPoint;
+using Event = Recording.Models.DataItem;
 
 namespace Utils.Adapter.IO.Monitoring.SQLite
 {

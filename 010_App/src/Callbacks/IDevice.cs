@@ -1,0 +1,24 @@
+using System.Collections.Generic;
+using A;
+using Recording.Models;
+
+namespace Callbacks
+{
+    /// <summary>
+    /// A device whose signals are monitored. The one device model; DeviceInfo and Device name it too.
+    /// </summary>
+    public interface IDevice : BufferItem, UpdateItem
+    {
+        string DeviceName { get; }
+
+        /// <summary>
+        /// The recording the device is stored in.
+        /// </summary>
+        IDatabase Owner { get; set; }
+
+        /// <summary>
+        /// Identification entries of the device by key.
+        /// </summary>
+        Dictionary<uint, string> Identification { get; set; }
+    }
+}

@@ -1,0 +1,9 @@
+namespace Recording.Models
+{
+    /// <summary>
+    /// Item queued for an update of a recording.
+    /// </summary>
+    public interface UpdateItem
+    {
+    }
+}

@@ -1,0 +1,12 @@
+namespace A
+{
+    public class DatabaseLookup : IDatabaseLookup
+    {
+        public DatabaseLookup(int version)
+        {
+            Version = version;
+        }
+
+        public int Version { get; private set; }
+    }
+}

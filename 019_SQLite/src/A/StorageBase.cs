@@ -1,0 +1,9 @@
+namespace A
+{
+    /// <summary>
+    /// Base of the trend database storages.
+    /// </summary>
+    public abstract class StorageBase
+    {
+    }
+}

@@ -1,0 +1,10 @@
+create table Version (Version integer);
+create table Database (ID integer primary key autoincrement, Description text);
+create table Device (ID integer primary key autoincrement, OwnerID integer);
+create table Variable (ID integer primary key autoincrement, Identifier integer, Label text, DeviceID integer);
+create table ChannelDefinition (ID integer primary key autoincrement, Name text, Unit text, Symbol text, Type integer, DataType integer, Decimals integer, VariableModule integer, VariableTable integer, VariableRow integer, VariableID integer, Min real, Max real, MonitorMin real, MonitorMax real, Color integer, AuxLineFirstPosition real, AuxLineSecondPosition real, AuxLinesVisible integer, GridPosition integer, Deleted integer, DeviceID integer);
+create table VariableSignal (ID integer primary key autoincrement, SignalID integer, Owner integer, Position integer);
+create table Info (Tick integer, Measure real, Owner integer);
+create index InfoOwnerTick on Info (Owner, Tick);
+create table Event (ID integer primary key autoincrement, RealTime integer, Tick integer, Type integer, Description text, OwnerID integer);
+create table ChartSettings (ID integer primary key autoincrement, CommonYMax real, CommonYMin real, TickUnit integer, SampleRate integer, XAxisWidthTick integer, ScrollPositionTick integer, StartTime integer, TopRulePosValue real, BottomRulePosValue real, LeftRulerPosTick integer, RightRulerPosTick integer, OwnerID integer);
