@@ -1,0 +1,9 @@
+namespace Callbacks
+{
+    /// <summary>
+    /// An item the chart's rulers read values from.
+    /// </summary>
+    public interface IRulerSource
+    {
+    }
+}
