@@ -1,4 +1,6 @@
 using System;
+using System.Collections.Generic;
+using System.Windows;
 using System.Runtime.InteropServices;
 using Monitor;
 
@@ -11,6 +13,11 @@ namespace DxRenderer
   public unsafe class D3DImageSurface : ID3DImageSurface, IDisposable
   {
     private Direct3DRenderer* m_Renderer;
+
+    public D3DImageSurface()
+    {
+      this.m_Renderer = Direct3DRenderer.Create();
+    }
 
     private void DestroyRenderer()
     {
@@ -72,6 +79,16 @@ namespace DxRenderer
     public virtual void SetChartProperties(int ChartID, float xmin, float xmax)
     {
       this.m_Renderer->SetChartProperties(ChartID, xmin, xmax);
+    }
+
+    public virtual void GetStatistics(int ChartID, ref int totalpoints, ref int lastdrawncount, ref int totalchunks, ref int lastchunkcount, ref int laststride)
+    {
+      this.m_Renderer->GetStatistics(ChartID, ref totalpoints, ref lastdrawncount, ref totalchunks, ref lastchunkcount, ref laststride);
+    }
+
+    public virtual void GetLineData(int chartID, uint p, ref List<Point> points)
+    {
+      this.m_Renderer->GetLineData(chartID, p, ref points);
     }
 
     public virtual void ClearData(int ChartID, uint id)

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Windows;
+using Monitor;
 
 namespace Charting {
   /// <summary>
@@ -8,7 +9,7 @@ namespace Charting {
   class RulerSet {
     public RulerSet() {
       Verticals = new Dictionary<VerticalAxis, AxisRange>();
-      Horizontals = new Dictionary<TimeAxisControl, AxisRange>();
+      Horizontals = new Dictionary<HorizontalAxis, AxisRange>();
     }
 
     Dictionary<VerticalAxis, AxisRange> verticals;
@@ -21,8 +22,8 @@ namespace Charting {
       }
     }
 
-    Dictionary<TimeAxisControl, AxisRange> horizontals;
-    public Dictionary<TimeAxisControl, AxisRange> Horizontals {
+    Dictionary<HorizontalAxis, AxisRange> horizontals;
+    public Dictionary<HorizontalAxis, AxisRange> Horizontals {
       get {
         return horizontals;
       }

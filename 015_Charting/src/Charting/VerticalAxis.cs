@@ -5,8 +5,9 @@ using System.Windows.Media;
 using System.Windows.Threading;
 using System.Globalization;
 using System.Windows.Input;
+using Charting;
 
-namespace Charting
+namespace Monitor
 {
     public class VerticalAxis : FrameworkElement
     {
@@ -53,7 +54,7 @@ namespace Charting
             this.timer.Start();
         }
 
-        public Color FillColor
+        public Color BackgroundColor
         {
             get { return fillColor; }
             set
@@ -67,7 +68,7 @@ namespace Charting
             }
         }
 
-        internal double Minimum
+        public double Min
         {
             get { return minimum; }
             set
@@ -77,7 +78,7 @@ namespace Charting
             }
         }
 
-        internal double Maximum
+        public double Max
         {
             get { return maximum; }
             set
@@ -87,7 +88,7 @@ namespace Charting
             }
         }
 
-        internal event RangeChangedHandler AxisChanged;
+        internal event AxisValuesChangedHandler AxisValuesChanged;
 
         /// <summary>
         /// Equal bounds are widened by one on each side so the range is never zero. For example,
@@ -101,8 +102,8 @@ namespace Charting
                 maximum = maximum + 1;
             }
 
-            Minimum = minimum;
-            Maximum = maximum;
+            Min = minimum;
+            Max = maximum;
         }
 
         /// <summary>
@@ -130,8 +131,8 @@ namespace Charting
                 this.InvalidateVisual();
                 this.isDirty = false;
 
-                if (this.AxisChanged != null)
-                    this.AxisChanged(Minimum, Maximum);
+                if (this.AxisValuesChanged != null)
+                    this.AxisValuesChanged(Min, Max);
             }
         }
 
@@ -157,14 +158,14 @@ namespace Charting
                 i += 1;
             }
 
-            var range = Maximum - Minimum;
+            var range = Max - Min;
             var scaledRange = range * factor;
 
-            // Maximum has to be set first because it reads the old Minimum. This keeps the centre
+            // Max has to be set first because it reads the old Min. This keeps the centre
             // fixed. For example, with range 50 and two notches forward, the factor is 1.010025,
-            // so Maximum = Minimum + 50.250625 and then Minimum drops by 0.250625.
-            Maximum = Minimum + (range + scaledRange) / 2;
-            Minimum = Minimum + (range - scaledRange) / 2;
+            // so Max = Min + 50.250625 and then Min drops by 0.250625.
+            Max = Min + (range + scaledRange) / 2;
+            Min = Min + (range - scaledRange) / 2;
         }
 
         private void VerticalAxis_MouseMove(object sender, MouseEventArgs e)
@@ -195,23 +196,23 @@ namespace Charting
             else
                 factor = -0.005f;
 
-            var range = Maximum - Minimum;
+            var range = Max - Min;
             var delta = range * factor;
 
-            // As in the wheel handler, Maximum is computed before Minimum changes, so both use the
-            // same starting Minimum.
-            Maximum = Minimum + (range + delta) / 1.01f;
-            Minimum = Minimum + (range - delta) / 1.01f;
+            // As in the wheel handler, Max is computed before Min changes, so both use the
+            // same starting Min.
+            Max = Min + (range + delta) / 1.01f;
+            Min = Min + (range - delta) / 1.01f;
         }
 
         internal void PanVertically(Point current, Point previous)
         {
             // Both bounds move by the same amount, so the range is kept. For example, a 20 px drag
             // on a 200 px tall axis with range 50 shifts both bounds by 5.
-            double range = Maximum - Minimum;
+            double range = Max - Min;
 
-            Maximum = Maximum + ((current.Y - previous.Y) / RenderSize.Height) * range;
-            Minimum = Minimum + ((current.Y - previous.Y) / RenderSize.Height) * range;
+            Max = Max + ((current.Y - previous.Y) / RenderSize.Height) * range;
+            Min = Min + ((current.Y - previous.Y) / RenderSize.Height) * range;
         }
 
         protected override HitTestResult HitTestCore(PointHitTestParameters hitTestParameters)
@@ -241,16 +242,16 @@ namespace Charting
             // A 1% margin at the top and bottom keeps the end labels inside the clip.
             double topMargin = Math.Abs(size.Height) * 0.01f;
             double bottomMargin = Math.Abs(size.Height) * 0.01f;
-            double range = Math.Abs(Maximum - Minimum);
+            double range = Math.Abs(Max - Min);
             var spacing = (size.Height - topMargin - bottomMargin) / tickCount;
             var rotation = new RotateTransform(90, 0, 0);
 
             //Horizontal axis lines
             for (var i = 0; i < tickCount + 1; i += 1)
             {
-                // The top tick (i = 0) shows Maximum and the bottom tick (i = tickCount) shows
-                // Minimum. The loop draws tickCount + 1 ticks.
-                var value = range * ((tickCount - (float)i) / tickCount) + Minimum;
+                // The top tick (i = 0) shows Max and the bottom tick (i = tickCount) shows
+                // Min. The loop draws tickCount + 1 ticks.
+                var value = range * ((tickCount - (float)i) / tickCount) + Min;
                 var y = topMargin + spacing * i;
 
                 //Vertical axis Labels

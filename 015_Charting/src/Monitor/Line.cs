@@ -108,6 +108,18 @@ namespace Monitor
 
         int count = 0;
 
+        internal long sampleInterval;
+
+        public long SampleCounter
+        {
+            get { return count; }
+        }
+
+        internal void SetSampleInterval(long interval)
+        {
+            sampleInterval = interval;
+        }
+
         public void AppendMultiplePoints(IList<Point> points)
         {
             // Holds the buffer lock for the whole batch so the renderer never sees half of it.

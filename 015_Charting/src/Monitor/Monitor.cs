@@ -19,7 +19,7 @@ namespace Monitor
         private Color gridLineColor;
         private Color separatorColor;
         private Int64 maxDataBuffer;
-        internal Dictionary<DataSeries, List<Double>> lineSamples;
+        internal Dictionary<Line, List<Double>> auxiliaryLines;
         private DockPanel mainPanel;
         private StackPanel leftAxisPanel;
         private StackPanel rightAxisPanel;
@@ -27,14 +27,14 @@ namespace Monitor
         private GridSplitter leftAxisSplitter;
         private GridSplitter rightAxisSplitter;
         private ScrollBar scrollbar;
-        private RulerCanvas rulerCanvas;
+        private MonitorPanelOverlay rulerCanvas;
         private List<RulerSet> zoomHistory;
-        private IChartView chartView;
+        private IRenderer chartView;
         private Point menuPosition;
-        private List<DataSeries> lines;
-        private TimeAxisControl xAxis;
+        private List<Line> lines;
+        private HorizontalAxis xAxis;
         private List<VerticalAxis> yAxises;
-        private Dictionary<ScaleMode, Ruler> rulers;
+        private Dictionary<RulerType, Ruler> rulers;
         private List<Note> notes;
         private Boolean enableAutoscroll;
         private Boolean enableMeasurePoints;
@@ -46,20 +46,20 @@ namespace Monitor
             gridLineColor = Colors.Gray;
             separatorColor = Colors.DarkGray;
             VerticalRulerValueMode = (RulerOrientation)ResourceReader.ReadInt32(3060);
-            Lines = new List<DataSeries>();
+            Lines = new List<Line>();
             YAxises = new List<VerticalAxis>();
             zoomHistory = new List<RulerSet>();
-            Rulers = new Dictionary<ScaleMode, Ruler>();
+            Rulers = new Dictionary<RulerType, Ruler>();
             Notes = new List<Note>();
-            lineSamples = new Dictionary<DataSeries, List<Double>>();
-            MaxDataBuffer = ResourceReader.ReadInt32(3064);
+            auxiliaryLines = new Dictionary<Line, List<Double>>();
+            MaxDataBufferSize(ResourceReader.ReadInt32(3064));
             this.ContextMenu = new ContextMenu();
             this.MouseDown += new MouseButtonEventHandler(Monitor_MouseDown);
 
-            Rulers[ScaleMode.VerticalStart] = new Ruler(ScaleMode.VerticalStart);
-            Rulers[ScaleMode.VerticalEnd] = new Ruler(ScaleMode.VerticalEnd);
-            Rulers[ScaleMode.HorizontalStart] = new Ruler(ScaleMode.HorizontalStart);
-            Rulers[ScaleMode.HorizontalEnd] = new Ruler(ScaleMode.HorizontalEnd);
+            Rulers[RulerType.Left] = new Ruler(RulerType.Left);
+            Rulers[RulerType.Right] = new Ruler(RulerType.Right);
+            Rulers[RulerType.Top] = new Ruler(RulerType.Top);
+            Rulers[RulerType.Bottom] = new Ruler(RulerType.Bottom);
 
             leftAxisPanel = new StackPanel();
             leftAxisPanel.Orientation = Orientation.Horizontal;
@@ -78,11 +78,11 @@ namespace Monitor
             DockPanel.SetDock(rightAxisPanel, Dock.Right);
 
             chartView = new MonitorPanelD3D(this);
-            rulerCanvas = new RulerCanvas(chartView, this);
-            DockPanel.SetDock(chartView.AsElement(), (Dock)ResourceReader.ReadInt32(3132));
+            rulerCanvas = new MonitorPanelOverlay(chartView, this);
+            DockPanel.SetDock(chartView.GetFrameworkElement(), (Dock)ResourceReader.ReadInt32(3132));
 
             StackPanel xAxisPanel = new StackPanel();
-            XAxis = new TimeAxisControl(leftAxisPanel, rightAxisPanel);
+            XAxis = new HorizontalAxis(leftAxisPanel, rightAxisPanel);
             xAxisPanel.Children.Add(XAxis);
 
             scrollbar = new ScrollBar();
@@ -103,21 +103,21 @@ namespace Monitor
             mainPanel.Children.Add(bottomPanel);
             mainPanel.Children.Add(leftAxisPanel);
             mainPanel.Children.Add(rightAxisPanel);
-            mainPanel.Children.Add(chartView.AsElement());
+            mainPanel.Children.Add(chartView.GetFrameworkElement());
 
             leftAxisPanel.SizeChanged += new SizeChangedEventHandler(Panel_SizeChanged);
             rightAxisPanel.SizeChanged += new SizeChangedEventHandler(Panel_SizeChanged);
             leftAxisSplitter.DragDelta += new DragDeltaEventHandler(leftAxisSplitter_DragDelta);
             rightAxisSplitter.DragDelta += new DragDeltaEventHandler(rightAxisSplitter_DragDelta);
-            XAxis.RangeChanged += new RangeChangedHandler(OnAxisRangeChanged);
+            XAxis.AxisValuesChanged += new AxisValuesChangedHandler(OnAxisRangeChanged);
 
             this.Content = mainPanel;
         }
 
         #region Events
 
-        public event RulerChangedHandler RulerPositionChanged;
-        public event LineRangeChangedHandler MinMaxLimitsChanged;
+        public event RulerPositionChangedHandler RulerPositionChanged;
+        public event LineAxisValuesChangedHandler MinMaxLimitsChanged;
         public event PositionChangedHandler AddingBookmark;
         public event SplitterMovedHandler RemovingBookmark;
 
@@ -125,13 +125,13 @@ namespace Monitor
 
         #region Properties
 
-        public List<DataSeries> Lines
+        public List<Line> Lines
         {
             get { return lines; }
             private set { lines = value; }
         }
 
-        public TimeAxisControl XAxis
+        public HorizontalAxis XAxis
         {
             get { return xAxis; }
             private set { xAxis = value; }
@@ -143,7 +143,7 @@ namespace Monitor
             private set { yAxises = value; }
         }
 
-        public Dictionary<ScaleMode, Ruler> Rulers
+        public Dictionary<RulerType, Ruler> Rulers
         {
             get { return rulers; }
             private set { rulers = value; }
@@ -186,7 +186,7 @@ namespace Monitor
             {
                 gridLineColor = value;
                 if (chartView != null)
-                    chartView.ResetView();
+                    chartView.Invalidate();
             }
         }
 
@@ -197,7 +197,7 @@ namespace Monitor
             {
                 separatorColor = value;
                 if (chartView != null)
-                    chartView.ResetView();
+                    chartView.Invalidate();
             }
         }
 
@@ -208,15 +208,15 @@ namespace Monitor
             {
                 // If both rulers of a pair are still at 0, they have never been placed, so they
                 // are reset to defaults before being shown.
-                if (Rulers[ScaleMode.HorizontalStart].Position == 0)
+                if (Rulers[RulerType.Top].Position == 0)
                 {
-                    if (Rulers[ScaleMode.HorizontalEnd].Position == 0)
-                        rulerCanvas.ResetHorizontalRulers();
+                    if (Rulers[RulerType.Bottom].Position == 0)
+                        rulerCanvas.ResetRulers();
                 }
 
                 rulerCanvas.EnableHorizontalRulers = value;
                 if (chartView != null)
-                    chartView.ResetView();
+                    chartView.Invalidate();
             }
         }
 
@@ -225,15 +225,15 @@ namespace Monitor
             get { return rulerCanvas.EnableVerticalRulers; }
             set
             {
-                if (Rulers[ScaleMode.VerticalStart].Position == 0)
+                if (Rulers[RulerType.Left].Position == 0)
                 {
-                    if (Rulers[ScaleMode.VerticalEnd].Position == 0)
-                        rulerCanvas.ResetVerticalRulers();
+                    if (Rulers[RulerType.Right].Position == 0)
+                        rulerCanvas.ResetRulers();
                 }
 
                 rulerCanvas.EnableVerticalRulers = value;
                 if (chartView != null)
-                    chartView.ResetView();
+                    chartView.Invalidate();
             }
         }
 
@@ -241,8 +241,8 @@ namespace Monitor
         {
             get
             {
-                if (rulerCanvas.CurrentMode == CursorMode.DefineFirstArea ||
-                    rulerCanvas.CurrentMode == CursorMode.DefineSecondArea)
+                if (rulerCanvas.CurrentMode == MonitorPanelOverlay.Modes.LassoEnabled ||
+                    rulerCanvas.CurrentMode == MonitorPanelOverlay.Modes.LassoDrawing)
                 {
                     return true;
                 }
@@ -264,12 +264,11 @@ namespace Monitor
 
         /// <summary>
         /// Setting this re-divides the buffer across the current lines immediately. Lines added
-        /// afterwards are not included until the property is set again.
+        /// afterwards are not included until it is set again.
         /// </summary>
-        public Int64 MaxDataBuffer
+        public void MaxDataBufferSize(Int64 size)
         {
-            get { return maxDataBuffer; }
-            set { maxDataBuffer = value; ApplyMaxDataBuffer(); }
+            maxDataBuffer = size; ApplyMaxDataBuffer();
         }
 
         public Int64 CurrentBufferUsePercent
@@ -281,7 +280,7 @@ namespace Monitor
 
                 Int64 usedItems = 0;
                 Int64 maxItems = 0;
-                foreach (DataSeries line in Lines)
+                foreach (Line line in Lines)
                 {
                     usedItems += line.SampleCounter;
                     maxItems += line.sampleInterval;
@@ -294,11 +293,6 @@ namespace Monitor
                 // of 600 gives 25. Zero on either side gives 0 rather than dividing.
                 return (Int32)((usedItems / ((Double)maxItems)) * 100);
             }
-        }
-
-        public String LocalizedDayAbr
-        {
-            set { if (XAxis != null) { XAxis.Label = value; } }
         }
 
         #endregion Properties
@@ -326,8 +320,8 @@ namespace Monitor
                 // step.
                 if (CanUndoZoom() && rulerCanvas != null)
                 {
-                    if (rulerCanvas.IsLassoToolEnable)
-                        UndoZoom();
+                    if (rulerCanvas.CurrentMode == MonitorPanelOverlay.Modes.LassoEnabled)
+                        UndoLastZoom();
                 }
             }
         }
@@ -343,18 +337,11 @@ namespace Monitor
         }
 
         /// <summary>
-        /// Detach the view and stop the axis timers. RenderImage re-attaches the view when it
-        /// resizes.
+        /// Stop the axis timers.
         /// </summary>
         public void RefreshAxes()
         {
-            if (chartView != null)
-                chartView.Detach();
-
             // stop the axis timers
-            if (XAxis != null)
-                XAxis.StopTimer();
-
             if (YAxises != null)
             {
                 for (Int32 index = 0; index < YAxises.Count; index++)
@@ -369,7 +356,7 @@ namespace Monitor
         {
             // Store the click position relative to the plot. HandleMenuItem later uses this stored
             // point, not the position at the time of the item click.
-            menuPosition = Mouse.GetPosition(chartView.AsElement());
+            menuPosition = Mouse.GetPosition(chartView.GetFrameworkElement());
 
             foreach (Object menuItem in this.ContextMenu.Items)
             {
@@ -387,26 +374,26 @@ namespace Monitor
                         // 100..300 shown over 400 px gives a scale of 2 px per unit, so a click at
                         // x = 100 maps to 100 / 2 + 100 = 150. A zero-width range makes the scale
                         // infinite.
-                        double min = XAxis.RangeEnd - XAxis.RangeStart;
-                        double scale = chartView.AsElement().RenderSize.Width / min;
-                        double actualX = menuPosition.X / scale + XAxis.RangeStart;
+                        double min = XAxis.Max - XAxis.Min;
+                        double scale = chartView.GetFrameworkElement().RenderSize.Width / min;
+                        double actualX = menuPosition.X / scale + XAxis.Min;
 
                         item.IsEnabled = true;
                         // Block placing the start ruler at or left of the current start-ruler
                         // position while vertical rulers are shown. The check compares an axis
                         // value with the stored ruler position.
-                        if (actualX <= Rulers[ScaleMode.HorizontalStart].Position)
+                        if (actualX <= Rulers[RulerType.Top].Position)
                             if (this.EnableVerticalRulers)
                                 item.IsEnabled = false;
                     }
                     else if (item.Name == "AddPointVerticalItem")
                     {
-                        double min = XAxis.RangeEnd - XAxis.RangeStart;
-                        double scale = chartView.AsElement().RenderSize.Width / min;
-                        double actualX = menuPosition.X / scale + XAxis.RangeStart;
+                        double min = XAxis.Max - XAxis.Min;
+                        double scale = chartView.GetFrameworkElement().RenderSize.Width / min;
+                        double actualX = menuPosition.X / scale + XAxis.Min;
 
                         item.IsEnabled = true;
-                        if (actualX >= Rulers[ScaleMode.HorizontalEnd].Position)
+                        if (actualX >= Rulers[RulerType.Bottom].Position)
                             if (this.EnableVerticalRulers)
                                 item.IsEnabled = false;
                     }
@@ -416,14 +403,14 @@ namespace Monitor
                         // Horizontal-ruler positions are stored in pixels from the top of the
                         // plot, so the raw menu Y is compared directly here, with no value
                         // conversion.
-                        if (menuPosition.Y <= Rulers[ScaleMode.VerticalStart].Position)
+                        if (menuPosition.Y <= Rulers[RulerType.Left].Position)
                             if (this.EnableHorizontalRulers)
                                 item.IsEnabled = false;
                     }
                     else if (item.Name == "AddVerticalEndRulerItem")
                     {
                         item.IsEnabled = true;
-                        if (menuPosition.Y >= Rulers[ScaleMode.VerticalEnd].Position)
+                        if (menuPosition.Y >= Rulers[RulerType.Right].Position)
                             if (this.EnableHorizontalRulers)
                                 item.IsEnabled = false;
                     }
@@ -431,13 +418,13 @@ namespace Monitor
                         item.IsEnabled = true;
                     else if (item.Name == "RemoveBookmark")
                     {
-                        double min = XAxis.RangeEnd - XAxis.RangeStart;
-                        double scale = chartView.AsElement().RenderSize.Width / min;
-                        double actualX = menuPosition.X / scale + XAxis.RangeStart;
+                        double min = XAxis.Max - XAxis.Min;
+                        double scale = chartView.GetFrameworkElement().RenderSize.Width / min;
+                        double actualX = menuPosition.X / scale + XAxis.Min;
 
-                        ChartMarker removeBookmark = null;
+                        AxisSplitter removeBookmark = null;
                         double distance = double.MaxValue;
-                        foreach (ChartMarker item2 in XAxis.Splitters)
+                        foreach (AxisSplitter item2 in XAxis.Splitters)
                         {
                             if (item2.IsMarker)
                             {
@@ -486,18 +473,18 @@ namespace Monitor
             MenuItem item = sender as MenuItem;
             if (item != null)
             {
-                ScaleMode rulerType = ScaleMode.None;
+                RulerType rulerType = RulerType.None;
 
                 switch (item.Name)
                 {
                     case "AddLassoItem":
-                        UndoZoom();
+                        UndoLastZoom();
                         return;
                     case "AddVerticalRulersItem":
                         {
-                            Double min = XAxis.RangeEnd - XAxis.RangeStart;
-                            Double scale = chartView.AsElement().RenderSize.Width / min;
-                            Double actualX = menuPosition.X / scale + XAxis.RangeStart;
+                            Double min = XAxis.Max - XAxis.Min;
+                            Double scale = chartView.GetFrameworkElement().RenderSize.Width / min;
+                            Double actualX = menuPosition.X / scale + XAxis.Min;
 
                             if (this.AddingBookmark != null)
                                 this.AddingBookmark(actualX);
@@ -505,13 +492,13 @@ namespace Monitor
                         return;
                     case "RemoveBookmark":
                         {
-                            Double min = XAxis.RangeEnd - XAxis.RangeStart;
-                            Double scale = chartView.AsElement().RenderSize.Width / min;
-                            Double actualX = menuPosition.X / scale + XAxis.RangeStart;
+                            Double min = XAxis.Max - XAxis.Min;
+                            Double scale = chartView.GetFrameworkElement().RenderSize.Width / min;
+                            Double actualX = menuPosition.X / scale + XAxis.Min;
 
-                            ChartMarker removeBookmark = null;
+                            AxisSplitter removeBookmark = null;
                             double distance = double.MaxValue;
-                            foreach (ChartMarker item2 in XAxis.Splitters)
+                            foreach (AxisSplitter item2 in XAxis.Splitters)
                             {
                                 if (item2.IsMarker)
                                 {
@@ -539,16 +526,16 @@ namespace Monitor
                         }
                         return;
                     case "AddPointHorizontalItem":
-                        rulerType = ScaleMode.HorizontalStart;
+                        rulerType = RulerType.Top;
                         break;
                     case "AddPointVerticalItem":
-                        rulerType = ScaleMode.HorizontalEnd;
+                        rulerType = RulerType.Bottom;
                         break;
                     case "AddVerticalStartRulerItem":
-                        rulerType = ScaleMode.VerticalStart;
+                        rulerType = RulerType.Left;
                         break;
                     case "AddVerticalEndRulerItem":
-                        rulerType = ScaleMode.VerticalEnd;
+                        rulerType = RulerType.Right;
                         break;
                 }
 
@@ -556,27 +543,27 @@ namespace Monitor
                 {
                     if (ruler.Type == rulerType)
                     {
-                        FrameworkElement plotPanel = chartView.AsElement();
+                        FrameworkElement plotPanel = chartView.GetFrameworkElement();
 
                         // find the value that equals this pixel
                         if (!ruler.IsHorizontal)
                         {
-                            Double min = XAxis.RangeEnd - XAxis.RangeStart;
-                            Double scale = chartView.AsElement().RenderSize.Width / min;
-                            Double actual = menuPosition.X / scale + XAxis.RangeStart;
+                            Double min = XAxis.Max - XAxis.Min;
+                            Double scale = chartView.GetFrameworkElement().RenderSize.Width / min;
+                            Double actual = menuPosition.X / scale + XAxis.Min;
 
                             // Clamp a click outside the visible range to just inside its edge,
                             // offset by one pen thickness converted to axis units, so the ruler
                             // stays drawable.
-                            if (actual > XAxis.RangeEnd)
-                                actual = XAxis.RangeEnd - rulerCanvas.RulerPen.Thickness / scale;
-                            else if (actual < XAxis.RangeStart)
-                                actual = XAxis.RangeStart + rulerCanvas.RulerPen.Thickness / scale;
+                            if (actual > XAxis.Max)
+                                actual = XAxis.Max - rulerCanvas.RulerPen.Thickness / scale;
+                            else if (actual < XAxis.Min)
+                                actual = XAxis.Min + rulerCanvas.RulerPen.Thickness / scale;
 
                             ruler.Position = actual;
                             // Record the ruler's offset relative to the current range so Percent
                             // mode can reposition it when the range changes.
-                            ruler.XOffsetValues(XAxis.RangeStart, XAxis.RangeEnd);
+                            ruler.XOffsetValues(XAxis.Min, XAxis.Max);
 
                             if (RulerPositionChanged != null)
                                 RulerPositionChanged(ruler);
@@ -602,7 +589,7 @@ namespace Monitor
                         if (chartView != null)
                         {
                             // redraw the view
-                            chartView.ResetView();
+                            chartView.Invalidate();
                         }
 
                         break;
@@ -621,7 +608,7 @@ namespace Monitor
 
             // Collect the union of the X extents of all lines. NaN marks "not set yet", so the
             // first line always seeds both ends.
-            foreach (DataSeries line in Lines)
+            foreach (Line line in Lines)
             {
                 if (Double.IsNaN(newMax) || newMax < line.LargestX)
                     newMax = line.LargestX;
@@ -632,15 +619,15 @@ namespace Monitor
             if (Double.IsNaN(newMin) || Double.IsNaN(newMax))
                 return;
 
-            Double curZoom = XAxis.RangeEnd - XAxis.RangeStart;
+            Double curZoom = XAxis.Max - XAxis.Min;
             Double totalChange = newMax - newMin;
             // Map the scrollbar's 0..100 value onto the span the window can travel. Example: data
             // spans 0..1000 and the window shows 200; at a value of 25 the start becomes (1000 -
             // 200) * 0.25 + 0 = 200, so the range is 200..400. At 100 the window's right edge sits
             // on the largest X of all lines.
             Double newMinimum = (totalChange - curZoom) * (scrollbar.Value / 100) + newMin;
-            XAxis.RangeStart = newMinimum;
-            XAxis.RangeEnd = newMinimum + curZoom;
+            XAxis.Min = newMinimum;
+            XAxis.Max = newMinimum + curZoom;
 
             // Dragging the scrollbar to its right end turns autoscroll on, and any other position
             // turns it off. This is how the user opts in and out of following new data.
@@ -650,32 +637,32 @@ namespace Monitor
                 EnableAutoscroll = false;
         }
 
-        public DataSeries AddLine(Double minimum, Double maximum)
+        public Line AddLine(Double minimum, Double maximum)
         {
-            DataSeries item = new DataSeries();
+            Line item = new Line();
 
             // Axes alternate sides: even-indexed lines go left and odd-indexed lines go right. On
             // the left, each new axis is inserted before the last child so the splitter stays at
             // the inner edge. On the right, it is inserted at index 0 so the splitter stays first.
             if (Lines.Count % 2 == 0)
             {
-                item.Chart = new VerticalAxis(true, minimum, maximum);
+                item.Axis = new VerticalAxis(true, minimum, maximum);
                 this.leftAxisPanel.Children.Insert(
                     this.leftAxisPanel.Children.Count - 1,
-                    item.Chart);
+                    item.Axis);
             }
             else
             {
-                item.Chart = new VerticalAxis(false, minimum, maximum);
-                this.rightAxisPanel.Children.Insert(0, item.Chart);
+                item.Axis = new VerticalAxis(false, minimum, maximum);
+                this.rightAxisPanel.Children.Insert(0, item.Axis);
             }
-            item.RangeChanged += OnLineRangeChanged;
-            item.Refreshed += OnSeriesRefreshed;
+            item.LineMinMaxLimitsChanged += OnLineRangeChanged;
+            item.ScrollbarUpdate += OnSeriesRefreshed;
 
-            YAxises.Add(item.Chart);
+            YAxises.Add(item.Axis);
             Lines.Add(item);
 
-            chartView.RequestClear();
+            chartView.LinesChanged();
 
             return item;
         }
@@ -706,37 +693,37 @@ namespace Monitor
         /// Remove the axis from the panel it was placed in, then drop the line's samples and the
         /// line itself. The axis stays in YAxises.
         /// </summary>
-        public void RemoveLine(DataSeries lineToRemove)
+        public void RemoveLine(Line lineToRemove)
         {
-            if (lineToRemove.Chart.LeftSide)
+            if (lineToRemove.Axis.LeftSide)
             {
-                this.leftAxisPanel.Children.Remove(lineToRemove.Chart);
+                this.leftAxisPanel.Children.Remove(lineToRemove.Axis);
             }
             else
             {
-                this.rightAxisPanel.Children.Remove(lineToRemove.Chart);
+                this.rightAxisPanel.Children.Remove(lineToRemove.Axis);
             }
 
             // remove the samples of this line
-            ClearLineSamples(lineToRemove);
+            RemoveAuxiliaryLines(lineToRemove);
 
             Boolean result = Lines.Remove(lineToRemove);
-            chartView.RequestClear();
+            chartView.LinesChanged();
         }
 
-        public void SetRulerVisibility(Boolean visible)
+        public void StartStopLassoZoom()
         {
-            rulerCanvas.SetLassoEnabled(visible);
+            rulerCanvas.StartStopLassoZoom();
         }
 
-        public void ShiftRulersLeft()
+        public void StartRulerZoom()
         {
             if (EnableHorizontalRulers ||
                 EnableVerticalRulers)
-                rulerCanvas.FitAxesToRulers();
+                rulerCanvas.StartRulerZoom();
         }
 
-        public void ShiftRulersRight()
+        public void ResetRulers()
         {
             if (EnableHorizontalRulers ||
                 EnableVerticalRulers)
@@ -750,7 +737,7 @@ namespace Monitor
             return true;
         }
 
-        public void UndoZoom()
+        public void UndoLastZoom()
         {
             if (zoomHistory.Count == 0)
                 return;
@@ -765,40 +752,38 @@ namespace Monitor
             {
                 if (undoObject.Verticals.ContainsKey(axis))
                 {
-                    axis.Minimum = undoObject.Verticals[axis].Min;
-                    axis.Maximum = undoObject.Verticals[axis].Max;
+                    axis.Min = undoObject.Verticals[axis].Min;
+                    axis.Max = undoObject.Verticals[axis].Max;
                 }
             }
 
             // Every snapshot stores the X range, so this lookup cannot fail for snapshots made by
             // TakeSnapshot.
-            XAxis.RangeStart = undoObject.Horizontals[XAxis].Min;
-            XAxis.RangeEnd = undoObject.Horizontals[XAxis].Max;
+            XAxis.Min = undoObject.Horizontals[XAxis].Min;
+            XAxis.Max = undoObject.Horizontals[XAxis].Max;
         }
 
-        public ChartMarker AddSplitter(Double position, DateTime time, String label, Boolean isMarker)
+        public void AddAxisSplitter(Double position, DateTime time, String label, Boolean isMarker)
         {
-            ChartMarker newSplitter = XAxis.AddSplitter(position, time, label, isMarker);
+            XAxis.AddBookMark(position, time, label, isMarker);
 
             // redraw the view with the new bookmark
             if (chartView != null)
-                chartView.ResetView();
-
-            return newSplitter;
+                chartView.Invalidate();
         }
 
-        public void RemoveSplitter(ChartMarker splitterToRemove)
+        public void RemoveSplitter(AxisSplitter splitterToRemove)
         {
-            XAxis.RemoveSplitter(splitterToRemove);
+            XAxis.RemoveBookMark(splitterToRemove);
 
             // redraw the view without the removed bookmark
             if (chartView != null)
             {
-                chartView.ResetView();
+                chartView.Invalidate();
             }
         }
 
-        public Double GetLinePixel(DataSeries line, Double pixel)
+        public Double GetValueAt(Line line, Double pixel)
         {
             return chartView.GetValueAt(line, pixel);
         }
@@ -808,16 +793,16 @@ namespace Monitor
         /// Horizontal rulers are resolved by the ruler canvas against the line's axis. Any other
         /// type gives 0.
         /// </summary>
-        public Double GetRulerPixel(DataSeries line, ScaleMode type)
+        public Double GetRulerValueAt(Line line, RulerType type)
         {
-            if (type == ScaleMode.VerticalStart)
-                return chartView.GetValueAt(line, Rulers[ScaleMode.VerticalStart].Position);
-            else if (type == ScaleMode.VerticalEnd)
-                return chartView.GetValueAt(line, Rulers[ScaleMode.VerticalEnd].Position);
-            else if (type == ScaleMode.HorizontalStart) // y
-                return this.rulerCanvas.ComputeRulerValue(Rulers[ScaleMode.HorizontalStart], line);
-            else if (type == ScaleMode.HorizontalEnd) // y
-                return this.rulerCanvas.ComputeRulerValue(Rulers[ScaleMode.HorizontalEnd], line);
+            if (type == RulerType.Left)
+                return chartView.GetValueAt(line, Rulers[RulerType.Left].Position);
+            else if (type == RulerType.Right)
+                return chartView.GetValueAt(line, Rulers[RulerType.Right].Position);
+            else if (type == RulerType.Top) // y
+                return this.rulerCanvas.HorizontalRulerValue(Rulers[RulerType.Top], line);
+            else if (type == RulerType.Bottom) // y
+                return this.rulerCanvas.HorizontalRulerValue(Rulers[RulerType.Bottom], line);
             return 0;
         }
 
@@ -825,34 +810,34 @@ namespace Monitor
         /// Samples are kept per line, and the list is created on the first sample. Every added
         /// sample triggers a full view reset.
         /// </summary>
-        public void AddLineSample(DataSeries line, Double value)
+        public void AttachAuxiliaryLine(Line line, Double value)
         {
-            if (this.lineSamples.ContainsKey(line) == false)
+            if (this.auxiliaryLines.ContainsKey(line) == false)
             {
-                lineSamples[line] = new List<Double>();
+                auxiliaryLines[line] = new List<Double>();
             }
-            lineSamples[line].Add(value);
+            auxiliaryLines[line].Add(value);
 
             if (chartView != null)
             {
                 // redraw the view
-                chartView.ResetView();
+                chartView.Invalidate();
             }
         }
 
-        public void ClearLineSamples(DataSeries line)
+        public void RemoveAuxiliaryLines(Line line)
         {
-            if (this.lineSamples.ContainsKey(line))
-                lineSamples[line].Clear();
+            if (this.auxiliaryLines.ContainsKey(line))
+                auxiliaryLines[line].Clear();
 
             if (chartView != null)
             {
                 // redraw the view
-                chartView.ResetView();
+                chartView.Invalidate();
             }
         }
 
-        public Image RenderImage(Boolean withImageMagnify, Size size, Boolean withResize)
+        public Image GetViewAsImage(Boolean withImageMagnify, Size size = default(Size), Boolean withResize = false)
         {
             Double height;
             Double width;
@@ -862,8 +847,7 @@ namespace Monitor
             this.scrollbar.Visibility = Visibility.Hidden;
 
             // If the control has never been laid out, both sizes are 0, so measure and arrange it
-            // at the requested size before capturing. The view is re-attached because RefreshAxes
-            // may have detached it.
+            // at the requested size before capturing.
             if (withResize)
             {
                 if (width == 0)
@@ -878,8 +862,7 @@ namespace Monitor
                     }
                 }
 
-                chartView.Attach();
-                chartView.ResetView();
+                chartView.Invalidate();
             }
 
             FrameWaiter initContext = new FrameWaiter();
@@ -916,59 +899,59 @@ namespace Monitor
             return bitmapImage;
         }
 
-        public List<Point> GetLinePoints(DataSeries line)
+        public List<Point> GetLinePoints(Line line)
         {
-            return chartView.GetLinePoints(line);
+            return chartView.GetLineData(line);
         }
 
-        public void SetLinePoints(DataSeries line, PointCollection newPoints)
+        public void SetLinePoints(Line line, PointCollection newPoints)
         {
-            line.AddPoints(newPoints);
+            line.AppendMultiplePoints(newPoints);
         }
 
         /// <summary>
         /// Clears the data of every line and all bookmarks and rulers on the time axis, and
         /// collapses the range to 0..0. The zoom history is kept.
         /// </summary>
-        public void ResetView()
+        public void Clear()
         {
-            foreach (DataSeries line in Lines)
+            foreach (Line line in Lines)
             {
-                line.ResetData();
+                line.ClearData();
             }
 
             XAxis.Splitters.Clear();
 
-            XAxis.RangeStart = 0;
-            XAxis.RangeEnd = 0;
+            XAxis.Min = 0;
+            XAxis.Max = 0;
         }
 
         /// <summary>
         /// Push the current Y and X ranges onto the zoom history so that UndoZoom can restore them
         /// later.
         /// </summary>
-        internal void TakeSnapshot()
+        internal void AboutToZoom()
         {
             RulerSet addMeasurementPoint = new RulerSet();
 
             foreach (VerticalAxis axis in YAxises)
             {
-                addMeasurementPoint.Verticals.Add(axis, new AxisRange(axis.Minimum, axis.Maximum));
+                addMeasurementPoint.Verticals.Add(axis, new AxisRange(axis.Min, axis.Max));
             }
 
-            addMeasurementPoint.Horizontals.Add(XAxis, new AxisRange(XAxis.RangeStart, XAxis.RangeEnd));
+            addMeasurementPoint.Horizontals.Add(XAxis, new AxisRange(XAxis.Min, XAxis.Max));
 
             this.zoomHistory.Add(addMeasurementPoint);
         }
 
-        void OnLineRangeChanged(DataSeries line, Double minimum, Double maximum)
+        void OnLineRangeChanged(Line line, Double minimum, Double maximum)
         {
             // This updates the area that is drawn between the border.
-            chartView.AsElement().InvalidateVisual();
+            chartView.GetFrameworkElement().InvalidateVisual();
 
             // This renders the lines.
             if (chartView != null)
-                chartView.ResetView();
+                chartView.Invalidate();
 
             // This redraws the x axis.
             XAxis.InvalidateVisual();
@@ -983,8 +966,8 @@ namespace Monitor
             {
                 if (rulerCanvas.EnableHorizontalRulers)
                 {
-                    this.RulerPositionChanged(Rulers[ScaleMode.HorizontalStart]);
-                    this.RulerPositionChanged(Rulers[ScaleMode.HorizontalEnd]);
+                    this.RulerPositionChanged(Rulers[RulerType.Top]);
+                    this.RulerPositionChanged(Rulers[RulerType.Bottom]);
                 }
             }
         }
@@ -1001,33 +984,33 @@ namespace Monitor
                     // offset within the range instead.
                     if (this.VerticalRulerValueMode == RulerOrientation.Value)
                     {
-                        Rulers[ScaleMode.VerticalStart].Position = Rulers[ScaleMode.VerticalStart].ReturnPositionFromValue(minimum, maximum);
-                        Rulers[ScaleMode.VerticalEnd].Position = Rulers[ScaleMode.VerticalEnd].ReturnPositionFromValue(minimum, maximum);
+                        Rulers[RulerType.Left].Position = Rulers[RulerType.Left].ReturnPositionFromValue(minimum, maximum);
+                        Rulers[RulerType.Right].Position = Rulers[RulerType.Right].ReturnPositionFromValue(minimum, maximum);
 
                         if (this.RulerPositionChanged != null)
                         {
-                            this.RulerPositionChanged(Rulers[ScaleMode.VerticalStart]);
-                            this.RulerPositionChanged(Rulers[ScaleMode.VerticalEnd]);
+                            this.RulerPositionChanged(Rulers[RulerType.Left]);
+                            this.RulerPositionChanged(Rulers[RulerType.Right]);
                         }
                     }
                     else if (this.VerticalRulerValueMode == RulerOrientation.Percent)
                     {
-                        Rulers[ScaleMode.VerticalStart].XOffsetValues(minimum, maximum);
-                        Rulers[ScaleMode.VerticalEnd].XOffsetValues(minimum, maximum);
+                        Rulers[RulerType.Left].XOffsetValues(minimum, maximum);
+                        Rulers[RulerType.Right].XOffsetValues(minimum, maximum);
                     }
                 }
 
-                chartView.ResetView();
+                chartView.Invalidate();
             }
 
             // This runs even when chartView is null, which would throw. It is always assigned in
             // the constructor.
-            chartView.AsElement().InvalidateVisual();
+            chartView.GetFrameworkElement().InvalidateVisual();
         }
 
         void Panel_SizeChanged(Object sender, SizeChangedEventArgs e)
         {
-            chartView.AsElement().InvalidateVisual();
+            chartView.GetFrameworkElement().InvalidateVisual();
             XAxis.InvalidateVisual();
         }
 
@@ -1074,7 +1057,7 @@ namespace Monitor
             }
         }
 
-        internal void RaiseRulerPositionChanged(Ruler ruler)
+        internal void RulerPositionUpdate(Ruler ruler)
         {
             if (RulerPositionChanged != null)
                 RulerPositionChanged(ruler);
@@ -1089,13 +1072,13 @@ namespace Monitor
             // ratio. The division is integer-based, so remainders are dropped. With no lines
             // nothing is applied, which avoids a division by zero.
             Int64 maxItems = maxDataBuffer * ResourceReader.ReadInt32(3044) / ResourceReader.ReadInt32(3048) / Lines.Count;
-            foreach (DataSeries line in this.Lines)
+            foreach (Line line in this.Lines)
             {
                 line.SetSampleInterval(maxItems);
             }
 
             if (this.chartView != null)
-                this.chartView.SetTickInterval(maxItems);
+                this.chartView.SetBufferSize(maxItems);
         }
 
         /// <summary>

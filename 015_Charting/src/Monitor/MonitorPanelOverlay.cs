@@ -53,6 +53,11 @@ namespace Monitor
         private FrameworkElement parent;
         private Pen rulerPen = new Pen(new SolidColorBrush(Colors.Black), 2);
 
+        internal Pen RulerPen
+        {
+            get { return rulerPen; }
+        }
+
         /// <summary>
         /// gets or sets if the chart has vertical rulers or not
         /// </summary>
