@@ -1,24 +1,6 @@
 using System;
-using VFC.EMI.CommService;
-using VFC.EMI.CommService.System;
-using VFC.EMI.CommService.Message;
-using VFC.EMI.CommService.MessageFactory;
-using VFC.EMI.CommService.Message.System;
-using VFC.EMI.CommService.Message.Appl;
-using VFC.EMI.CommService.Message.PropertyManager;
-using VFC.EMI.CommService.PropertyManager;
-using VFC.EMI.DataStorage;
-using VFC.EMI.CommService.Message.DebugMemory;
-using VFC.EMI.CommService.Message.FileHandler;
 using System.ComponentModel.Design;
-using VFC.EMI;
-using FileUtilities;
-using VFC.CommUtils;
 using FileHandler;
-using VFC.EMI.Discovery.DTO;
-using VFC.EMI.HelpUtilities;
-using VFC.EMI.CommService.Message.GPIO;
-using VFC.EMI.Controls;
 
 namespace DataLogger
 {
