@@ -69,11 +69,11 @@ namespace DeviceScan
         [XmlIgnore()]
         public uint? ModuleListRAMAddress { get; set; }
 
-        public bool IsAddressInRange(int deviceType)
+        public bool IsInDescriptionNumberArea(int descriptionNumber)
         {
-            if (deviceType >= this.DeviceType)
+            if (descriptionNumber >= this.DescriptionNumber)
             {
-                if (deviceType <= this.DeviceType + 9)
+                if (descriptionNumber <= this.DescriptionNumber + 9)
                 {
                     return true;
                 }
