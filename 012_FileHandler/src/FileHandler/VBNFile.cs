@@ -69,8 +69,8 @@ namespace FileHandler
         private static VBNHeader ParseHeader(byte[] fileData)
         {
             VBNHeader header = new VBNHeader(fileData, 12);
-            byte[] dst = new byte[header.TotalHeaderSize - 0x344];
-            Array.Copy(fileData, 0x344, dst, 12, dst.Length);
+            byte[] dst = new byte[header.TotalHeaderSize - 6];
+            Array.Copy(fileData, 6, dst, 0, dst.Length);
             header.AddColumns(dst);
             return header;
         }

@@ -17,17 +17,21 @@ namespace FileHandler
 
         public VBNHeader(byte options, ushort dataRowSize, List<TableColumn> columns, byte colCount, ushort rowCount) : this(BuildHeaderData(options, dataRowSize, columns, colCount), rowCount) { this.columns = columns; }
 
+		/// <summary>
+		/// The fixed header is 6 bytes: options, row size (2 bytes, low first), header rows (2 bytes,
+		/// low first) and column count; the column descriptions follow up to headerRows * rowSize.
+		/// </summary>
 		public VBNHeader(byte[] headerData, ushort rowCount)
 		{
 			columns = new List<TableColumn>();
 			try
 			{
 				this.rowCount = rowCount;
-				if (headerData.Length < 0x340)
+				if (headerData.Length < 6)
 				{
 					throw new Exception("The header is too small to be a VBN header");
 				}
-				this.options = headerData[0x344];
+				this.options = headerData[0];
 				if (this.Unpacked)
 				{
 					throw new Exception("Unpacked VBN Files are not supported by this version of VBNViewer");
@@ -36,11 +40,11 @@ namespace FileHandler
 				{
 					throw new Exception("VBNViewer does not presently support VBN files with more than one index.");
 				}
-				this.rowSize = (ushort) (headerData[0x348] << 8);
-				this.rowSize = (ushort) (this.rowSize + headerData[0x34c]);
-				this.headerRows = (ushort) (headerData[0x350] << 8);
-				this.headerRows = (ushort) (this.headerRows + headerData[0x354]);
-				this.columnCount = headerData[0x358];
+				this.rowSize = (ushort) (headerData[2] << 8);
+				this.rowSize = (ushort) (this.rowSize + headerData[1]);
+				this.headerRows = (ushort) (headerData[4] << 8);
+				this.headerRows = (ushort) (this.headerRows + headerData[3]);
+				this.columnCount = headerData[5];
 			}
 			catch (Exception exception)
 			{
@@ -81,7 +85,7 @@ namespace FileHandler
 
 		private byte[] BuildFixedHeader()
 		{
-			byte[] dst = new byte[11];
+			byte[] dst = new byte[6];
 			dst[0] = this.options;
 			dst[1] = (byte) this.rowSize;
 			dst[2] = (byte) (this.rowSize >> 8);
@@ -120,14 +124,14 @@ namespace FileHandler
 
 		private static byte[] BuildHeaderData(byte headerOptions, ushort dataRowSize, List<TableColumn> columnList, byte colCount)
 		{
-			ushort num = (ushort) ((BuildColumnDefinitions(columnList, dataRowSize).Length + 12) / dataRowSize);
-			byte[] buffer = new byte[12];
+			ushort num = (ushort) ((BuildColumnDefinitions(columnList, dataRowSize).Length + 6) / dataRowSize);
+			byte[] buffer = new byte[6];
 			buffer[0] = headerOptions;
-			buffer[4] = (byte) dataRowSize;
-			buffer[5] = (byte) (dataRowSize >> 8);
-			buffer[8] = (byte) num;
-			buffer[9] = (byte) (num >> 8);
-			buffer[0x10] = colCount;
+			buffer[1] = (byte) dataRowSize;
+			buffer[2] = (byte) (dataRowSize >> 8);
+			buffer[3] = (byte) num;
+			buffer[4] = (byte) (num >> 8);
+			buffer[5] = colCount;
 			return buffer;
 		}
 
@@ -140,7 +144,7 @@ namespace FileHandler
 			foreach (TableColumn column in columnList)
 			{
 				index = 0;
-				byte[] dst = new byte[4 + column.Name.Length];
+				byte[] dst = new byte[5 + column.Name.Length];
 				dst[index++] = (byte) column.IECType;
 				dst[index++] = (byte) (column.IECType >> 8);
 				dst[index++] = (byte) column.Size;
@@ -155,7 +159,7 @@ namespace FileHandler
 				Array.Copy(dst, 0, buffer2, array.Length, dst.Length);
 				array = buffer2;
 			}
-			ushort num2 = (ushort) ((array.Length + 12) % blockSize);
+			ushort num2 = (ushort) ((array.Length + 6) % blockSize);
 			if (num2 != 0)
 			{
 				buffer2 = new byte[array.Length + (blockSize - num2)];

@@ -100,6 +100,9 @@ namespace FileHandler.Archive
                 {
                     // Level 9 is the highest Deflate compression, trading speed for size.
                     s.SetLevel(9);
+                    // Entry names are written as the archive holds them (for example
+                    // "Faults\bup.bin"), so GetEntry finds them again after opening.
+                    s.NameTransform = null;
                     // A null password writes unencrypted entries.
                     if (password != null)
                     {
