@@ -1,0 +1,84 @@
+using System.IO;
+using System.Linq;
+using System.Text;
+using global::FileHandler;
+using global::FileHandler.Archive;
+using ICSharpCode.SharpZipLib.Zip;
+using VFC.CommInterfaces;
+using Xunit;
+
+namespace DCT.Tests.FileHandler
+{
+    public class ZipTests
+    {
+        [Fact]
+        public void ZipArchiveProvider_SavesAndOpensWithAndWithoutPassword_FailureIsLoggedAndFalse()
+        {
+            var log = new RecordingLog();
+            var provider = new ZipArchiveProvider(log);
+            var archive = new global::FileHandler.Archive.ZipArchive(log);
+            archive.AddEntry("a.txt", Encoding.ASCII.GetBytes("alpha"));
+            archive.AddEntry(new ArchiveEntry("dir\\b.bin", new byte[] { 1, 2 }, log));
+
+            MemoryStream plain;
+            Assert.True(provider.SaveArchive(archive, out plain));
+            IArchive reopened;
+            Assert.True(provider.OpenArchive(plain, out reopened));
+            Assert.Equal(new[] { "a.txt", "dir\\b.bin" }, reopened.GetEntryList().OrderBy(n => n).ToArray());
+            Assert.Equal("alpha", Encoding.ASCII.GetString(reopened.GetEntry("a.txt").Content));
+
+            MemoryStream secret;
+            Assert.True(provider.SaveArchive(archive, "pw", out secret));
+            byte[] secretBytes = secret.ToArray();
+            Assert.True(provider.OpenArchive(new MemoryStream(secretBytes), "pw", out reopened));
+            Assert.Equal(new byte[] { 1, 2 }, reopened.GetEntry("dir\\b.bin").Content);
+
+            Assert.False(provider.OpenArchive(new MemoryStream(secretBytes), out reopened));
+            Assert.Null(reopened);
+            Assert.Single(log.Errors);
+        }
+
+        [Fact]
+        public void ZipUtilities_CreateUnzipNestedAddAndGet()
+        {
+            using (var tmp = new TempFolder())
+            {
+                var zip = new Zip();
+                string src = Path.Combine(tmp.Path, "src");
+                string inner = Path.Combine(tmp.Path, "inner");
+                Directory.CreateDirectory(Path.Combine(src, "sub"));
+                Directory.CreateDirectory(inner);
+                File.WriteAllText(Path.Combine(src, "top.txt"), "top");
+                File.WriteAllText(Path.Combine(src, "sub", "deep.txt"), "deep");
+                File.WriteAllText(Path.Combine(inner, "nested.txt"), "nested");
+                Assert.True(zip.CreateZip(Path.Combine(src, "pack.zip"), inner));
+                string outer = tmp.File("outer.zip");
+                Assert.True(zip.CreateZip(outer, src));
+
+                string dest = Path.Combine(tmp.Path, "dest");
+                Directory.CreateDirectory(dest);
+                File.WriteAllText(Path.Combine(dest, "stale.txt"), "old");
+                Assert.True(zip.UnZip(outer, dest, true));
+
+                Assert.False(File.Exists(Path.Combine(dest, "stale.txt")));
+                Assert.Equal("deep", File.ReadAllText(Path.Combine(dest, "sub", "deep.txt")));
+                Assert.Equal("nested", File.ReadAllText(Path.Combine(dest, "pack", "nested.txt")));
+
+                string extra = tmp.File("extra.txt");
+                File.WriteAllText(extra, "extra");
+                Assert.True(zip.AddFileToZip(outer, extra));
+                Assert.True(zip.AddFolderToZip(outer, inner));
+                using (var check = new ZipFile(outer))
+                {
+                    Assert.Contains(check.Cast<ZipEntry>(), e => e.IsFile && e.Name.EndsWith("extra.txt"));
+                    Assert.Contains(check.Cast<ZipEntry>(), e => e.IsDirectory && e.Name.TrimEnd('/').EndsWith("inner"));
+                }
+
+                byte[] bytes;
+                zip.GetFileFromZip(outer, "top.txt", out bytes);
+                Assert.Equal("top", Encoding.ASCII.GetString(bytes));
+                Assert.Throws<System.Exception>(() => zip.GetFileFromZip(outer, "missing.txt", out bytes));
+            }
+        }
+    }
+}
