@@ -12,13 +12,15 @@ namespace FileHandler
          
          for (var i = 0; i < table.Columns.Count; i++)
             result.Append(table.Columns[i].ColumnName + (i == table.Columns.Count - 1 ? "" : ";"));
+         result.AppendLine();
          
-         // No line breaks are added, so the header and every row run together in one string.
-         // DBNull values come out as empty fields.
+         // The header and every row end with a line break. DBNull values come out as empty
+         // fields.
          foreach (DataRow row in table.Rows)
          {
             for (var i = 0; i < table.Columns.Count; i++)
                result.Append(row[i].ToString() + (i == table.Columns.Count - 1 ? "" : ";"));
+            result.AppendLine();
          }
 
          return result.ToString();
