@@ -14,7 +14,7 @@ namespace RendaNia.UIComponents
     /// </summary>
     public abstract class MultiControlGrid : INotifyPropertyChanged
     {
-        public enum SubControls { TextBlock, TextBox, ComboBox };
+        public enum SubControls { TextBlock, TextBox, ComboBox, TEXT_BOX = TextBox, TEXTBOX = TextBox, COMBOBOX = ComboBox };
 
         /// <summary>
         /// Set while controls are built or switched. Handlers fired as a side effect of Focus,
@@ -297,7 +297,7 @@ namespace RendaNia.UIComponents
         /// Called when the TextBlock is clicked and editing is permitted. Implementations pick the
         /// editor, for example by calling ChangeControl.
         /// </summary>
-        protected abstract void ChangeToEditingControl();
+        public abstract void ChangeToEditingControl();
 
         #endregion
 
