@@ -1,0 +1,27 @@
+// Stand-in for the maker's communication framework: the calling forms of IECTypeConverter that
+// differ from its members only in ref/out (callers use both).
+namespace CommUtils
+{
+    public static partial class IECTypeConverterCallForms
+    {
+        public static bool ConvertToType(this IECTypeConverter converter, byte[] value, int type, out string result)
+        {
+            result = string.Empty;
+            return converter.ConvertToType(value, type, ref result);
+        }
+
+        public static bool ConvertToType(this IECTypeConverter converter, string value, int type, out byte[] result)
+        {
+            result = null;
+            return converter.ConvertToType(value, type, ref result);
+        }
+
+        public static bool ValidateValue(this IECTypeConverter converter, int type, string value, ref object parsedValue, ref string errorText)
+        {
+            string error;
+            bool ok = converter.ValidateValue(type, value, ref parsedValue, out error);
+            errorText = error;
+            return ok;
+        }
+    }
+}
