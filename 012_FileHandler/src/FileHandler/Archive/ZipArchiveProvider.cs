@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using A;
+using VFC.CommInterfaces;
 using ICSharpCode.SharpZipLib.Core;
 using ICSharpCode.SharpZipLib.Zip;
 
@@ -9,8 +9,8 @@ namespace FileHandler.Archive
 {
     public class ZipArchiveProvider : IArchiveProvider
     {
-        private ILogger m_Logger;
-        public ZipArchiveProvider(ILogger logger)
+        private ILog m_Logger;
+        public ZipArchiveProvider(ILog logger)
         {
             m_Logger = logger;
         }
@@ -100,6 +100,9 @@ namespace FileHandler.Archive
                 {
                     // Level 9 is the highest Deflate compression, trading speed for size.
                     s.SetLevel(9);
+                    // Entry names are written as the archive holds them (for example
+                    // "Faults\bup.bin"), so GetEntry finds them again after opening.
+                    s.NameTransform = null;
                     // A null password writes unencrypted entries.
                     if (password != null)
                     {
