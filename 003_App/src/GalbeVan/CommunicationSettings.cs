@@ -9,6 +9,15 @@ namespace GalbeVan
 	/// </summary>
 	public class CommunicationSettings
 	{
+		/// <summary>
+		/// Working with one drive or with several drives at once.
+		/// </summary>
+		public enum ConnectionOperatingModes
+		{
+			CwModeSingleDrive,
+			GlobalModeMultiDrive
+		}
+
 		// Type of comm. - serial, TCP/IP,... 
 		public enum CommunicationType
 		{
@@ -52,6 +61,16 @@ namespace GalbeVan
 		/// Determines whether a HMI Server should be used
 		/// </summary>
 		public bool UseHMIServer { get; set; }
+
+		/// <summary>
+		/// Whether this drive is worked with alone or together with other drives.
+		/// </summary>
+		public ConnectionOperatingModes SelectedOperatingMode { get; set; }
+
+		/// <summary>
+		/// Whether group names show their module and table numbers instead of their texts.
+		/// </summary>
+		public bool IncludeModuleTableValues { get; set; }
 
 		/// <summary>
 		/// Device address by modem.

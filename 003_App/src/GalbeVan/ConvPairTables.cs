@@ -1,7 +1,6 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using App;
 
 namespace GalbeVan
 {
@@ -17,13 +16,13 @@ namespace GalbeVan
         {
         }
 
-        public bool TryGetPair(int DCTId, int groupId, ref TextGroup convPairTable)
+        public bool GetConvPairTable(int DCTId, int groupId, ref ConvPairTable convPairTable)
         {
             // Key is (DCTId << 16) + groupId, so DCTId 3 and groupId 5 give 196613; a groupId of
             // 65536 or more, or a negative one, can collide with another DCTId.
             if (ConvPairTableStorage.ContainsKey((DCTId << 16) + groupId))
             {
-                convPairTable = (TextGroup)ConvPairTableStorage[(DCTId << 16) + groupId];
+                convPairTable = (ConvPairTable)ConvPairTableStorage[(DCTId << 16) + groupId];
                 return true;
             }
             else
@@ -32,10 +31,10 @@ namespace GalbeVan
             }
         }
 
-        public void SetPair(TextGroup convPairTable)
+        public void AddConvPairTable(ConvPairTable convPairTable)
         {
-            int dctid = convPairTable.FirstKey;
-            int gid = convPairTable.SecondKey;
+            int dctid = convPairTable.Module;
+            int gid = convPairTable.Table;
             // A table with the same two keys replaces the stored one instead of making Add throw.
             if (ConvPairTableStorage.ContainsKey((dctid << 16) + gid))
             {
@@ -48,18 +47,18 @@ namespace GalbeVan
             }
         }
 
-        public List<TextGroup> GetAllPairs()
+        public List<ConvPairTable> GetConvPairTables()
         {
-            List<TextGroup> cpList = new List<TextGroup>();
+            List<ConvPairTable> cpList = new List<ConvPairTable>();
             // The order of the returned list follows the Hashtable and is not sorted by key.
-            foreach (TextGroup cp in ConvPairTableStorage.Values)
+            foreach (ConvPairTable cp in ConvPairTableStorage.Values)
             {
                 cpList.Add(cp);
             }
             return cpList;
         }
 
-        public void ClearPairs()
+        public void ClearConvPairTables()
         {
             ConvPairTableStorage.Clear();
         }

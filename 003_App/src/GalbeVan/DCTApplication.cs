@@ -2,8 +2,6 @@ using System.Windows;
 
 using FileHandler;
 using RendaNia;
-using RendaNia.GeneralSettings;
-using RendaNia.DomainObjects;
 using RendaNia.EventReporting;
 using GalbeVan.DeviceTexts;
 

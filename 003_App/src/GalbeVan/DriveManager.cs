@@ -1,10 +1,7 @@
 using System.Collections.Generic;
 using CommInterfaces;
 using DeviceScan;
-using MultiDrive;
 using CommUtils;
-using BusinessRules;
-using Bookkeeping;
 using FileHandler;
 using RendaNia;
 

@@ -16,12 +16,19 @@ namespace GalbeVan
 		/// <summary>
 		/// A enumeration for Drive Type
 		/// </summary>
-		public enum DriveKind
+		public enum DriveType
 		{
 			None,
-			Primary,
-			Secondary,
-			Tertiary
+			Normal,
+			Servo,
+			AFE,
+			Real,
+			Device,
+			COMMUNICATION,
+			OFFLINE,
+			File,
+			Monitor,
+			USERSET
 		}
 
 		/// <summary>
@@ -50,11 +57,11 @@ namespace GalbeVan
 
 		private string _filePath = string.Empty;
 
-		private DriveKind m_driveType;
+		private DriveType m_driveType;
 
 		private FileKind m_fileType;
 
-		private ConnectionSettings m_commSettings;
+		private CommunicationSettings m_commSettings;
 
 		private bool m_fileModified;
 
@@ -63,7 +70,7 @@ namespace GalbeVan
 		/// </summary>
 		/// <param name="driveType"></param>
 		/// <param name="commSettings"></param>
-		public DriveProperties(DriveKind driveType, ConnectionSettings commSettings)
+		public DriveProperties(DriveType driveType, CommunicationSettings commSettings)
 		{
 			m_driveType = driveType;
 			m_commSettings = commSettings;
@@ -158,7 +165,7 @@ namespace GalbeVan
 		/// <summary>
 		/// Type of Drive/Device
 		/// </summary>
-		public DriveKind Type
+		public DriveType Type
 		{
 			set
 			{

@@ -2,15 +2,10 @@
 using System;
 using System.Collections.Generic;
 using App;
+using GalbeVan.DeviceTexts;
 using System.Linq;
 using FileHandler;
 using System.Reflection;
-using Utils.Core.IO.Monitoring;
-using Utils.Core.IO.Monitoring.FileMonitorRegion;
-using Utils.Core.IO.VFFLocalDirectories;
-using DeviceContainer;
-using EnumParametersProvider;
-using DCTComm;
 #endregion Using
 
 namespace GalbeVan
@@ -158,7 +153,7 @@ namespace GalbeVan
 		/// <param name="pSortingIndex"></param>
 		private void ManageSortingIndex(Element pElementToCheck, ref string pSortingIndex)
 		{
-			int myItemType = pElementToCheck.GetPosition();
+			int myItemType = pElementToCheck.GetIndexInParent();
 			if (myItemType == 0)
 				return;
 
@@ -244,18 +239,15 @@ namespace GalbeVan
 		/// <returns>True if element is visible.</returns>
 		private bool IsVisible()
 		{
-			// Groups are filtered first by the language table mapping and items by their HMI flag.
+			// Groups are filtered first by their loaded children and items by their HMI flag.
 			// Only elements that pass those checks go on to the shared user-level and parent
 			// checks.
 			if (this is ItemGroup)
 			{
-				if (!LanguageHelper.IsAMappedTable(System.Convert.ToInt32(Table), System.Convert.ToInt32(Module)))
-					return false;
-
 				// In single-drive mode, a group loaded from the drive UI is hidden when it has no
 				// child that is either an Item passing the user-level check or another ItemGroup.
 				// Only direct children are counted here.
-				if ((Drive.CommunicationSettings.SelectedOperatingMode == ConnectionOperatingModes.CwModeSingleDrive) && (((ItemGroup)this).GroupLoadedFromDriveUI) && (((ItemGroup)this).Children.FindAll(i => (i is Item && i.UserLevelToCheck()) || i is ItemGroup).Count == 0))
+				if ((Drive.CommunicationSettings.SelectedOperatingMode == CommunicationSettings.ConnectionOperatingModes.CwModeSingleDrive) && (((ItemGroup)this).GroupLoadedFromDriveUI) && (((ItemGroup)this).Children.FindAll(i => (i is Item && i.UserLevelToCheck()) || i is ItemGroup).Count == 0))
 					return false;
 			}
 			else if (this is Item)
@@ -410,7 +402,7 @@ namespace GalbeVan
 								if (!BelongsToModule(ResourceReader.ReadInt32(136)))
 								if (!BelongsToModule(ResourceReader.ReadInt32(140)) && (productValue & ResourceReader.ReadInt32(144)) == 0)
 								if ((int)m_drive.DriveProperties.Type != ResourceReader.ReadInt32(148))
-								if (m_drive.CommunicationSettings.SelectedDriveProtocol.Brand.Equals(StringResources.ReadString(139)))
+								if (m_drive.CommunicationSettings.Info.Brand.Equals(StringResources.ReadString(139)))
 								{
 									isElementVisible = ResourceReader.ReadInt32(152) != 0;
 									continue;
@@ -497,12 +489,12 @@ namespace GalbeVan
 		{
 			foreach (var myChild in Children)
 			{
-				if (myChild is DriveElement)
+				if (myChild is AttributeValue)
 				{
-					if (((DriveElement)myChild).Table == ResourceReader.ReadInt32(176) || ((DriveElement)myChild).Table == ResourceReader.ReadInt32(180))
+					if (((AttributeValue)myChild).Table == ResourceReader.ReadInt32(176) || ((AttributeValue)myChild).Table == ResourceReader.ReadInt32(180))
 					{
-						// The match is tested against the parent of the DriveElement, cast to
-						// ItemAttribute, and not against the DriveElement itself. This code relies
+						// The match is tested against the parent of the AttributeValue, cast to
+						// ItemAttribute, and not against the AttributeValue itself. This code relies
 						// on drive elements of those tables always sitting under an ItemAttribute.
 						if (moduleId == ((ItemAttribute)myChild.Parent).Module)
 						{
@@ -515,9 +507,9 @@ namespace GalbeVan
 					}
 				}
 
-				// Recursion stops at DriveElement children, so subtrees below a DriveElement are
+				// Recursion stops at AttributeValue children, so subtrees below a AttributeValue are
 				// never searched.
-				if (!(myChild is DriveElement))
+				if (!(myChild is AttributeValue))
 				{
 					myChild.UpdateAttributeValues(moduleId, tableId, rowId, value);
 				}
@@ -531,9 +523,9 @@ namespace GalbeVan
 		{
 			foreach (var myChild in Children)
 			{
-				if (myChild is DriveElement)
+				if (myChild is AttributeValue)
 				{
-					if (((DriveElement)myChild).Table == ResourceReader.ReadInt32(184) || ((DriveElement)myChild).Table == ResourceReader.ReadInt32(188))
+					if (((AttributeValue)myChild).Table == ResourceReader.ReadInt32(184) || ((AttributeValue)myChild).Table == ResourceReader.ReadInt32(188))
 					{
 						// The array is filled as alternating label and value pieces and
 						// concatenated into a single console line per matching attribute.
@@ -550,7 +542,7 @@ namespace GalbeVan
 					}
 				}
 
-				if (!(myChild is DriveElement))
+				if (!(myChild is AttributeValue))
 					myChild.WriteAttributeReport();
 			}
 		}
@@ -602,7 +594,7 @@ namespace GalbeVan
 		{
 			if(m_drive != null)
 			{
-				if(m_drive.CommunicationSettings.SelectedDriveProtocol.CanHelpTextBeSet())
+				if(m_drive.CommunicationSettings.Info.HasVcxTexts())
 				{
 					// The id is narrowed to ushort, so a resolved value outside 0..65535 wraps
 					// around before the flag test below.
@@ -615,13 +607,13 @@ namespace GalbeVan
 						// It is a micro app text
 						if((helpTextId & ResourceReader.ReadInt32(244)) != 0)
 						{
-							IApplicationTextProvider appText = TextProviders.GetApplicationProvider(m_drive.CommunicationSettings.SelectedDriveProtocol.MicroVersionInfos.MicroAppId);
+							IApplicationTextProvider appText = DeviceTextManager.GetApplicationTextProvider(m_drive.CommunicationSettings.Info.MicroVersionInfos.MicroAppId);
 							if(appText != null)
 								return appText.GetHelpText(helpTextId - ResourceReader.ReadInt32(248));
 						}
 						else
 						{
-							ITextProvider commonTextProvider = TextProviders.DefaultTextProvider;
+							ITextProvider commonTextProvider = DeviceTextManager.GeneralTextProvider;
 							if(commonTextProvider != null)
 								return commonTextProvider.GetHelpText(helpTextId);
 						}
@@ -640,7 +632,7 @@ namespace GalbeVan
 		{
             if(m_drive != null)
 			{
-				if(m_drive.CommunicationSettings.SelectedDriveProtocol.CanHelpTextBeSet())
+				if(m_drive.CommunicationSettings.Info.HasVcxTexts())
 				{
 					ushort textId = (ushort)ResolveIndex();
 					// An id of 0 means no text attribute was found. The text is then looked up by
@@ -651,13 +643,13 @@ namespace GalbeVan
 						// It is a micro app text
 						if((textId & ResourceReader.ReadInt32(252)) != 0)
 						{
-							IApplicationTextProvider appText = TextProviders.GetApplicationProvider(m_drive.CommunicationSettings.SelectedDriveProtocol.MicroVersionInfos.MicroAppId);
+							IApplicationTextProvider appText = DeviceTextManager.GetApplicationTextProvider(m_drive.CommunicationSettings.Info.MicroVersionInfos.MicroAppId);
 							if(appText != null)
 								return appText.GetText(textId - ResourceReader.ReadInt32(256));
 						}
 						else
 						{
-							ITextProvider commonTextProvider = TextProviders.DefaultTextProvider;
+							ITextProvider commonTextProvider = DeviceTextManager.GeneralTextProvider;
 							if(commonTextProvider != null)
 								return commonTextProvider.GetText(textId);
 						}
@@ -665,16 +657,16 @@ namespace GalbeVan
 					}
 					else
 					{
-						IApplicationTextProvider appText = TextProviders.GetApplicationProvider(m_drive.CommunicationSettings.SelectedDriveProtocol.MicroVersionInfos.MicroAppId);
+						IApplicationTextProvider appText = DeviceTextManager.GetApplicationTextProvider(m_drive.CommunicationSettings.Info.MicroVersionInfos.MicroAppId);
 						if(appText != null)
 						{
-							TextLookup myTableReader = new TextLookup(appText, (int)TextProviders.CurrentLanguage);
+							TextLookup myTableReader = new TextLookup(appText, (int)DeviceTextManager.CurrentLanguage);
 							if(this is ItemGroup)
 							{
 								// A group with no parent gets no table lookup and falls through to
 								// null.
 								if(Parent != null)
-									return myTableReader.GetText(Parent.Table, GetPosition());
+									return myTableReader.GetText(Parent.Table, GetIndexInParent());
 							}
 							else
 							{
@@ -700,7 +692,7 @@ namespace GalbeVan
 				// attribute, even when the secondary attribute comes earlier in the list.
 				if ((myChild is ItemAttribute) && (((ItemAttribute)myChild).Name.Equals(StringResources.ReadString(174))))
 				{
-					if (m_drive.CommunicationSettings.SelectedOperatingMode != ConnectionOperatingModes.GlobalModeMultiDrive)
+					if (m_drive.CommunicationSettings.SelectedOperatingMode != CommunicationSettings.ConnectionOperatingModes.GlobalModeMultiDrive)
 					{
 						int myItemValue = ResourceReader.ReadInt32(268);
 						// When the value is not a parsable string, TryParse writes 0, so 0 is
@@ -708,7 +700,7 @@ namespace GalbeVan
 						bool tryIntParse = int.TryParse((string)((ItemAttribute)myChild).Value, out myItemValue);
 						return myItemValue;
 					}
-					else if (m_drive.CommunicationSettings.SelectedOperatingMode == ConnectionOperatingModes.GlobalModeMultiDrive)
+					else if (m_drive.CommunicationSettings.SelectedOperatingMode == CommunicationSettings.ConnectionOperatingModes.GlobalModeMultiDrive)
 					{
 						// In multi-drive mode the id is taken from the attribute's row and not
 						// from its value.
@@ -718,7 +710,7 @@ namespace GalbeVan
 
 				if ((myChild is ItemAttribute) && (((ItemAttribute)myChild).Name.Equals(StringResources.ReadString(191))))
 				{
-					if (m_drive.CommunicationSettings.SelectedOperatingMode != ConnectionOperatingModes.GlobalModeMultiDrive)
+					if (m_drive.CommunicationSettings.SelectedOperatingMode != CommunicationSettings.ConnectionOperatingModes.GlobalModeMultiDrive)
 					{
 						int myItemValue = ResourceReader.ReadInt32(280);
 						bool tryIntParse = int.TryParse((string)((ItemAttribute)myChild).Value, out myItemValue);
@@ -726,7 +718,7 @@ namespace GalbeVan
 						// overwrite earlier ones, and a primary attribute found later still wins.
 						index = myItemValue;
 					}
-					else if (m_drive.CommunicationSettings.SelectedOperatingMode == ConnectionOperatingModes.GlobalModeMultiDrive)
+					else if (m_drive.CommunicationSettings.SelectedOperatingMode == CommunicationSettings.ConnectionOperatingModes.GlobalModeMultiDrive)
 					{
 						index = myChild.Row;
 					}
@@ -751,13 +743,13 @@ namespace GalbeVan
 					(((ItemAttribute)myChild).Name.Equals(StringResources.ReadString(226))) ||
 					(((ItemAttribute)myChild).Name.Equals(StringResources.ReadString(251))))) 
 				{
-					if (m_drive.CommunicationSettings.SelectedOperatingMode != ConnectionOperatingModes.GlobalModeMultiDrive)
+					if (m_drive.CommunicationSettings.SelectedOperatingMode != CommunicationSettings.ConnectionOperatingModes.GlobalModeMultiDrive)
 					{
 						int myItemValue = ResourceReader.ReadInt32(292);
 						bool tryIntParse = int.TryParse((string)((ItemAttribute)myChild).Value, out myItemValue);
 						return myItemValue;
 					}
-					else if (m_drive.CommunicationSettings.SelectedOperatingMode == ConnectionOperatingModes.GlobalModeMultiDrive)
+					else if (m_drive.CommunicationSettings.SelectedOperatingMode == CommunicationSettings.ConnectionOperatingModes.GlobalModeMultiDrive)
 					{
 						return myChild.Row;
 					}
@@ -771,7 +763,7 @@ namespace GalbeVan
 		/// <summary>
 		/// Get the SortingIndex.
 		/// </summary>
-		public IndexKey SortingIndex
+		public SortableIndex SortingIndex
 		{
 			get
 			{
@@ -779,7 +771,7 @@ namespace GalbeVan
 				// The key is rebuilt from the tree on every read, so it follows the element's
 				// current parent and its position among its siblings.
 				AppendSortKey(ref mySortingIndex);
-				return new IndexKey(mySortingIndex);
+				return new SortableIndex(mySortingIndex);
 			}
 		}
 
@@ -954,7 +946,7 @@ namespace GalbeVan
 					// string.Empty.
 					if (((ItemGroup)this).DefaultName != string.Empty &&
 						((ItemGroup)this).Table == 32000 &&
-						this.Drive.CommunicationSettings.SelectedDriveProtocol.Model != PlatformsType.P1)
+						this.Drive.CommunicationSettings.Info.Model != DriveModel.Mondeo)
                     {
 						return true;
                     }
@@ -988,19 +980,19 @@ namespace GalbeVan
 		/// </summary>
 		/// <param name="child">An element.</param>
 		/// <returns>True if the element is related to the given element.</returns>
-		public abstract bool IsRelatedTo(Element child);
+		public abstract bool AddElement(Element child);
 
 		/// <summary>
 		/// Abstract method applying operations to the element.
 		/// </summary>
 		/// <param name="operations">Operations to apply.</param>
-		public abstract void Accept(IItemGroupOperations operations);
+		public abstract void Traverse(ITreeFillListener listener);
 
 		/// <summary>
 		/// Abstract method for element position.
 		/// </summary>
 		/// <returns>The position of the element.</returns>
-		public abstract int GetPosition();
+		public abstract int GetIndexInParent();
 		#endregion Abstract methods
 	}
 }

@@ -1,7 +1,5 @@
 using System;
 using System.Data;
-using RendaNia.GeneralSettings;
-using RendaNia.DataLogger;
 using RendaNia;
 using RendaNia.EventReporting;
 using FileHandler;

@@ -1,6 +1,5 @@
 using RendaNia.EventReporting;
 using RendaNia;
-using RendaNia.ExceptionHandling;
 
 namespace GalbeVan
 {

@@ -14,12 +14,12 @@ namespace GalbeVan
 			m_name = name;
 		}
 		/// <summary>
-		/// Adopts only DriveElement children: sets their parent and adds them. Any other child is
+		/// Adopts only AttributeValue children: sets their parent and adds them. Any other child is
 		/// not attached, and the result only reports whether it already has a parent.
 		/// </summary>
-		public override bool IsRelatedTo(Element child)
+		public override bool AddElement(Element child)
 		{
-		    if (child is DriveElement)
+		    if (child is AttributeValue)
 		    {
 		        child.Parent = this;
 		        m_children.Add(child);
@@ -27,31 +27,31 @@ namespace GalbeVan
 		    }
 		    return child.Parent != null;
 		}
-        public override void Accept(IItemGroupOperations operations)
+        public override void Traverse(ITreeFillListener listener)
         {
         }
-		public override int GetPosition()
+		public override int GetIndexInParent()
 		{
 			return 0;
 		}
-		public DriveElement FindChildByName( string name )
+		public AttributeValue FindChildByName( string name )
 		{
-			DriveElement match = null;
+			AttributeValue match = null;
 			
 			foreach( Element c in m_children)
 			{
-				// Assumes every child is a DriveElement; the first child whose label matches wins,
+				// Assumes every child is an AttributeValue; the first child whose name matches wins,
 				// and the result is null when none match.
-				if( ((DriveElement)c).Label.Equals(name))
+				if( ((AttributeValue)c).Name.Equals(name))
 				{
-					match = (DriveElement)c;
+					match = (AttributeValue)c;
 					break;
 				}
 			}
 			
 			return match;
 		}
-		public void SetLocation( Int32 module, Int32 table, Int32 row )
+		public void SetMTR( Int32 module, Int32 table, Int32 row )
 		{
 			m_module = module;
 			m_table = table;
@@ -78,14 +78,14 @@ namespace GalbeVan
 				Item owner = Parent as Item; 
 				if( owner != null )
 				{
-					if ( Name.Contains(Table1.USR_OP_PAR_1_IN) )
-						owner.RefreshAndNotifyUI( Table1.USR_OP_PAR_1_IN );
-					else if ( Name.Contains(Table1.USR_OP_PAR_2_OF) )
-						owner.RefreshAndNotifyUI( Table1.USR_OP_PAR_2_IN );
-					else if ( Name.Equals(Table1.COMMENT_1) || Name.Equals(Table1.COMMENT_2) )
+					if ( Name.Contains(Item.TABLE_COLUMN_NAME_VAR) )
+						owner.RefreshAndNotifyUI( "ItemFormattedValue" );
+					else if ( Name.Contains(Item.TABLE_COLUMN_NAME_DEFAULT) )
+						owner.RefreshAndNotifyUI( "ItemFormattedDefault" );
+					else if ( Name.Equals(Item.TABLE_COLUMN_NAME_MIN) || Name.Equals(Item.TABLE_COLUMN_NAME_MAX) )
 					{
-						owner.RefreshAndNotifyUI(Table1.COMMENT_1);
-						owner.RefreshAndNotifyUI(Table1.COMMENT_2);
+						owner.RefreshAndNotifyUI("ItemMin");
+						owner.RefreshAndNotifyUI("ItemMax");
 					}
 					else
 						owner.RefreshAndNotifyUI( Name );
@@ -94,13 +94,13 @@ namespace GalbeVan
 		}
 		public Int32 Type {
 			get { 
-                // Falls back to the passive type when no type child exists.
-                if(FindChildByName(Table1.TYPE)!= null)
+                // Falls back to no IEC type when no type child exists.
+                if(FindChildByName(Item.ATTRIBUTE_NAME_TYPE)!= null)
                 {
-                    DriveElement e = FindChildByName(Table1.TYPE);
+                    AttributeValue e = FindChildByName(Item.ATTRIBUTE_NAME_TYPE);
                     return Convert.ToInt32(e.Value);
                 }
-                return Table1.TYPE_PASSIVE; 
+                return Item.IEC_TYPE_NONE; 
             }
         }
 	}

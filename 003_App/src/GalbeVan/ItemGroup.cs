@@ -1,9 +1,9 @@
 using System;
 using System.Collections.Generic;
 using FileHandler;
+using GalbeVan.DeviceTexts;
 using System.Data;
 using System.ComponentModel;
-using App;
 
 namespace GalbeVan
 {
@@ -29,7 +29,7 @@ namespace GalbeVan
 		/// Only attributes, items and groups are adopted; each one is parented, added and announced
 		/// through NewChild before the name check runs.
 		/// </summary>
-		public override bool IsRelatedTo(Element child)
+		public override bool AddElement(Element child)
 		{
 			if( child is ItemAttribute || child is Item || child is ItemGroup )
 			{
@@ -43,28 +43,28 @@ namespace GalbeVan
 				{
 					// A new name attribute changes what GroupName returns, so the bound UI name is
 					// refreshed.
-					if( ((ItemAttribute)child).Name.Equals(Table1.PARAM_NAME) )
-						RefreshAndNotifyUI( Table1.UI_NAME );
+					if( ((ItemAttribute)child).Name.Equals(Item.TABLE_COLUMN_NAME_NAME) )
+						RefreshAndNotifyUI( "UIText" );
 				}
 				return child.Parent != null;
 			}
 			return child.Parent != null;
 		}
-        public override void Accept(IItemGroupOperations operations)
+        public override void Traverse(ITreeFillListener listener)
         {
-            operations.MergeGroups(Parent as ItemGroup, this);
+            listener.AddItemGroup(Parent as ItemGroup, this);
             // Children are visited in insertion order, after this group has been merged into its
             // parent group.
             for (int i = 0, Count = m_children.Count; i < Count; i+=((int)ExecuteType.NextItem))
             {
-                m_children[i].Accept(operations);
+                m_children[i].Traverse(listener);
             }
         }
         /// <summary>
         /// Counts only Item and ItemGroup siblings, starting the scan at the NextItem index, so
         /// attributes do not shift the position.
         /// </summary>
-        public override int GetPosition()
+        public override int GetIndexInParent()
 		{
 	        if (IsFirstParent)
 	            return ((int)ExecuteType.Reset);
@@ -83,12 +83,17 @@ namespace GalbeVan
 	        return ((int)ExecuteType.NextItem);
 		}
 		string m_name;
+
+		/// <summary>Marks the start of a group's short name and closes its path description.</summary>
+		private const string GROUP_SHORT_NAME_SEPARATOR = "";
+		private const string WRAPPER_CHARACTERS_RIGHT = " ";
+
 		public string DefaultName
 		{
 			get { return m_name; }
 			set { m_name = value; }
 		}
-	    public string UIName
+	    public string UIText
 		{
 			get
 			{				
@@ -100,11 +105,11 @@ namespace GalbeVan
 				// wrapper and the group name; without one it is the separator and the group name.
 				if (Desc != String.Empty)
 				{
-					ShortName = CommonUtilities.GROUP_SHORT_NAME_SEPARATOR + Desc + CommonUtilities.WRAPPER_CHARACTERS_RIGHT + GroupName;
+					ShortName = GROUP_SHORT_NAME_SEPARATOR + Desc + WRAPPER_CHARACTERS_RIGHT + GroupName;
 				}
 				else
 				{
-					ShortName = CommonUtilities.GROUP_SHORT_NAME_SEPARATOR + GroupName;
+					ShortName = GROUP_SHORT_NAME_SEPARATOR + GroupName;
 				}
 
 				return ShortName;
@@ -122,15 +127,15 @@ namespace GalbeVan
                 {
                     if (ele is ItemAttribute)
                     {
-                        if (((ItemAttribute)ele).Name.Equals(Table1.HELP))
+                        if (((ItemAttribute)ele).Name.Equals(Item.TABLE_COLUMN_NAME_HELP))
                         {
                             foreach (Element expression in ((ItemAttribute)ele).Children)
                             {
-                                if (expression is DriveElement)
+                                if (expression is AttributeValue)
                                 {
-                                    if (((DriveElement)expression).Label.Equals(Table1.PARAM_NAME))
+                                    if (((AttributeValue)expression).Name.Equals(Item.TABLE_COLUMN_NAME_TEXT))
                                     {
-                                        return (String)((DriveElement)expression).Value;
+                                        return (String)((AttributeValue)expression).Value;
                                     }
                                 }
                             }
@@ -142,8 +147,8 @@ namespace GalbeVan
             }
         }
 		/// <summary>
-		/// Lookup order: display text for indexed groups, then the stored name, then the language
-		/// table name, then the name attribute. The application text provider for module 0, table 1
+		/// Lookup order: display text for indexed groups, then the stored name, then the name
+		/// attribute. The application text provider for module 0, table 1
 		/// wins over the attribute child.
 		/// </summary>
 		private string GetName()
@@ -162,32 +167,20 @@ namespace GalbeVan
 				{
 					// When module and table values are to be shown, the stored name is returned
 					// and the language and attribute lookups are skipped.
-					if( m_drive != null && m_drive.CommunicationSettings.DisplaySettings.IncludeModuleTableValues() )
+					if( m_drive != null && m_drive.CommunicationSettings.IncludeModuleTableValues )
 						return Value;
 				}
 			}
-			if( m_drive != null )
-			{
-				if( m_drive.CommunicationSettings.m_languageType != TypeOfLanguage.NONE )
-				{
-					var DefaultLanguagename = LabelTable.GetTable(m_drive.CommunicationSettings.DisplaySettings.LanguageID);
-					String LanguageNameFromXml = DefaultLanguagename.GetItemNameFromTable(Module.ToString(), Table.ToString());
-					// An empty language-table entry keeps the earlier value.
-					if (LanguageNameFromXml != String.Empty)
-						Value = LanguageNameFromXml;
-				}
-			}
-
 			foreach (Element e in m_children)
 			{
 			    ItemAttribute Attribute = e as ItemAttribute;
 			    if (Attribute != null)
 			    {
-                    if (Attribute.Name.Equals(Table1.PARAM_NAME))
+                    if (Attribute.Name.Equals(Item.TABLE_COLUMN_NAME_NAME))
 			        {
-                        if (TextProviders.UseAppLanguageWithDrive)
+                        if (DeviceTextManager.UseAppLanguageWithDrive)
                         {
-                            ITextProvider provider = TextProviders.DefaultTextProvider;
+                            ITextProvider provider = DeviceTextManager.GeneralTextProvider;
                             if (provider != null && Attribute.Row != 0)
                             {
                                 if (Attribute.Module == 0 && Attribute.Table == 1)
@@ -201,7 +194,7 @@ namespace GalbeVan
                             }
                         }
 			            ItemAttribute NameAttribute = ((ItemAttribute) e);
-                        DriveElement Child = NameAttribute.FindChildByName(Table1.PARAM_NAME);
+                        AttributeValue Child = NameAttribute.FindChildByName(Item.TABLE_COLUMN_NAME_TEXT);
 			            // Only the first name attribute is used, even when it has no name child.
 			            if (Child == null)
 			                break;
@@ -212,7 +205,7 @@ namespace GalbeVan
 			}
 			return Value;
 		}
-		public void SetLocation( Int32 module, Int32 table, Int32 row, Object newValue )
+		public void ReplaceVars( Int32 module, Int32 table, Int32 row, Object newValue )
 		{
 			UpdateAttributeValues(module, table, row, newValue);
 		}
@@ -327,12 +320,12 @@ namespace GalbeVan
 				
 				        if (ie != null)
 				        {
-					        if (ie.Name.Equals( Table1.ACCESS_MODE ) || ie.Name.Equals( Table1.NEW_ACCESS_MODE ))
+					        if (ie.Name.Equals( Item.TABLE_COLUMN_NAME_ATTRIBUTES ))
 					        {
 					            int int32 = 0;
 					            // A value that does not parse as an integer is ignored; only the
 					            // read bit of the access mode is tested.
-					            if (int.TryParse(ie.Value.ToString(), out int32) && (int32 & Table1.ACCESS_MODE_READ) != 0)
+					            if (int.TryParse(ie.Value.ToString(), out int32) && (int32 & Item.ATTRIBUTE_LOADED) != 0)
 					            {
 					                return true;
 					            }

@@ -647,7 +647,7 @@ namespace GalbeVan
             XmlElement itemNode = m_document.CreateElement(m_itemName);
 
             XmlElement typeNode = m_document.CreateElement(m_typeName);
-            XmlText typeNodeText = m_document.CreateTextNode(item.Type.ToString());
+            XmlText typeNodeText = m_document.CreateTextNode(((int)item.Type).ToString());
             typeNode.AppendChild(typeNodeText);
 
             itemNode.AppendChild(typeNode);
@@ -817,7 +817,7 @@ namespace GalbeVan
             XmlElement itemNode = m_document.CreateElement(m_itemName);
 
             XmlElement typeNode = m_document.CreateElement(m_typeName);
-            XmlText typeNodeText = m_document.CreateTextNode(item.Type.ToString());
+            XmlText typeNodeText = m_document.CreateTextNode(((int)item.Type).ToString());
             typeNode.AppendChild(typeNodeText);
 
             itemNode.AppendChild(typeNode);

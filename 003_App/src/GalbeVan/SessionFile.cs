@@ -1,5 +1,4 @@
 using System;
-using FileHandler.Interfaces;
 using FileHandler;
 using CommUtils;
 using DataLogger;

@@ -2,7 +2,6 @@ using System;
 using App;
 using DeviceScan;
 using System.Xml.Serialization;
-using Utils;
 
 namespace GalbeVan
 {
@@ -56,25 +55,25 @@ namespace GalbeVan
 		*
 		*/
         [XmlIgnore]
-        public Priority Model
+        public DriveModel Model
         {
-            // Maps the model type id to a Priority; any id not listed gets the final fallback
+            // Maps the model type id to a DriveModel; any id not listed gets the final fallback
             // value.
             get 
             {
                 if (this.DriveModelType == ResourceReader.ReadInt32(360) )
-                    return (Priority)ResourceReader.ReadInt32(364); 
+                    return (DriveModel)ResourceReader.ReadInt32(364); 
                 
                 if (this.DriveModelType == ResourceReader.ReadInt32(368))
-                    return (Priority)ResourceReader.ReadInt32(372);
+                    return (DriveModel)ResourceReader.ReadInt32(372);
                 
                 if (this.DriveModelType == ResourceReader.ReadInt32(376))
-                    return (Priority)ResourceReader.ReadInt32(380);
+                    return (DriveModel)ResourceReader.ReadInt32(380);
                 
                 if (this.DriveModelType == ResourceReader.ReadInt32(384))
-                    return (Priority)ResourceReader.ReadInt32(388);
+                    return (DriveModel)ResourceReader.ReadInt32(388);
                 
-                return (Priority)ResourceReader.ReadInt32(392);
+                return (DriveModel)ResourceReader.ReadInt32(392);
             }
         }
         /**
@@ -88,7 +87,7 @@ namespace GalbeVan
 		*        this object is a kind of VersionInfos object
 		*/
         [XmlIgnore]
-        public SettingsBase VersionInfos
+        public DriveIdentification VersionInfos
         {
             get { return this.m_infos; }
             set { this.m_infos = value;}
@@ -99,13 +98,13 @@ namespace GalbeVan
 		*        only used for Digipro or Nidrive drives
 		*/
         [XmlIgnore]
-        public RestoreSettings MondeoVersionInfos
+        public MondeoIdentification MondeoVersionInfos
         {
             get {
                 // Each typed view below returns a new empty object when m_infos is of another
                 // type, never null; changes to that object are not kept.
-                if (this.m_infos is RestoreSettings) { return this.m_infos as RestoreSettings; }
-                return new RestoreSettings();
+                if (this.m_infos is MondeoIdentification) { return this.m_infos as MondeoIdentification; }
+                return new MondeoIdentification();
             }
         }
 
@@ -114,11 +113,11 @@ namespace GalbeVan
         *        only used for MCA drives
         */
         [XmlIgnore]
-        public LocalizedStringsView MCAVersionInfos
+        public MCAIdentification MCAVersionInfos
         {
             get {
-                if (this.m_infos is LocalizedStringsView) { return (this.m_infos as LocalizedStringsView); }
-                return new LocalizedStringsView();
+                if (this.m_infos is MCAIdentification) { return (this.m_infos as MCAIdentification); }
+                return new MCAIdentification();
             }
         }
 
@@ -127,15 +126,15 @@ namespace GalbeVan
         *        only used for uDrives 
         */
         [XmlIgnore]
-        public LocalizedStrings MicroVersionInfos
+        public MicroIdentification MicroVersionInfos
         {
             get {
-                if (this.m_infos is LocalizedStrings) { return (this.m_infos as LocalizedStrings); }
-                return new LocalizedStrings();
+                if (this.m_infos is MicroIdentification) { return (this.m_infos as MicroIdentification); }
+                return new MicroIdentification();
             }
         }
 
-        SettingsBase m_infos;
+        DriveIdentification m_infos;
 
         #region "IO Access"
         public int DriveModelType { get; set; }
@@ -163,7 +162,7 @@ namespace GalbeVan
         /// Empty when no version infos are set; otherwise the language file id depends on MCode,
         /// DeviceType and the infos' display name.
         /// </summary>
-        public string LanguageID { get { return m_infos == null ? String.Empty : DeviceList.GetLanguageFileID(MCode, DeviceType, m_infos.DisplayName); } }
+        public string LanguageID { get { return m_infos == null ? String.Empty : DeviceList.GetLanguageFileID(MCode, DeviceType, m_infos.ApplicationID); } }
        
         public UInt16 DeviceType { get; set; }
         public string SerialNumber { get; set; }
@@ -253,7 +252,7 @@ namespace GalbeVan
         /// <param name="mcode">MCODE of device</param>
         /// <param name="deviceType">DivieType of device</param>
         /// <returns>Nullable<uInt32></returns>
-        public static uint? GetModuleListRamAddress(string mcode, UInt16 deviceType)
+        public static uint? GetModuleListRAMAddress(string mcode, UInt16 deviceType)
         {
             var device = FindDevice(mcode, deviceType);
             if (device != null)
@@ -313,7 +312,7 @@ namespace GalbeVan
             return ResourceReader.ReadInt32(400) != 0;
         }
 
-        public bool HasPassword()
+        public bool GetPasswordAlloved()
         {
             DeviceIdentification device = FindDevice(this.MCode, this.DeviceType);
             if (device != null)

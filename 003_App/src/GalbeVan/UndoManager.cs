@@ -1,5 +1,4 @@
 using System;
-using ParamLogger;
 using System.Collections.Generic;
 using CommUtils;
 

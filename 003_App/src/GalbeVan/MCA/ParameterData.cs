@@ -32,7 +32,7 @@ namespace GalbeVan.MCA
                 string retval = string.Empty;
                 if (IEC_Value != null)
                 {
-                    _typeConverter.ConvertToType(IEC_Value, IEC_Type, out retval);
+                    _typeConverter.ConvertToType(IEC_Value, IEC_Type, ref retval);
                 }
                 // The PIN code is always masked for display, whatever its stored value.
                 if (ValueID == (UInt16)ConstantsDataID.MCAPinCode)
@@ -49,7 +49,7 @@ namespace GalbeVan.MCA
             ValueID = valueID;
             IEC_Type = iec_type;
             byte[] data = new byte[0];
-            _typeConverter.ConvertToType(iec_value, IEC_Type, out data);
+            _typeConverter.ConvertToType(iec_value, IEC_Type, ref data);
             // The value slot is fixed at 4 bytes. Shorter converted values are zero-padded, and a
             // converted value longer than 4 bytes makes Array.Copy throw.
             IEC_Value = new byte[4];

@@ -111,7 +111,7 @@ namespace GalbeVan.VCX_RENLATOR
         /// </summary>
         /// <param name="other">The second VCX.</param>
         /// <returns>True if the objects are identical.</returns>
-        public bool IsEqual(DriveFileInfo other)
+        public bool IsConditionsEqual(DriveFileInfo other)
         {
             // Only fields that are set on this instance are compared, so a null field here matches
             // anything in the other entry. The check is one-sided: if this entry has only UUID "A"
