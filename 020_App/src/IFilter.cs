@@ -1,3 +1,5 @@
+using GalaSoft.MvvmLight;
+
 namespace App {
   /// <summary>
   /// Filter contract for narrowing on-screen lists; T must derive from ObservableObject.
