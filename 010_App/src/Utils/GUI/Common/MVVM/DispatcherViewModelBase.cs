@@ -9,14 +9,14 @@ namespace Utils.GUI.Common.MVVM
     /// </summary>
     public abstract class DispatcherViewModelBase : ModelBase
     {
-        private readonly Dispatcher dispatcher;
+        private readonly ViewModelDispatcher dispatcher;
 
         protected DispatcherViewModelBase()
         {
-            dispatcher = Dispatcher.CurrentDispatcher;
+            dispatcher = new ViewModelDispatcher(System.Windows.Threading.Dispatcher.CurrentDispatcher);
         }
 
-        protected Dispatcher Dispatcher
+        protected ViewModelDispatcher Dispatcher
         {
             get { return dispatcher; }
         }
@@ -27,6 +27,35 @@ namespace Utils.GUI.Common.MVVM
                 base.NotifyChanged(propertyName);
             else
                 dispatcher.BeginInvoke(new Action<string>(base.NotifyChanged), propertyName);
+        }
+    }
+
+    /// <summary>
+    /// Queues work on a view model's dispatcher at normal priority.
+    /// </summary>
+    public class ViewModelDispatcher
+    {
+        private readonly Dispatcher dispatcher;
+
+        public ViewModelDispatcher(Dispatcher dispatcher)
+        {
+            this.dispatcher = dispatcher;
+        }
+
+        public bool CheckAccess()
+        {
+            return dispatcher.CheckAccess();
+        }
+
+        public DispatcherOperation BeginInvoke(Delegate method, params object[] args)
+        {
+            if (args == null || args.Length == 0)
+                return dispatcher.BeginInvoke(DispatcherPriority.Normal, method);
+            if (args.Length == 1)
+                return dispatcher.BeginInvoke(DispatcherPriority.Normal, method, args[0]);
+            object[] rest = new object[args.Length - 1];
+            Array.Copy(args, 1, rest, 0, rest.Length);
+            return dispatcher.BeginInvoke(DispatcherPriority.Normal, method, args[0], rest);
         }
     }
 }

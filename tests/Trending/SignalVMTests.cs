@@ -1,0 +1,23 @@
+using System.Linq;
+using A;
+using MultiMonitor.VM;
+using Xunit;
+
+namespace DCT.Tests.Trending
+{
+    public class SignalVMTests
+    {
+        [Fact]
+        public void EqualLimitsArePushedApart()
+        {
+            var source = new MemoryPointSource();
+            source.AddSignal(new Variable { Name = "Torque", MonitorMin = 10, MonitorMax = 10 });
+            var collection = new PointDataSourceCollection(0);
+            collection.AddDataSource(source);
+
+            SignalVM signal = collection.DataSourcesVm.Single().SignalsVM.Single();
+            Assert.Equal(6.0, signal.Min);
+            Assert.Equal(14.0, signal.Max);
+        }
+    }
+}
