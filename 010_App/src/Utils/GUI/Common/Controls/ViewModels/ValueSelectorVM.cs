@@ -26,7 +26,7 @@ namespace Utils.GUI.Common.Controls.ViewModels
             }
         }
 
-        public string Name
+        public virtual string Name
         {
             get { return name; }
             set
