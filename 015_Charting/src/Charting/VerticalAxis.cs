@@ -39,7 +39,7 @@ namespace Monitor
             this.LeftSide = leftSide;
             this.MinWidth = 40;
 
-            SetRange(minimum, maximum);
+            SetMinMax(minimum, maximum);
 
             this.MouseWheel += VerticalAxis_MouseWheel;
             this.MouseMove += VerticalAxis_MouseMove;
@@ -94,7 +94,7 @@ namespace Monitor
         /// Equal bounds are widened by one on each side so the range is never zero. For example,
         /// (5, 5) becomes (4, 6).
         /// </summary>
-        public void SetRange(double minimum, double maximum)
+        public void SetMinMax(double minimum, double maximum)
         {
             if (minimum == maximum)
             {

@@ -899,12 +899,12 @@ namespace Monitor
             return bitmapImage;
         }
 
-        public List<Point> GetLinePoints(Line line)
+        public List<Point> GetLineData(Line line)
         {
             return chartView.GetLineData(line);
         }
 
-        public void SetLinePoints(Line line, PointCollection newPoints)
+        public void SetLineData(Line line, PointCollection newPoints)
         {
             line.AppendMultiplePoints(newPoints);
         }
