@@ -600,10 +600,10 @@ namespace Protocol
 
                 XmlAttribute xalign = xcd.Attributes[PackedStringTable.ReadString(2367)];
 
-                // Convert.ToUInt16 reads the alignment as decimal, unlike the hex parsing used for
-                // address and size, and throws on values outside 0 to 65535.
+                // Convert.ToByte reads the alignment as decimal, unlike the hex parsing used for
+                // address and size, and throws on values outside 0 to 255.
                 if (xalign != null)
-                    node.Alignment = Convert.ToUInt16(xalign.Value);
+                    node.Alignment = Convert.ToByte(xalign.Value);
 
                 node.Kind = (ushort)m_typeConverter.IecToShort(sName);
 

@@ -1,6 +1,6 @@
 namespace Protocol;
 
 /// <summary>
-/// Same shape as DebugInfoHandler, declared as a separate delegate type.
+/// Same shape as DPCDebugInfoEventDelegate, declared as a separate delegate type.
 /// </summary>
-public delegate void DebugInfoCallback(object sender, string debugInfo);
+public delegate void DPCConnectorDebugInfoEventDelegate(object sender, string debugInfo);

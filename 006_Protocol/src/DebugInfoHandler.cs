@@ -3,4 +3,4 @@ namespace Protocol;
 /// <summary>
 /// Signature for receiving debug text raised by a sender.
 /// </summary>
-public delegate void DebugInfoHandler(object sender, string debugInfo);
+public delegate void DPCDebugInfoEventDelegate(object sender, string debugInfo);

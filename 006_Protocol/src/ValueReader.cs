@@ -103,7 +103,7 @@ namespace Protocol {
 			}uint index = 0, sum = 0; for (; index<buffer.Length; index+=2) {
 				sum+=((uint)buffer[index]<<8)+buffer[index+1];
 			} for (; sum>>16!=0; sum=(sum&0xffff)+(sum>>16)) {
-			} return ((sum==0xffff)?false:true);
+			} return sum==0xffff;
 		}
 	}
 }

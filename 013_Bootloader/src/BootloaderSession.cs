@@ -2,17 +2,18 @@ using System;
 using System.Collections.Generic;
 using System.IO.Ports;
 using System.Threading;
-using Mboot;
+using Bootloader;
+using Protocol;
 
-namespace Bootloader
+namespace Mboot
 {
-    public class BootloaderSession : BaseSession
+    public partial class MbootMain : BaseSession
     {
-        public event ScriptCommandHandler ScriptCommandReceived;
-        public event ScriptFrameHandler ScriptFrameReceived;
+        public event MbootSriptCommandFrameEventHandler SriptCommandFrameReceivedEvent;
+        public event MbootDataFrameEventHandler DataFrameReceivedEvent;
         public event TransferFrameHandler TransferFrameReceived;
-        public event ErrorHandler ErrorOccurred;
-        public event MessageHandler MessageLogged;
+        public event MbootErrorEventHandler ErrorReceivedEvent;
+        public event MbootLogicDebugInfoEventDelegate MbootDebugInfoEvent;
         private receiverMode mode;
         private ProtocolEngine.receivedType lastReceivedType;
         private FrameQueue inputQueue;
@@ -21,7 +22,7 @@ namespace Bootloader
         private Thread receiverThread;
         private Thread senderThread;
         private ISerialPort port;
-        private FrameFactory frameFactory;
+        private CommandCatalog frameFactory;
         private ProtocolEngine protocol;
         private uint tickCounter;
         private uint responseElapsed;
@@ -35,7 +36,7 @@ namespace Bootloader
         /// loops are already running when the first bytes arrive. Any failure stops the threads
         /// again and rethrows a plain Exception that carries only the original message.
         /// </summary>
-        public BootloaderSession(ISerialPort serialPort, string frameDefinitionPath)
+        public MbootMain(ISerialPort serialPort, string frameDefinitionPath)
         {
             lastReceivedType = (ProtocolEngine.receivedType)IntTable.Get(1012);
             inputQueue = new FrameQueue();
@@ -45,7 +46,7 @@ namespace Bootloader
 
             try
             {
-                frameFactory = new FrameFactory(frameDefinitionPath);
+                frameFactory = new CommandCatalog(frameDefinitionPath);
                 protocol = new ProtocolEngine(frameFactory);
                 receiverThread = new Thread(ReceiverThreadRun);
                 senderThread = new Thread(SenderThreadRun);
@@ -93,10 +94,10 @@ namespace Bootloader
         {
             int f;
             byte g;
-            TransferFrame h = null;
+            TransportFrame h = null;
             CommandPacket i = null;
             ScriptCommandFrame j = null;
-            ScriptFrame k = null;
+            DataFrame k = null;
             LogMessage(Utils.Get(2152));
 
             // Each pass first moves every queued chunk into receiveBuffer until Dequeue returns
@@ -175,9 +176,9 @@ namespace Bootloader
                                     if (f == IntTable.Get(508))
                                     {
                                         LogMessage(Utils.Get(2351));
-                                        if (ScriptCommandReceived != null)
+                                        if (SriptCommandFrameReceivedEvent != null)
                                         {
-                                            ScriptCommandReceived(this, h.Level, h.Type, j);
+                                            SriptCommandFrameReceivedEvent(this, h.Level, h.Type, j);
                                         }
                                     }
                                     else
@@ -189,23 +190,23 @@ namespace Bootloader
                                 else if (g == IntTable.Get(512))
                                 {
                                     LogMessage(Utils.Get(2485));
-                                    if (f == IntTable.Get(516) && ScriptFrameReceived != null)
+                                    if (f == IntTable.Get(516) && DataFrameReceivedEvent != null)
                                     {
-                                        ScriptFrameReceived(this, h.Level, h.Type, k);
+                                        DataFrameReceivedEvent(this, h.Level, h.Type, k);
                                     }
                                 }
                             }
                             // Every result other than this value is reported, including a failed
                             // ScriptCommandFrame conversion and the code set for an unknown
                             // payload type.
-                            if (f != IntTable.Get(520) && ErrorOccurred != null)
+                            if (f != IntTable.Get(520) && ErrorReceivedEvent != null)
                             {
-                                ErrorOccurred(this, f);
+                                ErrorReceivedEvent(this, f);
                             }
                         }
-                        else if (f != 0 && ErrorOccurred != null)
+                        else if (f != 0 && ErrorReceivedEvent != null)
                         {
-                            ErrorOccurred(this, f);
+                            ErrorReceivedEvent(this, f);
                         }
                         break;
 
@@ -237,14 +238,14 @@ namespace Bootloader
         /// </summary>
         private void SenderThreadRun()
         {
-            TransferFrame f = null;
+            TransportFrame f = null;
             while (true)
             {
-                f = (TransferFrame)outputQueue.Dequeue();
+                f = (TransportFrame)outputQueue.Dequeue();
                 if (f != null)
                 {
-                    IFrame g = new ByteFrame(f.ToBytes());
-                    // Each TransferFrame is turned into raw bytes here, on this thread, not when
+                    IFrame g = new ByteFrame(f.GetFrameAsByteArray());
+                    // Each TransportFrame is turned into raw bytes here, on this thread, not when
                     // it is queued.
                     port.SendFrame(g);
                     LogFrame(g);
@@ -319,9 +320,9 @@ namespace Bootloader
         /// </summary>
         protected void LogMessage(string message)
         {
-            if (MessageLogged != null)
+            if (MbootDebugInfoEvent != null)
             {
-                MessageLogged(this, string.Concat(Utils.Get(2629), message));
+                MbootDebugInfoEvent(this, string.Concat(Utils.Get(2629), message));
             }
         }
 
@@ -329,7 +330,7 @@ namespace Bootloader
         /// Before a frame is queued, an input queue or receive buffer over its limit is cleared,
         /// which drops any bytes not yet decoded. responseElapsed is reset with every call.
         /// </summary>
-        public void EnqueueResponse(TransferFrame frame)
+        public void EnqueueResponse(TransportFrame frame)
         {
             if (inputQueue.Count > IntTable.Get(564))
             {
@@ -598,12 +599,12 @@ namespace Bootloader
 
         public ScriptCommandFrame CreateFrame(String name)
         {
-            return frameFactory.GetFrame(name);
+            return frameFactory.FindCommandByName(name);
         }
 
         public ScriptCommandFrame CreateFrame(ushort code)
         {
-            return frameFactory.GetFrame(code);
+            return frameFactory.FindCommandById(code);
         }
 
         private void OnPortError(object sender, System.EventArgs e)
@@ -645,13 +646,13 @@ namespace Bootloader
             }
         }
 
-        public delegate void ScriptFrameHandler(object sender, byte level, byte type, ScriptFrame scFrame);
+        public delegate void MbootDataFrameEventHandler(object sender, byte level, byte type, DataFrame scFrame);
 
-        public delegate void TransferFrameHandler(object sender, TransferFrame tFrame);
+        public delegate void TransferFrameHandler(object sender, TransportFrame tFrame);
 
-        public delegate void ErrorHandler(object sender, int errorcode);
+        public delegate void MbootErrorEventHandler(object sender, int errorcode);
 
-        public delegate void ScriptCommandHandler(object sender, byte level, byte type, ScriptCommandFrame scFrame);
+        public delegate void MbootSriptCommandFrameEventHandler(object sender, byte level, byte type, ScriptCommandFrame scFrame);
 
         private enum receiverMode
         {

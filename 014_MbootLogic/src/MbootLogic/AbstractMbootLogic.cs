@@ -5,6 +5,7 @@ using System.Threading;
 using System.Globalization;
 using Mboot;
 using CommInterfaces;
+using Protocol;
 
 namespace MbootLogic
 {

@@ -146,6 +146,7 @@ namespace MbootLogic
             // The State object lets the EndReadCallback use the FileStream and byte array
             // Begin read on the opened file
             fstream.BeginRead(fileData, 0, fileData.Length, new AsyncCallback(EndReadCallback), new State(fstream, fileData, reset));
+            reset.WaitOne();
 
             // The returned array is the same buffer that the asynchronous read started above
             // fills.

@@ -4,7 +4,7 @@ using System.Threading;
 using System.IO;
 using System.Security.Cryptography;
 using Mboot;
-using DPC;
+using Protocol;
 
 namespace MbootLogic
 {

@@ -1,0 +1,56 @@
+namespace Protocol
+{
+    /// <summary>
+    /// Severity of a message a node reports through its options.
+    /// </summary>
+    public enum cab3e7c76ec9315575499bba055dff12e
+    {
+        Information = 0,
+        Warning = 1,
+        Error = 2
+    }
+
+    /// <summary>
+    /// Takes the messages a node reports while it reads or writes values.
+    /// </summary>
+    public interface ce66f4ec441a2e4a8d47e9f5e879f4104
+    {
+        void c9926ceefca2b392517ce6f041eccc237(string message, cab3e7c76ec9315575499bba055dff12e severity);
+    }
+
+    /// <summary>
+    /// Gives the text shown for a message key.
+    /// </summary>
+    public interface cb162ac0c542dbbaa16102944bb13a0d8
+    {
+        string c206eb0610b836ba44e03d14fbcd4e8bf(string key);
+    }
+
+    /// <summary>
+    /// What every node of a command file is handed: where it reports and how it words messages.
+    /// </summary>
+    public interface ISegmentOptions : ce66f4ec441a2e4a8d47e9f5e879f4104, cb162ac0c542dbbaa16102944bb13a0d8
+    {
+    }
+
+    /// <summary>
+    /// Options that pass messages on to a debug event and keep keys as their text.
+    /// </summary>
+    public class SegmentOptions : ISegmentOptions
+    {
+        public event DPCDebugInfoEventDelegate MessageReported;
+
+        public void c9926ceefca2b392517ce6f041eccc237(string message, cab3e7c76ec9315575499bba055dff12e severity)
+        {
+            if (MessageReported != null)
+            {
+                MessageReported(this, severity + ": " + message);
+            }
+        }
+
+        public string c206eb0610b836ba44e03d14fbcd4e8bf(string key)
+        {
+            return key;
+        }
+    }
+}
