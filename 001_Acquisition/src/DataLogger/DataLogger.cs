@@ -137,11 +137,11 @@ namespace DataLogger
         /// Log_GetLoggedSettingsFilePaths depends on log and settings files sharing the same path
         /// and number.
         /// </summary>
-        public const string SettingsFileName = "settings";
-        public const string MetadataFileName = "metadata";
-        public const string LogFileName = "logdata";
-        public const string SettingsFileExtension = ".vdb";
-        public const string LogFileExtension = ".vbn";
+        public readonly string SettingsFileName = "settings";
+        public readonly string MetadataFileName = "metadata";
+        public readonly string LogFileName = "logdata";
+        public readonly string SettingsFileExtension = ".vdb";
+        public readonly string LogFileExtension = ".vbn";
 
         public bool IsConnectionOpen { get; protected set; }
 
