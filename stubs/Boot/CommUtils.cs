@@ -26,7 +26,7 @@ namespace CommUtils
 
         public const int ArrayFlag = 0x100;
 
-        public string IecToString(int code)
+        private string BootTypeName(int code)
         {
             int element = code & 0xFF;
             if (element <= 0 || element >= s_names.Length)
@@ -36,7 +36,7 @@ namespace CommUtils
             return (code & ArrayFlag) != 0 ? "ARRAY_OF_" + s_names[element] : s_names[element];
         }
 
-        public int IecToShort(string name)
+        private int BootTypeCode(string name)
         {
             string text = name.ToUpperInvariant();
             int flag = 0;
@@ -49,13 +49,13 @@ namespace CommUtils
             return index <= 0 ? -1 : index | flag;
         }
 
-        public int GetTypeSize(int code)
+        private int BootTypeSize(int code)
         {
             int element = code & 0xFF;
             return element < s_sizes.Length ? s_sizes[element] : 0;
         }
 
-        public int GetElementType(int code)
+        private int BootElementType(int code)
         {
             return code & 0xFF;
         }
@@ -63,13 +63,13 @@ namespace CommUtils
         /// <summary>Size in bytes of one value of the type.</summary>
         public int c68468149207a9b1e6d305e1776f44a66(int code)
         {
-            return GetTypeSize(code);
+            return BootTypeSize(code);
         }
 
         /// <summary>Element type of an array type.</summary>
         public int c2d2d719270fa61b2441b7aa22764cd88(int code)
         {
-            return GetElementType(code);
+            return BootElementType(code);
         }
 
         /// <summary>Text of a number, invariant culture.</summary>
@@ -90,7 +90,7 @@ namespace CommUtils
             try
             {
                 int element = code & 0xFF;
-                switch (IecToString(element))
+                switch (BootTypeName(element))
                 {
                     case "STRING": encoded = Encoding.ASCII.GetBytes(text); return true;
                     case "WSTRING": encoded = Encoding.Unicode.GetBytes(text); return true;
@@ -102,7 +102,7 @@ namespace CommUtils
                     default:
                         encoded = BitConverter.GetBytes(ulong.Parse(text, CultureInfo.InvariantCulture)); break;
                 }
-                int size = GetTypeSize(element);
+                int size = BootTypeSize(element);
                 if (size == 0)
                 {
                     return false;
@@ -126,10 +126,10 @@ namespace CommUtils
             try
             {
                 int element = code & 0xFF;
-                string name = IecToString(element);
+                string name = BootTypeName(element);
                 if (name == "STRING") { text = Encoding.ASCII.GetString(data).TrimEnd('\0'); return true; }
                 if (name == "WSTRING") { text = Encoding.Unicode.GetString(data).TrimEnd('\0'); return true; }
-                int size = GetTypeSize(element);
+                int size = BootTypeSize(element);
                 if (size == 0 || data.Length < size)
                 {
                     return false;
