@@ -68,5 +68,29 @@ namespace DCT.Tests.Trending
             Assert.Empty(logger.Errors);
             Directory.Delete(folder, true);
         }
+
+        [Fact]
+        public void RecorderStaysOffWhenTheDatabaseCannotBeCreated()
+        {
+            NativeSqlite.PlaceBesideShadowCopy();
+            string path = Path.Combine(Path.GetTempPath(), "dct-missing-" + Path.GetRandomFileName(), "trend.db");
+            var logger = new ListLogger();
+            var device = new Device { Identification = new Dictionary<uint, string> { { 0, "Drive 1" } } };
+            var source = new MemoryPointSource();
+            source.Devices.Add(device);
+            source.AddSignal(new Variable { Name = "Speed", Device = device });
+            var collection = new PointDataSourceCollection(0);
+            collection.AddDataSource(source);
+            var state = new ChartState(logger);
+            state.Initialize(collection, new AppendingBuffer());
+
+            var recorder = new PointSourceCollectionRecorder(collection, state, logger, new MonitorSQLiteSession(logger, path));
+            Assert.False(recorder.Initialize());
+            Assert.False(recorder.IsRecording);
+            source.FirePointsChanged();
+            Assert.Equal(0, source.GetPointsCalls);
+            Assert.False(File.Exists(path));
+            state.TearDown();
+        }
     }
 }

@@ -103,8 +103,11 @@ namespace DCT.Tests.Trending
                 PointsChanged(this);
         }
 
+        public int GetPointsCalls;
+
         public void GetPoints(SignalContext signal, double from, double to, SignalPointsReadEvent callback)
         {
+            GetPointsCalls++;
             callback(this, signal, Samples[signal].Where(p => p.Tick >= from && p.Tick <= to).ToList());
         }
     }

@@ -226,7 +226,7 @@ namespace MultiMonitor.VM
             {
                 // Difference between the horizontal rulers. Top 12.5 and bottom 10 give 2.5.
                 var result = _topRulerValue - _bottomRulerValue;
-                return result.ToString(GetCultureInfo().ToString() + Decimals);
+                return result.ToString("F" + Decimals, GetCultureInfo());
             }
         }
 
@@ -246,7 +246,7 @@ namespace MultiMonitor.VM
         {
             get
             {
-                return _topRulerValue.ToString(GetCultureInfo().ToString() + Decimals);
+                return _topRulerValue.ToString("F" + Decimals, GetCultureInfo());
             }
         }
 
@@ -259,7 +259,7 @@ namespace MultiMonitor.VM
         {
             get
             {
-                return _bottomRulerValue.ToString(GetCultureInfo().ToString() + Decimals);
+                return _bottomRulerValue.ToString("F" + Decimals, GetCultureInfo());
             }
         }
 
@@ -268,7 +268,7 @@ namespace MultiMonitor.VM
             get
             {
                 var result = Min;
-                return result.ToString(GetCultureInfo().ToString() + Decimals);
+                return result.ToString("F" + Decimals, GetCultureInfo());
             }
             set
             {
@@ -292,7 +292,7 @@ namespace MultiMonitor.VM
             get
             {
                 var result = Max;
-                return result.ToString(GetCultureInfo().ToString() + Decimals);
+                return result.ToString("F" + Decimals, GetCultureInfo());
             }
             set
             {
