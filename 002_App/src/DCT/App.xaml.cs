@@ -167,9 +167,9 @@ namespace DCT
             }
 
             //Initialize RENLATOR/VCX support
-            RendaNia.VCX_RENLATOR.PackageManager.RENLATORLocation = Path.Combine(GetApplicationDataLocation(), "RENLATOR");
-            RendaNia.VCX_RENLATOR.PackageManager.VCXLocation = Options.ParameterAndValueOptions.VCXFolderPath;
-            RendaNia.VCX_RENLATOR.PackageManager.Version = new Version(GetVersion());
+            GalbeVan.VCX_RENLATOR.PackageManager.RENLATORLocation = Path.Combine(GetApplicationDataLocation(), "RENLATOR");
+            GalbeVan.VCX_RENLATOR.PackageManager.VCXLocation = Options.ParameterAndValueOptions.VCXFolderPath;
+            GalbeVan.VCX_RENLATOR.PackageManager.Version = new Version(GetVersion());
 
             // Before initializing language, check if we are generating a new brand (empty) template 
             if (m_allowEmptyBrand)

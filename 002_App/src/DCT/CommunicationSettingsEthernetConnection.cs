@@ -51,7 +51,7 @@ namespace DCT
             else
             {
                 _ipAddress = connectionString;
-                Port = AppSettings.AppConfig.CommOptions.DefaultHMITCPPort;
+                Port = App.Options.CommOptions.DefaultHMITCPPort;
             }
             this.IsSelected = IsSelected;
         }
@@ -78,7 +78,7 @@ namespace DCT
             {
                 // The default port is left out, so an entry built from a bare address returns that
                 // same bare address.
-                if (Port == AppSettings.AppConfig.CommOptions.DefaultHMITCPPort)
+                if (Port == App.Options.CommOptions.DefaultHMITCPPort)
                 {
                     return IpAddress;
                 }

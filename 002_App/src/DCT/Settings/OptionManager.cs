@@ -2,7 +2,8 @@ using System;
 using System.IO;
 using System.Windows;
 using System.Xml.Serialization;
-using App.Drives;
+using RendaNia;
+using RendaNia.EventReporting;
 
 namespace DCT.Settings
 {
@@ -43,7 +44,7 @@ namespace DCT.Settings
             {
                 // Any read, parse or upgrade failure keeps the defaults built in the constructor
                 // and reports false.
-                ErrorLog.HandleException(new LogEntry(TextHelper.Resolve(ApplicationMessages.ERR_LOAD_OPTIONS) + TextHelper.Sanitize(oLoadEx.Message), LogEntry.LogSeverity.LOGONLY));
+                EventStorage.AddEvent(new DCTEvent(EventDefinitionManager.GetDefinitionText("OPTIONS1") + EventDefinitionManager.FormatException(oLoadEx.Message), DCTEvent.EventType.SessionDebug));
                 return false;
             }
 
@@ -79,7 +80,7 @@ namespace DCT.Settings
                 }
                 catch (Exception oSaveEx)
                 {
-                    ErrorLog.LogException(new LogEntry(TextHelper.Resolve(ApplicationMessages.ERR_SAVE_OPTIONS) + TextHelper.Sanitize(oSaveEx.Message), LogEntry.LogSeverity.LOGONLY));
+                    EventStorage.AddEvent(new DCTEvent(EventDefinitionManager.GetDefinitionText("OPTIONS2") + EventDefinitionManager.FormatException(oSaveEx.Message), DCTEvent.EventType.SessionDebug));
                     return false;
                 }
             }
@@ -146,7 +147,7 @@ namespace DCT.Settings
                     found = true;
             }
             if (!found)
-                this.ParameterAndValueOptions.TableColumns.Add(new ColumnOption(false, false, 50, RendaNia.ColumnName.ASSIGNED_VALUE, "Assigned Value"));
+                this.ParameterAndValueOptions.TableColumns.Add(new ColumnOption(false, false, 50, RendaNia.ColumnName.ASSIGNED_VALUE, DCTSettingsForm.ParamOnlineValue) { UIName = "Assigned Value" });
 
 
             // Restamps with the current version so the next save records that the upgrade has been

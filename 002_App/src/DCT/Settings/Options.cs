@@ -485,11 +485,10 @@ namespace DCT.Settings
         /// </summary>
 		public bool UseAppLanguageWithDrive
 		{
-			// There is no backing field. The value lives in the shared App.Drives.VcxCache, so
-			// deserializing this object writes into that cache, and every instance reads the same
-			// value.
-			get { return App.Drives.VcxCache.UseAppLanguageWithDrive; }
-			set { App.Drives.VcxCache.UseAppLanguageWithDrive = value; }
+			// There is no backing field. The value lives in the shared DeviceTextManager, so
+			// deserializing this object writes into it, and every instance reads the same value.
+			get { return GalbeVan.DeviceTexts.DeviceTextManager.UseAppLanguageWithDrive; }
+			set { GalbeVan.DeviceTexts.DeviceTextManager.UseAppLanguageWithDrive = value; }
 		}
 
 		public bool OnlineOfflineSwitching { get; set; }
