@@ -4,8 +4,8 @@ using System.Collections.Generic;
 namespace App
 {
     /// <summary>
-    /// Decodes a transmit timestamp from five 16-bit little-endian fields (low byte first); the
-    /// list needs at least 10 bytes or indexing throws.
+    /// Decodes an 8-byte timestamp: year, day and hour are 16-bit little-endian (low byte first),
+    /// minute and second single bytes; the list needs at least 8 bytes or indexing throws.
     /// </summary>
     public class TimeStamp
     {
@@ -18,9 +18,7 @@ namespace App
             Hour = li[4];
             Hour += (ushort)(li[5] << 8);
             Minute = li[6];
-            Minute += (ushort)(li[7] << 8);
-            Second = li[8];
-            Second += (ushort)(li[9] << 8);
+            Second = li[7];
         }
         public ushort Year { get; set; }
         public ushort Day { get; set; }
@@ -67,8 +65,8 @@ namespace App
         }
     }
     /// <summary>
-    /// Packed date and time: year and millisecond are little-endian 16-bit, the rest single bytes,
-    /// 10 bytes in all.
+    /// Packed date and time: year is little-endian 16-bit, the rest single bytes, 8 bytes in all;
+    /// the packed form carries no milliseconds.
     /// </summary>
     public struct DateTimeValue
     {
@@ -89,16 +87,15 @@ namespace App
             Hour = li[4];
             Minute = li[5];
             Second = li[6];
-            Millisecond = li[7];
-            Millisecond += (ushort)(li[8] << 8);
-            Reserved = li[9];
+            Millisecond = 0;
+            Reserved = li[7];
         }
         public override string ToString()
         {
             string text;
             try
             {
-                // Out-of-range parts such as month 0 or millisecond above 999 make the DateTime
+                // Out-of-range parts such as month 0 or day 32 make the DateTime
                 // constructor throw, which yields an empty string instead.
                 text = (new DateTime(Year, Month, Day, Hour, Minute, Second, Millisecond)).ToString();
             }

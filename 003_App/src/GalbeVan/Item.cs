@@ -19,6 +19,7 @@ namespace GalbeVan
 		public const string TABLE_COLUMN_NAME_NAME = "Name";
 		public const string TABLE_COLUMN_NAME_TEXT = "Text";
 		public const string TABLE_COLUMN_NAME_VAR = "Var";
+		public const string TABLE_COLUMN_NAME_VALUE = "Value";
 		public const string TABLE_COLUMN_NAME_VARNAME = "VarName";
 		public const string TABLE_COLUMN_NAME_TYPE = "Type";
 		public const string TABLE_COLUMN_NAME_LETTER = "Letter";
@@ -444,10 +445,21 @@ namespace GalbeVan
 			return int.TryParse(text, out type);
 		}
 
+		/// <summary>
+		/// The value of the variable attribute; an item without a variable is a constant whose
+		/// value is its Value attribute.
+		/// </summary>
 		public bool GetValue(ref object value)
 		{
 			ItemAttribute var = VarAttribute;
-			if (var == null || var.Value == null)
+			if (var == null)
+			{
+				if (GetAttribute(TABLE_COLUMN_NAME_VALUE) == null)
+					return false;
+				value = GetAttributeText(TABLE_COLUMN_NAME_VALUE);
+				return true;
+			}
+			if (var.Value == null)
 				return false;
 			value = var.Value;
 			return true;

@@ -9,6 +9,8 @@ namespace GalbeVan
 
     using FileHandler;
 
+    using GalbeVan.DeviceTexts;
+
     [Serializable()]
     public class V20Fault
     {
@@ -136,59 +138,59 @@ namespace GalbeVan
 
         public ItemGroup BuildFaultItems(Drive drive)
         {
-            ItemGroup result = new ItemGroup(drive, Aspekt.Language, Aspekt.Offline, AppInfoType.Text);
+            ItemGroup result = new ItemGroup(drive, 0, 0, 0);
             // Without a definition table the name entry is left out and DefaultName is not set.
             if (FaultDef != null)
             {
                 string FaultName = GetFaultName(this.Fcode, drive);
 
                 //Name
-                this.AddItem(result, Aspekt.Language.ToString(), FaultName);
+                this.AddItem(result, "Name", FaultName);
                 result.DefaultName = FaultName;
             }
 
             //Num
-            this.AddItem(result, Aspekt.Language.ToString(), this.Fcode.ToString());
+            this.AddItem(result, "Num", this.Fcode.ToString());
 
             //Bit
-            this.AddItem(result, Aspekt.Language.ToString(), this.Fclass.ToString());
+            this.AddItem(result, "Bit", this.Fclass.ToString());
 
             //Typ
-            this.AddItem(result, Aspekt.Language.ToString(), this.Ftype.Value.ToString());
+            this.AddItem(result, "Typ", this.Ftype.Value.ToString());
 
             //Year
-            this.AddItem(result, Aspekt.Language.ToString(), this.time.Year.ToString());
+            this.AddItem(result, "Year", this.time.Year.ToString());
 
             //Day
-            this.AddItem(result, Aspekt.Language.ToString(), this.time.Day.ToString());
+            this.AddItem(result, "Day", this.time.Day.ToString());
 
             //Hour
-            this.AddItem(result, Aspekt.Language.ToString(), this.time.Hour.ToString());
+            this.AddItem(result, "Hour", this.time.Hour.ToString());
 
             //Minute
-            this.AddItem(result, Aspekt.Language.ToString(), this.time.Minute.ToString());
+            this.AddItem(result, "Minute", this.time.Minute.ToString());
 
             //Second
-            this.AddItem(result, Aspekt.Language.ToString(), this.time.Second.ToString());
+            this.AddItem(result, "Second", this.time.Second.ToString());
 
             //SUB
-            this.AddItem(result, Aspekt.Language.ToString(), this.Subcode.ToString());
+            this.AddItem(result, "SUB", this.Subcode.ToString());
 
             // Counter, text, storage time, operating values and the trailing fields are listed
             // only when both the frequency and the current format are not None; otherwise the
             // group ends after the sub-code.
-            if (faultEvent.FreqFormat != DriveTelemetry.ValuePresentationFormat.None)
+            if (faultEvent.FreqFormat != 0)
             {
-                if (faultEvent.CurrentFormat != DriveTelemetry.ValuePresentationFormat.None)
+                if (faultEvent.CurrentFormat != 0)
                 {
                     //Cnt
-                    this.AddItem(result, Aspekt.Language.ToString(), this.Fcounter.ToString());
+                    this.AddItem(result, "Cnt", this.Fcounter.ToString());
 
                     //Fault Text
-                    this.AddItem(result, Aspekt.Language.ToString(), this.FaultText);
+                    this.AddItem(result, "Fault Text", this.FaultText);
 
                     //Time Archiving
-                    this.AddItem(result, Aspekt.Language.ToString(), faultDate.ToString());
+                    this.AddItem(result, "Time Archiving", faultDate.ToString());
 
                     //freq
                     {
@@ -200,7 +202,7 @@ namespace GalbeVan
                         this.AddItem(result, "F", normalizedValue.ToString());
                     }
 
-                    this.AddItem(result, Aspekt.Language.ToString(), faultEvent.FreqFormat.ToString());
+                    this.AddItem(result, "FreqFormat", faultEvent.FreqFormat.ToString());
 
                     //current
                     {
@@ -208,7 +210,7 @@ namespace GalbeVan
                         this.AddItem(result, "C", normalizedValue.ToString());
                     }
 
-                    this.AddItem(result, Aspekt.Language.ToString(), faultEvent.CurrentFormat.ToString());
+                    this.AddItem(result, "CurrentFormat", faultEvent.CurrentFormat.ToString());
 
                     //Voltage
                     {
@@ -229,13 +231,13 @@ namespace GalbeVan
                         this.AddItem(result, "T", normalizedValue.ToString());
                     }
 
-                    this.AddItem(result, Aspekt.Language.ToString(), faultEvent.MCStatus.ToString());
-                    this.AddItem(result, Aspekt.Language.ToString(), faultEvent.DCVoltage.ToString());
-                    this.AddItem(result, Aspekt.Language.ToString(), faultEvent.UnitTemperature.ToString());
+                    this.AddItem(result, "MCStatus", faultEvent.MCStatus.ToString());
+                    this.AddItem(result, "DCVoltage", faultEvent.DCVoltage.ToString());
+                    this.AddItem(result, "UnitTemperature", faultEvent.UnitTemperature.ToString());
 
-                    this.AddItem(result, Aspekt.Language.ToString(), SpecialDataType.ToString());
-                    this.AddItem(result, Aspekt.Language.ToString(), DeviceNumber.ToString());
-                    this.AddItem(result, Aspekt.Language.ToString(), SpecialCode.ToString());
+                    this.AddItem(result, "SpecialDataType", SpecialDataType.ToString());
+                    this.AddItem(result, "DeviceNumber", DeviceNumber.ToString());
+                    this.AddItem(result, "SpecialCode", SpecialCode.ToString());
                 }
             }
 
@@ -265,7 +267,7 @@ namespace GalbeVan
                                 // provider for text 5; an index like 0x2005 yields 0x1005.
                                 if ((textIndex & 0xF000) != 0)
                                 {
-                                    IApplicationTextProvider tmp = TextProviders.GetApplicationProvider(drive.CommunicationSettings.DctCommSettings.MicroVersionInfos.MicroAppId);
+                                    IApplicationTextProvider tmp = DeviceTextManager.GetApplicationTextProvider(drive.CommunicationSettings.Info.MicroVersionInfos.MicroAppId);
                                     if (tmp != null)
                                     {
                                         return tmp.GetText(textIndex - 0x1000);
@@ -277,7 +279,7 @@ namespace GalbeVan
                                     continue;
                                 }
 
-                                ITextProvider tmp2 = TextProviders.DefaultTextProvider;
+                                ITextProvider tmp2 = DeviceTextManager.GeneralTextProvider;
                                 if (tmp2 != null)
                                 {
                                     return tmp2.GetText(textIndex);
@@ -302,16 +304,16 @@ namespace GalbeVan
         /// </summary>
         private void AddItem(ItemGroup target, string identifier, string value)
         {
-            Item title = new Item(target.Drive, Aspekt.Language, Aspekt.Offline, AppInfoType.Text);
-            ItemAttribute helper = new ItemAttribute(target.Drive, Aspekt.Language, Aspekt.Offline, AppInfoType.Text, TextIdentifier.v20_Fault_QSPropertyName);
-            helper.IsRelatedTo(new DriveElement(target.Drive, Aspekt.Language, Aspekt.Offline, AppInfoType.Text, TextIdentifier.v20_Fault_QSPropertyName, identifier));
-            title.IsRelatedTo(helper);
-            ItemAttribute helper2 = new ItemAttribute(target.Drive, Aspekt.Language, Aspekt.Offline, AppInfoType.Text, TextIdentifier.v20_Fault_QSValue);
+            Item title = new Item(target.Drive, 0, 0, 0);
+            ItemAttribute helper = new ItemAttribute(target.Drive, 0, 0, 0, Item.TABLE_COLUMN_NAME_TEXT);
+            helper.AddElement(new AttributeValue(target.Drive, 0, 0, 0, Item.TABLE_COLUMN_NAME_TEXT, identifier));
+            title.AddElement(helper);
+            ItemAttribute helper2 = new ItemAttribute(target.Drive, 0, 0, 0, Item.TABLE_COLUMN_NAME_VALUE);
             // The value element is built with the property-name identifier, not the value
             // identifier used for its attribute.
-            helper2.IsRelatedTo(new DriveElement(target.Drive, Aspekt.Language, Aspekt.Offline, AppInfoType.Text, TextIdentifier.v20_Fault_QSPropertyName, value));
-            title.IsRelatedTo(helper2);
-            target.IsRelatedTo(title);
+            helper2.AddElement(new AttributeValue(target.Drive, 0, 0, 0, Item.TABLE_COLUMN_NAME_TEXT, value));
+            title.AddElement(helper2);
+            target.AddElement(title);
         }
     }
 }
