@@ -168,12 +168,13 @@ namespace FileHandler
             number = 0;
             type = string.Empty;
             string name = Path.GetFileNameWithoutExtension(fileName);
-            if (fileName.Contains(".vdb"))
+            // Names without '_', like the language link file in the same folder, are not text
+            // files.
+            if (fileName.Contains(".vdb") && name.IndexOf('_') >= 0)
             {
                 type = name.Substring(0, name.IndexOf('_'));
                 
-                // The number is the text after the first '.'; a name without '_' makes Substring
-                // throw.
+                // The number is the text after the first '.'.
                 string sNumber = name.Substring(name.IndexOf('.') + 1, name.Length - name.IndexOf('.') - 1);
                 if (int.TryParse(sNumber, out number))
                 {
