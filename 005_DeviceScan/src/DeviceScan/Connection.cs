@@ -1,5 +1,6 @@
 using System;
-using A;
+using CommInterfaces;
+using HMI;
 
 namespace DeviceScan
 {
@@ -13,9 +14,9 @@ namespace DeviceScan
 
         private bool waitTimeExpected = false;
         private bool inBootMode = false;
-        private c917d8592f124baad631534d0eaa4ccac hmiConnection;
-        private c2452273e81afc1d3adc8a17f66ed7560 protocolDetector;
-        private cf7adf598c2eec1165dc02608cb077b34 dataLink;        
+        private ServoCommObject hmiConnection;
+        private ProtocolDetector protocolDetector;
+        private ICommLink dataLink;        
         private bool opened = false;
         private string port;
         private UInt16 ethernetPort;
@@ -46,19 +47,19 @@ namespace DeviceScan
             set { inBootMode = value; }
         }
 
-        public c917d8592f124baad631534d0eaa4ccac HMIConnection
+        public ServoCommObject HMIConnection
         {
             get { return this.hmiConnection; }
             set { this.hmiConnection = value; }
         }
 
-        public c2452273e81afc1d3adc8a17f66ed7560 ProtocolDetector
+        public ProtocolDetector ProtocolDetector
         {
             get { return protocolDetector; }
             set { protocolDetector = value; }
         }
 
-        public cf7adf598c2eec1165dc02608cb077b34 DataLink
+        public ICommLink DataLink
         {
             get { return dataLink; }
             set { dataLink = value; }

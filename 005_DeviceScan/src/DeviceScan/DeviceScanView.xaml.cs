@@ -14,6 +14,10 @@ namespace DeviceScan
 	using System.Windows.Data;
 	using System.Collections.ObjectModel;
 	using System.Xml;
+	using HMI;
+	using IDataLink = CommInterfaces.ICommLink;
+	using ICommObject = CommInterfaces.ICommunication;
+	using SerialSettings = Serial.SerialPortSettings;
 
 	public partial class DeviceScanView : Window
 	{

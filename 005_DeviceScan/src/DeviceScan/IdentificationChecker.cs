@@ -2,21 +2,22 @@ using System;
 using System.Runtime.InteropServices;
 using System.Collections.Generic;
 using CommUtils;
-using A;
+using CommInterfaces;
+using EMI;
 using System.Linq;
 
 namespace DeviceScan
 {
     public class IdentificationChecker
     {
-        private c1f6e89a9aaeb197c83efad9dd98034fb hmi;
+        private ICommunication hmi;
         private int? timeoutInMs;
 
-        public IdentificationChecker(c1f6e89a9aaeb197c83efad9dd98034fb hmi) : this(hmi, null)
+        public IdentificationChecker(ICommunication hmi) : this(hmi, null)
         {
         }
 
-        public IdentificationChecker(c1f6e89a9aaeb197c83efad9dd98034fb hmi, int? timeoutInMs)
+        public IdentificationChecker(ICommunication hmi, int? timeoutInMs)
         {
             this.hmi = hmi;
             this.timeoutInMs = timeoutInMs;
@@ -39,9 +40,9 @@ namespace DeviceScan
             try
             {
                 // With no timeout set, 10000 ms is used.
-                cccd51ebba4cfc4776c1984070c24d702 GExE = (!timeoutInMs.HasValue) ? new cccd51ebba4cfc4776c1984070c24d702(hmi, 10000) : new cccd51ebba4cfc4776c1984070c24d702(hmi, timeoutInMs.Value);
+                ExternalMessageInterface2 GExE = (!timeoutInMs.HasValue) ? new ExternalMessageInterface2(hmi, 10000) : new ExternalMessageInterface2(hmi, timeoutInMs.Value);
                 List<byte> responseBytes = new List<byte>();
-                if (GExE.c4b5dfa95d07f792975ad0b505b38ffa1(device, out responseBytes))
+                if (GExE.GetIdentification(device, out responseBytes))
                 {
                     // A reply needs at least three bytes; the first byte is dropped and the rest
                     // is mapped onto the structure.
@@ -96,24 +97,24 @@ namespace DeviceScan
             // by descriptionNumber 0.
             if (mCode.Equals("MCODE_PLACEHOLDER"))
             {
-                cccd51ebba4cfc4776c1984070c24d702 GExE = (timeoutInMs.HasValue) ? new cccd51ebba4cfc4776c1984070c24d702(hmi, timeoutInMs.Value) : new cccd51ebba4cfc4776c1984070c24d702(hmi);
-                List<cd000b7013abfc266af6d1f0f0987baf7> reqCollection = new List<cd000b7013abfc266af6d1f0f0987baf7>();
+                ExternalMessageInterface2 GExE = (timeoutInMs.HasValue) ? new ExternalMessageInterface2(hmi, timeoutInMs.Value) : new ExternalMessageInterface2(hmi);
+                List<clsMtr> reqCollection = new List<clsMtr>();
                 List<IECDataTypes> types = new List<IECDataTypes>();
                 List<byte[]> data = new List<byte[]>();
-                List<cd000b7013abfc266af6d1f0f0987baf7> reqColCust = new List<cd000b7013abfc266af6d1f0f0987baf7>();
-                reqCollection.Add(new cd000b7013abfc266af6d1f0f0987baf7((970), (973), (977)));
-                reqCollection.Add(new cd000b7013abfc266af6d1f0f0987baf7((980), (983), (987)));
-                cccd51ebba4cfc4776c1984070c24d702 obj = GExE;
+                List<clsMtr> reqColCust = new List<clsMtr>();
+                reqCollection.Add(new clsMtr((970), (973), (977)));
+                reqCollection.Add(new clsMtr((980), (983), (987)));
+                ExternalMessageInterface2 obj = GExE;
                 List<string> devlist = new List<string>();
                 devlist.Add("2372516209");
                 devlist.Add("1606070385");
                 // Extra requests are appended only when this lookup succeeds, so data may hold
                 // just the fixed entries.
-                if (obj.c3d753cbff6451c7aa3c93f5a2e456a05(devlist, out reqColCust))
+                if (obj.GetVariableMtrs(devlist, out reqColCust))
                 {
                     reqCollection.AddRange(reqColCust);
                 }
-                if (GExE.ca7c440f9602eadb1c8f2e8af19a9c508(reqCollection, out types, out data))
+                if (GExE.GetVariables(reqCollection, out types, out data))
                 {
                     name = GetAsString(data[(1)]);
                     IECTypeConverter converter = new IECTypeConverter();
