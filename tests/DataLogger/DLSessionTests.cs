@@ -33,7 +33,7 @@ namespace DCT.Tests.DataLogger
             meta.Columns.Add("Name");
             meta.Columns.Add("Value");
             meta.Rows.Add("RealTime", "2026-03-01 10:20:30");
-            DLMetadata metadata = new DLMetadata(new FileHandler.VDBFile(set).GetAsBinary());
+            DLMetadata metadata = new DLMetadata(new global::FileHandler.VDBFile(set).GetAsBinary());
 
             DLSession session = new DLSession(null, settings, metadata);
             session.GUISettings = new byte[] { 1, 2, 3 };

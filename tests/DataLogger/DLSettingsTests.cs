@@ -79,7 +79,7 @@ namespace DCT.Tests.DataLogger
             meta.Rows.Add("DriveName", "Drive 1");
             meta.Rows.Add("RealTime", "2026-03-01 10:20:30");
             meta.Rows.Add("Unknown", "x");
-            DLMetadata metadata = new DLMetadata(new FileHandler.VDBFile(set).GetAsBinary());
+            DLMetadata metadata = new DLMetadata(new global::FileHandler.VDBFile(set).GetAsBinary());
 
             Assert.Equal("Drive 1", metadata.DriveName);
             Assert.Equal("2026-03-01 10:20:30", metadata.RealTime);

@@ -807,15 +807,15 @@ namespace DataLogger
             try
             {
                 number = 0;
-                // Slashes are turned into backslashes so that Path parses the device's
+                // Slashes are turned into the directory separator so that Path parses the device's
                 // forward-slash paths, then turned back.
-                string filenameWithNumber = Path.GetFileNameWithoutExtension(completeFilePath.Replace('/', '\\')).Replace('\\', '/');
+                string filenameWithNumber = Path.GetFileNameWithoutExtension(completeFilePath.Replace('/', Path.DirectorySeparatorChar)).Replace(Path.DirectorySeparatorChar, '/');
                 if (filenameWithNumber == String.Empty)
                 {
                     throw new Exception("Path did not contain file name.");
                 }
 
-                string extensionTemp = Path.GetExtension(completeFilePath.Replace('/', '\\')).Replace('\\', '/');
+                string extensionTemp = Path.GetExtension(completeFilePath.Replace('/', Path.DirectorySeparatorChar)).Replace(Path.DirectorySeparatorChar, '/');
                 string numberTemp = string.Empty;
                 for (int i = 0; i < filenameWithNumber.Length; i++)
                 {
