@@ -137,11 +137,11 @@ namespace DataLogger
         /// Log_GetLoggedSettingsFilePaths depends on log and settings files sharing the same path
         /// and number.
         /// </summary>
-        public const string SettingsFileName = "settings";
-        public const string MetadataFileName = "metadata";
-        public const string LogFileName = "logdata";
-        public const string SettingsFileExtension = ".vdb";
-        public const string LogFileExtension = ".vbn";
+        public readonly string SettingsFileName = "settings";
+        public readonly string MetadataFileName = "metadata";
+        public readonly string LogFileName = "logdata";
+        public readonly string SettingsFileExtension = ".vdb";
+        public readonly string LogFileExtension = ".vbn";
 
         public bool IsConnectionOpen { get; protected set; }
 
@@ -807,15 +807,15 @@ namespace DataLogger
             try
             {
                 number = 0;
-                // Slashes are turned into backslashes so that Path parses the device's
+                // Slashes are turned into the directory separator so that Path parses the device's
                 // forward-slash paths, then turned back.
-                string filenameWithNumber = Path.GetFileNameWithoutExtension(completeFilePath.Replace('/', '\\')).Replace('\\', '/');
+                string filenameWithNumber = Path.GetFileNameWithoutExtension(completeFilePath.Replace('/', Path.DirectorySeparatorChar)).Replace(Path.DirectorySeparatorChar, '/');
                 if (filenameWithNumber == String.Empty)
                 {
                     throw new Exception("Path did not contain file name.");
                 }
 
-                string extensionTemp = Path.GetExtension(completeFilePath.Replace('/', '\\')).Replace('\\', '/');
+                string extensionTemp = Path.GetExtension(completeFilePath.Replace('/', Path.DirectorySeparatorChar)).Replace(Path.DirectorySeparatorChar, '/');
                 string numberTemp = string.Empty;
                 for (int i = 0; i < filenameWithNumber.Length; i++)
                 {
