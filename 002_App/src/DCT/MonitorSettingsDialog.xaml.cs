@@ -8,7 +8,7 @@ using System.Windows.Input;
 using System.IO;
 using DCT.Help;
 using GalbeVan;
-using GalbeVan.Item;
+using static GalbeVan.Item;
 using RendaNia.UIComponents;
 using DCT.Monitoring;
 
