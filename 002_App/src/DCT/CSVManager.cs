@@ -72,7 +72,7 @@ namespace DCT
                         // Enum.Parse throws and the whole export fails.
                         while (App.Options.ParameterAndValueOptions.NextColumn(out option))
                         {
-                            m_columns.Add((ColumnHeader)Enum.Parse(typeof(ColumnHeader), option.Name));
+                            m_columns.Add((ColumnHeader)Enum.Parse(typeof(ColumnHeader), option.Name.ToString()));
                         }
                         break;
 
@@ -272,7 +272,7 @@ namespace DCT
                             case ColumnHeader.Index:
                                 {
                                     string itemIndex = string.Empty;
-                                    parentGroup.GetUIIndex(ref itemIndex);
+                                    parentGroup.HasPathFlag(ref itemIndex);
                                     // Index assignment replaces rather than appends, so fields
                                     // collected before it are discarded.
                                     s = " " + itemIndex + m_separatingCharacter; // extra space causes xls not to interpret as a date..
@@ -307,7 +307,7 @@ namespace DCT
                             case ColumnHeader.Index:
                                 {
                                     string itemIndex = string.Empty;
-                                    parentGroup.GetUIIndex(ref itemIndex);
+                                    parentGroup.HasPathFlag(ref itemIndex);
                                     s = " " + itemIndex + m_separatingCharacter; // extra space causes xls not to interpret as a date..
                                 }
                                 break;
@@ -359,7 +359,7 @@ namespace DCT
                         case ColumnHeader.Value:
                             {
                                 bool found = false;
-                                CommUtils.ConvPairTable convPairTable = null;
+                                ConvPairTable convPairTable = null;
                                 foreach (ItemAttribute child in item.Children)
                                 {
                                     // Only a conversion table with a non-zero table value replaces

@@ -8,7 +8,7 @@ using System.Windows.Controls;
 using GalbeVan;
 using RendaNia;
 using DCT.Help;
-using Converters;
+using RendaNia.Converters;
 using RendaNia.EventReporting;
 
 

@@ -562,21 +562,21 @@ namespace DCT
                 // not listed here keep whatever UIName they already have.
                 while (App.Options.ParameterAndValueOptions.NextColumn(out tempColumn))
                 {
-                    if (tempColumn.Name == "Index")
+                    if (tempColumn.Name.ToString() == "Index")
                         tempColumn.UIName = m_languageManager.GetValueFromLanguageFileByID("lang_text_dct_parameter_0006");
-                    else if (tempColumn.Name == "VariableText")
+                    else if (tempColumn.Name.ToString() == "VariableText")
                         tempColumn.UIName = m_languageManager.GetValueFromLanguageFileByID("lang_text_dct_parameter_0007");
-                    else if (tempColumn.Name == "Value")
+                    else if (tempColumn.Name.ToString() == "Value")
                         tempColumn.UIName = m_languageManager.GetValueFromLanguageFileByID("lang_text_dct_parameter_0008");
-                    else if (tempColumn.Name == "Default")
+                    else if (tempColumn.Name.ToString() == "Default")
                         tempColumn.UIName = m_languageManager.GetValueFromLanguageFileByID("lang_text_dct_parameter_0009");
-                    else if (tempColumn.Name == "Unit")
+                    else if (tempColumn.Name.ToString() == "Unit")
                         tempColumn.UIName = m_languageManager.GetValueFromLanguageFileByID("lang_text_dct_parameter_0010");
-                    else if (tempColumn.Name == "Min")
+                    else if (tempColumn.Name.ToString() == "Min")
                         tempColumn.UIName = m_languageManager.GetValueFromLanguageFileByID("lang_text_dct_parameter_0011");
-                    else if (tempColumn.Name == "Max")
+                    else if (tempColumn.Name.ToString() == "Max")
                         tempColumn.UIName = m_languageManager.GetValueFromLanguageFileByID("lang_text_dct_parameter_0012");
-                    else if (tempColumn.Name == "ID")
+                    else if (tempColumn.Name.ToString() == "ID")
                         tempColumn.UIName = m_languageManager.GetValueFromLanguageFileByID("lang_text_dct_parameter_0013");
 
                     // The ColumnOption objects themselves are added. Checking Active or editing
@@ -870,7 +870,7 @@ namespace DCT
             }
             else
             {
-                App.Options.MonitorOptions.StopCriteriaOption = (int)DCT.Settings.MonitoringOptions.StopCriteria.SizeBasedPlaybackPossible;
+                App.Options.MonitorOptions.StopCriteriaOption = (int)DCT.Settings.MonitoringOptions.StopCriteria.UseMaxSize;
             }
 
             // If no drawing style radio button is checked, the stored style is left as it was.

@@ -106,10 +106,10 @@ namespace DCT
                     case Type.UNDEFINED:
                         throw new Exception("Document type is undefined.");
                     case Type.PARAM_DPD:
-                        docType = ItemXMLParser.DocumentType.PARAMETER;
+                        docType = ItemXMLParser.DocumentType.PARAM;
                         break;
                     case Type.PARAM_CSV:
-                        docType = ItemXMLParser.DocumentType.PARAMETER;
+                        docType = ItemXMLParser.DocumentType.PARAM;
                         break;
                     case Type.USER_SET_PAR:
                         docType = ItemXMLParser.DocumentType.USER_SET;
@@ -118,10 +118,10 @@ namespace DCT
                         docType = ItemXMLParser.DocumentType.USER_SET;
                         break;
                     case Type.FAULT_DFD:
-                        docType = ItemXMLParser.DocumentType.FAULT_DIAGNOSTICS;
+                        docType = ItemXMLParser.DocumentType.FAULT;
                         break;
                     case Type.FAULT_CSV:
-                        docType = ItemXMLParser.DocumentType.FAULT_DIAGNOSTICS;
+                        docType = ItemXMLParser.DocumentType.FAULT;
                         break;
                     case Type.MONITOR_DMD:
                         docType = ItemXMLParser.DocumentType.MONITOR;
@@ -148,8 +148,8 @@ namespace DCT
                     case Type.MONITOR_DMD:
                         throw new Exception("Monitor data saving not implemented yet here.");
                     default:
-                        xmlParser = new ItemXMLParser(ItemXMLParser.Mode.SAVING, m_targetInfo, docType, m_applicationVersion);
-                        xmlParser.Parse(m_rootGroup, m_convPairTables, m_SDTFManager);
+                        xmlParser = new ItemXMLParser(ItemXMLParser.Mode.WRITE, m_targetInfo, docType, m_applicationVersion);
+                        xmlParser.Parse(m_rootGroup, m_convPairTables, m_SDTFManager, null);
                         xmlParser.WriteXML(m_fileName);
                         break;
 

@@ -1,6 +1,6 @@
 using System;
 using System.Windows;
-using DCT.Language;
+using static DCT.Language;
 using RendaNia;
 using System.Collections.ObjectModel;
 using System.Windows.Controls;

@@ -30,7 +30,7 @@ namespace DCT
 		{
 			get
 			{
-				return (string.Equals(this.Value, this.SecondValue) ? 1 : 0) == App.Drives.ConstantPool.ReadInt32(1448);
+				return (string.Equals(this.Value, this.SecondValue) ? 1 : 0) == global::App.Drives.ConstantPool.ReadInt32(1448);
 			}
 		}
 
@@ -46,7 +46,7 @@ namespace DCT
 				{
 					return string.IsNullOrEmpty(this.SecondValue);
 				}
-				return App.Drives.ConstantPool.ReadInt32(1452) != 0;
+				return global::App.Drives.ConstantPool.ReadInt32(1452) != 0;
 			}
 		}
 	}
