@@ -1,6 +1,7 @@
 // Stand-in for the maker's communication framework: the byte links below an HMI connection,
 // Serial.SerialComm (a serial port) and TcpIp.TCPComm (a TCP socket). They open exactly the port
-// or host the settings name.
+// or host the settings name; a port that the environment gives to the simulated drive (see
+// DriveSimulation.SimulatedDriveHost) reaches that drive.
 using System;
 using System.IO;
 using System.IO.Ports;
@@ -70,8 +71,7 @@ namespace CommInterfaces
             }
             try
             {
-                Stream.Write(data, 0, data.Length);
-                Stream.Flush();
+                WriteBytes(data);
             }
             catch (Exception ex)
             {
@@ -106,6 +106,12 @@ namespace CommInterfaces
         }
 
         protected abstract int ReadWithTimeout(byte[] buffer, int offset, int count, int timeoutMs);
+
+        protected virtual void WriteBytes(byte[] data)
+        {
+            Stream.Write(data, 0, data.Length);
+            Stream.Flush();
+        }
 
         public abstract void DiscardInBuffer();
 
@@ -143,8 +149,17 @@ namespace Serial
             return m_settings.PortName;
         }
 
+        /// <summary>The simulated drive's link when the settings name its serial port.</summary>
+        private ICommLink m_simulated;
+
         protected override Stream OpenStream()
         {
+            m_simulated = DriveSimulation.SimulatedDriveHost.SerialLinkFor(m_settings.PortName);
+            if (m_simulated != null)
+            {
+                m_simulated.Open();
+                return Stream.Null;
+            }
             m_port = new SerialPort(m_settings.PortName, m_settings.BaudRate, m_settings.Parity, m_settings.DataBits, m_settings.StopBits);
             m_port.Open();
             return m_port.BaseStream;
@@ -152,19 +167,43 @@ namespace Serial
 
         protected override void CloseStream()
         {
+            if (m_simulated != null)
+            {
+                m_simulated.Close();
+                m_simulated = null;
+                return;
+            }
             m_port.Close();
             m_port = null;
         }
 
         protected override int ReadWithTimeout(byte[] buffer, int offset, int count, int timeoutMs)
         {
+            if (m_simulated != null)
+            {
+                return m_simulated.Read(buffer, offset, count, timeoutMs);
+            }
             m_port.ReadTimeout = Math.Max(1, timeoutMs);
             return m_port.Read(buffer, offset, count);
         }
 
+        protected override void WriteBytes(byte[] data)
+        {
+            if (m_simulated != null)
+            {
+                m_simulated.Write(data);
+                return;
+            }
+            base.WriteBytes(data);
+        }
+
         public override void DiscardInBuffer()
         {
-            if (m_port != null)
+            if (m_simulated != null)
+            {
+                m_simulated.DiscardInBuffer();
+            }
+            else if (m_port != null)
             {
                 m_port.DiscardInBuffer();
             }
@@ -197,6 +236,7 @@ namespace TcpIp
 
         protected override Stream OpenStream()
         {
+            DriveSimulation.SimulatedDriveHost.BeforeTcpConnect(m_settings.HostName, m_settings.Port);
             m_client = new TcpClient();
             IAsyncResult connect = m_client.BeginConnect(m_settings.HostName, m_settings.Port, null, null);
             if (!connect.AsyncWaitHandle.WaitOne(Math.Max(1000, m_settings.Timeout)))

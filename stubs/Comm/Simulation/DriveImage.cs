@@ -198,6 +198,8 @@ namespace DriveSimulation
         public int FaultHistoryTable = 30;
         public uint[] ProcessData = new uint[16];
         public Dictionary<byte, byte[]> Memory = new Dictionary<byte, byte[]>();
+        /// <summary>Layout of the Micro memory image, when the data file has one.</summary>
+        public MicroImageLayout MicroLayout;
         public SimDataLogger DataLogger = new SimDataLogger();
         public Dictionary<string, byte[]> Files = new Dictionary<string, byte[]>(StringComparer.OrdinalIgnoreCase);
         public HashSet<byte> ToolHandles = new HashSet<byte>();

@@ -161,6 +161,25 @@ namespace DriveSimulation
                 }
             }
 
+            XElement micro = root.Element("MicroImage");
+            if (micro != null)
+            {
+                MicroImageLayout layout = new MicroImageLayout
+                {
+                    FlashHeaderAddress = (uint)Number(micro, "flashHeaderAddress", 0x0100),
+                    TableListAddress = (uint)Number(micro, "tableListAddress", 0x0300),
+                    ModuleListAddress = (uint)Number(micro, "moduleListAddress", 0x0040),
+                    TablesAddress = (uint)Number(micro, "tablesAddress", 0x0400),
+                    HeaderVersion = (ushort)Number(micro, "headerVersion", 5)
+                };
+                foreach (XElement v in micro.Elements("Vbn"))
+                {
+                    layout.Tables.Add(new MicroVbn { ID = (byte)Number(v, "id", 0), Module = (int)Number(v, "module", 0), Table = (int)Number(v, "table", 0) });
+                }
+                layout.Build(image);
+                image.MicroLayout = layout;
+            }
+
             foreach (XElement f in root.Elements("File"))
             {
                 image.Files[Text(f, "path", string.Empty)] = f.Attribute("text") != null

@@ -41,6 +41,32 @@ namespace DriveSimulation
         /// <summary>False makes the drive take frames without answering them.</summary>
         public bool Answering { get; set; }
 
+        /// <summary>Number of the next request frames the drive loses (takes without answering),
+        /// as on a noisy line.</summary>
+        public int DropNextFrames
+        {
+            get { return m_dropNextFrames; }
+            set { m_dropNextFrames = value; }
+        }
+
+        private int m_dropNextFrames;
+
+        internal bool DropFrame()
+        {
+            while (true)
+            {
+                int left = m_dropNextFrames;
+                if (left <= 0)
+                {
+                    return false;
+                }
+                if (Interlocked.CompareExchange(ref m_dropNextFrames, left - 1, left) == left)
+                {
+                    return true;
+                }
+            }
+        }
+
         /// <summary>TCP port the drive listens on, once started.</summary>
         public int Port { get; private set; }
 
@@ -181,7 +207,7 @@ namespace DriveSimulation
                         HMIFrame frame;
                         while ((frame = HMIFrame.TryParse(m_buffer, out crcError, out raw)) != null)
                         {
-                            if (!m_drive.Answering || !frame.IsBlock)
+                            if (!m_drive.Answering || !frame.IsBlock || m_drive.DropFrame())
                             {
                                 continue;
                             }
