@@ -16,15 +16,25 @@ namespace CommUtils
 
         #region type tests
 
+        /// <summary>Explicit strings: code 800 + length.</summary>
+        public const int ExplicitStringBase = 800;
+        public const int ExplicitStringLast = 899;
+
         public bool IsBaseType(int type)
         {
-            return type >= (int)IECDataTypes.BOOL && type <= (int)IECDataTypes.LWORD;
+            return type >= (int)IECDataTypes.BOOL && type <= (int)IECDataTypes.WSTRING
+                && type != (int)IECDataTypes.STRING && type != (int)IECDataTypes.WSTRING;
         }
 
         public bool IsStringType(int type)
         {
-            return (type >= (int)IECDataTypes.STRING && type < (int)IECDataTypes.STRING + 100)
-                || (type >= (int)IECDataTypes.WSTRING && type < (int)IECDataTypes.WSTRING + 50);
+            return type == (int)IECDataTypes.STRING || type == (int)IECDataTypes.WSTRING
+                || (type > ExplicitStringBase && type <= ExplicitStringLast);
+        }
+
+        private static bool IsWide(int type)
+        {
+            return type == (int)IECDataTypes.WSTRING;
         }
 
         /// <summary>A drive-defined structure type: positive, neither a base nor a string type.</summary>
@@ -68,7 +78,8 @@ namespace CommUtils
 
         #region sizes and names
 
-        /// <summary>Byte size of a value of the type; 0 for special or unknown types.</summary>
+        /// <summary>Byte size of a value of the type; 0 for STRING and WSTRING (their size comes
+        /// with the value) and for special or unknown types.</summary>
         public int GetIECSize(int type)
         {
             switch ((IECDataTypes)type)
@@ -97,13 +108,9 @@ namespace CommUtils
                 case IECDataTypes.LREAL:
                     return 8;
             }
-            if (type >= (int)IECDataTypes.STRING && type < (int)IECDataTypes.STRING + 100)
+            if (type > ExplicitStringBase && type <= ExplicitStringLast)
             {
-                return type - (int)IECDataTypes.STRING;
-            }
-            if (type >= (int)IECDataTypes.WSTRING && type < (int)IECDataTypes.WSTRING + 50)
-            {
-                return 2 * (type - (int)IECDataTypes.WSTRING);
+                return type - ExplicitStringBase;
             }
             return 0;
         }
@@ -117,31 +124,28 @@ namespace CommUtils
         /// its own element.</summary>
         public int GetElementType(int type)
         {
-            if (type >= (int)IECDataTypes.STRING && type < (int)IECDataTypes.STRING + 100)
-            {
-                return (int)IECDataTypes.BYTE;
-            }
-            if (type >= (int)IECDataTypes.WSTRING && type < (int)IECDataTypes.WSTRING + 50)
+            if (IsWide(type))
             {
                 return (int)IECDataTypes.WORD;
+            }
+            if (IsStringType(type))
+            {
+                return (int)IECDataTypes.BYTE;
             }
             return type;
         }
 
-        /// <summary>Name of a type code ("SINT16", "STRING20"); the number for an unknown code.</summary>
+        /// <summary>Name of a type code ("SINT16", "STRING", "STRING20" for an explicit string);
+        /// the number for an unknown code.</summary>
         public string IecToString(int type)
         {
-            if (IsBaseType(type))
+            if (type >= (int)IECDataTypes.BOOL && type <= (int)IECDataTypes.WSTRING)
             {
                 return ((IECDataTypes)type).ToString();
             }
-            if (type >= (int)IECDataTypes.STRING && type < (int)IECDataTypes.STRING + 100)
+            if (type > ExplicitStringBase && type <= ExplicitStringLast)
             {
-                return "STRING" + (type - (int)IECDataTypes.STRING);
-            }
-            if (type >= (int)IECDataTypes.WSTRING && type < (int)IECDataTypes.WSTRING + 50)
-            {
-                return "WSTRING" + (type - (int)IECDataTypes.WSTRING);
+                return "STRING" + (type - ExplicitStringBase);
             }
             return type.ToString(CultureInfo.InvariantCulture);
         }
@@ -155,19 +159,15 @@ namespace CommUtils
             }
             name = name.Trim().ToUpperInvariant();
             IECDataTypes type;
-            if (Enum.TryParse(name, out type) && Enum.IsDefined(typeof(IECDataTypes), type)
-                && type != IECDataTypes.STRING && type != IECDataTypes.WSTRING)
+            if (!char.IsDigit(name[0]) && Enum.TryParse(name, out type) && Enum.IsDefined(typeof(IECDataTypes), type))
             {
                 return (short)type;
             }
             int length;
-            if (name.StartsWith("WSTRING") && int.TryParse(name.Substring(7), NumberStyles.Integer, CultureInfo.InvariantCulture, out length) && length >= 0 && length < 50)
+            if (name.StartsWith("STRING") && int.TryParse(name.Substring(6), NumberStyles.Integer, CultureInfo.InvariantCulture, out length)
+                && length > 0 && length <= ExplicitStringLast - ExplicitStringBase)
             {
-                return (short)((int)IECDataTypes.WSTRING + length);
-            }
-            if (name.StartsWith("STRING") && int.TryParse(name.Substring(6), NumberStyles.Integer, CultureInfo.InvariantCulture, out length) && length >= 0 && length < 100)
-            {
-                return (short)((int)IECDataTypes.STRING + length);
+                return (short)(ExplicitStringBase + length);
             }
             short code;
             if (short.TryParse(name, NumberStyles.Integer, CultureInfo.InvariantCulture, out code))
@@ -216,7 +216,7 @@ namespace CommUtils
                     {
                         return false;
                     }
-                    string text = type >= (int)IECDataTypes.WSTRING
+                    string text = IsWide(type)
                         ? Encoding.Unicode.GetString(data, offset, length - (length % 2))
                         : Encoding.UTF8.GetString(data, offset, length);
                     int end = text.IndexOf('\0');
@@ -276,11 +276,16 @@ namespace CommUtils
             return result != null;
         }
 
-        /// <summary>Bytes of a string of a string type, padded with zeros to its declared size.</summary>
+        /// <summary>Bytes of a string of a string type: an explicit string padded with zeros to
+        /// its size, STRING and WSTRING as long as the text with a closing zero.</summary>
         public byte[] StringToBinary(string value, int type)
         {
+            byte[] text = IsWide(type) ? Encoding.Unicode.GetBytes(value ?? string.Empty) : Encoding.UTF8.GetBytes(value ?? string.Empty);
             int size = GetIECSize(type);
-            byte[] text = type >= (int)IECDataTypes.WSTRING ? Encoding.Unicode.GetBytes(value ?? string.Empty) : Encoding.UTF8.GetBytes(value ?? string.Empty);
+            if (size == 0)
+            {
+                size = text.Length + (IsWide(type) ? 2 : 1);
+            }
             byte[] result = new byte[size];
             Array.Copy(text, result, Math.Min(size, text.Length));
             return result;
@@ -352,7 +357,7 @@ namespace CommUtils
             }
             if (IsStringType(type))
             {
-                int max = type >= (int)IECDataTypes.WSTRING ? GetIECSize(type) / 2 : GetIECSize(type);
+                int max = GetIECSize(type) == 0 ? int.MaxValue : GetIECSize(type);
                 if (text.Length > max)
                 {
                     error = "Text is longer than " + max + " characters.";

@@ -36,7 +36,7 @@ namespace DCT.Tests.Comm
         [Fact]
         public void StringTypeCarriesItsLength()
         {
-            int type = (int)IECDataTypes.STRING + 8;
+            int type = IECTypeConverter.ExplicitStringBase + 8;
             byte[] bytes = null;
             string back = null;
 
@@ -64,9 +64,9 @@ namespace DCT.Tests.Comm
         public void SpecialTypesAreNeitherBaseNorString()
         {
             Assert.False(m_converter.IsSpecialType((int)IECDataTypes.LREAL));
-            Assert.False(m_converter.IsSpecialType((int)IECDataTypes.STRING + 20));
+            Assert.False(m_converter.IsSpecialType(IECTypeConverter.ExplicitStringBase + 20));
             Assert.True(m_converter.IsSpecialType(254));
-            Assert.Equal((short)((int)IECDataTypes.STRING + 20), m_converter.IecToShort(m_converter.IecToString((int)IECDataTypes.STRING + 20)));
+            Assert.Equal((short)(IECTypeConverter.ExplicitStringBase + 20), m_converter.IecToShort(m_converter.IecToString(IECTypeConverter.ExplicitStringBase + 20)));
         }
     }
 }

@@ -381,7 +381,7 @@ namespace DriveSimulation
             table.Columns.Add(new SimColumn { Name = "SubCode", Type = (int)IECDataTypes.UINT16, Size = 2 });
             table.Columns.Add(new SimColumn { Name = "Counter", Type = (int)IECDataTypes.UINT8, Size = 1 });
             table.Columns.Add(new SimColumn { Name = "Time", Type = (int)IECDataTypes.DATE_AND_TIME, Size = 4 });
-            table.Columns.Add(new SimColumn { Name = "Text", Type = (int)IECDataTypes.STRING + 30, Size = 30 });
+            table.Columns.Add(new SimColumn { Name = "Text", Type = IECTypeConverter.ExplicitStringBase + 30, Size = 30 });
             foreach (SimFault fault in FaultHistory)
             {
                 bool selected = fault.Code < 32 ? (mask1 & (1u << fault.Code)) != 0

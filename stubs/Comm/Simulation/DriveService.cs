@@ -79,7 +79,7 @@ namespace DriveSimulation
                         {
                             return EMIResult.NotFound;
                         }
-                        p.Byte(type).Block(BigEndian(value, type));
+                        p.Byte(ByteType(type)).Block(BigEndian(value, type));
                         return EMIResult.OK;
                     }
                 case EMIService.ReadSystemVariable:
@@ -90,7 +90,7 @@ namespace DriveSimulation
                         {
                             return EMIResult.NotFound;
                         }
-                        p.Byte(type).Block(BigEndian(value, type));
+                        p.Byte(ByteType(type)).Block(BigEndian(value, type));
                         return EMIResult.OK;
                     }
                 case EMIService.WriteVariable:
@@ -436,13 +436,18 @@ namespace DriveSimulation
             return EMIResult.OK;
         }
 
+        /// <summary>The type as the one byte the variable services carry: an explicit string
+        /// goes as STRING (its length is the length of the value).</summary>
+        private byte ByteType(int type)
+        {
+            return type > 0xFF && m_converter.IsStringType(type) ? (byte)IECDataTypes.STRING : (byte)type;
+        }
+
+        /// <summary>The value in the byte order of the variable and data logger services: the
+        /// whole value reversed (the callers reverse it back, whatever its type).</summary>
         private byte[] BigEndian(byte[] value, int type)
         {
-            if (value == null || m_converter.IsStringType(type))
-            {
-                return value;
-            }
-            return value.Reverse().ToArray();
+            return value == null ? null : value.Reverse().ToArray();
         }
     }
 }
