@@ -157,7 +157,10 @@ namespace DriveSimulation
         public string CurrentSettingsPath = "/dl/current.vdb";
         public string UserSettingsPath = "/dl/user.vdb";
         public string DefaultSettingsPath = "/dl/default.vdb";
+        /// <summary>Files a recording is made of: the log data and its metadata are copies of
+        /// these (the data file or a test puts them there).</summary>
         public string LogTemplatePath = string.Empty;
+        public string MetadataTemplatePath = string.Empty;
         public byte MaxFiles = 4;
         public uint Interval = 1000;
         public uint Multiple = 1;
@@ -202,7 +205,28 @@ namespace DriveSimulation
         public MicroImageLayout MicroLayout;
         public SimDataLogger DataLogger = new SimDataLogger();
         public Dictionary<string, byte[]> Files = new Dictionary<string, byte[]>(StringComparer.OrdinalIgnoreCase);
-        public HashSet<byte> ToolHandles = new HashSet<byte>();
+        /// <summary>Open tool interface handles and when each was last used.</summary>
+        public Dictionary<byte, DateTime> ToolHandles = new Dictionary<byte, DateTime>();
+
+        /// <summary>A tool interface handle unused for this long is closed by the drive.</summary>
+        public int ToolTimeoutMs = 5000;
+
+        /// <summary>True (and the handle's time renewed) while the handle is open and in time.</summary>
+        public bool UseToolHandle(byte handle)
+        {
+            DateTime last;
+            if (!ToolHandles.TryGetValue(handle, out last))
+            {
+                return false;
+            }
+            if ((DateTime.UtcNow - last).TotalMilliseconds > ToolTimeoutMs)
+            {
+                ToolHandles.Remove(handle);
+                return false;
+            }
+            ToolHandles[handle] = DateTime.UtcNow;
+            return true;
+        }
 
         private static readonly IECTypeConverter s_converter = new IECTypeConverter();
 

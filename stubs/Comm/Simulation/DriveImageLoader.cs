@@ -152,6 +152,7 @@ namespace DriveSimulation
                 logger.UserSettingsPath = Text(dl, "userSettings", logger.UserSettingsPath);
                 logger.DefaultSettingsPath = Text(dl, "defaultSettings", logger.DefaultSettingsPath);
                 logger.LogTemplatePath = Text(dl, "logTemplate", logger.LogTemplatePath);
+                logger.MetadataTemplatePath = Text(dl, "metadataTemplate", logger.MetadataTemplatePath);
                 logger.MaxFiles = (byte)Number(dl, "maxFiles", logger.MaxFiles);
                 logger.Interval = (uint)Number(dl, "interval", logger.Interval);
                 logger.Multiple = (uint)Number(dl, "multiple", logger.Multiple);

@@ -63,12 +63,21 @@ namespace DriveSimulation
                 case EMIService.OpenTool:
                     {
                         byte handle = m_nextHandle++;
-                        m_image.ToolHandles.Add(handle);
+                        if (m_nextHandle == 0)
+                        {
+                            m_nextHandle = 1;
+                        }
+                        m_image.ToolHandles[handle] = DateTime.UtcNow;
                         p.Byte(handle);
                         return EMIResult.OK;
                     }
                 case EMIService.CloseTool:
-                    return m_image.ToolHandles.Remove(a.Byte()) ? EMIResult.OK : EMIResult.HandleNotFound;
+                    {
+                        byte handle = a.Byte();
+                        bool open = m_image.UseToolHandle(handle);
+                        m_image.ToolHandles.Remove(handle);
+                        return open ? EMIResult.OK : EMIResult.HandleNotFound;
+                    }
                 case EMIService.ReadVariable:
                     {
                         a.Byte();
@@ -252,7 +261,7 @@ namespace DriveSimulation
                 case EMIService.GetHistoryFault:
                     return FaultEntry(m_image.FaultHistory, a.Byte(), p);
                 case EMIService.ClearFaultHistory:
-                    if (!m_image.ToolHandles.Contains(a.Byte()))
+                    if (!m_image.UseToolHandle(a.Byte()))
                     {
                         return EMIResult.HandleNotFound;
                     }
@@ -260,7 +269,7 @@ namespace DriveSimulation
                     return EMIResult.OK;
                 case EMIService.UpdateFaultHistory:
                     {
-                        if (!m_image.ToolHandles.Contains(a.Byte()))
+                        if (!m_image.UseToolHandle(a.Byte()))
                         {
                             return EMIResult.HandleNotFound;
                         }
@@ -270,7 +279,7 @@ namespace DriveSimulation
                     }
                 case EMIService.ReadPD:
                     {
-                        if (!m_image.ToolHandles.Contains(a.Byte()))
+                        if (!m_image.UseToolHandle(a.Byte()))
                         {
                             return EMIResult.HandleNotFound;
                         }
@@ -284,7 +293,7 @@ namespace DriveSimulation
                     }
                 case EMIService.WritePD:
                     {
-                        if (!m_image.ToolHandles.Contains(a.Byte()))
+                        if (!m_image.UseToolHandle(a.Byte()))
                         {
                             return EMIResult.HandleNotFound;
                         }

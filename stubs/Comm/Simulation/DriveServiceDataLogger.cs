@@ -16,6 +16,7 @@ namespace DriveSimulation
         public const string LogFileExtension = ".vbn";
         public const string SettingsFileName = "settings";
         public const string SettingsFileExtension = ".vdb";
+        public const string MetadataFileName = "metadata";
 
         private byte DataLogger(EMIService service, WireReader a, WireWriter p)
         {
@@ -128,12 +129,15 @@ namespace DriveSimulation
             switch (command)
             {
                 case 1:
+                    m_image.Files.Remove(logger.UserSettingsPath);
                     CopyFile(logger.DefaultSettingsPath, logger.CurrentSettingsPath);
                     return EMIResult.OK;
                 case 2:
                     logger.Running = false;
                     return EMIResult.OK;
                 case 3:
+                    // Starting takes the user's settings when they were sent.
+                    CopyFile(logger.UserSettingsPath, logger.CurrentSettingsPath);
                     if (!m_image.Files.ContainsKey(logger.CurrentSettingsPath))
                     {
                         return EMIResult.NotFound;
@@ -181,7 +185,7 @@ namespace DriveSimulation
         }
 
         /// <summary>A triggered recording becomes the next log file of the ring of MaxFiles files,
-        /// with the settings it was recorded with beside it.</summary>
+        /// with the settings it was recorded with and its metadata beside it.</summary>
         private void SaveLog()
         {
             SimDataLogger logger = m_image.DataLogger;
@@ -190,6 +194,7 @@ namespace DriveSimulation
             m_image.Files.TryGetValue(logger.LogTemplatePath, out template);
             m_image.Files[LogPath(number)] = (byte[])(template ?? new byte[0]).Clone();
             CopyFile(logger.CurrentSettingsPath, logger.Directory + SettingsFileName + number + SettingsFileExtension);
+            CopyFile(logger.MetadataTemplatePath, logger.Directory + MetadataFileName + number + SettingsFileExtension);
             logger.LatestFile = (byte)number;
             logger.SavedFiles = (byte)Math.Min(logger.MaxFiles, logger.SavedFiles + 1);
         }
@@ -204,7 +209,8 @@ namespace DriveSimulation
             string directory = m_image.DataLogger.Directory;
             return path.StartsWith(directory, StringComparison.OrdinalIgnoreCase)
                 && (path.Substring(directory.Length).StartsWith(LogFileName, StringComparison.OrdinalIgnoreCase)
-                    || path.Substring(directory.Length).StartsWith(SettingsFileName, StringComparison.OrdinalIgnoreCase));
+                    || path.Substring(directory.Length).StartsWith(SettingsFileName, StringComparison.OrdinalIgnoreCase)
+                    || path.Substring(directory.Length).StartsWith(MetadataFileName, StringComparison.OrdinalIgnoreCase));
         }
 
         private void CopyFile(string from, string to)
