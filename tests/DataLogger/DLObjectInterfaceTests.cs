@@ -1,0 +1,103 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Threading;
+using DataLogger;
+using DriveSimulation;
+using EMI;
+using HMI;
+using Xunit;
+
+namespace DCT.Tests.DataLogger
+{
+    public class DLObjectInterfaceTests
+    {
+        private static DLSettings MakeSettings()
+        {
+            DLSettings settings = new DLSettings();
+            settings.Signals.Add(new DLSignal("V12", SignalCategoryType.VariableName, "ApplicationVariable:Speed"));
+            settings.Triggers.Add(new DLTrigger("V12", SignalCategoryType.VariableName, "ApplicationVariable:Speed"));
+            settings.Triggers.Add(new DLTrigger("100", SignalCategoryType.Constant, ""));
+            settings.Config.SampleRate = 125;
+            return settings;
+        }
+
+        private static ExternalMessageInterface2 Connect(SimulatedDrive drive)
+        {
+            return new ExternalMessageInterface2(new HMIMain(drive.CreateLink()));
+        }
+
+        [Fact]
+        public void LoggerIsConfiguredStartedAndStopped()
+        {
+            using (SimulatedDrive drive = new SimulatedDrive())
+            {
+                SimDataLogger logger = drive.Image.DataLogger;
+                DLSettings defaults = new DLSettings();
+                defaults.Config.SampleRate = 10;
+                drive.Image.Files[logger.DefaultSettingsPath] = defaults.GetAsBinary();
+                DLObjectInterface dl = new DLObjectInterface(1, Connect(drive));
+                Assert.True(dl.OpenConnection().OperationSuccessful);
+                Assert.Equal(logger.Version + "." + logger.Revision, dl.DataLoggerVersion.ToString());
+
+                Assert.True(dl.SetCurrentSettings(MakeSettings()).OperationSuccessful);
+                DLFacadeReturn<DLSettings> current = dl.GetCurrentSettings();
+                Assert.True(current.OperationSuccessful);
+                Assert.Equal(new DLSettings(drive.Image.Files[logger.CurrentSettingsPath]).Config.SampleRate, current.ReturnValue.Config.SampleRate);
+
+                Assert.True(dl.StartLogger().OperationSuccessful);
+                Assert.True(logger.Running);
+                Assert.True(dl.StopLogger().OperationSuccessful);
+                Assert.False(logger.Running);
+
+                Assert.True(dl.SetDefaultSettings().OperationSuccessful);
+                Assert.Equal((ushort)10, dl.GetCurrentSettings().ReturnValue.Config.SampleRate);
+
+                Assert.True(dl.CloseConnection().OperationSuccessful);
+                // A closed handle is refused by the drive: the failure comes back, nothing is thrown.
+                Assert.False(dl.StartLogger().OperationSuccessful);
+                Assert.False(logger.Running);
+            }
+        }
+
+        [Fact]
+        public void StatusPollingReportsTheDecodedStatusWord()
+        {
+            using (SimulatedDrive drive = new SimulatedDrive())
+            {
+                DLObjectInterface dl = new DLObjectInterface(1, Connect(drive));
+                drive.Image.Files[drive.Image.DataLogger.CurrentSettingsPath] = MakeSettings().GetAsBinary();
+                Assert.True(dl.OpenConnection().OperationSuccessful);
+                Assert.True(dl.StartLogger().OperationSuccessful);
+                Assert.True(dl.CloseConnection().OperationSuccessful);
+
+                List<global::DataLogger.DataLogger.StatusAndSignalValues> received = new List<global::DataLogger.DataLogger.StatusAndSignalValues>();
+                ManualResetEvent stopped = new ManualResetEvent(false);
+                dl.StatusAndSignalValuesReceived += status => { lock (received) { received.Add(status); } };
+                dl.Stopped += ret => stopped.Set();
+                dl.StartStatusPolling();
+                DateTime end = DateTime.UtcNow.AddSeconds(10);
+                while (received.Count < 2 && DateTime.UtcNow < end)
+                {
+                    Thread.Sleep(20);
+                }
+                dl.StopStatusPolling();
+                Assert.True(stopped.WaitOne(10000));
+
+                global::DataLogger.DataLogger.StatusAndSignalValues first = received[0];
+                Assert.Equal(MainState.Running, first.ActualStatus.MainDataLoggerState);
+                Assert.Equal(TriggerState.Running, first.ActualStatus.Buffer1TriggerState);
+                Assert.Equal(BufferState.Running, first.ActualStatus.Buffer1State);
+                Assert.False(first.ActualStatus.Error);
+                Assert.Equal(drive.Image.DataLogger.Signals.Count, first.SignalValues.Count);
+
+                global::DataLogger.DataLogger.DataLoggerStatus word = new global::DataLogger.DataLogger.DataLoggerStatus(0x8000 | 0x0080 | 0x0018 | 0x0040);
+                Assert.Equal(MainState.Idle, word.MainDataLoggerState);
+                Assert.Equal(TriggerState.Trigged, word.Buffer2TriggerState);
+                Assert.Equal(BufferState.Frozen, word.Buffer1State);
+                Assert.Equal(BufferState.Running, word.Buffer2State);
+                Assert.True(word.Error);
+            }
+        }
+    }
+}
