@@ -53,7 +53,7 @@ namespace FileHandler
                             dst = new byte[current.Size];
                             Array.Copy(data, i, dst, 0, dst.Length);
                             i += dst.Length;
-                            this.typeConverter.c63dbdce511fc05db0064f0a413efe684(dst, (int) current.IECType, ref item);
+                            this.typeConverter.ConvertToType(dst, (int) current.IECType, ref item);
                             row[num2++] = item;
                         }
                     }
