@@ -17,9 +17,7 @@ namespace FileHandler
             decryptAes.Key = GenerateAESKey(SALTKey);
             decryptAes.Mode = CipherMode.CBC;
             // The file starts with the 16-byte IV; the encrypted text follows it.
-            var iv = new byte[16];
-            fileStream.Read(iv, 0, iv.Length);
-            decryptAes.IV = iv;
+            decryptAes.IV = new BinaryReader(fileStream).ReadBytes(16);
             ICryptoTransform decryptor = decryptAes.CreateDecryptor();
             var csDecrypt = new CryptoStream(fileStream, decryptor, CryptoStreamMode.Read);
 
