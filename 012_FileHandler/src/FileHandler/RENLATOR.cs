@@ -226,9 +226,7 @@ namespace FileHandler
                             // not parse as ushort (0..65535) are skipped silently.
                             if(ushort.TryParse(file.Replace(".vbn", ""), out version))
                             {
-                                // Each entry stream is opened twice: once to measure the size and
-                                // once to read the bytes, because the first read consumes its
-                                // stream.
+                                // The size comes from the entry, the bytes from its stream.
                                 this.AddFile(key, version.ToString(), new VBNFile((uint)version, sconv.GetFileAsByteArray(zf.GetInputStream(entry), this.countStream(entry))));
                             }
                         }
