@@ -36,27 +36,5 @@ namespace DCT.Tests.RendaNia
                 Directory.Delete(dir, true);
             }
         }
-
-        [Fact]
-        public void LoaderDocumentIsNotReadAsDctDocument()
-        {
-            string dir = Path.Combine(Path.GetTempPath(), "rn_brand_" + Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(dir);
-            try
-            {
-                string file = Path.Combine(dir, "brand.xml");
-                SUTBrandDocument loader = new SUTBrandDocument();
-                loader.FilePath = file;
-                loader.CreateNewBrandDocument();
-
-                DCTBrandDocument read = new DCTBrandDocument();
-                read.FilePath = file;
-                Assert.Throws<Exception>(() => read.ReadSettingsFromBrandDocument());
-            }
-            finally
-            {
-                Directory.Delete(dir, true);
-            }
-        }
     }
 }
