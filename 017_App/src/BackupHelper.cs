@@ -39,7 +39,7 @@ namespace App
 			}
 			catch (Exception messageString)
 			{
-				Dialogs.ReportError(new ErrorInfo(Text.Translate("Log Init:") + Text.Plain(messageString.Message), ErrorInfo.EntryPriority.High));
+				Dialogs.ReportError(new ErrorInfo(Text.Translate("Log Init:") + Text.Plain(messageString.Message), ErrorInfo.Level.High));
 			}
 		}
 		/// <summary>
@@ -63,7 +63,7 @@ namespace App
  			}
 			catch(Exception messageString)
 			{
-				Dialogs.ReportError(new ErrorInfo(Text.Translate("Log BackUpLog():") + Text.Plain(messageString.Message), ErrorInfo.EntryPriority.Medium));
+				Dialogs.ReportError(new ErrorInfo(Text.Translate("Log BackUpLog():") + Text.Plain(messageString.Message), ErrorInfo.Level.Medium));
 			}
 		}
 		public static void CopyFile(string sourcePath)
@@ -74,7 +74,7 @@ namespace App
 			}
 			catch(Exception messageString)
 			{
-				Dialogs.ReportError(new ErrorInfo(Text.Translate("Log CopyFile():") + Text.Plain(messageString.Message), ErrorInfo.EntryPriority.Medium));
+				Dialogs.ReportError(new ErrorInfo(Text.Translate("Log CopyFile():") + Text.Plain(messageString.Message), ErrorInfo.Level.Medium));
 			}
 		}
 		/// <summary>
@@ -88,7 +88,7 @@ namespace App
 			}
 			catch(Exception messageString)
 			{
-				Dialogs.ReportError(new ErrorInfo(Text.Translate("Log CopyFile():") + Text.Plain(messageString.Message), ErrorInfo.EntryPriority.Medium));
+				Dialogs.ReportError(new ErrorInfo(Text.Translate("Log CopyFile():") + Text.Plain(messageString.Message), ErrorInfo.Level.Medium));
 			}
 		}
 	}

@@ -268,7 +268,7 @@ namespace App
                 // The failure text is the translated headline followed by the domain's error
                 // message on a new line.
                 textMessage = AppInfo.ResourceStrings.Translate(ResourceStrings.Get(3269)) + Environment.NewLine + this.domain.ErrorMessage;
-                Dialogs.Log(new ErrorInfo(ResourceStrings.Get(3306), (ErrorInfo.Severity)IntConstants.Get(868)));
+                Dialogs.Log(new ErrorInfo(ResourceStrings.Get(3306), (ErrorInfo.Level)IntConstants.Get(868)));
                 captionMessage = AppInfo.ResourceStrings.Translate(ResourceStrings.Get(3349));
                 icon = (MessageBoxImage)IntConstants.Get(872);
                 button = (MessageBoxButton)IntConstants.Get(876);
@@ -282,7 +282,7 @@ namespace App
                 this.fileProgressBar.Value = this.fileProgressBar.Maximum;
                 AppInfo.ExitCode = IntConstants.Get(880);
                 this.patchMessage = (textMessage = AppInfo.ResourceStrings.Translate(ResourceStrings.Get(3386)));
-                Dialogs.Log(new ErrorInfo(ResourceStrings.Get(3423), (ErrorInfo.Severity)IntConstants.Get(884)));
+                Dialogs.Log(new ErrorInfo(ResourceStrings.Get(3423), (ErrorInfo.Level)IntConstants.Get(884)));
                 captionMessage = AppInfo.ResourceStrings.Translate(ResourceStrings.Get(3476));
                 icon = (MessageBoxImage)IntConstants.Get(888);
                 button = (MessageBoxButton)IntConstants.Get(892);

@@ -67,13 +67,13 @@ namespace App
                 if (missingCriteria.Count > 0)
                 {
                     foreach (string notFoundCriterion in missingCriteria)
-                        Dialogs.Report(new ErrorInfo(string.Concat(Text.Localize("SUT"), "There is empty criteria ", notFoundCriterion), ErrorInfo.EventType.Error));
+                        Dialogs.Report(new ErrorInfo(string.Concat(Text.Localize("SUT"), "There is empty criteria ", notFoundCriterion), ErrorInfo.Level.Error));
                     return false;
                 }
             }
             catch (Exception exc)
             {
-                Dialogs.Report(new ErrorInfo(string.Concat(Text.Localize("SUT"), Text.Detail(exc.Message)), ErrorInfo.EventType.Error));
+                Dialogs.Report(new ErrorInfo(string.Concat(Text.Localize("SUT"), Text.Detail(exc.Message)), ErrorInfo.Level.Error));
                 return false;
             }
             return true;
@@ -224,7 +224,7 @@ namespace App
                         if (!scanSegment.HasControlBits || scanSegment.ControlBitsEmpty)
                         {
                             if (setGroupEnableDisableFix)
-                                Dialogs.Report(new ErrorInfo(Text.Localize(Resources.Strings.ControlBitsNotParameterized).Replace(Resources.Strings.SegmentNameMacro, ((FilterElement)scanSegment).Name), ErrorInfo.EventType.Information));
+                                Dialogs.Report(new ErrorInfo(Text.Localize(Resources.Strings.ControlBitsNotParameterized).Replace(Resources.Strings.SegmentNameMacro, ((FilterElement)scanSegment).Name), ErrorInfo.Level.Information));
                             else
                                 throw new Exception(Resources.Strings.SegmentHasControlBitsCriteriaBut + ((FilterElement)scanSegment).Name + Resources.Strings.ControlBitsAreNotPresent);
                         }
@@ -238,7 +238,7 @@ namespace App
                         if (!scanSegment.HasControlBits || scanSegment.ControlBitsEmpty)
                         {
                             if (setGroupEnableDisableFix)
-                                Dialogs.Report(new ErrorInfo(Text.Localize(Resources.Strings.ControlBitsAreParameterized).Replace(Resources.Strings.SegmentNameMacro, ((FilterElement)scanSegment).Name), ErrorInfo.EventType.Information));
+                                Dialogs.Report(new ErrorInfo(Text.Localize(Resources.Strings.ControlBitsAreParameterized).Replace(Resources.Strings.SegmentNameMacro, ((FilterElement)scanSegment).Name), ErrorInfo.Level.Information));
                             else
                                 throw new Exception(Resources.Strings.SegmentHasParametrizedControlBits + ((FilterElement)scanSegment).Name + Resources.Strings.ParamsNotPresent);
                         }
@@ -348,9 +348,9 @@ namespace App
             // In debug mode progress is reported with the Empty event type, otherwise as
             // Information.
             if (DebugMode.IsEnabled(host))
-                Dialogs.Report(new ErrorInfo(message, ErrorInfo.EventType.Empty));
+                Dialogs.Report(new ErrorInfo(message, ErrorInfo.Level.Empty));
             else
-                Dialogs.Report(new ErrorInfo(message, ErrorInfo.EventType.Information));
+                Dialogs.Report(new ErrorInfo(message, ErrorInfo.Level.Information));
         }
 
         #endregion Private/Protected Methods
@@ -368,41 +368,19 @@ namespace App
             {
                 if (line.Contains("<ProtocolQualification "))
                 {
-                    int tagStart = line.IndexOf("<ProtocolQualification ");
-                    int versionStart = line.IndexOf(" Version=");
-                    // The section name starts 24 characters after the tag start, one past the tag
-                    // text and its trailing space, and runs up to " Version=". A line without "
-                    // Version=" or with it before the tag makes the length negative and Substring
-                    // throws.
-                    string sectionName = line.Substring(tagStart + 24, versionStart - (tagStart + 24));
+                    // A section line names its section in its Name attribute:
+                    // <ProtocolQualification Name="ptqm" Version="1">.
+                    string sectionName = IniSection.ReadAttribute(line, "Name");
                     IniSection section = new IniSection(sectionName);
                     sections.Add(sectionName.ToLower(), section);
                     currentSection = section;
                 }
                 else if (line.Contains("<Element "))
                 {
-                    int tagEnd = line.IndexOf("<Element ");
-                    //now find tag end, strip '/' if we are at end
-                    if (line[tagEnd - 1] == '/')
-                        tagEnd = tagEnd - 1;
-                    // The key is always taken from column 10 with length tagEnd, so it assumes a
-                    // fixed indentation before the key; the value then starts 14 characters after
-                    // tagEnd.
-                    string key = line.Substring(10, tagEnd);
-                    if (line[tagEnd] == '/')
-                        tagEnd = tagEnd + 1;
-                    //strip off ">"
-                    if (line.Length > tagEnd + 1)
-                        if (line[tagEnd + 1] == '>')
-                            tagEnd = tagEnd + 1;
-                    // The value is everything from tagEnd + 14 to the end of the line; trailing
-                    // quote characters are trimmed below only when the value is longer than two
-                    // characters.
-                    string value = line.Substring(tagEnd + 14);
-                    //trim " end
-                    if (value.Length > 2)
-                        while (value[value.Length - 1].Equals((char)34))
-                            value = value.Substring(0, value.Length - 1);
+                    // An element line holds one key and its value:
+                    // <Element Name="setcontrolbits" Value="seg.a_b"/>.
+                    string key = IniSection.ReadAttribute(line, "Name");
+                    string value = IniSection.ReadAttribute(line, "Value");
                     // Keys and values are stored lower-cased, so every later lookup and comparison
                     // against "yes", "no" or keywords must use lower case.
                     currentSection.Add(key.ToLower(), value.ToLower());

@@ -1186,7 +1186,7 @@ namespace App
                     }
                     if (child is CompletePanel)
                     {
-                        m_StatusMessage = ((CompletePanel)child).StatusText;
+                        m_StatusMessage = ((CompletePanel)child).StatusMessage;
                     }
                 }
             }
@@ -1194,7 +1194,7 @@ namespace App
 
         private void ConnectPanelEvents()
         {
-            m_CompleteScreen.NextCallback = new PageCompletedHandler(TaskPageNavigation);
+            m_CompleteScreen.NextViewEvent += new NextViewEventHandler(TaskPageNavigation);
             m_DataScreen.NextCallback = new PageCompletedHandler(TaskPageNavigation);
         } //end ConnectPanelEvents
 
@@ -1218,7 +1218,7 @@ namespace App
                     }
                     if (child is CompletePanel)
                     {
-                        m_StatusMessage = ((CompletePanel)child).StatusText;
+                        m_StatusMessage = ((CompletePanel)child).StatusMessage;
                     }
                     // The warning page has no status text, so the status bar is cleared while it
                     // is shown.

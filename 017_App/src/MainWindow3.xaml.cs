@@ -71,7 +71,7 @@ namespace App
             }
             catch (Exception ex)
             {
-                Dialogs.Show(new ErrorInfo(ex.Message, ErrorInfo.Severity.Error));
+                Dialogs.Show(new ErrorInfo(ex.Message, ErrorInfo.Level.Error));
             }
 
         }
@@ -331,7 +331,7 @@ namespace App
             // tempCreationPath is reset to empty, which marks the collect step as failed.
             if (foundFiles.Count == 0)
             {
-                Dialogs.Show(new ErrorInfo(ResourceStrings.NoFilesFound + this.tempCreationPath, ErrorInfo.Severity.Warning));
+                Dialogs.Show(new ErrorInfo(ResourceStrings.NoFilesFound + this.tempCreationPath, ErrorInfo.Level.Warning));
                 Directory.Delete(this.tempCreationPath, true);
                 this.tempCreationPath = string.Empty;
             }

@@ -38,7 +38,7 @@ namespace App
                 // untouched.
                 if (!File.Exists(path))
                 {
-                    Dialogs.Report(new ErrorInfo(Text.Translate("Kon instellingen bestand niet vinden."), ErrorInfo.EntryPriority.Low));
+                    Dialogs.Report(new ErrorInfo(Text.Translate("Kon instellingen bestand niet vinden."), ErrorInfo.Level.Low));
                     return false;
                 }
                 serializer = new XmlSerializer(typeof(SUT.Settings.Options));
@@ -52,7 +52,7 @@ namespace App
 		    {
 				// Any read or parse failure returns false and keeps the previous options; the
 				// reader is not closed on this path.
-				Dialogs.ReportError(new ErrorInfo(Text.Translate("Kon instellingen bestand niet block laden, back-up wordt geladen. ") + Text.Plain(e.Message), ErrorInfo.EntryPriority.Medium));
+				Dialogs.ReportError(new ErrorInfo(Text.Translate("Kon instellingen bestand niet block laden, back-up wordt geladen. ") + Text.Plain(e.Message), ErrorInfo.Level.Medium));
 
 				return false;
 		    }

@@ -40,16 +40,13 @@ namespace App
         {
             set
             {
-                // The choice is stored as 1 or 0 in the shared settings value rather than as a
-                // bool.
-                Settings.Default.GeneralOptions = value ? 1 : 0;
+                // Not showing this view again turns the review page off in the general options.
+                AppInfo.Settings.GeneralOptions.ShowReviewPage = !value;
             }
 
             get
             {
-                // Any stored value other than 1, such as 0 or 2, reads as false, so the warning
-                // shows again.
-                return Settings.Default.GeneralOptions == 1;
+                return !AppInfo.Settings.GeneralOptions.ShowReviewPage;
             }
         }
 
