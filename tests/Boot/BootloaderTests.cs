@@ -234,7 +234,7 @@ namespace DCT.Tests.Boot
         public void CommandFileIsLoadedAndSavedBack()
         {
             string file = Path.Combine(m_folder, "batch.xml");
-            File.WriteAllText(file, "<?xml version='1.0'?><vn:Batch xmlns:vn='welvovia'><vn:Command Type='set' PropertyId='12'><vn:Property PropertyId='12'><vn:UINT>5</vn:UINT></vn:Property></vn:Command></vn:Batch>");
+            File.WriteAllText(file, "<?xml version='1.0'?><vn:Batch xmlns:vn='welvovia'><vn:Command Type='set' PropertyId='12'><vn:Property PropertyId='12'><vn:UINT16>5</vn:UINT16></vn:Property></vn:Command></vn:Batch>");
             CommandFileSerializer serializer = new CommandFileSerializer(new SegmentOptions());
             List<Request> requests = serializer.LoadFromFile(file);
             Assert.Single(requests);
@@ -250,7 +250,7 @@ namespace DCT.Tests.Boot
         {
             ProtocolNode node = new ProtocolNode(new SegmentOptions());
             node.Address = 12;
-            node.Kind = (ushort)new CommUtils.IECTypeConverter().IecToShort("UINT");
+            node.Kind = (ushort)new CommUtils.IECTypeConverter().IecToShort("UINT16");
             node.AddEntry("5");
             byte[] bytes = node.ToBytes(false);
             Assert.True(InternetChecksum.Validate(bytes));
