@@ -95,8 +95,7 @@ namespace App
             ShouldExit = !first;
             s_arguments.AddRange(e.Args);
             s_settings.Load(SettingsPath);
-            System.Diagnostics.Trace.Listeners.Add(new System.Diagnostics.TextWriterTraceListener(LogPath));
-            System.Diagnostics.Trace.AutoFlush = true;
+            System.Diagnostics.Trace.Listeners.Add(new LogFileListener(LogPath));
             BackupHelper.ApplicationName = GetProductName();
         }
 
@@ -114,6 +113,33 @@ namespace App
                 }
             }
             e.ApplicationExitCode = ExitCode;
+        }
+    }
+
+    /// <summary>
+    /// Appends each trace line to the log file and closes it again, so the log can be copied
+    /// while SUT runs.
+    /// </summary>
+    public class LogFileListener : System.Diagnostics.TraceListener
+    {
+        private readonly string m_path;
+
+        public LogFileListener(string path)
+        {
+            m_path = path;
+        }
+
+        public override void Write(string message)
+        {
+            lock (this)
+            {
+                File.AppendAllText(m_path, message);
+            }
+        }
+
+        public override void WriteLine(string message)
+        {
+            Write(message + Environment.NewLine);
         }
     }
 
