@@ -168,12 +168,13 @@ namespace FileHandler
             number = 0;
             type = string.Empty;
             string name = Path.GetFileNameWithoutExtension(fileName);
-            if (fileName.Contains(".vdb"))
+            // Names without '_', like the language link file in the same folder, are not text
+            // files.
+            if (fileName.Contains(".vdb") && name.IndexOf('_') >= 0)
             {
                 type = name.Substring(0, name.IndexOf('_'));
                 
-                // The number is the text after the first '.'; a name without '_' makes Substring
-                // throw.
+                // The number is the text after the first '.'.
                 string sNumber = name.Substring(name.IndexOf('.') + 1, name.Length - name.IndexOf('.') - 1);
                 if (int.TryParse(sNumber, out number))
                 {
@@ -225,9 +226,7 @@ namespace FileHandler
                             // not parse as ushort (0..65535) are skipped silently.
                             if(ushort.TryParse(file.Replace(".vbn", ""), out version))
                             {
-                                // Each entry stream is opened twice: once to measure the size and
-                                // once to read the bytes, because the first read consumes its
-                                // stream.
+                                // The size comes from the entry, the bytes from its stream.
                                 this.AddFile(key, version.ToString(), new VBNFile((uint)version, sconv.GetFileAsByteArray(zf.GetInputStream(entry), this.countStream(entry))));
                             }
                         }
