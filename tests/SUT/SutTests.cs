@@ -151,6 +151,31 @@ namespace DCT.Tests.SUT
             Assert.DoesNotContain("progress", text);
         }
 
+        [Fact]
+        public void ProjectOpensAndTheChosenConfigurationIsBuilt()
+        {
+            string project = Path.Combine(m_folder, "board.vcx");
+            File.WriteAllText(project, "<Project Name='Board' Identifier='B1' Version='2'><Connection Kind='Serial' Address='COM1' Parameter='115200'/>" +
+                "<Configuration Name='Small'><Item Name='boot'/></Configuration>" +
+                "<Configuration Name='Full'><Item Name='app' Radio='true' Group='g' ControlBits=''><Action Name='EraseFlash' Path='2:'/><Item Name='data'/></Item></Configuration></Project>");
+            ProgramDomain domain = new ProgramDomain();
+            Assert.True(domain.LoadFile(project));
+            Assert.Equal(new[] { "Small", "Full" }, domain.Configurations);
+
+            domain.Options.SelectedName = "Full";
+            Assert.True(domain.Run(false, true));
+            ItemNode app = (ItemNode)domain.Project.RootNode.Children[0];
+            Assert.Equal("app", app.Name);
+            Assert.True(app.IsRadioButton && app.ControlBitsEmpty);
+            Assert.Equal("EraseFlash", app.Actions[0].Name);
+            Assert.Same(app, ((ItemNode)app.Children[0]).Parent);
+
+            string other = Path.Combine(m_folder, "other.xml");
+            File.WriteAllText(other, "<Commands/>");
+            Assert.False(domain.LoadFile(other));
+            Assert.Equal(1, Dialogs.ErrorCount);
+        }
+
         [Fact(Skip = "Needs the hidden Mboot% table (EmbeddedData/IntTable), not in the repository")]
         public void ProgrammingStepRunsTheBootloaderLogic()
         {
