@@ -24,7 +24,7 @@ namespace DCT.Tests.FileHandler
 
         private static VBNFile Vbn()
         {
-            var columns = new List<TableColumn> { new TableColumn { IECType = 6, Size = 2, Name = "Value" } };
+            var columns = new List<TableColumn> { new TableColumn { IECType = (ushort)CommUtils.IECDataTypes.UINT16, Size = 2, Name = "Value" } };
             return new VBNFile(5, new VBNHeader(0, 2, columns, 1, 1), new byte[] { 42, 0 });
         }
 

@@ -78,8 +78,8 @@ namespace DCT.Tests.FileHandler
         {
             var columns = new List<TableColumn>
             {
-                new TableColumn { IECType = 3, Size = 2, Name = "Speed" },
-                new TableColumn { IECType = 7, Size = 4, Name = "Count" },
+                new TableColumn { IECType = (ushort)CommUtils.IECDataTypes.SINT16, Size = 2, Name = "Speed" },
+                new TableColumn { IECType = (ushort)CommUtils.IECDataTypes.UINT32, Size = 4, Name = "Count" },
             };
             var header = new VBNHeader(0, 6, columns, 2, 2);
             byte[] rows = { 0xFE, 0xFF, 1, 0, 0, 0, 10, 0, 0, 0, 1, 0 };
