@@ -1,5 +1,9 @@
 using App;
 using System;
+using CommInterfaces;
+using HMI;
+using RendaNia;
+using RendaNia.EventReporting;
 
 namespace GalbeVan
 {
@@ -57,18 +61,18 @@ namespace GalbeVan
             {
                 if (useHmi)
                 {
-                    this.CommunicationObject = new HmiCommunication(new HmiConfig(communicationSettings), StringResources.ReadString(340), (string)null);
+                    this.CommunicationObject = new HMIMain((ICommLink)CreateCommunicationObject(communicationSettings));
                 }
                 else
                 {
-                    // The cast requires CreateCommunicationObject to return an ISerialConfig; a
-                    // null or other result ends in the catch below.
-                    this.CommunicationObject = new DriveDataSource((ISerialConfig)CreateCommunicationObject(communicationSettings));
+                    // The cast requires CreateCommunicationObject to return a link; a null or
+                    // other result ends in the catch below.
+                    this.CommunicationObject = new HMIMain((ICommLink)CreateCommunicationObject(communicationSettings));
                 }
             }
             catch (Exception ex)
             {
-                Logger.LogError(new LogEntry(TextFormatter.FormatHeader(StringResources.ReadString(347)) + TextFormatter.FormatDetail(ex.Message), (LogEntry.LogLevel)ResourceReader.ReadInt32(424)));
+                EventStorage.AddEvent(new DCTEvent(StringResources.ReadString(347) + EventDefinitionManager.FormatException(ex.Message), (DCTEvent.EventType)ResourceReader.ReadInt32(424)));
                 // After a failure the object is null, so the result code below reports the
                 // failure.
                 this.CommunicationObject = null;
@@ -98,7 +102,7 @@ namespace GalbeVan
             }
             catch (Exception ex)
             {
-                Logger.LogWarning(new LogEntry(TextFormatter.FormatHeader(StringResources.ReadString(358)) + TextFormatter.FormatDetail(ex.Message), (LogEntry.LogLevel)ResourceReader.ReadInt32(436)));
+                EventStorage.AddEvent(new DCTEvent(StringResources.ReadString(358) + EventDefinitionManager.FormatException(ex.Message), (DCTEvent.EventType)ResourceReader.ReadInt32(436)));
             }
         }
 
@@ -112,17 +116,17 @@ namespace GalbeVan
         {
             object result = null;
 
-            // Both checks run; a settings object of both kinds ends up as a DirectCommunication.
+            // Both checks run; a settings object of both kinds ends up as a TCP link.
             // Other types give null.
-            if (communicationSettings is SettingsData)
+            if (communicationSettings is Serial.SerialPortSettings)
             {
-                result = new Serial.SerialComm((SettingsData)communicationSettings);
+                result = new Serial.SerialComm((Serial.SerialPortSettings)communicationSettings);
                
             }
 
-            if (communicationSettings is IDirectConfig)
+            if (communicationSettings is TcpIp.TCPCommSettings)
             {
-                result = new DirectCommunication((IDirectConfig)communicationSettings);
+                result = new TcpIp.TCPComm((TcpIp.TCPCommSettings)communicationSettings);
             }
 
             return result;
@@ -139,21 +143,21 @@ namespace GalbeVan
         {
             // Only direct drive sources have a port; any other channel, or none, gives the
             // mismatch code.
-            if (this.CommunicationObject is DriveDataSource)
+            if (this.CommunicationObject is HMIMain)
             {
-                if (((DriveDataSource)this.CommunicationObject).Port.GetPortName() == portName)
+                if (((HMIMain)this.CommunicationObject).CommLinkObject.GetPortName() == portName)
                 {
-                    return Convert.ToInt16((ResultCode)ResourceReader.ReadInt32(440));
+                    return Convert.ToInt16(ResourceReader.ReadInt32(440));
                 }
             }
-            return Convert.ToInt16((ResultCode)ResourceReader.ReadInt32(444));
+            return Convert.ToInt16(ResourceReader.ReadInt32(444));
         }
 
         public int ReadStatus()
         {
             if (this.CommunicationObject != null)
             {
-                return CommunicationObject.GetStatus();
+                return CommunicationObject.GetMode();
             }
             // Status code returned when no channel is open.
             return ResourceReader.ReadInt32(448);
@@ -162,14 +166,14 @@ namespace GalbeVan
         /**
         * @brief Gets the communication object.
         */
-        public CommunicationChannel CommunicationObject
+        public ICommunication CommunicationObject
         {
             get { return this.m_CommunicationObject; }
             set { this.m_CommunicationObject = value; }
         }
 
         // Communication object
-        public CommunicationChannel m_CommunicationObject;
+        public ICommunication m_CommunicationObject;
         private object CommunicatioSettings;
     }
 }

@@ -167,6 +167,23 @@ namespace GalbeVan
 		/// <summary>
 		/// Contains information about the target/drive type (TDD file contents)
 		/// </summary>
+		/// <summary>
+		/// The settings of the channel to open: the serial port and baud rate, or the IP address
+		/// and port. timeoutSeconds (null: the channel's default) is how long an answer is waited
+		/// for.
+		/// </summary>
+		public VFC.CommUtils.VFCComSettings CreateConnectionSettings(int? timeoutSeconds)
+		{
+			VFC.CommUtils.VFCComSettings settings;
+			if (m_media == CommunicationType.Ethernet)
+				settings = new TcpIp.TCPCommSettings(m_ip, Convert.ToInt32(m_port));
+			else
+				settings = new Serial.SerialPortSettings(m_comPort, m_baudrate);
+			if (timeoutSeconds.HasValue)
+				settings.Timeout = timeoutSeconds.Value * 1000;
+			return settings;
+		}
+
 		public DriveInfoManager DriveInfoManager
 		{
 			get { return m_driveInfoManager; }

@@ -1,7 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
-using DataLogger;
+using DeviceScan;
+using HMI;
 using RendaNia;
 using RendaNia.EventReporting;
 
@@ -19,19 +20,20 @@ namespace GalbeVan
 		private DriveCommunication m_driveCommunication;
 
 		private bool m_isOnline;
-		private ushort m_lastStatusWord;
+		private uint m_lastStatusWord;
+		private global::DataLogger.DataLogger.DataLoggerStatus? m_dataLoggerStatus;
 
 		/// <summary>
-		/// A drive opened from a .dct archive: its file name and version come with it.
+		/// A drive opened from a .dct archive; the archive stays with it for the files it holds
+		/// (parameters, faults, data logger recordings).
 		/// </summary>
 		public Drive(DriveProperties.DriveType type, FileHandler.DCTArchiveFile.DCTFileVersion0 archive)
 			: this(type, (int?)null)
 		{
-			if (archive != null)
-			{
-				m_driveProperties.FilePath = archive.FilePath;
-			}
+			Archive = archive;
 		}
+
+		public FileHandler.DCTArchiveFile.DCTFileVersion0 Archive { get; private set; }
 
 		public CommunicationManager CommunicationManager
 		{
@@ -58,24 +60,65 @@ namespace GalbeVan
 		}
 
 		/// <summary>
-		/// Opens the connection given by CommunicationSettings and starts talking to the drive.
-		/// Throws when the connection cannot be opened.
+		/// Opens the connection given by CommunicationSettings (or takes the one already handed to
+		/// the CommunicationManager), starts talking to the drive and identifies it. Throws when
+		/// the connection cannot be opened or the drive does not answer.
 		/// </summary>
 		public void Connect()
 		{
 			if (m_isOnline)
 				return;
 
-			if (!m_communicationManager.CommunicationCreatedByScanView || m_communicationManager.CommunicationObject == null)
+			if (m_communicationManager.CommunicationObject == null)
 			{
-				m_communicationManager.OpenCommunication(m_communicationSettings, m_communicationSettings.UseHMIServer);
+				m_communicationManager.OpenCommunication(m_communicationSettings.CreateConnectionSettings(CommunicationTimeout), m_communicationSettings.UseHMIServer);
 				if (m_communicationManager.CommunicationObject == null)
 					throw new Exception(EventDefinitionManager.GetDefinitionText("COMM1"));
 			}
+			HMIMain hmi = m_communicationManager.CommunicationObject as HMIMain;
+			if (hmi != null && hmi.GetMode() < 0)
+				hmi.Open();
 
 			m_driveCommunication = new DriveCommunication(this, m_communicationManager, USER_ID);
 			m_driveCommunication.GroupReadyEvent += OnGroupReady;
+			Identify();
 			IsOnline = true;
+		}
+
+		/// <summary>
+		/// Reads the identification structure of the drive and fills the target info from it and
+		/// from the supported device it names.
+		/// </summary>
+		private void Identify()
+		{
+			int? timeoutMs = CommunicationTimeout.HasValue ? CommunicationTimeout.Value * 1000 : (int?)null;
+			IdentificationChecker checker = new IdentificationChecker(m_communicationManager.CommunicationObject, timeoutMs);
+			IdentificationStructure identification;
+			if (!checker.CheckIdentification(out identification))
+				throw new TimeoutException("Drive " + DriveName + " does not answer.");
+
+			TargetInfo info = m_communicationSettings.Info;
+			info.MCode = checker.GetAsString(identification.WelvoviaCode);
+			info.DeviceType = identification.DeviceType;
+			info.SerialNumber = checker.GetAsString(identification.SerialNumber);
+			DeviceIdentification device = TargetInfo.FindDevice(info.MCode, info.DeviceType);
+			if (device != null)
+			{
+				info.DriveModelType = device.DriveType;
+				info.Brand = device.Brand;
+				info.DriveType = device.DriveTypeName;
+				info.DescriptionNumber = device.DescriptionNumber;
+			}
+			// Version values the drive does not give leave the identification as it was; the drive
+			// stays usable.
+			try
+			{
+				info.VersionInfos = m_driveCommunication.GetDriveIdentificationInformation(info.DriveModelType, identification);
+			}
+			catch (Exception e)
+			{
+				EventStorage.AddEvent(new DCTEvent("Version information of " + DriveName + " not read. " + EventDefinitionManager.FormatException(e.Message), DriveName, DCTEvent.EventType.Warning));
+			}
 		}
 
 		/// <summary>
@@ -282,18 +325,36 @@ namespace GalbeVan
 		/// </summary>
 		private int ReadStatusWord()
 		{
-			if (!m_isOnline || m_driveCommunication == null)
+			uint word;
+			if (!ReadProcessDataWord(PD_STATUS_INDEX, out word))
 				return 0;
-			byte[] data = null;
-			if (!m_driveCommunication.ReadProcessData(PD_STATUS_INDEX, 1, ref data) || data == null || data.Length < 2)
-				return 0;
-			ushort word = (ushort)(data[0] << 8 | data[1]);
 			if (word != m_lastStatusWord)
 			{
 				m_lastStatusWord = word;
 				RaiseDriveStatusChanged();
 			}
-			return word;
+			return (int)word;
+		}
+
+		private bool ReadProcessDataWord(byte index, out uint word)
+		{
+			word = 0;
+			if (!m_isOnline || m_driveCommunication == null)
+				return false;
+			byte[] data = null;
+			if (!m_driveCommunication.ReadProcessData(index, 1, ref data) || data == null || data.Length < 4)
+				return false;
+			word = (uint)(data[0] << 24 | data[1] << 16 | data[2] << 8 | data[3]);
+			return true;
+		}
+
+		/// <summary>
+		/// Writes the control word (process data word 1).
+		/// </summary>
+		public bool WriteDriveCommand(DriveCommand command)
+		{
+			uint word = (uint)command;
+			return WriteProcessData(PD_CONTROL_INDEX, 1, new byte[] { (byte)(word >> 24), (byte)(word >> 16), (byte)(word >> 8), (byte)word });
 		}
 
 		/// <summary>
@@ -341,9 +402,20 @@ namespace GalbeVan
 		}
 
 		/// <summary>
-		/// The actual speed of the drive.
+		/// The speed reference given to the drive (process data word 2).
 		/// </summary>
 		public int GetSpeedReference()
+		{
+			uint word;
+			if (ReadProcessDataWord(PD_SPEED_REFERENCE_INDEX, out word))
+				return (int)(word & 0xFFFF);
+			return 0;
+		}
+
+		/// <summary>
+		/// The actual speed the drive reports; 0 when it cannot be read.
+		/// </summary>
+		public int GetActualSpeed()
 		{
 			ushort speed = 0;
 			if (m_isOnline && m_driveCommunication != null && m_driveCommunication.ReadActualSpeed(out speed))
@@ -363,9 +435,22 @@ namespace GalbeVan
 			return -1;
 		}
 
-		public DataLoggerStatus? GetDataLoggerStatus()
+		/// <summary>
+		/// Status of the drive's data logger as last reported to this drive; null while none was
+		/// reported.
+		/// </summary>
+		public global::DataLogger.DataLogger.DataLoggerStatus? GetDataLoggerStatus()
 		{
-			return null;
+			return m_dataLoggerStatus;
+		}
+
+		/// <summary>
+		/// Keeps the status a data logger view read from the drive.
+		/// </summary>
+		public void SetDataLoggerStatus(global::DataLogger.DataLogger.DataLoggerStatus? status)
+		{
+			m_dataLoggerStatus = status;
+			RaiseDriveStatusChanged();
 		}
 
 		public void SetWorkingStatus(WorkingStatusSource source, string status, bool working)

@@ -53,12 +53,13 @@ namespace GalbeVan
 		/// <summary>
 		/// Control word commands of the operating bar (process data word 0).
 		/// </summary>
-		public enum DriveCommand : ushort
+		public enum DriveCommand : uint
 		{
 			Stop = 0x0000,
 			Run = 0x0001,
 			Reverse = 0x0002,
-			ResetFault = 0x0004
+			ResetFault = 0x0004,
+			PCControl = 0x0300
 		}
 
 		public enum DriveState
@@ -80,16 +81,20 @@ namespace GalbeVan
 		/// <summary>Identifier of this tool towards the drive.</summary>
 		private const int USER_ID = 1;
 
-		/// <summary>Process data words: control/status word and speed reference/actual speed.</summary>
+		/// <summary>Process data words (4 bytes each, most significant first): status word,
+		/// control word, speed reference, actual speed.</summary>
 		private const byte PD_STATUS_INDEX = 0;
-		private const byte PD_SPEED_INDEX = 1;
+		private const byte PD_CONTROL_INDEX = 1;
+		private const byte PD_SPEED_REFERENCE_INDEX = 2;
 
-		private const int STATUS_READY = 0x0001;
-		private const int STATUS_RUNNING = 0x0002;
-		private const int STATUS_REVERSE = 0x0004;
+		/// <summary>Bits of the status word; running and reverse are the bits of the control word
+		/// that command them.</summary>
+		private const int STATUS_RUNNING = 0x0001;
+		private const int STATUS_REVERSE = 0x0002;
+		private const int STATUS_READY = 0x0004;
 		private const int STATUS_FAULT = 0x0008;
-		private const int STATUS_ALARM = 0x0010;
-		private const int STATUS_PC_CONTROL = 0x0020;
+		private const int STATUS_ALARM = 0x0080;
+		private const int STATUS_PC_CONTROL = 0x0100;
 		#endregion
 
 		#region Members

@@ -179,7 +179,7 @@ namespace GalbeVan
 										VCGinfo.ApplicationID = m_drive.CommunicationSettings.Info.MicroVersionInfos.ApplicationID;
 										VCGinfo.ApplicationRevision = m_drive.CommunicationSettings.Info.MicroVersionInfos.ApplicationRevision;
 										break;
-									case MicroModuleType.API:										
+									case MicroModuleType.System:										
 										if (m_drive.CommunicationSettings.Info.MicroVersionInfos.APISWID == string.Empty
 											|| m_drive.CommunicationSettings.Info.MicroVersionInfos.APISWVersion == string.Empty)
 										{
@@ -188,7 +188,7 @@ namespace GalbeVan
 										VCGinfo.APISWID = m_drive.CommunicationSettings.Info.MicroVersionInfos.APISWID;
 										VCGinfo.APISWVersion = m_drive.CommunicationSettings.Info.MicroVersionInfos.APISWVersion;
 										break;
-									case MicroModuleType.POWERASIC:										
+									case MicroModuleType.Option:										
 										if (m_drive.CommunicationSettings.Info.MicroVersionInfos.FB1 == string.Empty
 											|| m_drive.CommunicationSettings.Info.MicroVersionInfos.FB2 == string.Empty
 											|| m_drive.CommunicationSettings.Info.MicroVersionInfos.FB3 == string.Empty
@@ -750,17 +750,17 @@ namespace GalbeVan
 				
                 if (m_drive.CommunicationSettings.Model != DriveModel.Mondeo)
                 {
-                    MicroModuleType moduleType = MicroModuleType.Unknown;
+                    MicroModuleType moduleType = MicroModuleType.NoModule;
                     switch (rootGroup.Module)
                     {
                         case 4:
                             moduleType = MicroModuleType.Application;
                             break;
                         case 70:
-                            moduleType = MicroModuleType.API;
+                            moduleType = MicroModuleType.System;
                             break;
                         case 45:
-                            moduleType = MicroModuleType.POWERASIC;
+                            moduleType = MicroModuleType.Option;
                             break;
                     }
 
@@ -2332,7 +2332,7 @@ namespace GalbeVan
 					{
 						varAttributes[i].Value = value;
 					}
-					else if (m_drive.Mode == DriveMode.Tuning)
+					else if (m_drive.Mode == (int)DriveMode.Tuning)
 					{
 						return false;
 					}
@@ -2344,7 +2344,7 @@ namespace GalbeVan
 					{
 						varAttributes[i].Value = value;
 					}
-					else if (m_drive.Mode == DriveMode.Tuning)
+					else if (m_drive.Mode == (int)DriveMode.Tuning)
 					{
 						return false;
 					}
@@ -3449,13 +3449,13 @@ namespace GalbeVan
 						}
 					}
 					break;
-				case SignalCategoryType.Name:
+				case SignalCategoryType.VariableName:
 					if (!m_extMsgIntf.GetVariableMtrs(new List<string>() { signal.Signal }, ref messages))
 					{
 						return 0;
 					}
 					break;
-				case SignalCategoryType.Int:
+				case SignalCategoryType.Constant:
 					return signal.SignalType;
 				default:
 					break;
@@ -3488,7 +3488,7 @@ namespace GalbeVan
 
 			foreach (DLSignal signal in settings.Signals)
 			{
-				if (signal.ActualCategory == SignalCategoryType.Int)
+				if (signal.ActualCategory == SignalCategoryType.Constant)
 				{
 					continue;
 				}
@@ -3501,7 +3501,7 @@ namespace GalbeVan
 				}
 			}
 
-			if (settings.TriggerVariable != null && settings.TriggerVariable.ActualCategory != SignalCategoryType.Int)
+			if (settings.TriggerVariable != null && settings.TriggerVariable.ActualCategory != SignalCategoryType.Constant)
 			{
 				if (GetSignalType(settings.TriggerVariable) == 0)
 				{
@@ -3633,11 +3633,11 @@ namespace GalbeVan
 							DFileInfo.Identification.ApplicationID = m_drive.CommunicationSettings.Info.MicroVersionInfos.ApplicationID;
 							DFileInfo.Identification.ApplicationRevision = m_drive.CommunicationSettings.Info.MicroVersionInfos.ApplicationRevision;
 							break;
-						case MicroModuleType.API:									
+						case MicroModuleType.System:									
 							DFileInfo.Identification.APISWID = m_drive.CommunicationSettings.Info.MicroVersionInfos.APISWID;
 							DFileInfo.Identification.APISWVersion = m_drive.CommunicationSettings.Info.MicroVersionInfos.APISWVersion;
 							break;
-						case MicroModuleType.POWERASIC:									
+						case MicroModuleType.Option:									
 							DFileInfo.Identification.FB1 = m_drive.CommunicationSettings.Info.MicroVersionInfos.FB1;
 							DFileInfo.Identification.FB2 = m_drive.CommunicationSettings.Info.MicroVersionInfos.FB2;
 							DFileInfo.Identification.FB3 = m_drive.CommunicationSettings.Info.MicroVersionInfos.FB3;
@@ -4085,7 +4085,7 @@ namespace GalbeVan
 		{
 			if (m_moduleList == null)
 			{
-				MicroCommunicationHandler comm = SetMicroCommunication(0x00000000, null, 0, MicroModuleType.Unknown);
+				MicroCommunicationHandler comm = SetMicroCommunication(0x00000000, null, 0, MicroModuleType.NoModule);
 				byte[] data = null;
 				
 				comm.ReadMicroRam(address, 15, ref data);
@@ -4480,7 +4480,7 @@ namespace GalbeVan
 		{
 			try
 			{
-				MicroCommunicationHandler comm = SetMicroCommunication(0x00000000, null, 0, MicroModuleType.Unknown);
+				MicroCommunicationHandler comm = SetMicroCommunication(0x00000000, null, 0, MicroModuleType.NoModule);
 				MemoryParser mcaMemParser = new MemoryParser(comm);
 				return mcaMemParser.GetMemoryHeader();
 			}
@@ -4492,13 +4492,13 @@ namespace GalbeVan
 
 		public ParameterSetStructure GetMCAParameterSet()
 		{
-			MicroCommunicationHandler comm = SetMicroCommunication(0x00000000, null, 0, MicroModuleType.Unknown);
+			MicroCommunicationHandler comm = SetMicroCommunication(0x00000000, null, 0, MicroModuleType.NoModule);
 			MemoryParser mcaMemParser = new MemoryParser(comm);
 			return mcaMemParser.GetParameterSet();
 		}
         public bool SetMCAParameterSet(ParameterSetStructure parameterSet)
 		{
-			MicroCommunicationHandler comm = SetMicroCommunication(0x00000000, null, 0, MicroModuleType.Unknown);
+			MicroCommunicationHandler comm = SetMicroCommunication(0x00000000, null, 0, MicroModuleType.NoModule);
 			MemoryParser mcaMemParser = new MemoryParser(comm);
 			return mcaMemParser.SetParameterSet(parameterSet); 
 		}

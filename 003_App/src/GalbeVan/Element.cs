@@ -573,12 +573,12 @@ namespace GalbeVan
 		/// <param name="moduleId">Module index of the element.</param>
 		/// <param name="tableId">Table index of the element.</param>
 		/// <returns>True if the element or one of its parents is at the given module and table.</returns>
-		public bool BelongsToModuleTable(int moduleId, int tableId)
+		public bool HasParentWithModuleTableNumber(int moduleId, int tableId)
 		{
 			if((Module != moduleId) || (Table != tableId))
 			{
 				if(Parent != null)
-					return Parent.BelongsToModuleTable(moduleId, tableId);
+					return Parent.HasParentWithModuleTableNumber(moduleId, tableId);
 				else
 					return false;
 			}
