@@ -152,6 +152,7 @@ namespace DriveSimulation
                 logger.UserSettingsPath = Text(dl, "userSettings", logger.UserSettingsPath);
                 logger.DefaultSettingsPath = Text(dl, "defaultSettings", logger.DefaultSettingsPath);
                 logger.LogTemplatePath = Text(dl, "logTemplate", logger.LogTemplatePath);
+                logger.MetadataTemplatePath = Text(dl, "metadataTemplate", logger.MetadataTemplatePath);
                 logger.MaxFiles = (byte)Number(dl, "maxFiles", logger.MaxFiles);
                 logger.Interval = (uint)Number(dl, "interval", logger.Interval);
                 logger.Multiple = (uint)Number(dl, "multiple", logger.Multiple);
@@ -159,6 +160,25 @@ namespace DriveSimulation
                 {
                     logger.Signals.Add(new SimDataLoggerSignal { Index = (byte)Number(s, "index", 0), Module = (int)Number(s, "module", 0), Table = (int)Number(s, "table", 0), Row = (int)Number(s, "row", 0) });
                 }
+            }
+
+            XElement micro = root.Element("MicroImage");
+            if (micro != null)
+            {
+                MicroImageLayout layout = new MicroImageLayout
+                {
+                    FlashHeaderAddress = (uint)Number(micro, "flashHeaderAddress", 0x0100),
+                    TableListAddress = (uint)Number(micro, "tableListAddress", 0x0300),
+                    ModuleListAddress = (uint)Number(micro, "moduleListAddress", 0x0040),
+                    TablesAddress = (uint)Number(micro, "tablesAddress", 0x0400),
+                    HeaderVersion = (ushort)Number(micro, "headerVersion", 5)
+                };
+                foreach (XElement v in micro.Elements("Vbn"))
+                {
+                    layout.Tables.Add(new MicroVbn { ID = (byte)Number(v, "id", 0), Module = (int)Number(v, "module", 0), Table = (int)Number(v, "table", 0) });
+                }
+                layout.Build(image);
+                image.MicroLayout = layout;
             }
 
             foreach (XElement f in root.Elements("File"))

@@ -63,12 +63,21 @@ namespace DriveSimulation
                 case EMIService.OpenTool:
                     {
                         byte handle = m_nextHandle++;
-                        m_image.ToolHandles.Add(handle);
+                        if (m_nextHandle == 0)
+                        {
+                            m_nextHandle = 1;
+                        }
+                        m_image.ToolHandles[handle] = DateTime.UtcNow;
                         p.Byte(handle);
                         return EMIResult.OK;
                     }
                 case EMIService.CloseTool:
-                    return m_image.ToolHandles.Remove(a.Byte()) ? EMIResult.OK : EMIResult.HandleNotFound;
+                    {
+                        byte handle = a.Byte();
+                        bool open = m_image.UseToolHandle(handle);
+                        m_image.ToolHandles.Remove(handle);
+                        return open ? EMIResult.OK : EMIResult.HandleNotFound;
+                    }
                 case EMIService.ReadVariable:
                     {
                         a.Byte();
@@ -79,7 +88,7 @@ namespace DriveSimulation
                         {
                             return EMIResult.NotFound;
                         }
-                        p.Byte(type).Block(BigEndian(value, type));
+                        p.Byte(ByteType(type)).Block(BigEndian(value, type));
                         return EMIResult.OK;
                     }
                 case EMIService.ReadSystemVariable:
@@ -90,7 +99,7 @@ namespace DriveSimulation
                         {
                             return EMIResult.NotFound;
                         }
-                        p.Byte(type).Block(BigEndian(value, type));
+                        p.Byte(ByteType(type)).Block(BigEndian(value, type));
                         return EMIResult.OK;
                     }
                 case EMIService.WriteVariable:
@@ -252,7 +261,7 @@ namespace DriveSimulation
                 case EMIService.GetHistoryFault:
                     return FaultEntry(m_image.FaultHistory, a.Byte(), p);
                 case EMIService.ClearFaultHistory:
-                    if (!m_image.ToolHandles.Contains(a.Byte()))
+                    if (!m_image.UseToolHandle(a.Byte()))
                     {
                         return EMIResult.HandleNotFound;
                     }
@@ -260,7 +269,7 @@ namespace DriveSimulation
                     return EMIResult.OK;
                 case EMIService.UpdateFaultHistory:
                     {
-                        if (!m_image.ToolHandles.Contains(a.Byte()))
+                        if (!m_image.UseToolHandle(a.Byte()))
                         {
                             return EMIResult.HandleNotFound;
                         }
@@ -270,7 +279,7 @@ namespace DriveSimulation
                     }
                 case EMIService.ReadPD:
                     {
-                        if (!m_image.ToolHandles.Contains(a.Byte()))
+                        if (!m_image.UseToolHandle(a.Byte()))
                         {
                             return EMIResult.HandleNotFound;
                         }
@@ -284,7 +293,7 @@ namespace DriveSimulation
                     }
                 case EMIService.WritePD:
                     {
-                        if (!m_image.ToolHandles.Contains(a.Byte()))
+                        if (!m_image.UseToolHandle(a.Byte()))
                         {
                             return EMIResult.HandleNotFound;
                         }
@@ -436,13 +445,18 @@ namespace DriveSimulation
             return EMIResult.OK;
         }
 
+        /// <summary>The type as the one byte the variable services carry: an explicit string
+        /// goes as STRING (its length is the length of the value).</summary>
+        private byte ByteType(int type)
+        {
+            return type > 0xFF && m_converter.IsStringType(type) ? (byte)IECDataTypes.STRING : (byte)type;
+        }
+
+        /// <summary>The value in the byte order of the variable and data logger services: the
+        /// whole value reversed (the callers reverse it back, whatever its type).</summary>
         private byte[] BigEndian(byte[] value, int type)
         {
-            if (value == null || m_converter.IsStringType(type))
-            {
-                return value;
-            }
-            return value.Reverse().ToArray();
+            return value == null ? null : value.Reverse().ToArray();
         }
     }
 }
