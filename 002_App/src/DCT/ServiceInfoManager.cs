@@ -1,6 +1,5 @@
 using System;
 using System.Collections.ObjectModel;
-using ServiceTool.DataLogger;
 
 namespace DCT
 {
