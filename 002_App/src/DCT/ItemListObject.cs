@@ -5,36 +5,45 @@ using GalbeVan;
 namespace DCT
 {
     /// <summary>
-    /// One row of a parameter list: the item of a drive, with the texts and values the list
-    /// columns and the value cell bind to. Changes of the item are passed on.
+    /// One row of a parameter list: the item with the texts its columns show, and the editor its
+    /// value cell (MultiComponentCell) opens. Changes of the item are passed on as changes of the
+    /// row.
     /// </summary>
-    [Serializable]
+    [Serializable()]
     public class ItemListObject : INotifyPropertyChanged
     {
         private Drive m_drive;
         private Item m_item;
 
-        public ItemListObject(Drive drive, Item item)
-        {
-            m_drive = drive;
-            m_item = item;
-            if (m_item != null)
-            {
-                m_item.PropertyChanged += new PropertyChangedEventHandler(Item_PropertyChanged);
-            }
-        }
-
         [field: NonSerialized]
         public event PropertyChangedEventHandler PropertyChanged;
 
-        private void Item_PropertyChanged(object sender, PropertyChangedEventArgs e)
+        public ItemListObject(Drive parentDrive, Item parentItem)
+        {
+            m_drive = parentDrive;
+            m_item = parentItem;
+
+            if (m_item != null)
+            {
+                m_item.PropertyChanged += new PropertyChangedEventHandler(m_item_PropertyChanged);
+            }
+        }
+
+        private void m_item_PropertyChanged(object sender, PropertyChangedEventArgs e)
         {
             PropertyChangedEventHandler handler = PropertyChanged;
             if (handler != null)
             {
                 handler(this, new PropertyChangedEventArgs("Value"));
-                handler(this, e);
             }
+        }
+
+        /// <summary>
+        /// The row itself, for bindings that hand the whole row to a cell.
+        /// </summary>
+        public ItemListObject This
+        {
+            get { return this; }
         }
 
         public Item Item
@@ -48,15 +57,27 @@ namespace DCT
         }
 
         /// <summary>
-        /// The row itself, for bindings that hand the whole row to a cell.
+        /// Editor of the value cell: text for what cannot be written, a button for special types,
+        /// a combo box for items with a conversion table, else an edit box.
         /// </summary>
-        public ItemListObject This
+        public MultiComponentCell.CellComponentsTypes ComponentType
         {
-            get { return this; }
+            get
+            {
+                if (m_item == null)
+                    return MultiComponentCell.CellComponentsTypes.Invalid;
+                if (!m_item.IsWritable)
+                    return MultiComponentCell.CellComponentsTypes.Text;
+                if (m_item.ISSpecialType)
+                    return MultiComponentCell.CellComponentsTypes.Button;
+                if (m_item.IsComboBox)
+                    return MultiComponentCell.CellComponentsTypes.Combo;
+                return MultiComponentCell.CellComponentsTypes.Edit;
+            }
         }
 
         /// <summary>
-        /// The conversion table of the item, or null when it has none.
+        /// Conversion table of the item, null when it has none.
         /// </summary>
         public ConvPairTable CPTable
         {
@@ -64,49 +85,82 @@ namespace DCT
             {
                 ConvPairTable table = null;
                 if (m_item != null && m_item.GetConvPairTable(ref table))
-                {
                     return table;
-                }
                 return null;
             }
         }
 
+        public string Index
+        {
+            get { return m_item == null ? string.Empty : m_item.ItemIndex; }
+        }
+
+        public string VariableText
+        {
+            get { return m_item == null ? string.Empty : m_item.ItemName; }
+        }
+
+        public string ID
+        {
+            get { return m_item == null ? string.Empty : m_item.ItemID.ToString(); }
+        }
+
+        public string Unit
+        {
+            get { return m_item == null ? string.Empty : m_item.ItemUnit; }
+        }
+
+        public string Default
+        {
+            get { return m_item == null ? string.Empty : m_item.ItemFormattedDefault; }
+        }
+
         public string Min
         {
-            get { return m_item.ItemMin; }
+            get { return m_item == null ? string.Empty : m_item.ItemMin; }
         }
 
         public string Max
         {
-            get { return m_item.ItemMax; }
-        }
-
-        public string UnformattedValue
-        {
-            get { return m_item.ItemValue; }
+            get { return m_item == null ? string.Empty : m_item.ItemMax; }
         }
 
         /// <summary>
-        /// The value as shown; a value set is stored in the item as its raw value.
+        /// The value as shown; setting it stores an edited value (scaled by the item's decimals).
         /// </summary>
         public string Value
         {
-            get { return m_item.ItemFormattedValue; }
-            set { m_item.ItemValue = value; }
+            get { return m_item == null ? string.Empty : m_item.ItemFormattedValue; }
+            set
+            {
+                m_item.ItemEditableValue = value;
+            }
         }
 
+        /// <summary>
+        /// The value as the drive holds it.
+        /// </summary>
+        public string UnformattedValue
+        {
+            get { return m_item == null ? string.Empty : m_item.ItemValue; }
+        }
+
+        /// <summary>
+        /// The raw bytes of a special-type value.
+        /// </summary>
         public byte[] ValueAsArray
         {
             get
             {
                 object value = null;
-                if (m_item.GetValue(ref value))
-                {
+                if (m_item != null && m_item.GetValue(ref value))
                     return value as byte[];
-                }
                 return null;
             }
-            set { m_item.SetValueFromBytes(value); }
+            set
+            {
+                m_item.SetValueFromBytes(value);
+            }
         }
     }
 }

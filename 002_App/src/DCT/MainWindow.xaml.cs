@@ -66,7 +66,7 @@ namespace DCT
         partial void RemoveDriveWindows(Drive drive);
 
         /// <summary>Shows a drive opened from a file in the view its file kind belongs to.</summary>
-        partial void ShowOpenedFile(Drive drive, SaveAs.Type kind);
+        partial void ShowOpenedFile(Drive drive, string extension);
 
         /// <summary>Opens a file that is no parameter file (monitor, data logger) in its view.</summary>
         partial void OpenViewFile(string path, ref bool handled);
@@ -256,12 +256,13 @@ namespace DCT
         {
             try
             {
-                SaveAs.Type kind;
-                switch (Path.GetExtension(path).ToLowerInvariant())
+                string extension = Path.GetExtension(path).ToLowerInvariant();
+                switch (extension)
                 {
-                    case ".dpd": kind = SaveAs.Type.PARAM_DPD; break;
-                    case ".dfd": kind = SaveAs.Type.FAULT_DFD; break;
-                    case ".par": kind = SaveAs.Type.USER_SET_PAR; break;
+                    case ".dpd":
+                    case ".dfd":
+                    case ".par":
+                        break;
                     default:
                         bool handled = false;
                         OpenViewFile(path, ref handled);
@@ -272,9 +273,9 @@ namespace DCT
                         return;
                 }
 
-                Drive drive = OpenDriveFile(path, kind);
+                Drive drive = OpenDriveFile(path, extension == ".par");
                 AddDrive(drive);
-                ShowOpenedFile(drive, kind);
+                ShowOpenedFile(drive, extension);
             }
             catch (Exception err)
             {
@@ -285,9 +286,9 @@ namespace DCT
         /// <summary>
         /// Reads a parameter, fault or user set file into a new offline drive named after the file.
         /// </summary>
-        public static Drive OpenDriveFile(string path, SaveAs.Type kind)
+        public static Drive OpenDriveFile(string path, bool userSet)
         {
-            Drive drive = new Drive(kind == SaveAs.Type.USER_SET_PAR ? DriveProperties.DriveType.USERSET : DriveProperties.DriveType.File);
+            Drive drive = new Drive(userSet ? DriveProperties.DriveType.USERSET : DriveProperties.DriveType.File);
             ItemGroup root = null;
             ConvPairTables tables = null;
             ItemXMLParser parser = new ItemXMLParser(ItemXMLParser.Mode.READ, null, ItemXMLParser.DocumentType.UNDEFINED, null);
