@@ -256,47 +256,25 @@ namespace DCT
         {
             try
             {
-                string extension = Path.GetExtension(path).ToLowerInvariant();
-                switch (extension)
+                if (!DriveFileOpener.IsDriveFile(path))
                 {
-                    case ".dpd":
-                    case ".dfd":
-                    case ".par":
-                        break;
-                    default:
-                        bool handled = false;
-                        OpenViewFile(path, ref handled);
-                        if (!handled)
-                        {
-                            throw new Exception("Unknown file type: " + path);
-                        }
-                        return;
+                    bool handled = false;
+                    OpenViewFile(path, ref handled);
+                    if (!handled)
+                    {
+                        throw new Exception("Unknown file type: " + path);
+                    }
+                    return;
                 }
 
-                Drive drive = OpenDriveFile(path, extension == ".par");
+                Drive drive = DriveFileOpener.Open(path);
                 AddDrive(drive);
-                ShowOpenedFile(drive, extension);
+                ShowOpenedFile(drive, Path.GetExtension(path).ToLowerInvariant());
             }
             catch (Exception err)
             {
                 EventStorage.AddAndReport(new DCTEvent(EventDefinitionManager.GetDefinitionText("OPEN1") + EventDefinitionManager.FormatException(err.Message), DCTEvent.EventType.ERROR));
             }
-        }
-
-        /// <summary>
-        /// Reads a parameter, fault or user set file into a new offline drive named after the file.
-        /// </summary>
-        public static Drive OpenDriveFile(string path, bool userSet)
-        {
-            Drive drive = new Drive(userSet ? DriveProperties.DriveType.USERSET : DriveProperties.DriveType.File);
-            ItemGroup root = null;
-            ConvPairTables tables = null;
-            ItemXMLParser parser = new ItemXMLParser(ItemXMLParser.Mode.READ, null, ItemXMLParser.DocumentType.UNDEFINED, null);
-            parser.OpenXML(path, drive, ref root, ref tables);
-            drive.ConvPairTableStorage = tables;
-            drive.SetRootGroup(root);
-            drive.DriveName = Path.GetFileNameWithoutExtension(path);
-            return drive;
         }
 
         private void OpenCmd_Executed(object sender, ExecutedRoutedEventArgs e)
