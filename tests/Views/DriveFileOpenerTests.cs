@@ -30,6 +30,7 @@ namespace DCT.Tests.Views
 
                 Assert.Equal("Pump 3", drive.DriveName);
                 Assert.Equal(DriveProperties.DriveType.File, drive.DriveProperties.Type);
+                Assert.Equal(path, drive.DriveProperties.FilePath);
                 Item speed = (Item)((ItemGroup)drive.RootGroup.Children[0]).Children[0];
                 Assert.Same(drive, speed.Drive);
                 Assert.Equal("1450", speed.ItemValue);

@@ -26,7 +26,8 @@ namespace DCT
         }
 
         /// <summary>
-        /// Reads the file into a new drive: a user set drive for .par, else a file drive.
+        /// Reads the file into a new drive: a user set drive for .par, else a file drive. The
+        /// drive keeps the path, so Save writes back to it.
         /// </summary>
         public static Drive Open(string path)
         {
@@ -39,6 +40,7 @@ namespace DCT
             drive.ConvPairTableStorage = tables;
             drive.SetRootGroup(root);
             drive.DriveName = Path.GetFileNameWithoutExtension(path);
+            drive.DriveProperties.FilePath = path;
             return drive;
         }
     }

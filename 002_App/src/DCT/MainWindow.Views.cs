@@ -65,11 +65,6 @@ namespace DCT
             e.CanExecute = CurrentDriveWindows != null;
         }
 
-        partial void NewDriveTab(ref TabItem tab)
-        {
-            tab = new TabItemWithClose();
-        }
-
         partial void CreateDriveWindows(Drive drive, TabItem sideTab)
         {
             TabControl driveTabs = (TabControl)sideTab.Content;

@@ -71,10 +71,7 @@ namespace DCT
         /// <summary>Opens a file that is no parameter file (monitor, data logger) in its view.</summary>
         partial void OpenViewFile(string path, ref bool handled);
 
-        /// <summary>Adds the names of the views with unsaved changes to UnsavedItems.</summary>
-        partial void CollectUnsavedItems();
-
-        /// <summary>Saves the views with unsaved changes.</summary>
+        /// <summary>Saves the drives in UnsavedItems through their views.</summary>
         partial void SaveUnsavedItems();
 
         /// <summary>Starts the online work: the communication settings of a new drive.</summary>
@@ -218,26 +215,32 @@ namespace DCT
 
         partial void GetDriveOnline(Drive drive, ref bool online);
 
+        /// <summary>
+        /// The names of the drives whose file was changed and not saved.
+        /// </summary>
+        private void CollectUnsavedItems()
+        {
+            lock (m_driveManager.Drives)
+            {
+                foreach (Drive drive in m_driveManager.Drives)
+                {
+                    if (drive.DriveProperties.FileModified)
+                    {
+                        m_unsavedItems.Add(drive.DriveName);
+                    }
+                }
+            }
+        }
+
         private TabItem NewSideTab(Drive drive)
         {
-            TabItem tab = CreateSideTab(drive);
+            TabItemWithClose tab = new TabItemWithClose();
+            tab.EventTabitemClosing += delegate (TabItemWithClose closing) { RemoveDrive(drive); };
             tab.Tag = drive;
             tab.Header = drive.DriveName;
             tab.Content = new TabControl();
             return tab;
         }
-
-        /// <summary>
-        /// The tab of a drive on the left; MainWindow.Views.cs gives it a close button.
-        /// </summary>
-        private TabItem CreateSideTab(Drive drive)
-        {
-            TabItem tab = null;
-            NewDriveTab(ref tab);
-            return tab ?? new TabItem();
-        }
-
-        partial void NewDriveTab(ref TabItem tab);
 
         private void SideTabs_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
