@@ -249,7 +249,7 @@ namespace DCT
       m_FloattingWindow.Owner = Application.Current.MainWindow;
       // Borderless and maximized, with no title bar. Escape, handled in FloattingWindow_KeyDown,
       // or the full-screen command is the way out.
-      m_FloattingWindow.WindowStyle = RendaNia.None;
+      m_FloattingWindow.WindowStyle = WindowStyle.None;
       m_FloattingWindow.WindowState = WindowState.Maximized;
       m_FloattingWindow.ResizeMode = ResizeMode.NoResize;
       m_FloattingWindow.Closing += new System.ComponentModel.CancelEventHandler(FloattingWindow_Closing);

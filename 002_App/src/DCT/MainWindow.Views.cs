@@ -4,7 +4,12 @@ using System.IO;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
+using System.Printing;
+using System.Threading;
 using GalbeVan;
+using PrintUtils;
+using RendaNia.EventReporting;
+using EventDefinitionManager = RendaNia.EventDefinitionManager;
 
 namespace DCT
 {
@@ -115,6 +120,57 @@ namespace DCT
             }
         }
 
+        /// <summary>
+        /// Each unsaved drive is saved through its view; a save that finishes takes its drive off
+        /// UnsavedItems, and SaveAs closes the window after the last one.
+        /// </summary>
+        partial void SaveUnsavedItems()
+        {
+            foreach (DriveWindows windows in new List<DriveWindows>(m_windowManager.DriveWindows.Values))
+            {
+                if (!windows.TheDrive.DriveProperties.FileModified)
+                {
+                    continue;
+                }
+                LiveUserControlBase view = (LiveUserControlBase)windows.ParameterBrowser ?? (LiveUserControlBase)windows.UserSet ?? windows.FaultDiagnostics;
+                if (view == null && windows.Monitors.Count > 0)
+                {
+                    view = windows.Monitors[0];
+                }
+                if (view != null)
+                {
+                    ExecuteSave(view);
+                }
+            }
+        }
+
+        /// <summary>
+        /// The options just applied in DCTSettingsDialog reach every open view.
+        /// </summary>
+        partial void ApplySettingsToViews()
+        {
+            foreach (DriveWindows windows in m_windowManager.DriveWindows.Values)
+            {
+                foreach (LiveUserControlBase view in windows.DriveViews)
+                {
+                    if (view is ParameterBrowserView)
+                    {
+                        ((ParameterBrowserView)view).UpdateApplicationSettings();
+                        ((ParameterBrowserView)view).UpdateParameterValueSettings();
+                    }
+                    else if (view is FaultDiagnosticsView)
+                    {
+                        ((FaultDiagnosticsView)view).UpdateApplicationSettings();
+                    }
+                    else if (view is MonitorView)
+                    {
+                        ((MonitorView)view).ApplyMonitorSettings();
+                    }
+                }
+            }
+            ApplyFaultDiagnosticsSettings();
+        }
+
         partial void StartOnline()
         {
             CreateNewDrive();
@@ -183,5 +239,359 @@ namespace DCT
 
         #endregion
 
+
+        #region Commands of the views
+
+        /// <summary>
+        /// Set from the fault diagnostics option: the status bar opens fault diagnostics when a
+        /// fault comes.
+        /// </summary>
+        public bool ShowFaultDiagnosticsWindow { get; private set; }
+
+        public void ApplyFaultDiagnosticsSettings()
+        {
+            ShowFaultDiagnosticsWindow = App.Options.FaultOptions.OpenAutomatically;
+            foreach (DriveWindows windows in m_windowManager.DriveWindows.Values)
+            {
+                if (windows.FaultDiagnostics != null)
+                {
+                    windows.FaultDiagnostics.UpdateFaultDiagnosticsSettings();
+                }
+            }
+        }
+
+        /// <summary>
+        /// Parameter browsers, user sets, fault diagnostics and stopped monitors can be saved.
+        /// </summary>
+        public bool CanSaveAsExecute(LiveUserControlBase view)
+        {
+            if (view is ParameterBrowserView || view is FaultDiagnosticsView)
+            {
+                return true;
+            }
+            if (view is MonitorView)
+            {
+                return ((MonitorView)view).SaveDMDCanExecute();
+            }
+            return false;
+        }
+
+        /// <summary>
+        /// Saves to the file the drive came from; a drive without one is saved as.
+        /// </summary>
+        public void ExecuteSave(LiveUserControlBase view)
+        {
+            Drive drive = GetViewDrive(view);
+            string path = drive.DriveProperties.FilePath;
+            SaveAs.Type type = SaveAs.Type.UNDEFINED;
+            if (!string.IsNullOrEmpty(path))
+            {
+                type = GetSaveType(view, Path.GetExtension(path));
+            }
+            if (type == SaveAs.Type.UNDEFINED || drive.DriveProperties.ReadOnly)
+            {
+                ExecuteSaveAs(view);
+                return;
+            }
+            SaveView(view, drive, type, path);
+        }
+
+        /// <summary>
+        /// Asks for a file; its extension picks the kind: the view's own format or CSV.
+        /// </summary>
+        public void ExecuteSaveAs(LiveUserControlBase view)
+        {
+            Drive drive = GetViewDrive(view);
+            Microsoft.Win32.SaveFileDialog dlg = new Microsoft.Win32.SaveFileDialog();
+            if (view is MonitorView)
+            {
+                dlg.Filter = "Monitor file (.dmd)|*.dmd|CSV (.csv)|*.csv";
+            }
+            else if (view is FaultDiagnosticsView)
+            {
+                dlg.Filter = "Fault file (.dfd)|*.dfd|CSV (.csv)|*.csv";
+            }
+            else if (view is ParameterBrowserView && ((ParameterBrowserView)view).Type == ParameterBrowserView.WindowType.UserSet)
+            {
+                dlg.Filter = "User set (.par)|*.par|CSV (.csv)|*.csv";
+            }
+            else
+            {
+                dlg.Filter = "Parameter file (.dpd)|*.dpd|CSV (.csv)|*.csv";
+            }
+            dlg.FileName = drive.DriveName;
+            if (dlg.ShowDialog(this) != true)
+            {
+                return;
+            }
+            SaveView(view, drive, GetSaveType(view, Path.GetExtension(dlg.FileName)), dlg.FileName);
+        }
+
+        private static Drive GetViewDrive(LiveUserControlBase view)
+        {
+            MainWindow main = (MainWindow)Application.Current.MainWindow;
+            foreach (DriveWindows windows in main.WindowManager.DriveWindows.Values)
+            {
+                if (windows.DriveViews.Contains(view))
+                {
+                    return windows.TheDrive;
+                }
+            }
+            return main.GetCurrentDrive();
+        }
+
+        private static SaveAs.Type GetSaveType(LiveUserControlBase view, string extension)
+        {
+            bool csv = extension.ToLowerInvariant() == ".csv";
+            if (view is MonitorView)
+            {
+                return csv ? SaveAs.Type.MONITOR_CSV : SaveAs.Type.MONITOR_DMD;
+            }
+            if (view is FaultDiagnosticsView)
+            {
+                return csv ? SaveAs.Type.FAULT_CSV : SaveAs.Type.FAULT_DFD;
+            }
+            if (view is ParameterBrowserView && ((ParameterBrowserView)view).Type == ParameterBrowserView.WindowType.UserSet)
+            {
+                return csv ? SaveAs.Type.USER_SET_CSV : SaveAs.Type.USER_SET_PAR;
+            }
+            if (view is ParameterBrowserView)
+            {
+                return csv ? SaveAs.Type.PARAM_CSV : SaveAs.Type.PARAM_DPD;
+            }
+            return SaveAs.Type.UNDEFINED;
+        }
+
+        /// <summary>
+        /// A monitor writes its own file; the other views write the drive's tree (the fault tree
+        /// for fault files) through SaveAs, on a thread of its own. When the save is done the
+        /// drive is no longer modified and leaves UnsavedItems.
+        /// </summary>
+        private void SaveView(LiveUserControlBase view, Drive drive, SaveAs.Type type, string path)
+        {
+            if (view is MonitorView)
+            {
+                ((MonitorView)view).SaveMonitorFilePath = path;
+                ((MonitorView)view).SaveMonitorFile(type);
+                SaveDone(drive, path);
+                return;
+            }
+
+            ItemGroup root = (type == SaveAs.Type.FAULT_DFD || type == SaveAs.Type.FAULT_CSV) ? drive.FaultGroup : drive.RootGroup;
+            SaveAs saveAs = new SaveAs(this, type, drive.CommunicationSettings.Info, path, root,
+                drive.ConvPairTableStorage, drive.SDTFormatManager, App.GetVersion());
+            saveAs.SaveReadyEvent += delegate ()
+            {
+                Dispatcher.BeginInvoke(new Action(delegate () { SaveDone(drive, path); }));
+            };
+            Cursor = Cursors.Wait;
+            Thread saveThread = new Thread(new ThreadStart(saveAs.Save));
+            saveThread.IsBackground = false;
+            saveThread.Start();
+        }
+
+        private void SaveDone(Drive drive, string path)
+        {
+            Cursor = Cursors.Arrow;
+            drive.DriveProperties.FilePath = path;
+            drive.DriveProperties.FileModified = false;
+            UnsavedItems.Remove(drive.DriveName);
+        }
+
+        /// <summary>
+        /// Monitors, LLP views, parameter browsers and fault diagnostics can be printed.
+        /// </summary>
+        public bool CanPrintExecute(LiveUserControlBase view)
+        {
+            return view is MonitorView || view is DCT.LLP.LLPView || view is ParameterBrowserView || view is FaultDiagnosticsView;
+        }
+
+        /// <summary>
+        /// Asks for a comment and a printer, lets the view fill the pages of its template into an
+        /// XPS document and shows it in the print preview.
+        /// </summary>
+        public void ExecutePrint(LiveUserControlBase view)
+        {
+            try
+            {
+                Drive drive = GetViewDrive(view);
+                CommentView commentView = new CommentView(App.Language.GetValueFromLanguageFileByID("lang_text_dct_monitor_0069"),
+                    App.Language.GetValueFromLanguageFileByID("lang_text_dct_0312"), string.Empty,
+                    App.Language.GetValueFromLanguageFileByID("lang_text_dct_0146"), App.Language.GetValueFromLanguageFileByID("lang_text_dct_0276"),
+                    App.Language.GetValueFromLanguageFileByID("lang_text_dct_0147"));
+                commentView.Owner = this;
+                commentView.ShowDialog();
+                if (commentView.Result == CommentView.CommentResult.UNDEFINED)
+                {
+                    return;
+                }
+                string comment = commentView.Result == CommentView.CommentResult.COMMENT ? commentView.Comment : string.Empty;
+
+                PrintDialog printDialog = new PrintDialog();
+                if (printDialog.ShowDialog() != true)
+                {
+                    return;
+                }
+                PrintQueue printQueue = printDialog.PrintQueue;
+                printQueue.UserPrintTicket = printDialog.PrintTicket;
+
+                Cursor = Cursors.Wait;
+                XPS xps = new XPS(printQueue);
+                string viewName = view.GetType().Name;
+                string filePath = drive.DriveProperties.FilePath ?? string.Empty;
+
+                if (view is MonitorView)
+                {
+                    DocumentTemplate template = new MonitorTemplate(1, 1, comment, drive.DriveName, filePath, viewName);
+                    ((MonitorView)view).FillPrintData(ref printQueue, ref template, ref xps, 1, 1, comment, drive.DriveName, filePath, viewName);
+                }
+                else if (view is DCT.LLP.LLPView)
+                {
+                    ((DCT.LLP.LLPView)view).FillPrintData(ref printQueue, ref xps, comment, drive.DriveName, filePath, viewName);
+                }
+                else
+                {
+                    DocumentTemplate template = NewItemTemplate(view, 1, comment, drive.DriveName, filePath, viewName);
+                    ItemGroup root = view is FaultDiagnosticsView ? drive.FaultGroup : drive.RootGroup;
+                    PrintItems(root, ref printQueue, ref template, ref xps, view, comment, drive.DriveName, filePath, viewName);
+                }
+
+                xps.DocumentIsReady();
+                XPSPreview preview = new XPSPreview(printQueue, App.Language.GetValueFromLanguageFileByID("lang_text_dct_monitor_0069"), xps.FilePath, drive.DriveName);
+                preview.Owner = this;
+                DriveWindows windows;
+                if (m_windowManager.DriveWindows.TryGetValue(drive, out windows))
+                {
+                    windows.AddPrintPreviewWindow(preview);
+                    preview.Closed += delegate (object sender, EventArgs e) { windows.RemovePrintPreviewWindow(preview); };
+                }
+                preview.Show();
+            }
+            catch (Exception err)
+            {
+                EventStorage.AddAndReport(new DCTEvent(EventDefinitionManager.GetDefinitionText("MAIN9") + EventDefinitionManager.FormatException(err.Message), DCTEvent.EventType.ERROR));
+            }
+            finally
+            {
+                Cursor = Cursors.Arrow;
+            }
+        }
+
+        private static DocumentTemplate NewItemTemplate(LiveUserControlBase view, int pageNumber, string comment, string driveName, string filePath, string viewName)
+        {
+            if (view is FaultDiagnosticsView)
+            {
+                return new FaultTemplate(pageNumber, 0, comment, driveName, filePath, viewName);
+            }
+            List<RendaNia.ColumnName> columns = new List<RendaNia.ColumnName>();
+            foreach (Settings.ColumnOption column in App.Options.ParameterAndValueOptions.TableColumns)
+            {
+                if (column.Active)
+                {
+                    columns.Add(column.Name);
+                }
+            }
+            return new ParameterTemplate(columns, pageNumber, 0, comment, driveName, filePath, viewName);
+        }
+
+        /// <summary>
+        /// Each item of the tree goes on the page under its groups; a full page is added to the
+        /// document and the item goes on a new one.
+        /// </summary>
+        private void PrintItems(ItemGroup root, ref PrintQueue printQueue, ref DocumentTemplate template, ref XPS xps,
+            LiveUserControlBase view, string comment, string driveName, string filePath, string viewName)
+        {
+            List<ItemGroup> printedGroups = new List<ItemGroup>();
+            List<Item> items = new List<Item>();
+            CollectItems(root, items);
+            int pageNumber = 1;
+            foreach (Item item in items)
+            {
+                ItemGroup group = item.Parent as ItemGroup;
+                if (!template.AddGroupLine(group, printedGroups) || !template.AddLine(item))
+                {
+                    template.FixCanvasColumns();
+                    xps.AddPage(printQueue, template.PageContent);
+                    pageNumber++;
+                    template = NewItemTemplate(view, pageNumber, comment, driveName, filePath, viewName);
+                    printedGroups.Clear();
+                    template.AddGroupLine(group, printedGroups);
+                    template.AddLine(item);
+                }
+            }
+            template.FixCanvasColumns();
+            xps.AddPage(printQueue, template.PageContent);
+        }
+
+        private static void CollectItems(ItemGroup group, List<Item> items)
+        {
+            if (group == null)
+            {
+                return;
+            }
+            foreach (Element child in group.Children)
+            {
+                if (child is Item)
+                {
+                    items.Add((Item)child);
+                }
+                else if (child is ItemGroup)
+                {
+                    CollectItems((ItemGroup)child, items);
+                }
+            }
+        }
+
+        /// <summary>
+        /// A monitor continues on a new page of the same template kind.
+        /// </summary>
+        public void ResetTemplate(ref DocumentTemplate template, int currentPageNumber, int totalPages, string comment,
+            string driveName, string filePath, string viewName)
+        {
+            if (template is MonitorTemplate)
+            {
+                template = new MonitorTemplate(currentPageNumber, totalPages, comment, driveName, filePath, viewName);
+            }
+            else if (template is FaultTemplate)
+            {
+                template = new FaultTemplate(currentPageNumber, totalPages, comment, driveName, filePath, viewName);
+            }
+        }
+
+        /// <summary>
+        /// The help page of a view (or of a floating window showing one).
+        /// </summary>
+        public Help.HelpManager.HelpPages GetHelpPage(object content, object focused)
+        {
+            if (content is ParameterBrowserView)
+            {
+                return ((ParameterBrowserView)content).Type == ParameterBrowserView.WindowType.UserSet
+                    ? Help.HelpManager.HelpPages.UserSet : Help.HelpManager.HelpPages.ParameterBrowser;
+            }
+            if (content is FaultDiagnosticsView)
+            {
+                return Help.HelpManager.HelpPages.FaultDiagnostics;
+            }
+            if (content is MonitorView)
+            {
+                return Help.HelpManager.HelpPages.Monitoring;
+            }
+            if (content is CompareView)
+            {
+                return Help.HelpManager.HelpPages.Compare;
+            }
+            if (content is DCT.LLP.LLPView)
+            {
+                return Help.HelpManager.HelpPages.LLP;
+            }
+            return Help.HelpManager.HelpPages.MainWindow;
+        }
+
+        public void ExecuteHelp(LiveUserControlBase view)
+        {
+            App.Help.OpenPage(GetHelpPage(view, null));
+        }
+
+        #endregion
     }
 }

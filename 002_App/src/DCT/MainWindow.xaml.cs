@@ -74,6 +74,9 @@ namespace DCT
         /// <summary>Saves the drives in UnsavedItems through their views.</summary>
         partial void SaveUnsavedItems();
 
+        /// <summary>Passes the options just applied on to the open views.</summary>
+        partial void ApplySettingsToViews();
+
         /// <summary>Starts the online work: the communication settings of a new drive.</summary>
         partial void StartOnline();
 
@@ -276,7 +279,7 @@ namespace DCT
             }
             catch (Exception err)
             {
-                EventStorage.AddAndReport(new DCTEvent(EventDefinitionManager.GetDefinitionText("OPEN1") + EventDefinitionManager.FormatException(err.Message), DCTEvent.EventType.ERROR));
+                EventStorage.AddAndReport(new DCTEvent(EventDefinitionManager.GetDefinitionText("MAIN1") + EventDefinitionManager.FormatException(err.Message), DCTEvent.EventType.ERROR));
             }
         }
 
@@ -317,9 +320,17 @@ namespace DCT
 
         public void ExecuteOptions()
         {
-            DCTSettingsDialog dialog = new DCTSettingsDialog(DCTSettingsDialog.SettingDialogTab.Application);
-            dialog.Owner = this;
-            dialog.ShowDialog();
+            try
+            {
+                DCTSettingsDialog dialog = new DCTSettingsDialog(DCTSettingsDialog.SettingDialogTab.Application);
+                dialog.Owner = this;
+                dialog.ApplySettingsEvent += delegate () { ApplySettingsToViews(); };
+                dialog.ShowDialog();
+            }
+            catch (Exception err)
+            {
+                EventStorage.AddAndReport(new DCTEvent(EventDefinitionManager.GetDefinitionText("MAIN11") + EventDefinitionManager.FormatException(err.Message), DCTEvent.EventType.ERROR));
+            }
         }
 
         public bool CanHelpExecute()
@@ -334,9 +345,16 @@ namespace DCT
 
         private void CustomizeCmd_Executed(object sender, ExecutedRoutedEventArgs e)
         {
-            CustomizeWindow window = new CustomizeWindow(MainToolBar);
-            window.Owner = this;
-            window.ShowDialog();
+            try
+            {
+                CustomizeWindow window = new CustomizeWindow(MainToolBar);
+                window.Owner = this;
+                window.ShowDialog();
+            }
+            catch (Exception err)
+            {
+                EventStorage.AddAndReport(new DCTEvent(EventDefinitionManager.GetDefinitionText("MAIN19") + EventDefinitionManager.FormatException(err.Message), DCTEvent.EventType.ERROR));
+            }
         }
 
         private void HelpCmd_Executed(object sender, ExecutedRoutedEventArgs e)
