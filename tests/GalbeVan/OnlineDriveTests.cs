@@ -152,5 +152,34 @@ namespace DCT.Tests.GalbeVan
                 Assert.Contains(reported, e => e.Type == global::RendaNia.EventReporting.DCTEvent.EventType.Error && e.Message.Contains("does not answer"));
             }
         }
+
+        [Fact]
+        public void DriveInfo_ValuesRead_ReportSaved_UnreadGroupMarkedNotAvailable()
+        {
+            using (OnlineDrive online = new OnlineDrive().Connect())
+            using (var tmp = new GalbeVanTempFolder())
+            {
+                DriveInfoManager manager = online.Drive.CommunicationSettings.DriveInfoManager;
+                manager.Init("Drive", "not available");
+                DriveInfoGroup identification = new DriveInfoGroup("Identification", "Identification");
+                identification.AddElement(new DriveInfoItem("Serial number", "Serial number", string.Empty, new CommUtils.clsID(827), false));
+                identification.AddElement(new DriveInfoItem("Nominal voltage", "Nominal voltage", string.Empty, new CommUtils.clsID(2300), false));
+                DriveInfoGroup option = new DriveInfoGroup("Option board", "Option board");
+                option.AddElement(new DriveInfoItem("Option serial", "Option serial", string.Empty, new CommUtils.clsID(4999), false));
+                manager.RootDriveInfoGroup.AddElement(identification);
+                manager.RootDriveInfoGroup.AddElement(option);
+
+                online.Drive.DriveCommunication.ReadMicroDriveInfoValues(manager.DriveInfos);
+                string path = tmp.File("driveinfo.txt");
+                manager.Save(path);
+                string[] lines = System.IO.File.ReadAllLines(path);
+
+                Assert.Equal("SIM0000001", manager.GetDriveInfo(827).Value);
+                Assert.Contains("\tSerial number: SIM0000001", lines);
+                Assert.Contains("\tNominal voltage: 400", lines);
+                Assert.Contains("\tOption board: not available", lines);
+                Assert.DoesNotContain(lines, l => l.Contains("Option serial"));
+            }
+        }
     }
 }
