@@ -181,5 +181,56 @@ namespace DCT.Tests.GalbeVan
                 Assert.DoesNotContain(lines, l => l.Contains("Option serial"));
             }
         }
+
+        /// <summary>
+        /// A micro's flash as the drive holds it: each 16-bit word byte-swapped.
+        /// </summary>
+        private static byte[] MicroFlashImage()
+        {
+            byte[] image = new byte[0x600];
+            // Flash header at 0x100: version 5 (6-byte table list entries), size 20, table list
+            // at 0x200 with one entry.
+            image[0x100] = 5;
+            image[0x102] = 20;
+            image[0x10C] = 0x00; image[0x10D] = 0x02;
+            image[0x10E] = 6;
+            // Table list entry: table 79 at 0x401, two rows.
+            image[0x200] = 79;
+            image[0x201] = 0x01; image[0x202] = 0x04;
+            image[0x204] = 2;
+            var columns = new List<global::FileHandler.TableColumn>
+            {
+                new global::FileHandler.TableColumn { Name = "ID", IECType = (ushort)CommUtils.IECDataTypes.UINT16, Size = 2 },
+                new global::FileHandler.TableColumn { Name = "V", IECType = (ushort)CommUtils.IECDataTypes.UINT16, Size = 2 }
+            };
+            byte[] header = new global::FileHandler.VBNHeader(0, 4, columns, 2, 2).Data;
+            Array.Copy(header, 0, image, 0x401, header.Length);
+            byte[] rows = { 0xFF, 0xFF, 0x34, 0x12, 0xFE, 0xFF, 0x00, 0x0C };
+            Array.Copy(rows, 0, image, 0x401 + header.Length, rows.Length);
+            return new CommUtils.Endianness().Swap16Endian(image);
+        }
+
+        [Fact]
+        public void MicroPath_FlashHeaderTableListAndVBNTable_ReadFromTheMemoryImage()
+        {
+            using (OnlineDrive online = new OnlineDrive().Connect())
+            {
+                online.Simulation.Image.Memory[2] = MicroFlashImage();
+                var emi = new EMI.ExternalMessageInterface2(online.Drive.CommunicationManager.CommunicationObject);
+                MicroCommunicationHandler micro = new MicroCommunicationHandler(emi, 0x100, global::FileHandler.MicroModuleType.Application);
+                micro.UseFileCommunication = false;
+                byte[] data = null;
+
+                global::FileHandler.VBNFile table = micro.GetVBNFile(79, true, Guid.NewGuid());
+
+                Assert.Equal(0x200u, micro.ActualTableListBaseAddress);
+                Assert.Equal(2, table.AsDataTable.Rows.Count);
+                Assert.Equal("65535", table.AsDataTable.Rows[0]["ID"]);
+                Assert.Equal("4660", table.AsDataTable.Rows[0]["V"]);
+                Assert.Equal("3072", micro.GetDataTableRow(4, 79, 2, true, Guid.Empty)["V"]);
+                // A read running past the end of the image fails after its retries.
+                Assert.False(micro.ReadMicroFlash(0x5F0, 40, ref data));
+            }
+        }
     }
 }
