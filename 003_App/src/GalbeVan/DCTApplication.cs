@@ -17,6 +17,8 @@ namespace GalbeVan
         Micro       = 10, 
         Twenty      = 20,
         Mondeo      = 100,
+        // The name some callers use for Undefined.
+        NOT_DEFINED = Undefined,
     }
 
     public delegate void UpdateDriveNameEventDelegate();

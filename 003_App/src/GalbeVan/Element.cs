@@ -108,7 +108,7 @@ namespace GalbeVan
 		/// Find the sorting Index.
 		/// </summary>
 		/// <param name="pSortingIndex">Sorting Index.</param>
-		public void AppendSortKey(ref string pSortingIndex)
+		public void GetUIIndex(ref string pSortingIndex)
 		{
 			// A position of 0 marks the top of the chain. That level inserts its closing text and
 			// stops instead of recursing into Parent.
@@ -119,7 +119,7 @@ namespace GalbeVan
 				// the result to its parent, so ancestors add their segments after their
 				// descendants have been placed.
 				pSortingIndex = pSortingIndex.Insert(ResourceReader.ReadInt32(8), StringResources.ReadString(1) + myItemPosition);
-				Parent.AppendSortKey(ref pSortingIndex);
+				Parent.GetUIIndex(ref pSortingIndex);
             }
             else
             {
@@ -770,7 +770,7 @@ namespace GalbeVan
 				string mySortingIndex = string.Empty;
 				// The key is rebuilt from the tree on every read, so it follows the element's
 				// current parent and its position among its siblings.
-				AppendSortKey(ref mySortingIndex);
+				GetUIIndex(ref mySortingIndex);
 				return new SortableIndex(mySortingIndex);
 			}
 		}

@@ -28,7 +28,11 @@ namespace GalbeVan
         public enum Mode
         {
             READ,
-            WRITE
+            WRITE,
+            // Other names the callers use for the same modes.
+            Receive = READ,
+            UploadFromDriveType = READ,
+            SAVING = WRITE
         };
 
         const string m_rootName = "ROOT";
@@ -160,6 +164,14 @@ namespace GalbeVan
             }
         }
 
+
+        /// <summary>
+        /// Parses data for the xml doc, without comments.
+        /// </summary>
+        public void Parse(ItemGroup rootgroup, ConvPairTables convPairTables, SpecialDataTypeFormatManager SDTFManager)
+        {
+            Parse(rootgroup, convPairTables, SDTFManager, null);
+        }
 
         /// <summary>
         /// Writes current data to an XML-file.
