@@ -105,10 +105,10 @@ namespace DCT.Tests.GalbeVan
                 Assert.Single(active);
                 Assert.Equal("Overcurrent", active[0].FaultText);
                 Assert.Equal(2, history.Count);
-                Assert.True(online.Drive.IsFaulty());
+                Assert.Equal(Drive.DriveFault.off2Active, online.Drive.IsFaulty());
                 Assert.True(communication.ClearActiveFaults(DriveModel.Micro));
                 Assert.Empty(communication.V20FaultActive());
-                Assert.False(online.Drive.IsFaulty());
+                Assert.Equal(Drive.DriveFault.noFault, online.Drive.IsFaulty());
                 Assert.Equal(2, communication.V20FaultHistory().Count);
                 Assert.True(communication.ClearFaultHistory(DriveModel.Micro));
                 Assert.Empty(communication.V20FaultHistory());

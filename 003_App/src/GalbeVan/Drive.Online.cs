@@ -391,14 +391,47 @@ namespace GalbeVan
 			return (ReadStatusWord() & STATUS_PC_CONTROL) != 0;
 		}
 
-		public bool IsFaulty()
+		/// <summary>
+		/// The status word, or null when it cannot be read.
+		/// </summary>
+		private int? TryReadStatusWord()
 		{
-			return (ReadStatusWord() & STATUS_FAULT) != 0;
+			uint word;
+			if (!ReadProcessDataWord(PD_STATUS_INDEX, out word))
+				return null;
+			return (int)word;
 		}
 
-		public bool IsAlarmed()
+		public DriveRunning IsRunning()
 		{
-			return (ReadStatusWord() & STATUS_ALARM) != 0;
+			int? status = TryReadStatusWord();
+			if (!status.HasValue)
+				return DriveRunning.unknown;
+			return (status.Value & STATUS_RUNNING) != 0 ? DriveRunning.running : DriveRunning.idle;
+		}
+
+		public DriveReady IsReady()
+		{
+			int? status = TryReadStatusWord();
+			if (!status.HasValue)
+				return DriveReady.unknown;
+			return (status.Value & STATUS_READY) != 0 ? DriveReady.setOnOperate : DriveReady.setOnLocalMode;
+		}
+
+		public DriveFault IsFaulty()
+		{
+			int? status = TryReadStatusWord();
+			if (!status.HasValue)
+				return DriveFault.unknown;
+			return (status.Value & STATUS_FAULT) != 0 ? DriveFault.off2Active : DriveFault.noFault;
+		}
+
+		public DriveAlarm IsAlarmed()
+		{
+			int? status = TryReadStatusWord();
+			if (!status.HasValue)
+				return DriveAlarm.unknown;
+			return (status.Value & STATUS_ALARM) != 0 ? DriveAlarm.isAlarmed : DriveAlarm.noAlarm;
 		}
 
 		/// <summary>
@@ -569,14 +602,56 @@ namespace GalbeVan
 			return string.Empty;
 		}
 
-		public bool GetFault()
+		/// <summary>
+		/// 2 while a fault is active, 0 otherwise.
+		/// </summary>
+		public int GetFault()
 		{
-			return IsFaulty();
+			return IsFaulty() == DriveFault.off2Active ? 2 : 0;
 		}
 
-		public bool GetAlarm()
+		/// <summary>
+		/// 2 while an alarm is active, 0 otherwise.
+		/// </summary>
+		public int GetAlarm()
 		{
-			return IsAlarmed();
+			return IsAlarmed() == DriveAlarm.isAlarmed ? 2 : 0;
+		}
+
+		/// <summary>
+		/// Text of the active fault (AktuelleStoerung), empty when there is none.
+		/// </summary>
+		public string AktuelleStoerung()
+		{
+			return GetFaultIDText();
+		}
+
+		/// <summary>
+		/// Text of the latest fault of the history (LetzteStoerung), empty when there is none.
+		/// </summary>
+		public string LetzteStoerung()
+		{
+			if (!m_isOnline || m_driveCommunication == null)
+				return string.Empty;
+			List<V20Fault> history = m_driveCommunication.V20FaultHistory();
+			return history != null && history.Count > 0 ? history[0].FaultText : string.Empty;
+		}
+
+		/// <summary>
+		/// Text of the active alarm (AktuelleAlarm); the drives report alarms by the status word
+		/// only, so there is no text.
+		/// </summary>
+		public string AktuelleAlarm()
+		{
+			return string.Empty;
+		}
+
+		/// <summary>
+		/// Text of the latest alarm (LetzterAlarm); see AktuelleAlarm.
+		/// </summary>
+		public string LetzterAlarm()
+		{
+			return string.Empty;
 		}
 		#endregion
 

@@ -68,6 +68,12 @@ namespace GalbeVan
 			Running = 2
 		}
 
+		/// <summary>States shown on a drive's tab.</summary>
+		public enum DriveRunning { unknown, idle, running }
+		public enum DriveReady { unknown, setOnOperate, setOnLocalMode }
+		public enum DriveFault { unknown, noFault, off2Active }
+		public enum DriveAlarm { unknown, noAlarm, isAlarmed }
+
 		public delegate void RootGroupChanged(ItemGroup newRoot);
 		public delegate void GroupReadyEventDelegate(ItemGroup group);
 		public delegate void DriveStatusChangedDelegate(Drive drive);
@@ -170,6 +176,11 @@ namespace GalbeVan
 		{
 			get { return DriveTabTooltip; }
 		}
+
+		/// <summary>
+		/// Number of monitor views opened on this drive; each view takes the next number.
+		/// </summary>
+		public int MonitoringCount { get; set; }
 
 		/// <summary>
 		/// When set, connecting does not upload the parameter tree.
