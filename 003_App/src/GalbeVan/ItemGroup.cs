@@ -20,7 +20,11 @@ namespace GalbeVan
 			m_name = string.Empty;
 		}
         public DataTable DataTable { get; set; }
-	    public bool AddChild(Element child)
+		/// <summary>
+		/// Lists an element here without taking it from its own parent, as a copy to drag or
+		/// save keeps the items of the tree it comes from.
+		/// </summary>
+	    public bool AddDragDropItem(Element child)
 		{
 			m_children.Add(child);
 			return child.Parent != null;
@@ -230,6 +234,26 @@ namespace GalbeVan
 			
 			return null;
 		}
+		/// <summary>
+		/// The first group at the given module and table: this group, else the first found
+		/// depth-first among the nested groups; null when there is none.
+		/// </summary>
+		public ItemGroup FindGroup(int module, int table)
+		{
+			if (Module == module && Table == table)
+				return this;
+			foreach (Element element in Children)
+			{
+				ItemGroup group = element as ItemGroup;
+				if (group == null)
+					continue;
+				ItemGroup found = group.FindGroup(module, table);
+				if (found != null)
+					return found;
+			}
+			return null;
+		}
+
 		public bool ContainsElement( Element elem )
 		{
 			foreach( Element E in Children )

@@ -6,10 +6,10 @@ namespace GalbeVan
     [System.Serializable]
     public class ParameterDataWrapper
     {
-        private App.IecValueRecord _data;
+        private MCA.ParameterData _data;
         private Drive _drive;
 
-        public ParameterDataWrapper(App.IecValueRecord data, Drive drive)
+        public ParameterDataWrapper(MCA.ParameterData data, Drive drive)
         {
             this._drive = drive;
             this._data = data;
@@ -27,7 +27,7 @@ namespace GalbeVan
         {
             get
             {
-                return _data.IecTypeName;
+                return _data.IEC_TypeString;
             }
         }
 
@@ -35,7 +35,7 @@ namespace GalbeVan
         {
             get
             {
-                return _data.DisplayValue;
+                return _data.IEC_ValueString;
             }
         }
        
@@ -48,13 +48,13 @@ namespace GalbeVan
                 {
                     // Text is only produced when the drive has version infos; otherwise, or for an
                     // unknown device type, it is empty.
-                    if (this._drive.CommunicationSettings.LastUsedVersionInfos.MCAVersionInfos != null)
+                    if (this._drive.CommunicationSettings.Info.MCAVersionInfos != null)
                     {
                         foreach (DeviceScan.DeviceIdentification tmpDevice in DeviceScan.DeviceList.SupportedDevices)
                         {
                             // Device types are matched by comparing the enum's string form with
                             // the stored DriveIDDeviceType text.
-                            if (tmpDevice.DeviceType.ToString() == this._drive.CommunicationSettings.LastUsedVersionInfos.MCAVersionInfos.DriveIDDeviceType)
+                            if (tmpDevice.DeviceType.ToString() == this._drive.CommunicationSettings.Info.MCAVersionInfos.DeviceType)
                             {
                                 d = tmpDevice;
                                 break;
@@ -64,13 +64,12 @@ namespace GalbeVan
                         {
                             return string.Empty;
                         }
-                        if (d.DriveType == DeviceScan.Devices.NGInt)
+                        if (d.DriveTypeName == "NGInt")
                         {
-                            // For NGInt the label is looked up by the value ID as a decimal string
-                            // in the device's language file.
-                            return App.LabelTable.ReturnTitleFromLED(d.LanguageFileID).ReturnValue(this.ValueID.ToString());
+                            // For NGInt the label is the device text of the value ID.
+                            return DeviceTexts.DeviceTextManager.GeneralTextProvider == null ? string.Empty : DeviceTexts.DeviceTextManager.GeneralTextProvider.GetText(this.ValueID);
                         }
-                        else if (d.DriveType == DeviceScan.Devices.MCIF)
+                        else if (d.DriveTypeName == "MCIF")
                         {
                             return "MCIF: Firmware Update possible";
                         }
@@ -86,7 +85,7 @@ namespace GalbeVan
             {
                 // A parameter counts as system only when its parent is a SystemParameters
                 // instance.
-                return (this._data.Parent is App.SystemParameters);
+                return (this._data.Parent is MCA.SystemData);
             }
         }
     }
