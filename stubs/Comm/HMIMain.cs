@@ -285,6 +285,9 @@ namespace HMI
                 }
                 try
                 {
+                    // Whatever is still on the line belongs to an earlier request.
+                    m_receiveBuffer.Clear();
+                    m_link.DiscardInBuffer();
                     byte sequence = ++m_sequence;
                     HMIFrame request = HMIFrame.Block(sequence, (byte)msgObject, (byte)type, outMessage.DataField);
                     bool acknowledged = false;

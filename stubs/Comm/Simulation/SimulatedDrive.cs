@@ -6,6 +6,7 @@ using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Threading;
@@ -165,6 +166,8 @@ namespace DriveSimulation
             private readonly List<byte> m_buffer = new List<byte>();
             private Thread m_thread;
             private byte m_sequence;
+            private HMIFrame m_lastAnswer;
+            private HMIFrame m_lastRequest;
 
             public FrameServer(ICommLink link, SimulatedDrive drive)
             {
@@ -207,6 +210,12 @@ namespace DriveSimulation
                         HMIFrame frame;
                         while ((frame = HMIFrame.TryParse(m_buffer, out crcError, out raw)) != null)
                         {
+                            if (frame.FrameType == HMIMain.HMIFrameType.NAK && m_lastAnswer != null && frame.Sequence == m_lastAnswer.Sequence && !crcError)
+                            {
+                                // The tool got the answer garbled: send it again.
+                                m_link.Write(m_lastAnswer.ToBytes());
+                                continue;
+                            }
                             if (!m_drive.Answering || !frame.IsBlock || m_drive.DropFrame())
                             {
                                 continue;
@@ -217,6 +226,18 @@ namespace DriveSimulation
                                 continue;
                             }
                             m_link.Write(HMIFrame.Control(HMIMain.HMIFrameType.ACK, frame.Sequence).ToBytes());
+                            if (m_lastRequest != null && frame.Sequence == m_lastRequest.Sequence && frame.Object == m_lastRequest.Object
+                                && frame.MessageType == m_lastRequest.MessageType && frame.Data.SequenceEqual(m_lastRequest.Data))
+                            {
+                                // The same request again (our acknowledge got lost): answer it
+                                // again without doing it twice.
+                                if (frame.MessageType != (byte)HMIMessageTypes.WRITE && m_lastAnswer != null)
+                                {
+                                    m_link.Write(m_lastAnswer.ToBytes());
+                                }
+                                continue;
+                            }
+                            m_lastRequest = frame;
                             if (frame.MessageType == (byte)HMIMessageTypes.WRITE)
                             {
                                 m_drive.Answer(frame.Data);
@@ -224,7 +245,8 @@ namespace DriveSimulation
                             else if (frame.MessageType == (byte)HMIMessageTypes.READ || frame.MessageType == (byte)HMIMessageTypes.WRITE_RESPONSE)
                             {
                                 byte[] answer = frame.Object == EMIObject.Number ? m_drive.Answer(frame.Data) : new[] { EMIResult.UnknownService };
-                                m_link.Write(HMIFrame.Block(++m_sequence, frame.Object, (byte)HMIMessageTypes.ANSWER, answer).ToBytes());
+                                m_lastAnswer = HMIFrame.Block(++m_sequence, frame.Object, (byte)HMIMessageTypes.ANSWER, answer);
+                                m_link.Write(m_lastAnswer.ToBytes());
                             }
                         }
                     }
