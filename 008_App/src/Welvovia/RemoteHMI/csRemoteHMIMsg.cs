@@ -3,8 +3,9 @@ using System.Linq;
 using System.Text;
 using System.Runtime.Serialization;
 using System.Text.RegularExpressions;
-using VFC.CommUtils;
 using VFC.CommInterfaces;
+using HMI;
+using Welvovia.UserMessages;
 namespace Welvovia.RemoteHMI
 {
     /// <summary>
@@ -14,33 +15,33 @@ namespace Welvovia.RemoteHMI
     [Serializable]
 	public class csRemoteHMIMsg : ISerializable, IVIO
 	{
-        public enum cEType
+        public enum E_REMOTE_HMI_CALL_TYPE
         {
-            tUNDEF = 0, tOPEN = 1, tCLOSE = 2, tRD_PORT_BYTE = 3,
-            tSTOP = 4, tWR_FILE = 5, tPRINT = 6, tCHG_RAW_BUFF = 7,
-            tWR_SERIAL = 8, tSTART = 9
+            NONE = 0, OPEN = 1, OPEN_ANSWER = 2, CLOSE = 3,
+            CLOSE_ANSWER = 4, GET_MODE = 5, GET_MODE_ANSWER = 6, TRANSFER = 7,
+            CONTROL = 8, CONTROL_ANSWER = 9
         };
 
-        private cEType m_CallType;
+        private E_REMOTE_HMI_CALL_TYPE m_CallType;
         /// <summary>
         /// Starts at -1 so that a message whose return value was never set reads as -1.
         /// </summary>
         private int m_IntRet = -1;
         private Exception m_Exception;
-        private HmiMsg m_HmiMsg;
+        private HMIMessage m_HmiMsg;
         private int m_WaitTime;
-        private VFCComSettings m_CommSettings;
+        private ICommSettings m_CommSettings;
         private string m_CtrlString;
 
-        public csRemoteHMIMsg() { m_CallType = cEType.tUNDEF; }
-        public csRemoteHMIMsg(cEType a_Type) { m_CallType = a_Type; }
+        public csRemoteHMIMsg() { m_CallType = E_REMOTE_HMI_CALL_TYPE.NONE; }
+        public csRemoteHMIMsg(E_REMOTE_HMI_CALL_TYPE a_Type) { m_CallType = a_Type; }
 
         #region --- Serialization -------------------------------------------------------------#
         public csRemoteHMIMsg(SerializationInfo info, StreamingContext context)
         {
 			// The call type is written as Int16 in GetObjectData and must be read back as the same
 			// width.
-			m_CallType = (cEType)info.GetInt16("m_CallType");
+			m_CallType = (E_REMOTE_HMI_CALL_TYPE)info.GetInt16("m_CallType");
             m_IntRet = info.GetInt32("m_IntRet");
             m_WaitTime = info.GetInt32("m_WaitTime");
             m_Exception = (Exception)info.GetValue("m_Exception", typeof(Exception));
@@ -50,20 +51,20 @@ namespace Welvovia.RemoteHMI
             // deserialization.
             switch (m_CallType)
             {
-                case cEType.tCHG_RAW_BUFF :
+                case E_REMOTE_HMI_CALL_TYPE.TRANSFER :
                     // The panel message is rebuilt field by field from its type, address and
                     // bytes.
-                    m_HmiMsg = new HmiMsg();
-                    m_HmiMsg.HmiMsgType = info.GetByte("m_HmiMsgType");
-                    m_HmiMsg.HmiAddress = info.GetByte("m_HmiAddress");
+                    m_HmiMsg = new HMIMessage();
+                    m_HmiMsg.Type = info.GetByte("m_HmiMsgType");
+                    m_HmiMsg.Object = info.GetByte("m_HmiAddress");
                     m_HmiMsg.Message = (byte[])info.GetValue("m_Message", typeof(byte[]));
                     break;
 
-                case cEType.tOPEN :
-                    m_CommSettings = (VFCComSettings)info.GetValue("m_CommSettings", typeof(VFCComSettings));
+                case E_REMOTE_HMI_CALL_TYPE.OPEN :
+                    m_CommSettings = (ICommSettings)info.GetValue("m_CommSettings", typeof(ICommSettings));
                     break;
 
-                case cEType.tWR_SERIAL :
+                case E_REMOTE_HMI_CALL_TYPE.CONTROL :
                     m_CtrlString = info.GetString("m_CtrlString");
                     break;
             }
@@ -80,21 +81,21 @@ namespace Welvovia.RemoteHMI
             info.AddValue("m_WaitTime", m_WaitTime);
             info.AddValue("m_Exception", m_Exception);
 
-            // For tCHG_RAW_BUFF, HmiMsg must be set before serializing, because its fields are
+            // For TRANSFER, HmiMsg must be set before serializing, because its fields are
             // read directly here.
             switch (m_CallType)
             {
-                case cEType.tCHG_RAW_BUFF :
-                    info.AddValue("m_HmiMsgType", m_HmiMsg.HmiMsgType);
-                    info.AddValue("m_HmiAddress", m_HmiMsg.HmiAddress);
+                case E_REMOTE_HMI_CALL_TYPE.TRANSFER :
+                    info.AddValue("m_HmiMsgType", m_HmiMsg.Type);
+                    info.AddValue("m_HmiAddress", m_HmiMsg.Object);
                     info.AddValue("m_Message", m_HmiMsg.Message);
                     break;
 
-                case cEType.tOPEN :
+                case E_REMOTE_HMI_CALL_TYPE.OPEN :
                     info.AddValue("m_CommSettings", m_CommSettings);
                     break;
 
-                case cEType.tWR_SERIAL :
+                case E_REMOTE_HMI_CALL_TYPE.CONTROL :
                     info.AddValue("m_CtrlString", m_CtrlString);
                     break;
             }            
@@ -102,7 +103,7 @@ namespace Welvovia.RemoteHMI
         #endregion --- Serialization ------------------------------------------------------------#
 
 
-        public cEType CallType
+        public E_REMOTE_HMI_CALL_TYPE CallType
         {
             get { return m_CallType; }
         }
@@ -113,7 +114,7 @@ namespace Welvovia.RemoteHMI
             set { m_IntRet = value; }
         }
 
-        public HmiMsg HmiMsg
+        public HMIMessage HmiMsg
         {
             get { return m_HmiMsg; }
             set { m_HmiMsg = value; }
@@ -125,7 +126,7 @@ namespace Welvovia.RemoteHMI
             set { m_WaitTime = value; }
         }
 
-        public VFCComSettings CommSettings
+        public ICommSettings CommSettings
         {
             get { return m_CommSettings; }
             set { m_CommSettings = value; }
@@ -154,7 +155,7 @@ namespace Welvovia.RemoteHMI
             switch (prop)
             {
                 default :
-                    trace.OUT(string.Format("csRemoteHMIMsg.cs SetValue() - (string) Property {0} not set", prop));
+                    clsUserMessage.DebugMessage(string.Format("csRemoteHMIMsg.cs SetValue() - (string) Property {0} not set", prop));
                     return false;
             }
         }
@@ -199,7 +200,7 @@ namespace Welvovia.RemoteHMI
                                 return -1;
                         }
                         else
-                            trace.OUT(string.Format("csRemoteHMIMsg.cs SetValue() - (string) Property {0} not set", prop));
+                            clsUserMessage.DebugMessage(string.Format("csRemoteHMIMsg.cs SetValue() - (string) Property {0} not set", prop));
 
                         return -1;
                     }
@@ -214,7 +215,7 @@ namespace Welvovia.RemoteHMI
             switch (prop)
             {
                 default :
-                    trace.OUT(string.Format("csRemoteHMIMsg.cs SetValue() - (string) Property {0} not set", prop));
+                    clsUserMessage.DebugMessage(string.Format("csRemoteHMIMsg.cs SetValue() - (string) Property {0} not set", prop));
                     return null;
             }
         }
