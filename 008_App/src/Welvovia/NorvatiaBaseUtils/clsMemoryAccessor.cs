@@ -10,6 +10,30 @@ namespace Welvovia.NorvatiaBaseUtils
     public class clsMemoryAccessor
     {
         /// <summary>
+        /// Writes a signed value; false when it lies outside the signed range of byteSize bytes.
+        /// </summary>
+        public static bool writeNBytesToArray(IList<byte> valBuffer, int byteSize, int offset, bool littleEndian, int value)
+        {
+            if (byteSize < 4 && byteSize > 0 && (value < -(1 << (byteSize * 8 - 1)) || value >= (1 << (byteSize * 8 - 1))))
+            {
+                return false;
+            }
+            return writeNBytesToArray(valBuffer, byteSize, offset, littleEndian, (long)value);
+        }
+
+        /// <summary>
+        /// Writes an unsigned value; false when it lies outside the unsigned range of byteSize bytes.
+        /// </summary>
+        public static bool writeNBytesToArray(IList<byte> valBuffer, int byteSize, int offset, bool littleEndian, uint value)
+        {
+            if (byteSize < 4 && byteSize > 0 && value >= (1u << (byteSize * 8)))
+            {
+                return false;
+            }
+            return writeNBytesToArray(valBuffer, byteSize, offset, littleEndian, (long)value);
+        }
+
+        /// <summary>
         /// Writes the lowest byteSize bytes of value into valBuffer. The offset counts elements of
         /// byteSize bytes, so the first byte written is valBuffer[offset * byteSize]. Returns false
         /// when the size is not 1 to 8, the value does not fit in byteSize bytes (signed or

@@ -802,12 +802,13 @@ namespace Welvovia.RemoteHMI
                 }
                 // A reply that failed to parse is thrown here. The throw happens before
                 // unlockObject, so the mutex stays held by this thread.
-                if (inMessage.Except != null)
+                if (inMessage != null && inMessage.Except != null)
                 {
 
                     clsUserMessage.ThrowException(inMessage.Except);
                 }
-                retval = true;
+                // No reply (end of stream or an unknown answer) is a failure.
+                retval = inMessage != null;
             }
             unlockObject();
             return retval;
