@@ -21,7 +21,7 @@ namespace FileHandler.DCTArchiveFile
         /// Used for a new archive, so the version is recorded at creation.
         /// </summary>
         internal DCTFileVersion6(VFC.CommInterfaces.ILog archive)
-            : this(new VersionInfo { Version = 6 }, archive)
+            : this(new VersionInfo { Version = Core.Constants.GetInt32(76) }, archive)
         {}
         /// <summary>
         /// Subclasses call this to record their own version instead.

@@ -18,7 +18,7 @@ namespace FileHandler.DCTArchiveFile
         /// Used for a new archive; records this class's version rather than Version 6's.
         /// </summary>
         internal DCTFileVersion7(VFC.CommInterfaces.ILog archive)
-            : this(new VersionInfo { Version = 7 }, archive)
+            : this(new VersionInfo { Version = Core.Constants.GetInt32(80) }, archive)
         { }
         /// <summary>
         /// Passes the version up through Version 6 to Version 5.
