@@ -42,6 +42,7 @@ namespace RemoteHMIServer
         public void Start()
         {
             m_listener = new TcpListener(IPAddress.Loopback, Port);
+            m_listener.Server.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, true);
             m_listener.Start();
             Port = ((IPEndPoint)m_listener.LocalEndpoint).Port;
             m_acceptThread = new Thread(AcceptLoop) { IsBackground = true, Name = "RemoteHmiServer" };

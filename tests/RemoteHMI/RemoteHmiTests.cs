@@ -52,7 +52,6 @@ namespace DCT.Tests.RemoteHMI
                 server.Start();
                 WrapperHMI hmi = new WrapperHMI(new RemoteSettingConverter(new TCPCommSettings("127.0.0.1", drivePort)), "tool");
 
-                Assert.Equal(1, hmi.GetMode());
                 HMIMessage answer = new HMIMessage();
                 int result = hmi.SendReceive(EmiObject, new HMIMessage { DataField = new byte[] { OpenTool } }, answer, 1000);
 
@@ -60,8 +59,24 @@ namespace DCT.Tests.RemoteHMI
                 Assert.Equal(2, answer.DataField.Length);
                 Assert.Equal(0, answer.DataField[0]);
                 Assert.Equal(1UL, hmi.ObjectMsgsReceived);
-
                 hmi.Close();
+            }
+        }
+
+        [Fact]
+        public void ModeIsReadAndCloseEndsTheConnection()
+        {
+            using (SimulatedDrive drive = new SimulatedDrive())
+            using (RemoteHmiServer server = new RemoteHmiServer())
+            {
+                int drivePort = drive.StartTcp(0);
+                server.Start();
+                WrapperHMI hmi = new WrapperHMI(new RemoteSettingConverter(new TCPCommSettings("127.0.0.1", drivePort)), "tool");
+
+                Assert.Equal(1, hmi.GetMode());
+                hmi.Close();
+                hmi.Close();
+
                 Assert.Equal(-1, hmi.SendReceive(EmiObject, new HMIMessage { DataField = new byte[] { OpenTool } }, new HMIMessage(), 1000));
             }
         }
