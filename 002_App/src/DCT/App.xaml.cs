@@ -205,6 +205,8 @@ namespace DCT
                 EventStorage.AddAndReport(new DCTEvent("Failed to initialize language file. " + exc.Message, DCTEvent.EventType.Error));
             }
             Help.AutomaticHelpUsed = Options.AppOptions.AutomaticHelp;
+            // "hmidebug" traces the HMI traffic of the drive connections and of the HMI server.
+            Welvovia.RemoteHMI.SimpleFormatter.s_DebugSocketMsgs = HMIDebug;
         }
 
         private void Application_Exit(object sender, ExitEventArgs e)
