@@ -230,6 +230,24 @@ namespace DCT.Monitoring
 			OnPropertyChanged("Max");
 		}
 
+		/// <summary>
+		/// Whether a new value is drawn as a step (the old value repeated at the new time first).
+		/// Automatic draws steps for everything but measured values.
+		/// </summary>
+		public bool IsStepNeeded(DCT.Settings.MonitoringOptions.DrawingStyle style)
+		{
+			switch (style)
+			{
+				case DCT.Settings.MonitoringOptions.DrawingStyle.Steps:
+				case DCT.Settings.MonitoringOptions.DrawingStyle.CenteredSteps:
+					return true;
+				case DCT.Settings.MonitoringOptions.DrawingStyle.Automatic:
+					return Type != (int)Item.ItemType.MonitorSignal;
+				default:
+					return false;
+			}
+		}
+
 		#endregion
 
 		#region Trigger
