@@ -20,7 +20,6 @@ using DCT.Settings;
 using RendaNia.EventReporting;
 using System.Printing;
 using DCT.Help;
-using DCT.Licencing;
 using RendaNia;
 using RendaNia.UIComponents;
 

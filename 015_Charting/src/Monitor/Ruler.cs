@@ -2,7 +2,8 @@ namespace Monitor
 {
     /// <summary>
     /// The four rulers of a chart: Left and Right are vertical lines placed on the time axis, Top
-    /// and Bottom are horizontal lines placed in pixels from the top of the plot.
+    /// and Bottom (also called Upper and Lower) are horizontal lines placed in pixels from the top
+    /// of the plot.
     /// </summary>
     public enum RulerType
     {
@@ -10,7 +11,9 @@ namespace Monitor
         Left,
         Right,
         Top,
-        Bottom
+        Bottom,
+        Upper = Top,
+        Lower = Bottom
     }
 
     /// <summary>

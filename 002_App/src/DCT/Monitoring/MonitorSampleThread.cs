@@ -11,6 +11,16 @@ using System.Diagnostics;
 namespace DCT.Monitoring
 {
 	/// <summary>
+	/// Hands a sampled value (signal, monitor time, value) to the view's dispatcher thread.
+	/// </summary>
+	public delegate void SampleTimerNewValueDelegate(MonitorSignal signal, double x, double y);
+
+	/// <summary>
+	/// Tells the view that the sampling thread stopped monitoring.
+	/// </summary>
+	public delegate void SampleTimerStopDelegate();
+
+	/// <summary>
 	/// This class does the actual monitor sample collecting. ThreadProc
 	/// periodically checks whether it's time to do sampling and does it.
 	/// </summary>
