@@ -235,7 +235,7 @@ namespace DCT.Monitoring
 				return false;
 
 			// TheDrive is not null here because the list is non-empty.
-			if (TheDrive.Mode != DriveModeType.MONITORING)
+			if (TheDrive.Mode != (int)DriveMode.Online)
 				return false;
 
 			return true;
