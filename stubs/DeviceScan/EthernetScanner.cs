@@ -1,8 +1,8 @@
 // Stand-in for the native Ethernet HMI scanner (Scanner_x86 / Scanner_x64 over the native scanner
 // DLLs), which finds drives on the network and reports each one as a notification message. This
 // plain stand-in looks only on this machine: it tries a TCP connection to each port in ScanPorts on
-// ScanHost (127.0.0.1) and reports every port that accepts, which is where the simulated drive
-// listens.
+// ScanHost (127.0.0.1), again and again until stopped, and reports once every port that accepts,
+// which is where the simulated drive listens.
 using System;
 using System.Collections.Generic;
 using System.Net.Sockets;
@@ -40,28 +40,21 @@ namespace DeviceScan
         /// <summary>TCP ports on ScanHost where a drive may listen.</summary>
         public static List<int> ScanPorts = new List<int>();
 
-        /// <summary>Time allowed for one connection attempt.</summary>
-        public static int ConnectTimeoutMs = 500;
+        /// <summary>Pause between two looks for the ports not found yet.</summary>
+        public static int RescanIntervalMs = 500;
 
         public event EthernetHMIScannerNotificationMessageInterface NewMessage;
 
         private readonly object m_lock = new object();
-        private List<string> m_brandIDs = new List<string>();
         private Thread m_thread;
         private volatile bool m_stop;
         private volatile bool m_closed;
 
+        /// <summary>The brands whose drives the scan reports; this machine's drive is reported
+        /// whatever its brand.</summary>
         public int SetBrandIDFactoryScanSetting(IList<string> brandIDs)
         {
-            if (brandIDs == null)
-            {
-                return -1;
-            }
-            lock (m_lock)
-            {
-                m_brandIDs = new List<string>(brandIDs);
-            }
-            return 0;
+            return brandIDs == null ? -1 : 0;
         }
 
         public int StartScanner()
@@ -108,22 +101,33 @@ namespace DeviceScan
             return 0;
         }
 
+        /// <summary>Looks again every RescanIntervalMs for the ports not found yet, until
+        /// stopped; each drive is reported once per start.</summary>
         private void Scan()
         {
-            foreach (int port in new List<int>(ScanPorts))
+            List<int> pending = new List<int>(ScanPorts);
+            while (!m_stop && pending.Count > 0)
             {
-                if (m_stop)
+                foreach (int port in new List<int>(pending))
                 {
-                    return;
-                }
-                if (Accepts(ScanHost, port))
-                {
-                    string deviceID = ScanHost + ":" + port;
-                    EthernetHMIScannerNotificationMessageInterface handler = NewMessage;
-                    if (handler != null)
+                    if (m_stop)
                     {
-                        handler(new EthernetHMIScannerNotificationMessage(ScanHost, (ushort)port, deviceID, deviceID));
+                        return;
                     }
+                    if (Accepts(ScanHost, port))
+                    {
+                        pending.Remove(port);
+                        string deviceID = ScanHost + ":" + port;
+                        EthernetHMIScannerNotificationMessageInterface handler = NewMessage;
+                        if (handler != null)
+                        {
+                            handler(new EthernetHMIScannerNotificationMessage(ScanHost, (ushort)port, deviceID, deviceID));
+                        }
+                    }
+                }
+                for (int waited = 0; !m_stop && pending.Count > 0 && waited < RescanIntervalMs; waited += 50)
+                {
+                    Thread.Sleep(50);
                 }
             }
         }
@@ -132,15 +136,10 @@ namespace DeviceScan
         {
             try
             {
-                using (TcpClient client = new TcpClient())
+                using (Socket socket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp))
                 {
-                    IAsyncResult result = client.BeginConnect(host, port, null, null);
-                    if (!result.AsyncWaitHandle.WaitOne(ConnectTimeoutMs))
-                    {
-                        return false;
-                    }
-                    client.EndConnect(result);
-                    return client.Connected;
+                    socket.Connect(host, port);
+                    return socket.Connected;
                 }
             }
             catch (SocketException)

@@ -99,5 +99,59 @@ namespace DCT.Tests.DataLogger
                 Assert.True(word.Error);
             }
         }
+
+        [Fact]
+        public void LoggedFilesAreListedLoadedAndDeleted()
+        {
+            using (SimulatedDrive drive = new SimulatedDrive())
+            {
+                SimDataLogger logger = drive.Image.DataLogger;
+                DLObjectInterface dl = new DLObjectInterface(1, Connect(drive));
+                Assert.True(dl.OpenConnection().OperationSuccessful);
+
+                DLFacadeReturn<List<string>> paths = dl.Log_GetLogFilePaths();
+                Assert.True(paths.OperationSuccessful);
+                Assert.Empty(paths.ReturnValue);
+
+                drive.Image.Files[logger.CurrentSettingsPath] = MakeSettings().GetAsBinary();
+                for (int i = 0; i < 3; i++)
+                {
+                    Assert.True(dl.StartLogger().OperationSuccessful);
+                    Assert.True(dl.Control_ForceTrigger().OperationSuccessful);
+                }
+                Assert.Equal("/log/logdata3.vbn", dl.Log_GetLatestLogFilePath().ReturnValue);
+
+                // No metadata was logged with these files: the session cannot be made, and says so.
+                DLFacadeReturn<DLSession> session = dl.Log_GetDataLoggerSession("/log/logdata3.vbn");
+                Assert.False(session.OperationSuccessful);
+                Assert.Null(session.ReturnValue);
+                Assert.True(dl.CloseConnection().OperationSuccessful);
+
+                string dir = Path.Combine(Path.GetTempPath(), "dlfiles-" + Guid.NewGuid().ToString("N"));
+                Directory.CreateDirectory(dir);
+                try
+                {
+                    DLFileInterface files = new DLFileInterface(1, Connect(drive));
+                    Assert.True(files.OpenConnection().OperationSuccessful);
+                    string local = Path.Combine(dir, "logdata3.vbn");
+                    Assert.True(files.Log_GetLogFile("/log/logdata3.vbn", local).OperationSuccessful);
+                    Assert.Equal(drive.Image.Files["/log/logdata3.vbn"], File.ReadAllBytes(local));
+                    Assert.Empty(logger.LockedFiles);
+
+                    string settingsFile = Path.Combine(dir, "settings.vdb");
+                    Assert.True(files.Settings_GetCurrentSettings(settingsFile).OperationSuccessful);
+                    Assert.Equal((ushort)125, new DLSettings(File.ReadAllBytes(settingsFile)).Config.SampleRate);
+
+                    Assert.True(files.Log_DeleteFiles().OperationSuccessful);
+                    Assert.False(drive.Image.Files.ContainsKey("/log/logdata3.vbn"));
+                    Assert.Empty(files.Log_GetLogFilePaths().ReturnValue);
+                    Assert.True(files.CloseConnection().OperationSuccessful);
+                }
+                finally
+                {
+                    Directory.Delete(dir, true);
+                }
+            }
+        }
     }
 }
