@@ -570,6 +570,7 @@ namespace DataLogger
         public static string FWTEXT  = "FirmwareVariable";
         public static string GLBTEXT = "GlobalVariable";
         public static string MENUTEXT= "MenuVariable";
+        public static string DCTTEXT = "DCT";
 
         /// <summary>
         /// These flags require a non-null Comment. A null comment throws here.
@@ -592,6 +593,14 @@ namespace DataLogger
         public bool FromFirmwareVariables
         {
             get { return this.Comment.Contains(FWTEXT); }
+        }
+
+        /// <summary>
+        /// A signal picked from DCT's own item list carries the "DCT" source in Comment.
+        /// </summary>
+        public bool FromDCT
+        {
+            get { return this.Comment.Contains(DCTTEXT); }
         }
 
         /// <summary>
