@@ -119,20 +119,20 @@ namespace DeviceScan
                     name = GetAsString(data[(1)]);
                     IECTypeConverter converter = new IECTypeConverter();
                     string strval = string.Empty;
-                    converter.c63dbdce511fc05db0064f0a413efe684(data[(2)], (int)types[(2)], ref strval);
+                    converter.ConvertToType(data[(2)], (int)types[(2)], ref strval);
                     int.TryParse(strval, out descriptionNumber);
                     // Index 2 is read again for segmentLabel, so it gets the same value as
                     // descriptionNumber.
                     if (data.Count > (2))
                     {
                         string valueSegmentLabel = string.Empty;
-                        converter.c63dbdce511fc05db0064f0a413efe684(data[(2)], (int)types[(2)], ref valueSegmentLabel);
+                        converter.ConvertToType(data[(2)], (int)types[(2)], ref valueSegmentLabel);
                         int.TryParse(valueSegmentLabel, out segmentLabel);
                     }
                     if (data.Count > (3))
                     {
                         string valueCustomerCode = string.Empty;
-                        converter.c63dbdce511fc05db0064f0a413efe684(data[(3)], (int)types[(3)], ref valueCustomerCode);
+                        converter.ConvertToType(data[(3)], (int)types[(3)], ref valueCustomerCode);
                         int.TryParse(valueCustomerCode, out customerCode);
                         // A nonzero customer code switches matching to segment label and customer
                         // code instead of the description-number range.
