@@ -101,7 +101,7 @@ namespace DCT.LLP.Functionality.Blocks
         public GalbeVan.Item Init(ItemGroup itemGroup, List<LLPFunctionBlock> functionBlocks)
         {
             IList<Element> itemsOfTypeOutput = itemGroup.Children.FindAll
-                (e => e is GalbeVan.Item && ((GalbeVan.Item)e).Type == 2);
+                (e => e is GalbeVan.Item && ((GalbeVan.Item)e).IsValue());
 
             Init(itemsOfTypeOutput.Count == 1 ? (GalbeVan.Item)itemsOfTypeOutput[0] : null);
 

@@ -74,13 +74,13 @@ namespace DCT.LLP.Functionality.Blocks
         public void Init(int functionBlockNumber, ItemGroup itemGroup)
         {
             IList<Element> itemsOfTypeConvPair = itemGroup.Children.FindAll
-                (e => e is GalbeVan.Item && ((GalbeVan.Item)e).Type == 1);
+                (e => e is GalbeVan.Item && ((GalbeVan.Item)e).IsParameter());
 
             // If we found exactly one CommPair
             if (itemsOfTypeConvPair.Count == 1)
             {
                 IList<Element> itemsOfTypeFunBlock = itemGroup.Children.FindAll
-                    (e => e is GalbeVan.Item && ((GalbeVan.Item)e).Type == 2);
+                    (e => e is GalbeVan.Item && ((GalbeVan.Item)e).IsValue());
 
                 // If we found exactly one FunBlock
                 if (itemsOfTypeFunBlock.Count == 1)
@@ -111,7 +111,7 @@ namespace DCT.LLP.Functionality.Blocks
         private void m_typeSubControl_SaveValue(object sender, string itemValue)
         {
             int value = 0;
-            CommUtils.ConvPairTable convPairTable = null;
+            ConvPairTable convPairTable = null;
 
             // Without a conversion table nothing is stored and no event fires, so a value that
             // cannot be mapped is silently dropped.

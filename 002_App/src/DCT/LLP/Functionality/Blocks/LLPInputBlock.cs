@@ -512,10 +512,10 @@ namespace DCT.LLP.Functionality.Blocks
             m_inputGroup = group;
 
             IList<Element> itemsOfTypeConvPair = group.Children.FindAll
-                (e => e is GalbeVan.Item && ((GalbeVan.Item)e).Type == 1);
+                (e => e is GalbeVan.Item && ((GalbeVan.Item)e).IsParameter());
 
             IList<Element> itemsOfTypeOutput = group.Children.FindAll
-                (e => e is GalbeVan.Item && ((GalbeVan.Item)e).Type == 2);
+                (e => e is GalbeVan.Item && ((GalbeVan.Item)e).IsValue());
 
             if (itemsOfTypeConvPair.Count != 3)
             {

@@ -191,13 +191,13 @@ namespace DCT.LLP.Functionality.Blocks
         public void Init(ItemGroup itemGroup)
         {
             IList<Element> itemsOfTypeConvPair = itemGroup.Children.FindAll
-                (e => e is GalbeVan.Item && ((GalbeVan.Item)e).Type == 1);
+                (e => e is GalbeVan.Item && ((GalbeVan.Item)e).IsParameter());
 
             // If we found exactly one CommPair
             if (itemsOfTypeConvPair.Count == 1)
             {
                 IList<Element> itemsOfTypeOutput = itemGroup.Children.FindAll
-                    (e => e is GalbeVan.Item && ((GalbeVan.Item)e).Type == 2);
+                    (e => e is GalbeVan.Item && ((GalbeVan.Item)e).IsValue());
 
                 // If we found exactly one Output
                 if (itemsOfTypeOutput.Count == 1)
