@@ -294,12 +294,12 @@ namespace DCT
         {
             try
             {
-                ItemXMLParser itemXMLParser = new ItemXMLParser(GalbeVan.ItemXMLParser.Mode.Receive, m_drive.CommunicationSettings.Info,
-                    GalbeVan.ItemXMLParser.DocumentType.FaultFile, "");
+                ItemXMLParser itemXMLParser = new ItemXMLParser(GalbeVan.ItemXMLParser.Mode.READ, m_drive.CommunicationSettings.Info,
+                    GalbeVan.ItemXMLParser.DocumentType.FAULT, "");
 
                 ItemGroup newRoot = null;
-                CommUtils.ConvPairTables convPairTables = null;
-                itemXMLParser.OpenXML(this.m_sFaultFile, this.m_drive, out newRoot, out convPairTables);
+                ConvPairTables convPairTables = null;
+                itemXMLParser.OpenXML(this.m_sFaultFile, this.m_drive, ref newRoot, ref convPairTables);
 
                 m_drive.LoadFaultFile(newRoot);
                 m_drive.ConvPairTableStorage = convPairTables;
