@@ -189,7 +189,7 @@ namespace DCT
             // The constants are converted only for a trigger variable whose signal type is a
             // 4-byte real; if the load failed or there is no trigger variable, the session is
             // passed on unchanged.
-            if (session.OperationSuccessful && session.ReturnValue.Settings.TriggerVariable != null && m_Drive.DriveCommunication.GetSignalType(session.ReturnValue.Settings.TriggerVariable) == ProcessdataDescription.SigType.RealFormat4Byte)
+            if (session.OperationSuccessful && session.ReturnValue.Settings.TriggerVariable != null && m_Drive.DriveCommunication.GetSignalType(session.ReturnValue.Settings.TriggerVariable) == (int)CommUtils.IECDataTypes.REAL)
             {
                 session.ReturnValue.Settings.ConvertConstantsFromREAL4();
             }

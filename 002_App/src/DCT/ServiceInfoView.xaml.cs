@@ -132,12 +132,12 @@ namespace DCT
       m_serviceInfoManager.ServiceInfos.Add(new ServiceInfo(ServiceInfos.CommunicationDiagnostics));
       m_serviceInfoManager.ServiceInfos.Add(new ServiceInfo(ServiceInfos.ParametersAndValues));
 
-      // The Faults row exists only for models other than minidrive and solidDrive. RunWorker must
+      // The Faults row exists only for models with fault calls (not MCA or Undefined). RunWorker must
       // skip the Faults step under the same rule.
       switch (m_drive.CommunicationSettings.Model)
       {
-        case DriveModel.minidrive:
-        case DriveModel.solidDrive:
+        case DriveModel.MCA:
+        case DriveModel.Undefined:
           break;
         default:
           m_serviceInfoManager.ServiceInfos.Add(new ServiceInfo(ServiceInfos.Faults));
@@ -267,11 +267,10 @@ namespace DCT
     {
       switch (m_drive.CommunicationSettings.Media)
       {
-        case GalbeVan.CommunicationSettings.CommunicationType.TCP:
+        case GalbeVan.CommunicationSettings.CommunicationType.Ethernet:
           return App.Language.GetValueFromLanguageFileByID("lang_text_dct_0169");
-        case GalbeVan.CommunicationSettings.CommunicationType.SERIAL:
+        case GalbeVan.CommunicationSettings.CommunicationType.Serial:
           return m_drive.CommunicationSettings.GetSerialPortFriendlyName(m_drive.CommunicationSettings.ComPort);
-        case GalbeVan.CommunicationSettings.CommunicationType.CAN:
         default:
           return string.Empty;
       }
@@ -465,8 +464,8 @@ namespace DCT
       {
         switch (m_drive.CommunicationSettings.Model)
         {
-          case DriveModel.minidrive:
-          case DriveModel.solidDrive:
+          case DriveModel.MCA:
+          case DriveModel.Undefined:
             m_saveFaults = false;
             break;
         }
