@@ -673,8 +673,8 @@ namespace PrintUtils
 			// Walks up to the nearest ancestor already printed and adds groups top-down, so
 			// parents come before children. The List is shared, so ref only makes passing by
 			// reference explicit.
-			if (group.Parent != null && !printedGroups.Contains(group.Parent))
-				GetGroupsToPrint(group.Parent, ref groups, ref printedGroups);
+			if (group.Parent != null && !printedGroups.Contains((ItemGroup)group.Parent))
+				GetGroupsToPrint((ItemGroup)group.Parent, ref groups, ref printedGroups);
 			groups.Add(group);
 		}
 		
@@ -716,7 +716,7 @@ namespace PrintUtils
 					{
 						case ColumnHeader.Index:
 							string sIndex = string.Empty;
-							parentGroup.GetUIIndex(ref sIndex);
+							parentGroup.HasPathFlag(ref sIndex);
 							textBlock.Text = " " + sIndex;
 							margin += m_globalColumnWidth;
 							break;

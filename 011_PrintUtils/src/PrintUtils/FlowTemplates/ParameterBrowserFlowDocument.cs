@@ -214,7 +214,7 @@ namespace PrintUtils.FlowTemplates
                                 {
                                     // An attribute with an empty Table is skipped, and the search
                                     // goes on to the next child.
-                                    if (((ItemAttribute)child).Table != "")
+                                    if (((ItemAttribute)child).Table.ToString() != "")
                                     {
                                         // Module and Table must be numeric text, or
                                         // Convert.ToInt32 throws a FormatException.
@@ -232,7 +232,7 @@ namespace PrintUtils.FlowTemplates
                                             // foundConvPair is still set.
                                             if (Int32.TryParse(item.ItemValue, out key))
                                             {
-                                                if (cPTable.GetText(key, out cellValue))
+                                                if (cPTable.GetText(key, ref cellValue))
                                                 {
                                                     // For example, a value of 3 whose table text is
                                                     // "Stop" prints as "3 = Stop".
@@ -356,7 +356,7 @@ namespace PrintUtils.FlowTemplates
                 {
                     case ColumnHeader.Index:
                         string index = string.Empty;
-                        parentGroup.GetUIIndex(out index);
+                        parentGroup.HasPathFlag(ref index);
                         cellValue = " " + index;
                         break;
                        
