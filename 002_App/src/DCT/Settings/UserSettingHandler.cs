@@ -1,6 +1,7 @@
 using System.Configuration;
 using System.IO;
 using App.Drives;
+using RendaNia.EventReporting;
 namespace DCT.Settings
 {
 	/// <summary>
@@ -63,7 +64,7 @@ namespace DCT.Settings
 			if (File.Exists(text))
 			{
 				File.Delete(text);
-				ErrorLog.ReportError(new LogEntry("Settings file is corrupt, creating new settings file.", (LogEntry.LogSeverity)ConstantPool.ReadInt32(29511)));
+				EventStorage.AddEvent(new DCTEvent("Settings file is corrupt, creating new settings file.", (DCTEvent.EventType)ConstantPool.ReadInt32(29511)));
 			}
 		}
 	}
