@@ -206,6 +206,7 @@ namespace DCT
             }
             Help.AutomaticHelpUsed = Options.AppOptions.AutomaticHelp;
             // "hmidebug" traces the HMI traffic of the drive connections and of the HMI server.
+            DriveCommunication.HMIDebug = HMIDebug;
             Welvovia.RemoteHMI.SimpleFormatter.s_DebugSocketMsgs = HMIDebug;
         }
 
