@@ -42,6 +42,9 @@ namespace DCT.Tests.GalbeVan
                 modes.AddPair(1450, 0, 0, 0, "Run", "0");
                 drive.ConvPairTableStorage.AddConvPairTable(modes);
                 drive.Comments = new List<string> { "commissioned" };
+                List<TypeMemberInfo> members = new List<TypeMemberInfo> { new TypeMemberInfo(0, (int)CommUtils.IECDataTypes.UINT8, 0, "Hour") };
+                drive.SDTFormatManager.SpecialDataTypeDefaultFormatInformation.Add(new SpecialDataTypeFormatInfo(1001, members, "%[M:1]h", drive.SDTFormatManager));
+                drive.SDTFormatManager.AddFormatterString(1, 41, 2, "%[M:1][L:2,2]h");
                 ItemGroup root = NewTree(drive);
 
                 string path = WriteParameterFile(drive, root, tmp.File("drive.dpd"));
@@ -64,6 +67,10 @@ namespace DCT.Tests.GalbeVan
                 Assert.Equal(6, speed.ItemIECType);
                 Assert.Equal("Run", speed.ItemFormattedValue);
                 Assert.Equal(new List<string> { "commissioned" }, opened.Comments);
+                SpecialDataTypeFormatInfo format = opened.SDTFormatManager.GetSpecialDataTypeFormatInformation(1001);
+                Assert.Equal("%[M:1]h", format.FormatString);
+                Assert.Equal("7h", format.GetFormattedValue(new byte[] { 7 }, ""));
+                Assert.Equal("%[M:1][L:2,2]h", opened.SDTFormatManager.GetSpecialDataTypeFormatString(1, 41, 2));
                 // The password item's value never reaches the file, and stays in the drive.
                 Assert.Equal("0", ((Item)group.Children[1]).ItemValue);
                 Assert.Equal("4711", ((Item)((ItemGroup)root.Children[0]).Children[1]).ItemValue);
