@@ -232,5 +232,27 @@ namespace DCT.Tests.GalbeVan
                 Assert.False(micro.ReadMicroFlash(0x5F0, 40, ref data));
             }
         }
+
+        private const string NeedsHiddenModelConstants = "Needs the hidden GalbeVan% constants: TargetInfo.Model and Element.Visible read the pool, which is not in the repository.";
+
+        [Fact(Skip = NeedsHiddenModelConstants)]
+        public void UploadTree_ThenDownloadItems_ValuesReadBack()
+        {
+            using (OnlineDrive online = new OnlineDrive().Connect())
+            {
+                Drive drive = online.Drive;
+                bool whole = true;
+                byte status = 0;
+
+                Assert.True(drive.UploadTreeFromDrive(ref whole, false));
+                List<Item> items = drive.GetItems();
+                Assert.NotEmpty(items);
+                Item limit = items.Find(i => i.ItemName == "Current limit");
+                Assert.True(drive.ReadValue(limit, true));
+                limit.ItemEditableValue = "75";
+                Assert.True(drive.WriteValue(limit, false, ref status, true));
+                Assert.Equal("75", limit.ItemEditableValue);
+            }
+        }
     }
 }
