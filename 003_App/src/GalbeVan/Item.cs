@@ -243,10 +243,16 @@ namespace GalbeVan
 		/// </summary>
 		public string IDUIText { get; set; }
 
+		/// <summary>
+		/// The index shown for the item: the default index it was given (kept in parameter
+		/// files), else its Index column, else its ID.
+		/// </summary>
 		public string ItemIndex
 		{
 			get
 			{
+				if (m_defaultIndex != string.Empty)
+					return m_defaultIndex;
 				string index = GetAttributeString(TABLE_COLUMN_NAME_INDEX);
 				if (index == string.Empty)
 					index = ItemID.ToString(CultureInfo.InvariantCulture);
