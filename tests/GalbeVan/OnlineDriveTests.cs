@@ -233,6 +233,26 @@ namespace DCT.Tests.GalbeVan
             }
         }
 
+        [Fact]
+        public void MondeoTables_MenuAndParameterTableUploaded()
+        {
+            using (OnlineDrive online = new OnlineDrive().Connect())
+            {
+                var emi = new EMI.ExternalMessageInterface2(online.Drive.CommunicationManager.CommunicationObject);
+                MondeoCommunicationHandler tables = new MondeoCommunicationHandler(emi, 1, 1);
+                Guid session = Guid.NewGuid();
+
+                System.Data.DataTable menu = tables.GetDataTable(1, 3, false, session);
+                System.Data.DataRow limit = tables.GetDataTableRow(1, 10, 3, false, session);
+
+                Assert.Equal(2, menu.Rows.Count);
+                Assert.Equal("Motor speed", menu.Rows[1]["Text"]);
+                Assert.Equal("Current limit", limit["Name"]);
+                Assert.Equal("150", limit["Max"]);
+                Assert.Equal("80", limit["Var_TABLE"]);
+            }
+        }
+
         private const string NeedsHiddenModelConstants = "Needs the hidden GalbeVan% constants: TargetInfo.Model and Element.Visible read the pool, which is not in the repository.";
 
         [Fact(Skip = NeedsHiddenModelConstants)]
