@@ -105,6 +105,9 @@ namespace DCT.Tests.GalbeVan
                 Assert.Single(active);
                 Assert.Equal("Overcurrent", active[0].FaultText);
                 Assert.Equal(2, history.Count);
+                bool success = false;
+                Assert.True(online.Drive.UploadFaultsFromDrive(Drive.FaultType.AllFaults, ref success));
+                Assert.Equal(3, online.Drive.FaultGroup.Children.Count);
                 Assert.Equal(Drive.DriveFault.off2Active, online.Drive.IsFaulty());
                 Assert.True(communication.ClearActiveFaults(DriveModel.Micro));
                 Assert.Empty(communication.V20FaultActive());
