@@ -36,7 +36,7 @@ namespace GalbeVan
         /*
          * This function is used to assign a established connection.
          */
-        public void AttachFromConnection(DeviceScan.Connection connection)
+        public void SetConnection(DeviceScan.Connection connection)
         {
             // Reuses an open HMI connection rather than opening a new one; the flag records where
             // it came from.
