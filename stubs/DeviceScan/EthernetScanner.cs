@@ -2,7 +2,8 @@
 // DLLs), which finds drives on the network and reports each one as a notification message. This
 // plain stand-in looks only on this machine: it tries a TCP connection to each port in ScanPorts on
 // ScanHost (127.0.0.1), again and again until stopped, and reports once every port that accepts,
-// which is where the simulated drive listens.
+// which is where the simulated drive listens. The ports to look at come from the simulated drive's
+// setting (DCT_SIMDRIVE_TCP_PORT) unless a caller sets ScanPorts.
 using System;
 using System.Collections.Generic;
 using System.Net.Sockets;
@@ -38,7 +39,7 @@ namespace DeviceScan
         public static string ScanHost = "127.0.0.1";
 
         /// <summary>TCP ports on ScanHost where a drive may listen.</summary>
-        public static List<int> ScanPorts = new List<int>();
+        public static List<int> ScanPorts = PortsFromSetting();
 
         /// <summary>Pause between two looks for the ports not found yet.</summary>
         public static int RescanIntervalMs = 500;
@@ -132,8 +133,20 @@ namespace DeviceScan
             }
         }
 
+        private static List<int> PortsFromSetting()
+        {
+            List<int> ports = new List<int>();
+            int port;
+            if (int.TryParse(Environment.GetEnvironmentVariable(DriveSimulation.SimulatedDriveHost.TcpPortVariable), out port))
+            {
+                ports.Add(port);
+            }
+            return ports;
+        }
+
         private static bool Accepts(string host, int port)
         {
+            DriveSimulation.SimulatedDriveHost.BeforeTcpConnect(host, port);
             try
             {
                 using (Socket socket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp))

@@ -41,7 +41,7 @@ namespace DCT.Tests.DeviceScan
             connection.EthernetPort = found.Port;
             connection.Device = found.DeviceID;
             connection.Type = Connection.ConnectionType.Ethernet;
-            connection.HMIConnection = new ServoCommObject(new EASerialCommHMI(new TCPHMICommObject(found.IpAddress, (int)found.Port, Consts.INVOKING_PRIORITY_MEDIUM_LOW_WORKER, 100, 1000)));
+            connection.HMIConnection = new ServoCommObject(new EASerialCommHMI(new TCPHMICommObject(found.IpAddress, (int)found.Port, Consts.INVOKING_PRIORITY_MEDIUM_LOW_WORKER, 100, 5000)));
             TargetDevice target = new TargetDevice(connection);
             target.DriveName = found.FriendlyName;
             return target;

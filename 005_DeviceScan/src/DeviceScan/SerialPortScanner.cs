@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
-using System.IO.Ports;
 using System.Linq;
+using Serial;
 
 namespace DeviceScan
 {
@@ -11,12 +11,12 @@ namespace DeviceScan
     internal class SerialPortScanner
     {
         /// <summary>
-        /// Port names present on this machine, each once and in name order ("COM2" before
-        /// "COM10").
+        /// Port names the communication framework offers, each once and in name order ("COM2"
+        /// before "COM10").
         /// </summary>
         public IEnumerable<string> ScanForOpenAvailablePorts()
         {
-            return SerialPort.GetPortNames()
+            return new SerialPortSettings().SerialPortNames
                 .Distinct()
                 .OrderBy(port => port.Length)
                 .ThenBy(port => port, StringComparer.OrdinalIgnoreCase);
@@ -26,22 +26,21 @@ namespace DeviceScan
     internal static class Utils
     {
         /// <summary>
-        /// Opens the port once to see whether a device can be reached on it and returns the name
-        /// shown in the scan list. A port in use by another program throws
-        /// UnauthorizedAccessException, which the scan reports as "No access". inBootMode is true
-        /// when the port could be opened, so the protocol detector then decides between the
-        /// bootloader and a drive.
+        /// Opens the port once through the communication framework to see whether a device can be
+        /// reached on it and returns the name shown in the scan list. A port in use by another
+        /// program throws UnauthorizedAccessException, which the scan reports as "No access".
+        /// inBootMode is true when the port could be opened, so the protocol detector then decides
+        /// between the bootloader and a drive.
         /// </summary>
         public static string GetCurrentDevice(string port, out bool inBootMode)
         {
-            inBootMode = false;
-            using (SerialPort serialPort = new SerialPort(port))
-            {
-                serialPort.Open();
-                inBootMode = serialPort.IsOpen;
-                serialPort.Close();
-            }
-            return port;
+            SerialPortSettings settings = new SerialPortSettings();
+            settings.PortName = port;
+            SerialComm link = new SerialComm(settings);
+            link.Open();
+            inBootMode = link.IsOpen;
+            link.Close();
+            return settings.GetSerialPortFriendlyName(port);
         }
     }
 }
