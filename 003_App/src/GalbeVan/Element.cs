@@ -108,7 +108,7 @@ namespace GalbeVan
 		/// Find the sorting Index.
 		/// </summary>
 		/// <param name="pSortingIndex">Sorting Index.</param>
-		public void AppendSortKey(ref string pSortingIndex)
+		public void GetUIIndex(ref string pSortingIndex)
 		{
 			// A position of 0 marks the top of the chain. That level inserts its closing text and
 			// stops instead of recursing into Parent.
@@ -119,7 +119,7 @@ namespace GalbeVan
 				// the result to its parent, so ancestors add their segments after their
 				// descendants have been placed.
 				pSortingIndex = pSortingIndex.Insert(ResourceReader.ReadInt32(8), StringResources.ReadString(1) + myItemPosition);
-				Parent.AppendSortKey(ref pSortingIndex);
+				Parent.GetUIIndex(ref pSortingIndex);
             }
             else
             {
@@ -573,12 +573,12 @@ namespace GalbeVan
 		/// <param name="moduleId">Module index of the element.</param>
 		/// <param name="tableId">Table index of the element.</param>
 		/// <returns>True if the element or one of its parents is at the given module and table.</returns>
-		public bool BelongsToModuleTable(int moduleId, int tableId)
+		public bool HasParentWithModuleTableNumber(int moduleId, int tableId)
 		{
 			if((Module != moduleId) || (Table != tableId))
 			{
 				if(Parent != null)
-					return Parent.BelongsToModuleTable(moduleId, tableId);
+					return Parent.HasParentWithModuleTableNumber(moduleId, tableId);
 				else
 					return false;
 			}
@@ -770,7 +770,7 @@ namespace GalbeVan
 				string mySortingIndex = string.Empty;
 				// The key is rebuilt from the tree on every read, so it follows the element's
 				// current parent and its position among its siblings.
-				AppendSortKey(ref mySortingIndex);
+				GetUIIndex(ref mySortingIndex);
 				return new SortableIndex(mySortingIndex);
 			}
 		}
