@@ -126,7 +126,6 @@ namespace GalbeVan
 			m_driveProperties = new DriveProperties(type, m_communicationSettings);
 			CommunicationTimeout = communicationTimeout;
 			m_SDTFormatManager = new SpecialDataTypeFormatManager(m_convPairTables);
-			m_rootGroup = new ItemGroup(this, ROOT_MODULE, ROOT_TABLE, 0);
 		}
 
 		#endregion
@@ -189,6 +188,9 @@ namespace GalbeVan
 		#endregion
 
 		#region Model
+		/// <summary>
+		/// The item tree; null while no tree is loaded.
+		/// </summary>
 		public ItemGroup RootGroup
 		{
 			get { return m_rootGroup; }
