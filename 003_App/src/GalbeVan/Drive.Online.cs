@@ -213,8 +213,13 @@ namespace GalbeVan
 			return OnlineCommunication.UploadGroupFromDrive(ref group, group.Module, group.Table, ref loadWholeTreeStructure, useStoredInfo);
 		}
 
+		/// <summary>
+		/// Uploads the groups not yet loaded; without a tree, the tree.
+		/// </summary>
 		public bool LoadUnloadedGroupsFromDrive(ref bool loadWholeTreeStructure, bool useStoredInfo)
 		{
+			if (m_rootGroup == null)
+				return UploadTreeFromDrive(ref loadWholeTreeStructure, useStoredInfo);
 			return LoadAllUnloadedGroups(m_rootGroup, ref loadWholeTreeStructure, useStoredInfo);
 		}
 
