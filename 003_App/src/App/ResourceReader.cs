@@ -6,9 +6,9 @@ namespace App
 {
 	/// <summary>
 	/// Pool of the hidden numeric constants of this part, kept in the embedded resource
-	/// "GalbeVan%". The first commit holds no decoder for this part's resources, so the pool is
-	/// available only when the resource can be read as it stands; members that read a constant
-	/// fail otherwise.
+	/// "GalbeVan%". The resource is not in the repository and the first commit holds no decoder
+	/// for this part's resources, so the pool is unavailable: members that read a constant throw
+	/// InvalidOperationException.
 	/// </summary>
 	internal static class ResourceReader
 	{

@@ -5,7 +5,7 @@ namespace App
 {
 	/// <summary>
 	/// Pool of the hidden strings of this part, kept in the embedded resource "GalbeVan$" as
-	/// length-prefixed UTF-16 texts. See ResourceReader for when the pool is available.
+	/// length-prefixed UTF-16 texts. Unavailable like ResourceReader's pool.
 	/// </summary>
 	internal static class StringResources
 	{
