@@ -21,6 +21,11 @@ namespace DCT.Monitoring
 	public delegate void SampleTimerStopDelegate();
 
 	/// <summary>
+	/// Tells the view which signal fired its trigger.
+	/// </summary>
+	public delegate void SampleTimerTriggerDelegate(MonitorSignal signal);
+
+	/// <summary>
 	/// This class does the actual monitor sample collecting. ThreadProc
 	/// periodically checks whether it's time to do sampling and does it.
 	/// </summary>
