@@ -211,7 +211,7 @@ namespace Monitor
                 if (Rulers[RulerType.Top].Position == 0)
                 {
                     if (Rulers[RulerType.Bottom].Position == 0)
-                        rulerCanvas.ResetRulers();
+                        rulerCanvas.ResetHorizontalRulers();
                 }
 
                 rulerCanvas.EnableHorizontalRulers = value;
@@ -228,7 +228,7 @@ namespace Monitor
                 if (Rulers[RulerType.Left].Position == 0)
                 {
                     if (Rulers[RulerType.Right].Position == 0)
-                        rulerCanvas.ResetRulers();
+                        rulerCanvas.ResetVerticalRulers();
                 }
 
                 rulerCanvas.EnableVerticalRulers = value;

@@ -787,6 +787,28 @@ namespace Monitor
 
             parent.InvalidateVisual();
         }
+
+        /// <summary>
+        /// Resets only the Left and Right rulers, as ResetRulers places them
+        /// </summary>
+        internal void ResetVerticalRulers()
+        {
+            monitor.Rulers[RulerType.Left].Position = monitor.XAxis.Min + (monitor.XAxis.Max - monitor.XAxis.Min) * 0.05;
+            monitor.Rulers[RulerType.Right].Position = monitor.XAxis.Max - (monitor.XAxis.Max - monitor.XAxis.Min) * 0.05;
+
+            parent.InvalidateVisual();
+        }
+
+        /// <summary>
+        /// Resets only the Top and Bottom rulers, as ResetRulers places them
+        /// </summary>
+        internal void ResetHorizontalRulers()
+        {
+            monitor.Rulers[RulerType.Top].Position = parent.RenderSize.Height * 0.05;
+            monitor.Rulers[RulerType.Bottom].Position = parent.RenderSize.Height - parent.RenderSize.Height * 0.05;
+
+            parent.InvalidateVisual();
+        }
         #endregion
     }
 }
