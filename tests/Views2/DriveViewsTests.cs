@@ -10,9 +10,19 @@ using Xunit;
 namespace DCT.Tests.Views2
 {
     /// <summary>
+    /// The simulated drives of these tests run after the parallel tests, so their threads do not
+    /// slow the device scan's connection tries.
+    /// </summary>
+    [CollectionDefinition("Views2 simulated drive", DisableParallelization = true)]
+    public class Views2SimulatedDriveCollection
+    {
+    }
+
+    /// <summary>
     /// The drive calls that FaultDiagnosticsView, OperatingBar and ServiceInfoView make (the views
     /// themselves are WPF controls and do not load under Mono), against the simulated drive.
     /// </summary>
+    [Collection("Views2 simulated drive")]
     public class DriveViewsTests
     {
         private static int FaultCount(Drive drive)
