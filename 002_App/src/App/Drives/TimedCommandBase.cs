@@ -2,6 +2,7 @@ using System;
 using System.Windows;
 using System.Windows.Threading;
 using RENBERA.Services.CLI;
+using RendaNia.EventReporting;
 
 namespace App.Drives
 {
@@ -70,7 +71,7 @@ namespace App.Drives
         }
         protected void CloseMainWindow()
         {
-            MainWindow3 mainWindow = Application.Current.MainWindow as MainWindow3;
+            DCT.MainWindow mainWindow = Application.Current.MainWindow as DCT.MainWindow;
 
             if (mainWindow != null)
             {
@@ -86,13 +87,13 @@ namespace App.Drives
             if (!string.IsNullOrEmpty(OutputPath))
             {
                 this.Debug("Attempt to save EDCL and EventViewer logs to file: " + OutputPath);
-                ErrorLog.SaveLogs(OutputPath, title);
+                EventStorage.WriteLogFile(true, true, true, OutputPath, title);
             }
         }
 
         private void OnTimeout()
         {
-            ErrorLog.SetCommandStatus(new LogEntry("A startup timeout occured.", LogEntry.LogSeverity.Error));
+            EventStorage.AddAndReport(new DCTEvent("A startup timeout occured.", DCTEvent.EventType.Error));
             CloseMainWindow();
             // Exits with code 0 even though the timeout is logged as an error.
             System.Environment.Exit(0);
