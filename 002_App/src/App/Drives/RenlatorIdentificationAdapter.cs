@@ -6,7 +6,7 @@ namespace App.Drives
 {
     class RenlatorIdentificationAdapter : IVCGIdentification
     {
-        RENLATORIdentification Identification;
+        internal RENLATORIdentification Identification;
         public RenlatorIdentificationAdapter(RENLATORIdentification ident)
         {
             Identification = ident;

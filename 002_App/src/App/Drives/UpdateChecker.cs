@@ -2,6 +2,8 @@ using DCT.UpdateService;
 using FileHandler;
 using System;
 using System.Collections.Generic;
+using A;
+using DriveFileInfo = GalbeVan.VCX_RENLATOR.DriveFileInfo;
 
 namespace App.Drives
 {
@@ -20,7 +22,7 @@ namespace App.Drives
             URIPathArray = _UriPathArray;
             Logger = _Logger;
         }
-        public List<UpdatePackage> CheckForUpdates(string mandant, string application, string currentVersion, string culture, List<FileHandler.DriveFileInfo> driveFileInfo, FileHandler.VersionCatalog currentVCX)
+        public List<UpdatePackage> CheckForUpdates(string mandant, string application, string currentVersion, string culture, List<DriveFileInfo> driveFileInfo, FileHandler.VCX currentVCX)
         {
             List<UpdatePackage> updatePackageSelectableList = new List<UpdatePackage>();
             // A null list acts as empty, so nobody is contacted and an empty list is returned.
@@ -83,7 +85,7 @@ namespace App.Drives
         /// A package counts as missing when no local drive file matches its conditions. Duplicates
         /// from the server are kept.
         /// </summary>
-        private List<UpdatePackage> GetDifferenceWithDriveInfo(List<FileHandler.DriveFileInfo> driveFileInfo, IList<SupportFile> IUPISupportFileList)
+        private List<UpdatePackage> GetDifferenceWithDriveInfo(List<DriveFileInfo> driveFileInfo, IList<SupportFile> IUPISupportFileList)
         {
             List<UpdatePackage> differenceList = new List<UpdatePackage>();
             foreach (var IUPISuppordFile in IUPISupportFileList)
@@ -106,12 +108,12 @@ namespace App.Drives
         /// <summary>
         /// An empty local list matches nothing, so every server file is treated as missing.
         /// </summary>
-        private bool ExistInDriveFileInfo(IVCGIdentification info, List<FileHandler.DriveFileInfo> driveFileInfo)
+        private bool ExistInDriveFileInfo(IVCGIdentification info, List<DriveFileInfo> driveFileInfo)
         {
-            foreach (FileHandler.DriveFileInfo DFI in driveFileInfo)
+            foreach (DriveFileInfo DFI in driveFileInfo)
             {
 
-                if (DFI.IsConditionsEqual(info))
+                if (DFI.IsConditionsEqual(new DriveFileInfo { Identification = ((RenlatorIdentificationAdapter)info).Identification }))
                 {
                     return true;
                 }
@@ -121,7 +123,7 @@ namespace App.Drives
         /// <summary>
         /// Any null input, or a parse failure, gives false.
         /// </summary>
-        private bool IsLanguageFileUpdateNecessary(LangFileInfo langFileInfo, FileHandler.VersionCatalog curVcx)
+        private bool IsLanguageFileUpdateNecessary(LangFileInfo langFileInfo, FileHandler.VCX curVcx)
         {
             try
             {

@@ -6,23 +6,23 @@ namespace App.Drives
 		/// Each text is looked up through the localization manager by a pooled key, so every
 		/// property holds whatever translation the lookup returns for that key.
 		/// </summary>
-		public UpdateDialogTexts(LocalizationManager localization)
+		public UpdateDialogTexts(DCT.LanguageManager localization)
 		{
 			// The thirteen assignments here mirror those in the parameterless constructor; a text
 			// added to one constructor must be added to the other, or it stays null on that path.
-			this.OkTxt = localization.LookupText(StringPool.ReadString(5750));
-			this.CancelTxt = localization.LookupText(StringPool.ReadString(14948));
-			this.UpdateCountTxt = localization.LookupText(StringPool.ReadString(91693));
-			this.UpdateSizeTxt = localization.LookupText(StringPool.ReadString(91730));
-			this.UpdateTxt = localization.LookupText(StringPool.ReadString(91767));
-			this.UpdateNameTxt = localization.LookupText(StringPool.ReadString(91804));
-			this.TitleTxt = localization.LookupText(StringPool.ReadString(91841));
-			this.LangUpdateTxt = localization.LookupText(StringPool.ReadString(91878));
-			this.SupportUpdateTxt = localization.LookupText(StringPool.ReadString(91915));
-			this.Status1 = localization.LookupText(StringPool.ReadString(91952));
-			this.Status2 = localization.LookupText(StringPool.ReadString(91989));
-			this.Status3 = localization.LookupText(StringPool.ReadString(92026));
-			this.Status4 = localization.LookupText(StringPool.ReadString(92063));
+			this.OkTxt = localization.GetValueFromLanguageFileByID(StringPool.ReadString(5750));
+			this.CancelTxt = localization.GetValueFromLanguageFileByID(StringPool.ReadString(14948));
+			this.UpdateCountTxt = localization.GetValueFromLanguageFileByID(StringPool.ReadString(91693));
+			this.UpdateSizeTxt = localization.GetValueFromLanguageFileByID(StringPool.ReadString(91730));
+			this.UpdateTxt = localization.GetValueFromLanguageFileByID(StringPool.ReadString(91767));
+			this.UpdateNameTxt = localization.GetValueFromLanguageFileByID(StringPool.ReadString(91804));
+			this.TitleTxt = localization.GetValueFromLanguageFileByID(StringPool.ReadString(91841));
+			this.LangUpdateTxt = localization.GetValueFromLanguageFileByID(StringPool.ReadString(91878));
+			this.SupportUpdateTxt = localization.GetValueFromLanguageFileByID(StringPool.ReadString(91915));
+			this.Status1 = localization.GetValueFromLanguageFileByID(StringPool.ReadString(91952));
+			this.Status2 = localization.GetValueFromLanguageFileByID(StringPool.ReadString(91989));
+			this.Status3 = localization.GetValueFromLanguageFileByID(StringPool.ReadString(92026));
+			this.Status4 = localization.GetValueFromLanguageFileByID(StringPool.ReadString(92063));
 		}
 
 		/// <summary>

@@ -11,7 +11,9 @@ namespace App.Drives
 		public enum UpdateKind
 		{
 			Standard,
-			Incremental
+			Incremental,
+			File,
+			LanguageFile
 		}
 
 		public UpdatePackage()

@@ -11,6 +11,8 @@ using System.Windows.Input;
 using System.ComponentModel;
 using System.IO;
 using DCT.Updater;
+using A;
+using GalbeVan.VCX_RENLATOR;
 
 namespace DCT.Updater
 {
@@ -107,8 +109,7 @@ namespace DCT.Updater
                 _bgWorker = new BackgroundWorker();
                 _bgWorker.DoWork += new DoWorkEventHandler(delegate(object sender, DoWorkEventArgs e)
                 {
-                    DownloadPackages(FilePaths.RENLATORLocation, FilePaths.VCXIndexFileLocation);
-                    VcxCache.Vcx = null;
+                    DownloadPackages(PackageManager.RENLATORLocation, App.Options.ParameterAndValueOptions.VCXFolderPath);
                 });
                 _bgWorker.RunWorkerCompleted += new RunWorkerCompletedEventHandler(delegate(object sender, RunWorkerCompletedEventArgs e)
                 {
@@ -149,7 +150,7 @@ namespace DCT.Updater
                         // Opens a local file stream for writing
                         string savePath = Path.Combine(SaveToLibraryPath, Path.GetFileName(update.UpdatePackageURL));
 
-                        if (update.Type == UpdateType.RENLATOR)
+                        if (update.Type == UpdatePackage.UpdateKind.LanguageFile)
                         {
                             savePath = Path.Combine(SaveToRENLATORPath, Path.GetFileName(update.UpdatePackageURL));
                         }
@@ -199,8 +200,8 @@ namespace DCT.Updater
 
         public Boolean CheckForUpdates()
         {
-            List<UpdatePackage> packages = _updater.CheckForUpdates(AppSettings.GetRenlatorLocation(), AppSettings.GetVcxLocation(), AppSettings.GetVcxIndexFileLocation(), 
-                AppSettings.AppConfig.AppOptions.Language.Replace(@"Bin\", ""), FilePaths.IdentInfo, VcxCache.Vcx);
+            List<UpdatePackage> packages = _updater.CheckForUpdates(App.GetCompanyName(), App.GetProductName(), App.GetVersion(),
+                App.Options.AppOptions.Language.Replace(@"Bin\", ""), GetLocalDriveFiles(), null);
 
             return PopulateUpdates(packages);
         }
@@ -224,8 +225,8 @@ namespace DCT.Updater
             SelectionEnabled = true;
             StatusTxt = Strings.Status1;
 
-            List<UpdatePackage> langUpdates = normalUpdates.FindAll(c => c.Type == UpdateType.LANG);
-            List<UpdatePackage> supportUpdates = normalUpdates.FindAll(c => c.Type == UpdateType.SourceCode);
+            List<UpdatePackage> langUpdates = normalUpdates.FindAll(c => c.Type == UpdatePackage.UpdateKind.LanguageFile);
+            List<UpdatePackage> supportUpdates = normalUpdates.FindAll(c => c.Type == UpdatePackage.UpdateKind.File);
 
             if (langUpdates.Count > 0)
             {
@@ -237,6 +238,23 @@ namespace DCT.Updater
                 Updates.Add(new UpdateObject(Strings.SupportUpdateTxt, supportUpdates));
             }
             return true;
+        }
+
+        /// <summary>
+        /// The drive description files in the RENLATOR folder, which the server's files are
+        /// compared with.
+        /// </summary>
+        private static List<DriveFileInfo> GetLocalDriveFiles()
+        {
+            List<DriveFileInfo> infos = new List<DriveFileInfo>();
+            if (PackageManager.RENLATORLocation != null && Directory.Exists(PackageManager.RENLATORLocation))
+            {
+                foreach (string path in Directory.GetFiles(PackageManager.RENLATORLocation, "*.renlator"))
+                {
+                    infos.Add(new DriveFileInfo(new RENLATOR(path), path, File.GetLastWriteTime(path)));
+                }
+            }
+            return infos;
         }
         #endregion Public methods
     }
