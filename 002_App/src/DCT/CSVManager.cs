@@ -272,7 +272,7 @@ namespace DCT
                             case ColumnHeader.Index:
                                 {
                                     string itemIndex = string.Empty;
-                                    parentGroup.HasPathFlag(ref itemIndex);
+                                    parentGroup.GetUIIndex(ref itemIndex);
                                     // Index assignment replaces rather than appends, so fields
                                     // collected before it are discarded.
                                     s = " " + itemIndex + m_separatingCharacter; // extra space causes xls not to interpret as a date..
@@ -307,7 +307,7 @@ namespace DCT
                             case ColumnHeader.Index:
                                 {
                                     string itemIndex = string.Empty;
-                                    parentGroup.HasPathFlag(ref itemIndex);
+                                    parentGroup.GetUIIndex(ref itemIndex);
                                     s = " " + itemIndex + m_separatingCharacter; // extra space causes xls not to interpret as a date..
                                 }
                                 break;
