@@ -19,16 +19,8 @@ namespace DCT
         public CustomTreeViewItem(ItemGroup rootGroup)
         {
             m_rootGroup = rootGroup;
-            Header = rootGroup.UIText;
             rootGroup.NewChild += new ItemGroup.ChildAddedHandler(RootGroup_NewChild);
-
-            foreach (Element child in rootGroup.Children)
-            {
-                if (child is ItemGroup)
-                {
-                    Items.Add(new CustomTreeViewItem((ItemGroup)child));
-                }
-            }
+            UpdateTree();
             ResetListView();
         }
 
@@ -52,6 +44,22 @@ namespace DCT
         {
             m_listView.Clear();
             AddRows(m_rootGroup);
+        }
+
+        /// <summary>
+        /// Builds the header and the nodes of the subgroups again from the group.
+        /// </summary>
+        public void UpdateTree()
+        {
+            Header = m_rootGroup.UIText;
+            Items.Clear();
+            foreach (Element child in m_rootGroup.Children)
+            {
+                if (child is ItemGroup)
+                {
+                    Items.Add(new CustomTreeViewItem((ItemGroup)child));
+                }
+            }
         }
 
         /// <summary>

@@ -55,6 +55,7 @@ namespace DCT
             CommandBindings.Add(new CommandBinding(NewDriveCmd, (s, e) => CreateNewDrive()));
             CommandBindings.Add(new CommandBinding(CommunicationSettingsCmd, (s, e) => CreateCommunication(GetCurrentDrive(), false, this), HasDrive));
             CommandBindings.Add(new CommandBinding(ParameterBrowserCmd, (s, e) => CurrentDriveWindows.CreateParameterBrowserView(), HasDrive));
+            CommandBindings.Add(new CommandBinding(UserSetCmd, (s, e) => CreateUserSet(), HasDrive));
             CommandBindings.Add(new CommandBinding(MonitorCmd, (s, e) => CurrentDriveWindows.CreateMonitorView(false), HasDrive));
             CommandBindings.Add(new CommandBinding(FaultDiagnosticsCmd, (s, e) => CurrentDriveWindows.CreateFaultDiagnosticsView(), HasDrive));
             CommandBindings.Add(new CommandBinding(DataloggerCmd, (s, e) => CurrentDriveWindows.CreateDataloggerView(null), HasDrive));
@@ -63,6 +64,83 @@ namespace DCT
             CommandBindings.Add(new CommandBinding(OperatingBarCmd, (s, e) => CurrentDriveWindows.ToggleOperatingBar(), HasDrive));
             CommandBindings.Add(new CommandBinding(DriveInfoCmd, (s, e) => ShowDriveInfo(), HasDrive));
             CommandBindings.Add(new CommandBinding(ServiceInfoCmd, (s, e) => ShowServiceInfo(), HasDrive));
+            CommandBindings.Add(new CommandBinding(ApplicationCommands.Copy, CopyCmd_Executed, CopyCmd_CanExecute));
+            CommandBindings.Add(new CommandBinding(ApplicationCommands.Paste, PasteCmd_Executed, PasteCmd_CanExecute));
+            CommandBindings.Add(new CommandBinding(ApplicationCommands.Undo, UndoCmd_Executed, UndoCmd_CanExecute));
+            CommandBindings.Add(new CommandBinding(ApplicationCommands.Find, FindCmd_Executed, FindCmd_CanExecute));
+        }
+
+        /// <summary>
+        /// The view on the selected tab of the selected drive.
+        /// </summary>
+        private LiveUserControlBase CurrentView
+        {
+            get
+            {
+                DriveWindows windows = CurrentDriveWindows;
+                if (windows == null || windows.DriveTabControl.SelectedItem == null)
+                {
+                    return null;
+                }
+                return ((TabItem)windows.DriveTabControl.SelectedItem).Content as LiveUserControlBase;
+            }
+        }
+
+        /// <summary>
+        /// The file of the items copied last; paste hands it to the view pasted into.
+        /// </summary>
+        private string m_copiedItemsFile = string.Empty;
+
+        private void CopyCmd_Executed(object sender, ExecutedRoutedEventArgs e)
+        {
+            m_copiedItemsFile = ((ICopyPasteable)CurrentView).CopySelectedItems();
+        }
+
+        private void CopyCmd_CanExecute(object sender, CanExecuteRoutedEventArgs e)
+        {
+            e.CanExecute = CurrentView is ICopyPasteable;
+        }
+
+        private void PasteCmd_Executed(object sender, ExecutedRoutedEventArgs e)
+        {
+            ((ICopyPasteable)CurrentView).PasteItems(m_copiedItemsFile);
+        }
+
+        private void PasteCmd_CanExecute(object sender, CanExecuteRoutedEventArgs e)
+        {
+            ICopyPasteable view = CurrentView as ICopyPasteable;
+            e.CanExecute = view != null && !string.IsNullOrEmpty(m_copiedItemsFile) && view.PasteCanExecute();
+        }
+
+        private void UndoCmd_Executed(object sender, ExecutedRoutedEventArgs e)
+        {
+            ((ICopyPasteable)CurrentView).UndoExecute();
+        }
+
+        private void UndoCmd_CanExecute(object sender, CanExecuteRoutedEventArgs e)
+        {
+            ICopyPasteable view = CurrentView as ICopyPasteable;
+            e.CanExecute = view != null && view.UndoCanExecute();
+        }
+
+        /// <summary>
+        /// Find moves the focus to the search box of the parameter browser or fault diagnostics.
+        /// </summary>
+        private void FindCmd_Executed(object sender, ExecutedRoutedEventArgs e)
+        {
+            if (CurrentView is ParameterBrowserView)
+            {
+                ((ParameterBrowserView)CurrentView).textFind.Focus();
+            }
+            else if (CurrentView is FaultDiagnosticsView)
+            {
+                ((FaultDiagnosticsView)CurrentView).textFind.Focus();
+            }
+        }
+
+        private void FindCmd_CanExecute(object sender, CanExecuteRoutedEventArgs e)
+        {
+            e.CanExecute = CurrentView is ParameterBrowserView || CurrentView is FaultDiagnosticsView;
         }
 
         private void HasDrive(object sender, CanExecuteRoutedEventArgs e)
@@ -221,6 +299,18 @@ namespace DCT
             {
                 windows.CreateParameterBrowserView();
             }
+        }
+
+        /// <summary>
+        /// A new, empty user set for the target of the selected drive, shown in its own parameter
+        /// browser.
+        /// </summary>
+        private void CreateUserSet()
+        {
+            Drive userSet = new Drive(DriveProperties.DriveType.USERSET);
+            userSet.CommunicationSettings.Info = GetCurrentDrive().CommunicationSettings.Info;
+            AddDrive(userSet);
+            m_windowManager.DriveWindows[userSet].CreateParameterBrowserView();
         }
 
         private void ShowDriveInfo()
