@@ -50,8 +50,15 @@ namespace DCT
             }
         }
 
+        private DriveStatusTimer m_driveStatusTimer;
+
         partial void InitializeViews()
         {
+            // The motor status of the online drives is polled for as long as the window is open.
+            m_driveStatusTimer = new DriveStatusTimer(DriveManager);
+            m_driveStatusTimer.Start(this);
+            Closed += delegate (object sender, EventArgs e) { m_driveStatusTimer.Stop(); };
+
             CommandBindings.Add(new CommandBinding(NewDriveCmd, (s, e) => CreateNewDrive()));
             CommandBindings.Add(new CommandBinding(CommunicationSettingsCmd, (s, e) => CreateCommunication(GetCurrentDrive(), false, this), HasDrive));
             CommandBindings.Add(new CommandBinding(ParameterBrowserCmd, (s, e) => CurrentDriveWindows.CreateParameterBrowserView(), HasDrive));

@@ -35,6 +35,7 @@ namespace DCT
         public static RoutedUICommand ServiceInfoCmd = new RoutedUICommand("Service information", "ServiceInfo", typeof(MainWindow));
         public static RoutedUICommand OptionsCmd = new RoutedUICommand("Options", "Options", typeof(MainWindow));
         public static RoutedUICommand CustomizeCmd = new RoutedUICommand("Customize", "Customize", typeof(MainWindow));
+        public static RoutedUICommand ReloadBrandCmd = new RoutedUICommand("Reload brand", "ReloadBrand", typeof(MainWindow));
         public static RoutedUICommand AboutCmd = new RoutedUICommand("About", "About", typeof(MainWindow));
 
         #endregion
@@ -355,6 +356,14 @@ namespace DCT
             {
                 EventStorage.AddAndReport(new DCTEvent(EventDefinitionManager.GetDefinitionText("MAIN19") + EventDefinitionManager.FormatException(err.Message), DCTEvent.EventType.ERROR));
             }
+        }
+
+        /// <summary>
+        /// Reads the brand file in use again and applies its resources.
+        /// </summary>
+        private void ReloadBrandCmd_Executed(object sender, ExecutedRoutedEventArgs e)
+        {
+            ((App)Application.Current).ReloadBrandResources(string.Empty);
         }
 
         private void HelpCmd_Executed(object sender, ExecutedRoutedEventArgs e)
