@@ -16,13 +16,11 @@ using System.Windows.Media.Imaging;
 using System.Windows.Threading;
 using CommUtils;
 using DCT.Help;
-using DCT.Print;
 using DCT.Settings;
 using GalbeVan;
 using RendaNia;
 using RendaNia.EventReporting;
 using RendaNia.UIComponents;
-using ToolUpdater;
 using Clipboard = System.Windows.Clipboard;
 using Point = System.Windows.Point;
 
@@ -1320,12 +1318,12 @@ namespace DCT
 			{
 				ItemXMLParser parser = null;
 				ItemGroup group = null;
-				CommUtils.ConvPairTables table = null;
+				ConvPairTables table = null;
 				string customDefaultName = string.Empty;
 
 				if (m_drive.DriveProperties.Type == DriveProperties.DriveType.USERSET)
 				{
-					parser = new ItemXMLParser(ItemXMLParser.Mode.UploadFromDriveType, m_drive.CommunicationSettings.Info, ItemXMLParser.DocumentType.DATA, string.Empty);
+					parser = new ItemXMLParser(ItemXMLParser.Mode.UploadFromDriveType, m_drive.CommunicationSettings.Info, ItemXMLParser.DocumentType.USER_SET, string.Empty);
 					customDefaultName = m_drive.DriveName;
 				}
 				else
@@ -1568,42 +1566,42 @@ namespace DCT
                     CustomGridViewColumn column = new CustomGridViewColumn();
                     column.Name = co.Name;
 
-                    if (co.Name == "Index")
+                    if (co.Name.ToString() == "Index")
                     {
                         // Index
                         column.Header = m_languageManager.GetValueFromLanguageFileByID("lang_text_dct_parameter_0006");
                     }
-                    else if (co.Name == "VariableText")
+                    else if (co.Name.ToString() == "VariableText")
                     {
                         // Variable Text
                         column.Header = m_languageManager.GetValueFromLanguageFileByID("lang_text_dct_parameter_0007");
                     }
-                    else if (co.Name == "Value")
+                    else if (co.Name.ToString() == "Value")
                     {
                         // Value
                         column.Header = m_languageManager.GetValueFromLanguageFileByID("lang_text_dct_parameter_0008");
                     }
-                    else if (co.Name == "Default")
+                    else if (co.Name.ToString() == "Default")
                     {
                         // Default
                         column.Header = m_languageManager.GetValueFromLanguageFileByID("lang_text_dct_parameter_0009");
                     }
-                    else if (co.Name == "Unit")
+                    else if (co.Name.ToString() == "Unit")
                     {
                         // Unit
                         column.Header = m_languageManager.GetValueFromLanguageFileByID("lang_text_dct_parameter_0010");
                     }
-                    else if (co.Name == "Min")
+                    else if (co.Name.ToString() == "Min")
                     {
                         // Min
                         column.Header = m_languageManager.GetValueFromLanguageFileByID("lang_text_dct_parameter_0011");
                     }
-                    else if (co.Name == "Max")
+                    else if (co.Name.ToString() == "Max")
                     {
                         // Max
                         column.Header = m_languageManager.GetValueFromLanguageFileByID("lang_text_dct_parameter_0012");
                     }
-                    else if (co.Name == "ID")
+                    else if (co.Name.ToString() == "ID")
                     {
                         // ID
                         column.Header = m_languageManager.GetValueFromLanguageFileByID("lang_text_dct_parameter_0013");
@@ -1618,7 +1616,7 @@ namespace DCT
                     // CustomGridViewColumn_UpdateWidthValueEvent writes width changes back there.
                     column.Width = co.Width;
 
-                    if (co.Name == "Value")
+                    if (co.Name.ToString() == "Value")
                     {
                         FrameworkElementFactory editCellPanelFactory = new FrameworkElementFactory();
 
@@ -1643,7 +1641,7 @@ namespace DCT
                     }
                     else
                     {
-                        column.DisplayMemberBinding = new Binding(co.Name);
+                        column.DisplayMemberBinding = new Binding(co.Name.ToString());
                     }
 
                     (list.View as GridView).Columns.Add(column);
@@ -1975,7 +1973,7 @@ namespace DCT
 
 			foreach (CustomGridViewColumn column in ((GridView)listParam.View).Columns)
 			{
-				if (column.Name.Equals("Value"))
+				if (column.Name.ToString().Equals("Value"))
 				{
 					width = column.ActualWidth;
 					break;
@@ -1987,7 +1985,7 @@ namespace DCT
 		{
 			foreach (CustomGridViewColumn column in ((GridView)listParam.View).Columns)
 			{
-				if (column.Name.Equals("Value"))
+				if (column.Name.ToString().Equals("Value"))
 				{
 					// The Value column only grows to fit content; it never shrinks here.
 					if (width > column.Width || Double.IsNaN(column.Width))
@@ -3178,7 +3176,8 @@ namespace DCT
 		public enum WindowType
 		{
 			ParameterBrowser,
-			UserSet
+			UserSet,
+			Initialization
 		}
 
 		private enum WorkerState
@@ -3485,7 +3484,7 @@ namespace DCT
 
 				ItemXMLParser xmlp = new ItemXMLParser(ItemXMLParser.Mode.UploadFromDriveType, m_drive.CommunicationSettings.Info, ItemXMLParser.DocumentType.PARAM, string.Empty);
 				ItemGroup group = null;
-				CommUtils.ConvPairTables table = null;
+				ConvPairTables table = null;
 				xmlp.OpenXML(filename, m_drive, ref group, ref table);
 				
 				if (model != DriveModel.NOT_DEFINED && m_drive.CommunicationSettings.Model != model)
@@ -3548,7 +3547,7 @@ namespace DCT
 
                 // Conversion tables from the file are merged into the drive so the added items can
                 // format their values.
-                foreach (CommUtils.ConvPairTable convPair in table.GetConvPairTables())
+                foreach (ConvPairTable convPair in table.GetConvPairTables())
                 {
                     m_drive.ConvPairTableStorage.AddConvPairTable(convPair);
                 }
@@ -4197,8 +4196,8 @@ namespace DCT
 
                 ItemGroup tempRootGroup = new ItemGroup(m_drive, 0, 0, 0);
                 List<Item> newItemsReferencedItems = new List<Item>();
-                CommUtils.ConvPairTables tempConvPairs = m_drive.ConvPairTableStorage;
-                CommUtils.SpecialDataTypeFormatManager tempSDTFormatManager = m_drive.SDTFormatManager;
+                ConvPairTables tempConvPairs = m_drive.ConvPairTableStorage;
+                SpecialDataTypeFormatManager tempSDTFormatManager = m_drive.SDTFormatManager;
 
                 foreach (ItemListObject item in listParam.SelectedItems)
                 {
