@@ -322,20 +322,20 @@ namespace DCT
                     DataLoggerLed.Fill = StatusRedLed;
                     DataLoggerLed.ToolTip = "Error";
                 }
-                else if (dataLoggerStatus.Value.Buffer1TriggerState == TriggerState.TRIGGER_TRIGGERED ||
-                          dataLoggerStatus.Value.Buffer1TriggerState == TriggerState.TRIGGER_ACQUIRING_POST_DATA ||
-                          dataLoggerStatus.Value.Buffer2TriggerState == TriggerState.TRIGGER_TRIGGERED ||
-                          dataLoggerStatus.Value.Buffer2TriggerState == TriggerState.TRIGGER_ACQUIRING_POST_DATA)
+                else if (dataLoggerStatus.Value.Buffer1TriggerState == TriggerState.Trigged ||
+                          dataLoggerStatus.Value.Buffer1TriggerState == TriggerState.PostTrigging ||
+                          dataLoggerStatus.Value.Buffer2TriggerState == TriggerState.Trigged ||
+                          dataLoggerStatus.Value.Buffer2TriggerState == TriggerState.PostTrigging)
                 {
                     DataLoggerLed.Fill = StatusYellowLed;
                     DataLoggerLed.ToolTip = "Trigged";
                 }
-                else if (dataLoggerStatus.Value.MainDataLoggerState == MainState.MAIN_STATE_DATA_LOGGER_STOPPED)
+                else if (dataLoggerStatus.Value.MainDataLoggerState == MainState.Idle)
                 {
                     DataLoggerLed.Fill = StatusRedLed;
                     DataLoggerLed.ToolTip = "Stopped";
                 }
-                else if (dataLoggerStatus.Value.MainDataLoggerState == MainState.MAIN_STATE_WAITING_TRIGGER)
+                else if (dataLoggerStatus.Value.MainDataLoggerState == MainState.Running)
                 {
                     DataLoggerLed.Fill = StatusGreenLed;
                     DataLoggerLed.ToolTip = "Waiting for trigger";
