@@ -45,6 +45,8 @@ namespace DCT
         private DriveManager m_driveManager = new DriveManager();
         private List<Drive> m_availableOnlineDrives = new List<Drive>();
         private List<string> m_unsavedItems = new List<string>();
+        private TabItemGroup m_drivesHeading;
+        private TabItemGroup m_filesHeading;
 
         #endregion
 
@@ -52,6 +54,14 @@ namespace DCT
         {
             InitializeComponent();
             Title = App.GetProductName() + " " + App.GetVersion();
+
+            // The tabs on the left: drives reached over a connection, then the drives opened from
+            // files, each group under its heading.
+            m_drivesHeading = new TabItemGroup(TabItemGroup.Mode.Drives);
+            m_filesHeading = new TabItemGroup(TabItemGroup.Mode.Files);
+            SideTabs.Items.Add(m_drivesHeading);
+            SideTabs.Items.Add(m_filesHeading);
+
             InitializeViews();
         }
 
@@ -144,9 +154,25 @@ namespace DCT
             }
 
             TabItem sideTab = NewSideTab(drive);
-            SideTabs.Items.Add(sideTab);
+            if (IsFileDrive(drive))
+            {
+                SideTabs.Items.Add(sideTab);
+            }
+            else
+            {
+                SideTabs.Items.Insert(SideTabs.Items.IndexOf(m_filesHeading), sideTab);
+            }
             CreateDriveWindows(drive, sideTab);
             SideTabs.SelectedItem = sideTab;
+        }
+
+        /// <summary>
+        /// Drives opened from a parameter, fault or user set file.
+        /// </summary>
+        private static bool IsFileDrive(Drive drive)
+        {
+            DriveProperties.DriveType type = drive.DriveProperties.Type;
+            return type == DriveProperties.DriveType.File || type == DriveProperties.DriveType.USERSET || type == DriveProperties.DriveType.OFFLINE;
         }
 
         /// <summary>
