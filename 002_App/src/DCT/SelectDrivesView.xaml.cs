@@ -242,7 +242,7 @@ namespace DCT
 
                 // A connection that is neither Com nor Ethernet leaves Media, port and IP at the
                 // Drive's own defaults.
-                if (window.SelectedList[i].Connection.Type == Connection.ConnectionType.Com)
+                if (window.SelectedList[i].Connection.Type == Connection.ConnectionType.Serial)
                 {
                     drive.CommunicationSettings.Media = GalbeVan.CommunicationSettings.CommunicationType.Serial;
                     drive.CommunicationSettings.ComPort = window.SelectedList[i].Connection.Port;
