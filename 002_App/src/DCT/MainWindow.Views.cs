@@ -51,9 +51,13 @@ namespace DCT
         }
 
         private DriveStatusTimer m_driveStatusTimer;
+        private StatusBar m_statusBar;
 
         partial void InitializeViews()
         {
+            m_statusBar = new StatusBar();
+            StatusBarPlace.Content = m_statusBar;
+
             // The motor status of the online drives is polled for as long as the window is open.
             m_driveStatusTimer = new DriveStatusTimer(DriveManager);
             m_driveStatusTimer.Start(this);
@@ -85,11 +89,7 @@ namespace DCT
             get
             {
                 DriveWindows windows = CurrentDriveWindows;
-                if (windows == null || windows.DriveTabControl.SelectedItem == null)
-                {
-                    return null;
-                }
-                return ((TabItem)windows.DriveTabControl.SelectedItem).Content as LiveUserControlBase;
+                return windows != null ? windows.GetSelectedView() : null;
             }
         }
 
@@ -157,8 +157,9 @@ namespace DCT
 
         partial void CreateDriveWindows(Drive drive, TabItem sideTab)
         {
-            TabControl driveTabs = (TabControl)sideTab.Content;
-            m_windowManager.DriveWindows[drive] = new DriveWindows(drive, driveTabs, DriveArea, (TabItemWithClose)sideTab);
+            DockPanel driveDockPanel = (DockPanel)sideTab.Content;
+            TabControl driveTabs = (TabControl)driveDockPanel.Children[0];
+            m_windowManager.DriveWindows[drive] = new DriveWindows(drive, driveTabs, driveDockPanel, (TabItemWithClose)sideTab);
         }
 
         partial void RemoveDriveWindows(Drive drive)
@@ -254,6 +255,11 @@ namespace DCT
                 }
             }
             ApplyFaultDiagnosticsSettings();
+        }
+
+        partial void CurrentDriveChanged(Drive drive)
+        {
+            m_statusBar.StatusDrive = drive;
         }
 
         partial void StartOnline()

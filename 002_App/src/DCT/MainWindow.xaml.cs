@@ -88,6 +88,9 @@ namespace DCT
         /// <summary>Passes the options just applied on to the open views.</summary>
         partial void ApplySettingsToViews();
 
+        /// <summary>Shows the selected drive in the status bar.</summary>
+        partial void CurrentDriveChanged(Drive drive);
+
         /// <summary>Starts the online work: the communication settings of a new drive.</summary>
         partial void StartOnline();
 
@@ -268,12 +271,17 @@ namespace DCT
             tab.EventTabitemClosing += delegate (TabItemWithClose closing) { RemoveDrive(drive); };
             tab.Tag = drive;
             tab.Header = drive.DriveName;
-            tab.Content = new TabControl();
+            // The drive's own area: its views in a tab control, its operating bar docked below.
+            DockPanel driveDockPanel = new DockPanel();
+            driveDockPanel.LastChildFill = true;
+            driveDockPanel.Children.Add(new TabControl());
+            tab.Content = driveDockPanel;
             return tab;
         }
 
         private void SideTabs_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
+            CurrentDriveChanged(GetCurrentDrive());
             CommandManager.InvalidateRequerySuggested();
         }
 
