@@ -2,6 +2,7 @@ using App;
 using System;
 using CommInterfaces;
 using HMI;
+using Welvovia.RemoteHMI;
 using RendaNia;
 using RendaNia.EventReporting;
 
@@ -61,7 +62,7 @@ namespace GalbeVan
             {
                 if (useHmi)
                 {
-                    this.CommunicationObject = new HMIMain((ICommLink)CreateCommunicationObject(communicationSettings));
+                    this.CommunicationObject = new WrapperHMI(new RemoteSettingConverter(communicationSettings), StringResources.ReadString(340));
                 }
                 else
                 {
