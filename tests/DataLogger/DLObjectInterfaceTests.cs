@@ -1,10 +1,12 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Data;
 using System.Threading;
 using DataLogger;
 using DriveSimulation;
 using EMI;
+using FileHandler;
 using HMI;
 using Xunit;
 
@@ -101,19 +103,31 @@ namespace DCT.Tests.DataLogger
         }
 
         [Fact]
-        public void LoggedFilesAreListedLoadedAndDeleted()
+        public void LoggedSessionsAreLoadedFromTheDriveAndDeleted()
         {
             using (SimulatedDrive drive = new SimulatedDrive())
             {
                 SimDataLogger logger = drive.Image.DataLogger;
+                List<TableColumn> columns = new List<TableColumn>
+                {
+                    new TableColumn { IECType = (ushort)CommUtils.IECDataTypes.UINT32, Size = 4, Name = "Time" },
+                    new TableColumn { IECType = (ushort)CommUtils.IECDataTypes.SINT16, Size = 2, Name = "Speed" },
+                };
+                byte[] rows = { 0, 0, 0, 0, 0xFE, 0xFF, 10, 0, 0, 0, 7, 0 };
+                drive.Image.Files[logger.LogTemplatePath] = new VBNFile(0, new VBNHeader(0, 6, columns, 2, 2), rows).GetAsBinary();
+                DataSet set = new DataSet();
+                DataTable meta = set.Tables.Add("DL_METADATA");
+                meta.Columns.Add("Name");
+                meta.Columns.Add("Value");
+                meta.Rows.Add("DriveName", "Drive 1");
+                drive.Image.Files[logger.MetadataTemplatePath] = new VDBFile(set).GetAsBinary();
+                drive.Image.Files[logger.CurrentSettingsPath] = MakeSettings().GetAsBinary();
+
                 DLObjectInterface dl = new DLObjectInterface(1, Connect(drive));
                 Assert.True(dl.OpenConnection().OperationSuccessful);
-
                 DLFacadeReturn<List<string>> paths = dl.Log_GetLogFilePaths();
                 Assert.True(paths.OperationSuccessful);
                 Assert.Empty(paths.ReturnValue);
-
-                drive.Image.Files[logger.CurrentSettingsPath] = MakeSettings().GetAsBinary();
                 for (int i = 0; i < 3; i++)
                 {
                     Assert.True(dl.StartLogger().OperationSuccessful);
@@ -121,10 +135,18 @@ namespace DCT.Tests.DataLogger
                 }
                 Assert.Equal("/log/logdata3.vbn", dl.Log_GetLatestLogFilePath().ReturnValue);
 
-                // No metadata was logged with these files: the session cannot be made, and says so.
                 DLFacadeReturn<DLSession> session = dl.Log_GetDataLoggerSession("/log/logdata3.vbn");
-                Assert.False(session.OperationSuccessful);
-                Assert.Null(session.ReturnValue);
+                Assert.True(session.OperationSuccessful);
+                Assert.Empty(logger.LockedFiles);
+                Assert.Equal((ushort)125, session.ReturnValue.Settings.Config.SampleRate);
+                Assert.Equal("Drive 1", session.ReturnValue.Metadata.DriveName);
+                List<TimeAndValues> values = session.ReturnValue.ValueList;
+                Assert.Equal(2, values.Count);
+                Assert.Equal(10m, values[1].Time);
+                Assert.Equal(7.0, values[1].Values[0].ActualValue);
+
+                // A file the drive does not have comes back as a failure, not an exception.
+                Assert.False(dl.Log_GetDataLoggerSession("/log/logdata4.vbn").OperationSuccessful);
                 Assert.True(dl.CloseConnection().OperationSuccessful);
 
                 string dir = Path.Combine(Path.GetTempPath(), "dlfiles-" + Guid.NewGuid().ToString("N"));
@@ -136,11 +158,6 @@ namespace DCT.Tests.DataLogger
                     string local = Path.Combine(dir, "logdata3.vbn");
                     Assert.True(files.Log_GetLogFile("/log/logdata3.vbn", local).OperationSuccessful);
                     Assert.Equal(drive.Image.Files["/log/logdata3.vbn"], File.ReadAllBytes(local));
-                    Assert.Empty(logger.LockedFiles);
-
-                    string settingsFile = Path.Combine(dir, "settings.vdb");
-                    Assert.True(files.Settings_GetCurrentSettings(settingsFile).OperationSuccessful);
-                    Assert.Equal((ushort)125, new DLSettings(File.ReadAllBytes(settingsFile)).Config.SampleRate);
 
                     Assert.True(files.Log_DeleteFiles().OperationSuccessful);
                     Assert.False(drive.Image.Files.ContainsKey("/log/logdata3.vbn"));
