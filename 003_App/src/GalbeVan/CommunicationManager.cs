@@ -2,6 +2,7 @@ using App;
 using System;
 using CommInterfaces;
 using HMI;
+using Welvovia.RemoteHMI;
 using RendaNia;
 using RendaNia.EventReporting;
 
@@ -36,7 +37,7 @@ namespace GalbeVan
         /*
          * This function is used to assign a established connection.
          */
-        public void AttachFromConnection(DeviceScan.Connection connection)
+        public void SetConnection(DeviceScan.Connection connection)
         {
             // Reuses an open HMI connection rather than opening a new one; the flag records where
             // it came from.
@@ -61,7 +62,7 @@ namespace GalbeVan
             {
                 if (useHmi)
                 {
-                    this.CommunicationObject = new HMIMain((ICommLink)CreateCommunicationObject(communicationSettings));
+                    this.CommunicationObject = new WrapperHMI(new RemoteSettingConverter(communicationSettings), StringResources.ReadString(340));
                 }
                 else
                 {
