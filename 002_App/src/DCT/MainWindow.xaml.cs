@@ -71,11 +71,11 @@ namespace DCT
         /// <summary>Opens a file that is no parameter file (monitor, data logger) in its view.</summary>
         partial void OpenViewFile(string path, ref bool handled);
 
-        /// <summary>Adds the names of the views with unsaved changes to UnsavedItems.</summary>
-        partial void CollectUnsavedItems();
-
-        /// <summary>Saves the views with unsaved changes.</summary>
+        /// <summary>Saves the drives in UnsavedItems through their views.</summary>
         partial void SaveUnsavedItems();
+
+        /// <summary>Passes the options just applied on to the open views.</summary>
+        partial void ApplySettingsToViews();
 
         /// <summary>Starts the online work: the communication settings of a new drive.</summary>
         partial void StartOnline();
@@ -218,26 +218,32 @@ namespace DCT
 
         partial void GetDriveOnline(Drive drive, ref bool online);
 
+        /// <summary>
+        /// The names of the drives whose file was changed and not saved.
+        /// </summary>
+        private void CollectUnsavedItems()
+        {
+            lock (m_driveManager.Drives)
+            {
+                foreach (Drive drive in m_driveManager.Drives)
+                {
+                    if (drive.DriveProperties.FileModified)
+                    {
+                        m_unsavedItems.Add(drive.DriveName);
+                    }
+                }
+            }
+        }
+
         private TabItem NewSideTab(Drive drive)
         {
-            TabItem tab = CreateSideTab(drive);
+            TabItemWithClose tab = new TabItemWithClose();
+            tab.EventTabitemClosing += delegate (TabItemWithClose closing) { RemoveDrive(drive); };
             tab.Tag = drive;
             tab.Header = drive.DriveName;
             tab.Content = new TabControl();
             return tab;
         }
-
-        /// <summary>
-        /// The tab of a drive on the left; MainWindow.Views.cs gives it a close button.
-        /// </summary>
-        private TabItem CreateSideTab(Drive drive)
-        {
-            TabItem tab = null;
-            NewDriveTab(ref tab);
-            return tab ?? new TabItem();
-        }
-
-        partial void NewDriveTab(ref TabItem tab);
 
         private void SideTabs_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
@@ -256,47 +262,25 @@ namespace DCT
         {
             try
             {
-                string extension = Path.GetExtension(path).ToLowerInvariant();
-                switch (extension)
+                if (!DriveFileOpener.IsDriveFile(path))
                 {
-                    case ".dpd":
-                    case ".dfd":
-                    case ".par":
-                        break;
-                    default:
-                        bool handled = false;
-                        OpenViewFile(path, ref handled);
-                        if (!handled)
-                        {
-                            throw new Exception("Unknown file type: " + path);
-                        }
-                        return;
+                    bool handled = false;
+                    OpenViewFile(path, ref handled);
+                    if (!handled)
+                    {
+                        throw new Exception("Unknown file type: " + path);
+                    }
+                    return;
                 }
 
-                Drive drive = OpenDriveFile(path, extension == ".par");
+                Drive drive = DriveFileOpener.Open(path);
                 AddDrive(drive);
-                ShowOpenedFile(drive, extension);
+                ShowOpenedFile(drive, Path.GetExtension(path).ToLowerInvariant());
             }
             catch (Exception err)
             {
-                EventStorage.AddAndReport(new DCTEvent(EventDefinitionManager.GetDefinitionText("OPEN1") + EventDefinitionManager.FormatException(err.Message), DCTEvent.EventType.ERROR));
+                EventStorage.AddAndReport(new DCTEvent(EventDefinitionManager.GetDefinitionText("MAIN1") + EventDefinitionManager.FormatException(err.Message), DCTEvent.EventType.ERROR));
             }
-        }
-
-        /// <summary>
-        /// Reads a parameter, fault or user set file into a new offline drive named after the file.
-        /// </summary>
-        public static Drive OpenDriveFile(string path, bool userSet)
-        {
-            Drive drive = new Drive(userSet ? DriveProperties.DriveType.USERSET : DriveProperties.DriveType.File);
-            ItemGroup root = null;
-            ConvPairTables tables = null;
-            ItemXMLParser parser = new ItemXMLParser(ItemXMLParser.Mode.READ, null, ItemXMLParser.DocumentType.UNDEFINED, null);
-            parser.OpenXML(path, drive, ref root, ref tables);
-            drive.ConvPairTableStorage = tables;
-            drive.SetRootGroup(root);
-            drive.DriveName = Path.GetFileNameWithoutExtension(path);
-            return drive;
         }
 
         private void OpenCmd_Executed(object sender, ExecutedRoutedEventArgs e)
@@ -336,9 +320,17 @@ namespace DCT
 
         public void ExecuteOptions()
         {
-            DCTSettingsDialog dialog = new DCTSettingsDialog(DCTSettingsDialog.SettingDialogTab.Application);
-            dialog.Owner = this;
-            dialog.ShowDialog();
+            try
+            {
+                DCTSettingsDialog dialog = new DCTSettingsDialog(DCTSettingsDialog.SettingDialogTab.Application);
+                dialog.Owner = this;
+                dialog.ApplySettingsEvent += delegate () { ApplySettingsToViews(); };
+                dialog.ShowDialog();
+            }
+            catch (Exception err)
+            {
+                EventStorage.AddAndReport(new DCTEvent(EventDefinitionManager.GetDefinitionText("MAIN11") + EventDefinitionManager.FormatException(err.Message), DCTEvent.EventType.ERROR));
+            }
         }
 
         public bool CanHelpExecute()
@@ -353,9 +345,16 @@ namespace DCT
 
         private void CustomizeCmd_Executed(object sender, ExecutedRoutedEventArgs e)
         {
-            CustomizeWindow window = new CustomizeWindow(MainToolBar);
-            window.Owner = this;
-            window.ShowDialog();
+            try
+            {
+                CustomizeWindow window = new CustomizeWindow(MainToolBar);
+                window.Owner = this;
+                window.ShowDialog();
+            }
+            catch (Exception err)
+            {
+                EventStorage.AddAndReport(new DCTEvent(EventDefinitionManager.GetDefinitionText("MAIN19") + EventDefinitionManager.FormatException(err.Message), DCTEvent.EventType.ERROR));
+            }
         }
 
         private void HelpCmd_Executed(object sender, ExecutedRoutedEventArgs e)
