@@ -163,7 +163,7 @@ namespace DCT {
 
 			if (m_Drive != null) {
 				DriveItemComboFillerHelper filler = new DriveItemComboFillerHelper();
-				filler.FillItems(m_Drive, comboPulseVariable, ItemType.INPUT);
+				filler.FillItems(m_Drive, comboPulseVariable, ItemType.Parameter);
 				ReadStepSettings();
 			} else {
 				tabStepper.IsEnabled = false;
