@@ -88,6 +88,47 @@ namespace DCT.Tests.Views2
             }
         }
 
+        /// <summary>
+        /// An item of the LLP tree, read from the drive by its ID.
+        /// </summary>
+        private static Item LlpItem(Drive drive, int row, int id, string letter)
+        {
+            Item item = new Item(drive, 4, 0x86, row);
+            DriveModelFixture.Add(item, Item.TABLE_COLUMN_NAME_ID, id.ToString());
+            DriveModelFixture.Add(item, Item.TABLE_COLUMN_NAME_LETTER, letter);
+            return item;
+        }
+
+        [Fact]
+        public void LLP_GroupFoundInTheTree_ModeItemAndSectionOutputPicked()
+        {
+            {
+                Drive drive = DriveModelFixture.NewDrive();
+                ItemGroup root = new ItemGroup(drive, 0, 0, 0);
+                ItemGroup menu = new ItemGroup(drive, 1, 1, 0);
+                ItemGroup llp = new ItemGroup(drive, 4, 0x86, 0);
+                ItemGroup section = new ItemGroup(drive, 4, 0x87, 0);
+                llp.AddElement(LlpItem(drive, 1, 1104, "P"));      // mode item
+                section.AddElement(LlpItem(drive, 2, 1101, "P"));  // function type
+                section.AddElement(LlpItem(drive, 3, 1103, "V"));  // section output
+                llp.AddElement(section);
+                menu.AddElement(llp);
+                root.AddElement(menu);
+                drive.SetRootGroup(root);
+
+                // LLPView.GetLLPRootGroup and FindLLPSignals
+                ItemGroup llpRoot = drive.RootGroup.FindGroup(0x0004, 0x86);
+                Assert.Same(llp, llpRoot);
+                Item modeItem = (Item)Assert.Single(llpRoot.Children.FindAll(e => e is Item));
+                Item output = (Item)Assert.Single(((ItemGroup)llpRoot.Children.Find(e => e is ItemGroup)).Children.FindAll(e => e is Item && ((Item)e).IsValue()));
+
+                Assert.Equal(1104, modeItem.ItemID);
+                Assert.Equal(1103, output.ItemID);
+                // Polling (LLP_DoWork: Drive.ReadValue) asks Element.Visible, whose user level
+                // comes from the hidden pool, so it is not run here.
+            }
+        }
+
         [Fact]
         public void ServiceInfo_PackageZip_HoldsTheCollectedParts_TempFolderDeleted()
         {
