@@ -492,7 +492,7 @@ namespace DCT
                         // The DataType property can be used to sort the column items in the
                         // correct way although the values are strings.
                         // Time values are special cases.
-                        if (faultAttrib.ItemIECType == (int)IECTypes.TIME_OF_DAY)
+                        if (faultAttrib.ItemIECType == (int)CommUtils.IECDataTypes.TIME_OF_DAY)
                         {
                             col.DataType = typeof(DateAndTimeWrapper);
                         }
@@ -511,7 +511,7 @@ namespace DCT
                         if( dataRow.Table.Columns.Count > actCol )
                         {
                             // Time values are special cases.
-                            if (faultAttrib.ItemIECType == (int)IECTypes.TIME_OF_DAY)
+                            if (faultAttrib.ItemIECType == (int)CommUtils.IECDataTypes.TIME_OF_DAY)
                             {
                                 dataRow[actCol++] = new DateAndTimeWrapper(faultAttrib.ItemFormattedValue);
                             }

@@ -559,7 +559,7 @@ namespace DCT
             // is not retried, and m_RUN keeps the value set above.
             if (m_drive.WriteProcessData(1, PDsize, writePschedBytes) == false)
             {
-                EventReporting.EventStorage.AddEvent(new RendaNia.EventReporting.DCTEvent(EventDefinitionManager.GetDefinitionText("OB1") + command.ToString(),
+                RendaNia.EventReporting.EventStorage.AddEvent(new RendaNia.EventReporting.DCTEvent(EventDefinitionManager.GetDefinitionText("OB1") + command.ToString(),
                     m_drive.DriveName,
                     RendaNia.EventReporting.DCTEvent.EventType.CommunicationAlarm));
             }
