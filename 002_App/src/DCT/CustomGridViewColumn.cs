@@ -3,33 +3,30 @@ using System.Windows.Controls;
 
 namespace DCT
 {
-    /// <summary>
-    /// Raised when the width of a list column changes.
-    /// </summary>
-    public delegate void UpdateWidthValue(CustomGridViewColumn column);
+    public delegate void UpdateWidthValue(CustomGridViewColumn customGridViewColumn);
 
     /// <summary>
-    /// A column of a parameter or fault list, named after the column option it shows. Every width
-    /// change, from code or by dragging the header, raises the static UpdateWidthValueEvent, so
-    /// each handler hears from every column and checks whether the column is its own.
+    /// A list column with the name of its column option, telling whenever its width changes so
+    /// the width can be stored in the options.
     /// </summary>
     public class CustomGridViewColumn : GridViewColumn
     {
-        static CustomGridViewColumn()
-        {
-            WidthProperty.OverrideMetadata(typeof(CustomGridViewColumn), new FrameworkPropertyMetadata(OnWidthChanged));
-        }
-
+        /// <summary>
+        /// Static, so every view hears the width changes of every column and keeps those of its
+        /// own list.
+        /// </summary>
         public static event UpdateWidthValue UpdateWidthValueEvent;
 
-        private static void OnWidthChanged(DependencyObject obj, DependencyPropertyChangedEventArgs e)
+        public string Name { get; set; }
+
+        protected override void OnPropertyChanged(DependencyPropertyChangedEventArgs e)
         {
-            if (UpdateWidthValueEvent != null)
+            base.OnPropertyChanged(e);
+
+            if (e.Property == WidthProperty && UpdateWidthValueEvent != null)
             {
-                UpdateWidthValueEvent((CustomGridViewColumn)obj);
+                UpdateWidthValueEvent(this);
             }
         }
-
-        public RendaNia.ColumnName Name { get; set; }
     }
 }

@@ -1,27 +1,23 @@
-using System;
 using System.Collections.ObjectModel;
+using System.Linq;
 using System.Windows.Controls;
 using GalbeVan;
 
 namespace DCT
 {
     /// <summary>
-    /// A group of the item tree in the tree of a parameter browser or fault diagnostics: a child
-    /// node for each subgroup, and ListView, the rows of the items of the group and its
-    /// subgroups. Groups and items that the drive adds later (NewChild, raised on the loading
-    /// thread) are added on the UI thread.
+    /// A node of a drive's group tree: shows the group's name, has a node for each subgroup, and
+    /// holds the rows (ItemListObject) of the group's own items for the list beside the tree.
     /// </summary>
     public class CustomTreeViewItem : TreeViewItem
     {
         private ItemGroup m_rootGroup;
-        private ObservableCollection<ItemListObject> m_listView = new ObservableCollection<ItemListObject>();
+        private ObservableCollection<ItemListObject> m_listView;
 
         public CustomTreeViewItem(ItemGroup rootGroup)
         {
             m_rootGroup = rootGroup;
-            rootGroup.NewChild += new ItemGroup.ChildAddedHandler(RootGroup_NewChild);
             UpdateTree();
-            ResetListView();
         }
 
         public ItemGroup RootGroup
@@ -30,83 +26,80 @@ namespace DCT
         }
 
         /// <summary>
-        /// The rows of the items under this group.
+        /// Rows of the group's items; made when first asked for, refilled by ResetListView.
         /// </summary>
         public ObservableCollection<ItemListObject> ListView
         {
-            get { return m_listView; }
-        }
-
-        /// <summary>
-        /// Builds the rows again from the group.
-        /// </summary>
-        public void ResetListView()
-        {
-            m_listView.Clear();
-            AddRows(m_rootGroup);
-        }
-
-        /// <summary>
-        /// Builds the header and the nodes of the subgroups again from the group.
-        /// </summary>
-        public void UpdateTree()
-        {
-            Header = m_rootGroup.UIText;
-            Items.Clear();
-            foreach (Element child in m_rootGroup.Children)
+            get
             {
-                if (child is ItemGroup)
+                if (m_listView == null)
                 {
-                    Items.Add(new CustomTreeViewItem((ItemGroup)child));
+                    m_listView = new ObservableCollection<ItemListObject>();
+                    FillListView();
                 }
+                return m_listView;
             }
         }
 
-        /// <summary>
-        /// Removes the children of the group from the item tree and their nodes from this node, so
-        /// the group can be loaded again.
-        /// </summary>
-        public void ClearChildren()
+        private void FillListView()
         {
             lock (m_rootGroup)
             {
-                m_rootGroup.Children.Clear();
+                foreach (Item item in m_rootGroup.Children.OfType<Item>().ToList())
+                {
+                    m_listView.Add(new ItemListObject(item.Drive, item));
+                }
             }
-            Items.Clear();
+        }
+
+        /// <summary>
+        /// Fills the rows again from the group's items as they are now; the collection stays the
+        /// same, so a list bound to it follows.
+        /// </summary>
+        public void ResetListView()
+        {
+            if (m_listView == null)
+                return;
+
             m_listView.Clear();
+            FillListView();
         }
 
-        private void AddRows(ItemGroup group)
+        /// <summary>
+        /// Makes the node and its subnodes match the group tree as it is now.
+        /// </summary>
+        public void UpdateTree()
         {
-            foreach (Element child in group.Children)
+            Header = m_rootGroup.GroupName;
+            Items.Clear();
+
+            lock (m_rootGroup)
             {
-                if (child is Item)
+                foreach (ItemGroup group in m_rootGroup.Children.OfType<ItemGroup>().ToList())
                 {
-                    if (!((Item)child).IsHidden)
-                    {
-                        m_listView.Add(new ItemListObject(child.Drive, (Item)child));
-                    }
-                }
-                else if (child is ItemGroup)
-                {
-                    AddRows((ItemGroup)child);
+                    Items.Add(new CustomTreeViewItem(group));
                 }
             }
         }
 
-        private void RootGroup_NewChild(ItemGroup sender, Element child)
+        /// <summary>
+        /// Removes the group's items and subgroups, from the group and from the tree, so the group
+        /// is loaded from the drive again.
+        /// </summary>
+        public void ClearChildren()
         {
-            Dispatcher.BeginInvoke(new Action(delegate ()
+            Items.Clear();
+
+            lock (m_rootGroup)
             {
-                if (child is ItemGroup)
-                {
-                    Items.Add(new CustomTreeViewItem((ItemGroup)child));
-                }
-                else if (child is Item && !((Item)child).IsHidden)
-                {
-                    m_listView.Add(new ItemListObject(child.Drive, (Item)child));
-                }
-            }));
+                m_rootGroup.Children.RemoveAll(e => e is Item || e is ItemGroup);
+                m_rootGroup.GroupLoadedFromDrive = false;
+            }
+        }
+
+        public override string ToString()
+        {
+            return m_rootGroup.GroupName;
         }
     }
 }

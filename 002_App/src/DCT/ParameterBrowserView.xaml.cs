@@ -1564,7 +1564,7 @@ namespace DCT
                 while (App.Options.ParameterAndValueOptions.NextVisibleColumn(out co))
                 {
                     CustomGridViewColumn column = new CustomGridViewColumn();
-                    column.Name = co.Name;
+                    column.Name = co.Name.ToString();
 
                     if (co.Name.ToString() == "Index")
                     {
@@ -1702,7 +1702,7 @@ namespace DCT
 			{
 				foreach (ColumnOption co in App.Options.ParameterAndValueOptions.TableColumns)
 				{
-					if (co.Name == customGridViewColumn.Name)
+					if (co.Name.ToString() == customGridViewColumn.Name)
 					{
 						co.Width = customGridViewColumn.Width;
 						break;
@@ -1973,7 +1973,7 @@ namespace DCT
 
 			foreach (CustomGridViewColumn column in ((GridView)listParam.View).Columns)
 			{
-				if (column.Name.ToString().Equals("Value"))
+				if (column.Name.Equals("Value"))
 				{
 					width = column.ActualWidth;
 					break;
@@ -1985,7 +1985,7 @@ namespace DCT
 		{
 			foreach (CustomGridViewColumn column in ((GridView)listParam.View).Columns)
 			{
-				if (column.Name.ToString().Equals("Value"))
+				if (column.Name.Equals("Value"))
 				{
 					// The Value column only grows to fit content; it never shrinks here.
 					if (width > column.Width || Double.IsNaN(column.Width))
