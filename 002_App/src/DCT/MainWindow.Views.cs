@@ -207,8 +207,8 @@ namespace DCT
         }
 
         /// <summary>
-        /// Each unsaved drive is saved through its view; a save that finishes takes its drive off
-        /// UnsavedItems, and SaveAs closes the window after the last one.
+        /// Each unsaved drive is saved through its view; a drive leaves UnsavedItems as its save
+        /// starts, and the save that finishes last closes the window.
         /// </summary>
         partial void SaveUnsavedItems()
         {
@@ -467,16 +467,24 @@ namespace DCT
 
         /// <summary>
         /// A monitor writes its own file; the other views write the drive's tree (the fault tree
-        /// for fault files) through SaveAs, on a thread of its own. When the save is done the
-        /// drive is no longer modified and leaves UnsavedItems.
+        /// for fault files) through SaveAs, on a thread of its own. The drive leaves UnsavedItems
+        /// as its save starts, so while the window closes the last save to finish (SaveAs) closes
+        /// it. When the file is written the drive is no longer modified.
         /// </summary>
         private void SaveView(LiveUserControlBase view, Drive drive, SaveAs.Type type, string path)
         {
+            UnsavedItems.Remove(drive.DriveName);
+
             if (view is MonitorView)
             {
                 ((MonitorView)view).SaveMonitorFilePath = path;
                 ((MonitorView)view).SaveMonitorFile(type);
                 SaveDone(drive, path);
+                if (MainIsClosing && UnsavedItems.Count == 0)
+                {
+                    UnsavedItemsHandled = true;
+                    Close();
+                }
                 return;
             }
 
@@ -498,7 +506,6 @@ namespace DCT
             Cursor = Cursors.Arrow;
             drive.DriveProperties.FilePath = path;
             drive.DriveProperties.FileModified = false;
-            UnsavedItems.Remove(drive.DriveName);
         }
 
         /// <summary>
