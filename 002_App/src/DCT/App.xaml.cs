@@ -208,6 +208,8 @@ namespace DCT
             // "hmidebug" traces the HMI traffic of the drive connections and of the HMI server.
             DriveCommunication.HMIDebug = HMIDebug;
             Welvovia.RemoteHMI.SimpleFormatter.s_DebugSocketMsgs = HMIDebug;
+            // The command-line commands run once the main window is up.
+            Dispatcher.BeginInvoke(DispatcherPriority.ApplicationIdle, new Action(() => global::App.Drives.CommandLine.Run(Parameters)));
         }
 
         private void Application_Exit(object sender, ExitEventArgs e)
