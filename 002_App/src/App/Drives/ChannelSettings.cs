@@ -2,17 +2,21 @@ using System;
 using System.Collections.Generic;
 using System.Windows.Media;
 using System.Xml.Serialization;
+using Callbacks;
+using Utils.Core.IO.Monitoring.Enums;
+using ISignal = Callbacks.SignalContext;
+using ChannelKind = Utils.Core.IO.Monitoring.Enums.SignalType;
 namespace App.Drives
 {
     /// <summary>
     /// Each setter below only stores the value and raises no change notification, so anything bound
     /// to these properties sees a new value only when it reads the property again.
     /// </summary>
-    public class ChannelSettings : ObservableBase, IChannelSource, ISignal, IChannelView, DataSnapshot, IChannelState
+    public class ChannelSettings : ObservableBase, ISignal
     {
         private IList<ISignal> signals;
         private int position;
-        private DatabaseDriver device;
+        private IDevice device;
         private string name;
         private string unit;
         private uint variableModule;
@@ -51,10 +55,10 @@ namespace App.Drives
         private double minValue;
 
         /// <summary>
-        /// The device and name are fixed here because their setters are private; no other member
-        /// can change them after construction.
+        /// The name is fixed here because its setter is private; no other member can change it
+        /// after construction.
         /// </summary>
-        public ChannelSettings(DatabaseDriver device, string name)
+        public ChannelSettings(IDevice device, string name)
         {
             Name = name;
             Device = device;
@@ -92,14 +96,14 @@ namespace App.Drives
         /// <summary>
         /// Device
         /// </summary>
-        public DatabaseDriver Device
+        public IDevice Device
         {
             get
             {
                 return device;
             }
-            // The private setter leaves Device out of XmlSerializer output as well.
-            private set
+            // The signal model lets the recording set the device it stores the signal under.
+            set
             {
                 device = value;
             }
@@ -421,8 +425,8 @@ namespace App.Drives
             {
                 return xOffset;
             }
-            // The private setter means no member outside this class can set the offset.
-            private set
+            // Settable as the signal model requires; the multi-monitoring view keeps it at 0.
+            set
             {
                 xOffset = value;
             }

@@ -5,11 +5,19 @@ using Utils.Adapter.GUI.Trending.Base.Renderer;
 using Utils.Core.GUI.Trending;
 using Utils.Core.GUI.Trending.Data;
 using Utils.Core.GUI.Trending.Utils.Buffer;
-using Utils.Core.IO.Monitoring;
 using Utils.Core.IO.Monitoring.Enums;
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using A;
+using App.UnixTime;
+using Callbacks;
+using Recording.Models;
+using Utils.Core.GUI.Trending.Utils;
+using ISignal = Callbacks.SignalContext;
+using ITrendPoint = Recording.Models.SamplePoint;
+using TrendPoint = Recording.Models.SignalSample;
+using ArchiveRecord = Recording.Models.DataItem;
 namespace App.Drives {
     /// <summary>
     /// The Datasource will be added to a trending renderer.
@@ -29,7 +37,7 @@ namespace App.Drives {
         #region fields
 
         private readonly ITimeSource _timeSource;
-        private readonly ILogger2 _logger;
+        private readonly ILogger _logger;
         private readonly SignalSampler _sampler;  // read signals
         // maximum tick
         private double _maxTick;
@@ -53,26 +61,26 @@ namespace App.Drives {
         public DriveTrendDataSource(Drive drive,
                                     ColorPalette palette,
                                     ITimeSource hmi,
-                                    ILogger2 logger)
+                                    ILogger logger)
             : base(palette) {
             this._timeSource = hmi;
             this._logger = logger;
             Device = drive;
             // Breakpoints use Devices[0], so this entry must be added before any of them is
             // created.
-            _devices.Add(drive.GetDevice());
+            Devices.Add(drive.GetDevice());
 
             Settings = new SamplingSettings {
                 SampleIntervalMs = (ulong)DefaultSampleIntervalMs
             };
 
-            _sampler = new SignalSampler(hmi, this, Settings);
+            _sampler = new SignalSampler(hmi, this, (SamplingSettings)Settings);
             // The range starts empty, with min and max both at the construction time.
             _lastUpdate = _minTick = _maxTick = hmi.CurrentTimeMs;
-            _logger.DebugWithFormat("#### PowerCurveRenderer_{0}(): Ticks: {1}/{2}",
+            _logger.Debug(string.Format("#### PowerCurveRenderer_{0}(): Ticks: {1}/{2}",
                 Device.DriveName,
                 _minTick,
-                _maxTick);
+                _maxTick));
         }
 
         #endregion
@@ -114,11 +122,11 @@ namespace App.Drives {
             // adds none.
             if (_restartPending) {
                 _restartPending = false;
-                _breakPoints.Add(new ArchiveRecord {
+                BreakPoints.Add(new ArchiveRecord {
                     Device = Devices[0],
                     Description = "Line charts start",
                     Tick = (long)(_timeSource.CurrentTimeMs * TimeSpan.TicksPerMillisecond),
-                    RealTime = TimeConverter.ToTimestamp(DateTime.Now),
+                    RealTime = UnixTimeConverter.ToUnixSeconds(DateTime.Now),
                     Type = BreakPointType.System
                 });
             }
@@ -134,10 +142,10 @@ namespace App.Drives {
             // Collapses the time range to the current time, matching the empty buffers below.
             _lastUpdate = _minTick = _maxTick = _timeSource.CurrentTimeMs;
             _restartPending = true;
-            _logger.DebugWithFormat("#### StopAndClear(): {0}, ticks: {1}/{2}",
+            _logger.Debug(string.Format("#### StopAndClear(): {0}, ticks: {1}/{2}",
                 Device.DriveName,
                 _minTick,
-                _maxTick);
+                _maxTick));
 
             foreach (var kvp in _buffers) {
                 kvp.Value.Clear();
@@ -216,20 +224,20 @@ namespace App.Drives {
 
         public string BuildDescription() {
             var description = string.Empty;
-            // IP links are described as label, address, label and node number joined by '='.
+            // Ethernet links are described as label, address, label and port joined by '='.
             // Serial links are described as COM port and baud rate. Any other link type gives an
             // empty string.
-            if (Device.CommunicationSettings.CommunicationType == CommunicationTypes.Ip) {
-                description += AppSettings.MessageCatalog.Translate("IP") + "=";
-                description += Device.CommunicationSettings.IpAddress + "=";
-                description += AppSettings.MessageCatalog.Translate("NODENR") + "=";
-                description += Device.CommunicationSettings.NodeNumber;
+            if (Device.CommunicationSettings.Media == CommunicationSettings.CommunicationType.Ethernet) {
+                description += "IP" + "=";
+                description += Device.CommunicationSettings.IP + "=";
+                description += "PORT" + "=";
+                description += Device.CommunicationSettings.Port;
             }
-            else if (Device.CommunicationSettings.CommunicationType == CommunicationTypes.SerialPort) {
-                description += AppSettings.MessageCatalog.Translate("COM");
+            else if (Device.CommunicationSettings.Media == CommunicationSettings.CommunicationType.Serial) {
+                description += "COM";
                 description += Device.CommunicationSettings.ComPort;
                 description += "; ";
-                description += Device.CommunicationSettings.BaudRate;
+                description += Device.CommunicationSettings.Baudrate;
             }
             return description;
         }
@@ -260,11 +268,11 @@ namespace App.Drives {
         }
 
         public void AddConnectedBreakPoint(double timeStampMsec) {
-            _breakPoints.Add(new ArchiveRecord {
+            BreakPoints.Add(new ArchiveRecord {
                 Device = Devices[0],
                 Description = "Loggerstart " + Device,
                 Tick = (long)(timeStampMsec * TimeSpan.TicksPerMillisecond),
-                RealTime = TimeConverter.ToTimestamp(DateTime.Now),
+                RealTime = UnixTimeConverter.ToUnixSeconds(DateTime.Now),
                 Type = BreakPointType.System
             });
             // Lets bindings re-read IsOnline after a logger breakpoint.
@@ -272,14 +280,27 @@ namespace App.Drives {
         }
 
         public void AddDisconnectedBreakPoint(double timeStampMsec) {
-            _breakPoints.Add(new ArchiveRecord {
+            BreakPoints.Add(new ArchiveRecord {
                 Device = Devices[0],
                 Description = "Loggerstart " + Device + "connected",
                 Tick = (long)(timeStampMsec * TimeSpan.TicksPerMillisecond),
-                RealTime = TimeConverter.ToTimestamp(DateTime.Now),
+                RealTime = UnixTimeConverter.ToUnixSeconds(DateTime.Now),
                 Type = BreakPointType.System
             });
             base.NotifyPropertyChanged(() => IsOnline);
+        }
+
+        /// <summary>
+        /// Marks where a channel's trigger fired (see SignalSampler.CheckTrigger).
+        /// </summary>
+        public void AddTriggerBreakPoint(ISignal signal, double timeStampMsec) {
+            BreakPoints.Add(new ArchiveRecord {
+                Device = Devices[0],
+                Description = "Trigger " + signal.Name,
+                Tick = (long)(timeStampMsec * TimeSpan.TicksPerMillisecond),
+                RealTime = UnixTimeConverter.ToUnixSeconds(DateTime.Now),
+                Type = BreakPointType.System
+            });
         }
 
         public void OnSignalChanged(ChannelSettings signal) {
@@ -287,9 +308,9 @@ namespace App.Drives {
 
         public bool IsStarted => _sampler.IsStopped;
 
-        public bool IsOnline => Device.Mode == DriveMode.Online;
+        public bool IsOnline => Device.IsOnline;
 
-        public void Dispose() {
+        public override void Dispose() {
             // Stop first so the sampler stops delivering points before the base class is disposed.
             Stop();
             base.Dispose();

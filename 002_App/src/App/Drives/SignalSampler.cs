@@ -1,36 +1,11 @@
 using System;
 using System.Collections.Generic;
-using System.Data;
 using System.Diagnostics;
-using System.IO.Ports;
 using System.Linq;
-using System.ServiceModel;
 using System.Threading;
-using System.Windows;
-using System.Windows.Controls;
-using System.Windows.Controls.Primitives;
-using System.Windows.Documents;
-using System.Windows.Threading;
-using VFC.CommInterfaces;
-using VFC.CommUtils;
-using RendaNia;
-using Memory = System.UInt32;
-using PLCAddress = System.UInt32;
-using SCUCVariableIndex = System.UInt32;
-using OSUSCVariableIndex = System.UInt32;
-using OSUDCVariableIndex = System.UInt32;
-using SoftErrorHandler = RendaNia.ErrorHandler;
-using DateTime = System.DateTime;
-using DCT.Data;
-using DCT.MonitorText;
-using DCT.Communication;
-using DCT.Read;
-using Utils.Core.IO.Monitoring;
-
-using MultiMonitor.VM;
-using static MultiMonitor.DisplayData;
-using Utils.Device;
-using MultiMonitor.DataCollection;
+using CommUtils;
+using GalbeVan;
+using ISignal = Callbacks.SignalContext;
 
 namespace App.Drives
 {
@@ -48,6 +23,7 @@ namespace App.Drives
 
         private readonly Stopwatch sampleStopwatch;
         
+        // Time of the last sample in milliseconds of the time source, the unit AddPoint takes.
         private double sampleTimeSec;
         private Boolean monitorTriggered;
         public SignalSampler(ITimeSource timeSource, DriveTrendDataSource dataSource, MultiMonitor.VM.SamplingSettings samplingSettings)
@@ -107,7 +83,7 @@ namespace App.Drives
         }
         private void TriggerCheckLoop()
         {
-            double lastTime = timeSource.CurrentTimeSec;
+            double lastTime = timeSource.CurrentTimeMs;
 
             Boolean disconnected = true;
             // The 9 ms wait keeps the loop responsive to Stop; exitContext true leaves the
@@ -124,7 +100,7 @@ namespace App.Drives
                     do
                     {
                         Thread.Sleep((500));
-                        var elapsedSinceLast = timeSource.CurrentTimeSec - lastTime;
+                        var elapsedSinceLast = timeSource.CurrentTimeMs - lastTime;
 
                         // Leaves the pacing loop when the time source stops or Stop is requested,
                         // so lastTime is refreshed and the loop can exit without waiting a full
@@ -138,7 +114,7 @@ namespace App.Drives
                         elapsed = elapsedSinceLast;
                         factor = (0.7);
                     } while (interval > elapsed * factor);
-                    lastTime = timeSource.CurrentTimeSec;
+                    lastTime = timeSource.CurrentTimeMs;
                 }
                 else
                 {
@@ -148,7 +124,6 @@ namespace App.Drives
                 }
 
                 if (dataSource.Device != null)
-                    if (dataSource.Device.Mode == APPLICATION_MODE.OPERATION)
                         if (dataSource.Device.IsOnline)
                         {
                             // The connected break point is recorded only on the transition from
@@ -198,7 +173,7 @@ namespace App.Drives
             if (dataSource.Signals.Count == 0)
                 return true;
             else
-                return (dataSource.Device.Mode == APPLICATION_MODE.OPERATION) == (true);
+                return dataSource.Device.IsOnline;
         }
         private void ReadSignals()
         {
@@ -212,9 +187,9 @@ namespace App.Drives
             }
             sampleStopwatch.Start();
 
-            // TCP/IP reads all signals in one bulk request. Other connection types read one
+            // Ethernet reads all signals in one bulk request. Other connection types read one
             // variable per call.
-            if ((int)dataSource.Device.CommunicationSettings.Type == (int)DCDeviceCommunicationSettingsType.TCPIP)
+            if (dataSource.Device.CommunicationSettings.Media == CommunicationSettings.CommunicationType.Ethernet)
             {
                 ReadSignalsTcp();
             }
@@ -235,7 +210,7 @@ namespace App.Drives
                     {
                         // Each signal is stamped with its own read time here, while the TCP path
                         // uses one timestamp for the whole batch.
-                        sampleTimeSec = timeSource.CurrentTimeSec;
+                        sampleTimeSec = timeSource.CurrentTimeMs;
                         // The previous value is captured before the new read overwrites
                         // CurrentValue; triggers need both values.
                         double? previousValue = null;
@@ -246,12 +221,10 @@ namespace App.Drives
                         }
 
                         var text = string.Empty;
-                        if (dataSource.Device.ReadVariable((int)channel.VariableID, ref text))
+                        if (dataSource.Device.ReadValueToMonitor((int)channel.VariableID, ref text))
                         {
                             // A parse failure yields 0, which is still stored and plotted.
                             double.TryParse(text, out double value);
-                            if (channel.DataType == VariableDataType.Scaled || channel.DataType == VariableDataType.ScaledSigned)
-                                value = value / Math.Pow(10, DriveConstants.ScaledDecimals);
                             channel.CurrentValue = value;
                             dataSource.AddPoint(channel, sampleTimeSec, value);
                             // The derivative reference is set once, on the first value the channel
@@ -283,16 +256,16 @@ namespace App.Drives
         {
             List<string> values = new List<string>();
             var signals = dataSource.Signals.ToList();
-            var references = signals.Select(signal => new SignalReference((int)signal.VariableModule, (int)signal.VariableTable, (int)signal.VariableRow)).ToList();
+            var references = signals.Select(signal => new clsMtr((int)signal.VariableModule, (int)signal.VariableTable, (int)signal.VariableRow)).ToList();
 
             if (dataSource.StartTime.HasValue == false)
                 dataSource.StartTime = DateTime.Now;
 
-            sampleTimeSec = timeSource.CurrentTimeSec;
+            sampleTimeSec = timeSource.CurrentTimeMs;
 
             // The values are matched to signals by position, so the result list must line up with
             // references. Nothing is recorded if the bulk read fails.
-            if (dataSource.Device.ReadVariables(references, ref values))
+            if (dataSource.Device.ReadValuesToMonitor(references, ref values))
             {
                 for (int index = 0; index < signals.Count; index += 1)
                 {
@@ -306,8 +279,6 @@ namespace App.Drives
                         }
 
                         double.TryParse(values[index], out double value);
-                        if (channel.DataType == VariableDataType.Scaled || channel.DataType == VariableDataType.ScaledSigned)
-                            value = value / Math.Pow(10, DriveConstants.ScaledDecimals);
                         channel.CurrentValue = value;
                         dataSource.AddPoint(channel, sampleTimeSec, value);
                         if (channel.DerivateTimeSec == null)

@@ -13,7 +13,7 @@ namespace DCT.MultiMonitoring.Models
 		{
 		}
 
-		public PreviousSignal(App.Drives.ChannelSettings variable)
+		public PreviousSignal(global::App.Drives.ChannelSettings variable)
 		{
 			// variable.Device must not be null.
 			this.DeviceName = variable.Device.DeviceName;
@@ -46,7 +46,7 @@ namespace DCT.MultiMonitoring.Models
 
 		public uint VariableId { get; set; }
 
-		public App.Drives.ChannelKind Type { get; set; }
+		public global::Utils.Core.IO.Monitoring.Enums.SignalType Type { get; set; }
 
 		public uint Decimals { get; set; }
 
