@@ -22,7 +22,7 @@ namespace MultiMonitor.VM
         private DelegateCommand _clearCommand;
         private DelegateCommand _openCommand;
         private DelegateCommand _disabledCommand;
-        private PointSourceCollectionRecorder _recorder;
+        protected PointSourceCollectionRecorder _recorder;
         private bool _isDynamic = true;
 
         public MonitorToolbarVM(MultiMonitorVM multiMonitorVm, PointDataSourceCollection collection, ILogger logger)

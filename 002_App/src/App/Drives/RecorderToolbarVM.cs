@@ -20,7 +20,6 @@ namespace App.Drives
     public class RecorderToolbarVM : MonitorToolbarVM
     {
         private readonly DriveSignalProvider _signalProvider;
-        private PointSourceCollectionRecorder _recorder;
         private DelegateCommand _clearCommand;
         private DelegateCommand _snapClickedCommand;
         private DelegateCommand _clickCommand;
