@@ -6,7 +6,14 @@ using Utils.Core.GUI.Trending;
 using Utils.Core.GUI.Trending.Data;
 using Utils.Core.GUI.Trending.Utils;
 using Utils.Core.IO.Monitoring.Enums;
-using VFC.CommUtils;
+using A;
+using Recording.Models;
+using Signal = Callbacks.SignalContext;
+using IExportWriter = Recording.Models.ISession;
+using ChartGeneralInfo = Recording.Models.GeneralInfo;
+using ChartGeneralInfoData = Recording.Models.ChartViewOptions;
+using IPointRecord = Recording.Models.SamplePoint;
+using PointRecord = Recording.Models.SignalSample;
 namespace App.Drives
 {
     /// <summary>
@@ -58,9 +65,9 @@ namespace App.Drives
             try
             {
                 // An already open writer is reused; Open is tried only when it is closed.
-                if (!ZinItf.IsOpen && !ZinItf.Open())
+                if (!ZinItf.IsInstalled && !ZinItf.Connect())
                 {
-                    Debugger.Error(string.Format(StringsStore.ReadyForProcessingFailed, ZinItf.StrAssemblyName));
+                    Debugger.Error(string.Format(StringsStore.ReadyForProcessingFailed, ZinItf.ConnectionString));
                     return false;
                 }
 
@@ -83,7 +90,7 @@ namespace App.Drives
             {
                 // Closes the writer when an exception skipped the Close in the try block; after a
                 // normal Close, IsOpen should already be false.
-                if (ZinItf != null && ZinItf.IsOpen)
+                if (ZinItf != null && ZinItf.IsInstalled)
                 {
                     ZinItf.Close();
                 }
@@ -101,7 +108,7 @@ namespace App.Drives
         {
             var MyRepairAssistanceData = new ChartGeneralInfoData
             {
-                StartTime = TimeConverter.ToExcelTime(DateTime.Now),
+                StartTime = TimeStampConverter.ToTimeStamp(DateTime.Now),
                 CommonYMax = 2,
                 CommonYMin = -2,
                 TickUnit = TickUnit,
@@ -110,7 +117,7 @@ namespace App.Drives
             };
 
             var eBaseRepairAssistanceData = (ChartGeneralInfo)MyRepairAssistanceData;
-            if (!ItfOmf.WriteGeneralInfo(eBaseRepairAssistanceData))
+            if (!ItfOmf.Install(eBaseRepairAssistanceData))
             {
                 var Msg = StringsStore.OmfRepairAssistanceDataInitalizationFailed;
                 Debugger.Error(Msg);
@@ -122,7 +129,7 @@ namespace App.Drives
         {
             foreach (var Dev in Source.Devices)
             {
-                if (!ItfOmf.AddDevice(Dev))
+                if (!ItfOmf.Insert(Dev))
                 {
                     // A null device or empty name gets the generic message, so Dev.DeviceName is
                     // never read on null.
@@ -139,7 +146,7 @@ namespace App.Drives
         {
             foreach (Signal Sig in Source.Signals)
             {
-                if (!ItfOmf.AddSignal(Sig))
+                if (!ItfOmf.Insert(Sig))
                 {
                     var Msg = string.Format(StringsStore.ChooseSignal, Sig.Name);
                     Debugger.Error(Msg);
@@ -174,7 +181,7 @@ namespace App.Drives
                 && DataSourceUtils.FromTickToSeconds(Source.PointTickUnit, BreakPoint.Tick) <= EndTime).ToList();
 
 
-            if (!ItfOmf.AddBreakPoints(BreakPointsFromStart))
+            if (!ItfOmf.Insert(BreakPointsFromStart.Cast<DataItem>().ToList()))
             {
                 var Msg = StringsStore.OmfRepairAssistanceDataNoBreakPointsAdding;
                 Debugger.Error(Msg);
@@ -196,7 +203,7 @@ namespace App.Drives
 
             // A failed value write is only logged and does not stop the export, unlike the other
             // write steps.
-            if (!ZinItf.AddSignalValues(PointsFromStart))
+            if (!ZinItf.Insert(PointsFromStart))
             {
                 Debugger.Debug(StringsStore.OmfRepairAssistanceDataNoSignalValuesAdding);
             }
