@@ -105,10 +105,13 @@ namespace DCT.Tests.GalbeVan
                 Assert.Single(active);
                 Assert.Equal("Overcurrent", active[0].FaultText);
                 Assert.Equal(2, history.Count);
-                Assert.True(online.Drive.IsFaulty());
+                bool success = false;
+                Assert.True(online.Drive.UploadFaultsFromDrive(Drive.FaultType.AllFaults, ref success));
+                Assert.Equal(3, online.Drive.FaultGroup.Children.Count);
+                Assert.Equal(Drive.DriveFault.off2Active, online.Drive.IsFaulty());
                 Assert.True(communication.ClearActiveFaults(DriveModel.Micro));
                 Assert.Empty(communication.V20FaultActive());
-                Assert.False(online.Drive.IsFaulty());
+                Assert.Equal(Drive.DriveFault.noFault, online.Drive.IsFaulty());
                 Assert.Equal(2, communication.V20FaultHistory().Count);
                 Assert.True(communication.ClearFaultHistory(DriveModel.Micro));
                 Assert.Empty(communication.V20FaultHistory());
@@ -230,6 +233,48 @@ namespace DCT.Tests.GalbeVan
                 Assert.Equal("3072", micro.GetDataTableRow(4, 79, 2, true, Guid.Empty)["V"]);
                 // A read running past the end of the image fails after its retries.
                 Assert.False(micro.ReadMicroFlash(0x5F0, 40, ref data));
+            }
+        }
+
+        [Fact]
+        public void MondeoTables_MenuAndParameterTableUploaded()
+        {
+            using (OnlineDrive online = new OnlineDrive().Connect())
+            {
+                var emi = new EMI.ExternalMessageInterface2(online.Drive.CommunicationManager.CommunicationObject);
+                MondeoCommunicationHandler tables = new MondeoCommunicationHandler(emi, 1, 1);
+                Guid session = Guid.NewGuid();
+
+                System.Data.DataTable menu = tables.GetDataTable(1, 3, false, session);
+                System.Data.DataRow limit = tables.GetDataTableRow(1, 10, 3, false, session);
+
+                Assert.Equal(2, menu.Rows.Count);
+                Assert.Equal("Motor speed", menu.Rows[1]["Text"]);
+                Assert.Equal("Current limit", limit["Name"]);
+                Assert.Equal("150", limit["Max"]);
+                Assert.Equal("80", limit["Var_TABLE"]);
+            }
+        }
+
+        private const string NeedsHiddenModelConstants = "Needs the hidden GalbeVan% constants: TargetInfo.Model and Element.Visible read the pool, which is not in the repository.";
+
+        [Fact(Skip = NeedsHiddenModelConstants)]
+        public void UploadTree_ThenDownloadItems_ValuesReadBack()
+        {
+            using (OnlineDrive online = new OnlineDrive().Connect())
+            {
+                Drive drive = online.Drive;
+                bool whole = true;
+                byte status = 0;
+
+                Assert.True(drive.UploadTreeFromDrive(ref whole, false));
+                List<Item> items = drive.GetItems();
+                Assert.NotEmpty(items);
+                Item limit = items.Find(i => i.ItemName == "Current limit");
+                Assert.True(drive.ReadValue(limit, true));
+                limit.ItemEditableValue = "75";
+                Assert.True(drive.WriteValue(limit, false, ref status, true));
+                Assert.Equal("75", limit.ItemEditableValue);
             }
         }
     }

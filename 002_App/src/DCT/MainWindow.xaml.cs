@@ -71,11 +71,11 @@ namespace DCT
         /// <summary>Opens a file that is no parameter file (monitor, data logger) in its view.</summary>
         partial void OpenViewFile(string path, ref bool handled);
 
-        /// <summary>Adds the names of the views with unsaved changes to UnsavedItems.</summary>
-        partial void CollectUnsavedItems();
-
-        /// <summary>Saves the views with unsaved changes.</summary>
+        /// <summary>Saves the drives in UnsavedItems through their views.</summary>
         partial void SaveUnsavedItems();
+
+        /// <summary>Passes the options just applied on to the open views.</summary>
+        partial void ApplySettingsToViews();
 
         /// <summary>Starts the online work: the communication settings of a new drive.</summary>
         partial void StartOnline();
@@ -218,26 +218,32 @@ namespace DCT
 
         partial void GetDriveOnline(Drive drive, ref bool online);
 
+        /// <summary>
+        /// The names of the drives whose file was changed and not saved.
+        /// </summary>
+        private void CollectUnsavedItems()
+        {
+            lock (m_driveManager.Drives)
+            {
+                foreach (Drive drive in m_driveManager.Drives)
+                {
+                    if (drive.DriveProperties.FileModified)
+                    {
+                        m_unsavedItems.Add(drive.DriveName);
+                    }
+                }
+            }
+        }
+
         private TabItem NewSideTab(Drive drive)
         {
-            TabItem tab = CreateSideTab(drive);
+            TabItemWithClose tab = new TabItemWithClose();
+            tab.EventTabitemClosing += delegate (TabItemWithClose closing) { RemoveDrive(drive); };
             tab.Tag = drive;
             tab.Header = drive.DriveName;
             tab.Content = new TabControl();
             return tab;
         }
-
-        /// <summary>
-        /// The tab of a drive on the left; MainWindow.Views.cs gives it a close button.
-        /// </summary>
-        private TabItem CreateSideTab(Drive drive)
-        {
-            TabItem tab = null;
-            NewDriveTab(ref tab);
-            return tab ?? new TabItem();
-        }
-
-        partial void NewDriveTab(ref TabItem tab);
 
         private void SideTabs_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
@@ -273,7 +279,7 @@ namespace DCT
             }
             catch (Exception err)
             {
-                EventStorage.AddAndReport(new DCTEvent(EventDefinitionManager.GetDefinitionText("OPEN1") + EventDefinitionManager.FormatException(err.Message), DCTEvent.EventType.ERROR));
+                EventStorage.AddAndReport(new DCTEvent(EventDefinitionManager.GetDefinitionText("MAIN1") + EventDefinitionManager.FormatException(err.Message), DCTEvent.EventType.ERROR));
             }
         }
 
@@ -314,9 +320,17 @@ namespace DCT
 
         public void ExecuteOptions()
         {
-            DCTSettingsDialog dialog = new DCTSettingsDialog(DCTSettingsDialog.SettingDialogTab.Application);
-            dialog.Owner = this;
-            dialog.ShowDialog();
+            try
+            {
+                DCTSettingsDialog dialog = new DCTSettingsDialog(DCTSettingsDialog.SettingDialogTab.Application);
+                dialog.Owner = this;
+                dialog.ApplySettingsEvent += delegate () { ApplySettingsToViews(); };
+                dialog.ShowDialog();
+            }
+            catch (Exception err)
+            {
+                EventStorage.AddAndReport(new DCTEvent(EventDefinitionManager.GetDefinitionText("MAIN11") + EventDefinitionManager.FormatException(err.Message), DCTEvent.EventType.ERROR));
+            }
         }
 
         public bool CanHelpExecute()
@@ -331,9 +345,16 @@ namespace DCT
 
         private void CustomizeCmd_Executed(object sender, ExecutedRoutedEventArgs e)
         {
-            CustomizeWindow window = new CustomizeWindow(MainToolBar);
-            window.Owner = this;
-            window.ShowDialog();
+            try
+            {
+                CustomizeWindow window = new CustomizeWindow(MainToolBar);
+                window.Owner = this;
+                window.ShowDialog();
+            }
+            catch (Exception err)
+            {
+                EventStorage.AddAndReport(new DCTEvent(EventDefinitionManager.GetDefinitionText("MAIN19") + EventDefinitionManager.FormatException(err.Message), DCTEvent.EventType.ERROR));
+            }
         }
 
         private void HelpCmd_Executed(object sender, ExecutedRoutedEventArgs e)

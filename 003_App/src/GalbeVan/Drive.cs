@@ -68,6 +68,12 @@ namespace GalbeVan
 			Running = 2
 		}
 
+		/// <summary>States shown on a drive's tab.</summary>
+		public enum DriveRunning { unknown, idle, running }
+		public enum DriveReady { unknown, setOnOperate, setOnLocalMode }
+		public enum DriveFault { unknown, noFault, off2Active }
+		public enum DriveAlarm { unknown, noAlarm, isAlarmed }
+
 		public delegate void RootGroupChanged(ItemGroup newRoot);
 		public delegate void GroupReadyEventDelegate(ItemGroup group);
 		public delegate void DriveStatusChangedDelegate(Drive drive);
@@ -120,7 +126,6 @@ namespace GalbeVan
 			m_driveProperties = new DriveProperties(type, m_communicationSettings);
 			CommunicationTimeout = communicationTimeout;
 			m_SDTFormatManager = new SpecialDataTypeFormatManager(m_convPairTables);
-			m_rootGroup = new ItemGroup(this, ROOT_MODULE, ROOT_TABLE, 0);
 		}
 
 		#endregion
@@ -172,12 +177,20 @@ namespace GalbeVan
 		}
 
 		/// <summary>
+		/// Number of monitor views opened on this drive; each view takes the next number.
+		/// </summary>
+		public int MonitoringCount { get; set; }
+
+		/// <summary>
 		/// When set, connecting does not upload the parameter tree.
 		/// </summary>
 		public bool DontLoadTreeAtStartUp { get; set; }
 		#endregion
 
 		#region Model
+		/// <summary>
+		/// The item tree; null while no tree is loaded.
+		/// </summary>
 		public ItemGroup RootGroup
 		{
 			get { return m_rootGroup; }
