@@ -36,16 +36,16 @@ namespace DCT
             // be added exactly as these strings.
             m_Operands = new Dictionary<string, OperatorType>()
             {
-                {"!= "+App.Language.GetValueFromLanguageFileByID("lang_text_dct_datalogger_0033"),OperatorType.NOT_EQUAL},            
-                {"== "+App.Language.GetValueFromLanguageFileByID("lang_text_dct_datalogger_0034"), OperatorType.EQUAL},
-                {"v= "+App.Language.GetValueFromLanguageFileByID("lang_text_dct_datalogger_0035"), OperatorType.RISING_TOGGLE},
-                {">= "+App.Language.GetValueFromLanguageFileByID("lang_text_dct_datalogger_0036"),OperatorType.GREATER_EQUAL_THAN},            
-                {">  "+App.Language.GetValueFromLanguageFileByID("lang_text_dct_datalogger_0037"),OperatorType.GREATER_THAN},
-                {"c1<x||x<c2 "+App.Language.GetValueFromLanguageFileByID("lang_text_dct_datalogger_0038"), OperatorType.GREATER_OR_LESS_THAN},
-                {"<= "+App.Language.GetValueFromLanguageFileByID("lang_text_dct_datalogger_0039"),OperatorType.LESS_EQUAL_THAN},  
-                {"<  "+App.Language.GetValueFromLanguageFileByID("lang_text_dct_datalogger_0040"),OperatorType.LESS_THAN},
-                {"c1>x>c2 "+App.Language.GetValueFromLanguageFileByID("lang_text_dct_datalogger_0041"),OperatorType.BETWEEN},
-                {"^= "+App.Language.GetValueFromLanguageFileByID("lang_text_dct_datalogger_0042"),OperatorType.FALLING_TOGGLE}            
+                {"!= "+App.Language.GetValueFromLanguageFileByID("lang_text_dct_datalogger_0033"),OperatorType.Different},            
+                {"== "+App.Language.GetValueFromLanguageFileByID("lang_text_dct_datalogger_0034"), OperatorType.Equal},
+                {"v= "+App.Language.GetValueFromLanguageFileByID("lang_text_dct_datalogger_0035"), OperatorType.Rising},
+                {">= "+App.Language.GetValueFromLanguageFileByID("lang_text_dct_datalogger_0036"),OperatorType.GreaterOrEqual},            
+                {">  "+App.Language.GetValueFromLanguageFileByID("lang_text_dct_datalogger_0037"),OperatorType.GreaterThan},
+                {"c1<x||x<c2 "+App.Language.GetValueFromLanguageFileByID("lang_text_dct_datalogger_0038"), OperatorType.GreaterThanOneOrLessThanTwo},
+                {"<= "+App.Language.GetValueFromLanguageFileByID("lang_text_dct_datalogger_0039"),OperatorType.LessOrEqual},  
+                {"<  "+App.Language.GetValueFromLanguageFileByID("lang_text_dct_datalogger_0040"),OperatorType.LessThan},
+                {"c1>x>c2 "+App.Language.GetValueFromLanguageFileByID("lang_text_dct_datalogger_0041"),OperatorType.LessThanOneAndGreaterThanTwo},
+                {"^= "+App.Language.GetValueFromLanguageFileByID("lang_text_dct_datalogger_0042"),OperatorType.Falling}            
             };
             
             InitializeComponent();
@@ -90,10 +90,10 @@ namespace DCT
             {
                 switch (trigger.ActualCategory)
                 {
-                    case SignalCategoryType.Boolean:
-                    case SignalCategoryType.Counter10Khz:
-                    case SignalCategoryType.Counter100Khz:
-                    case SignalCategoryType.Counter1Mhz:
+                    case SignalCategoryType.VariableName:
+                    case SignalCategoryType.MTR:
+                    case SignalCategoryType.ID:
+                    case SignalCategoryType.RAM:
                         {
                             checkTrigger.IsChecked = true;
                             dsignal = new DataLoggerSettingsSignal(m_Drive, trigger);
@@ -104,7 +104,7 @@ namespace DCT
                     // Limits are stored as separate triggers in order. The first one fills limit 1
                     // and any later one fills limit 2, so their order in the settings decides
                     // which box each value lands in.
-                    case SignalCategoryType.TwoActiveLimits:
+                    case SignalCategoryType.Constant:
                         {
                             if (editLimit1.Text.Length == 0)
                             {
@@ -116,7 +116,7 @@ namespace DCT
                             }
                             break;
                         }
-                    case SignalCategoryType.UnsignedWord:
+                    case SignalCategoryType.FaultID:
                         {
                             checkFaultTrigger.IsChecked = true;
                             editFaultTriggerID.Text = trigger.Signal;
@@ -156,10 +156,10 @@ namespace DCT
                        
             cmbDisk.Items.Add(new ComboBoxItem() { Content = App.Language.GetValueFromLanguageFileByID("lang_text_dct_datalogger_0043") });
             cmbDisk.Items.Add(new ComboBoxItem() { Content = App.Language.GetValueFromLanguageFileByID("lang_text_dct_datalogger_0044") });
-            // Combo indexes encode the enums. Index 0 is FLASH, ON or AutoTrigger, and
+            // Combo indexes encode the enums. Index 0 is Flash, Yes or Auto, and
             // GetSettingsFromUI reads them back with the same mapping, so the item order must not
             // change.
-            if (m_Settings.Config.Disk == MemoryType.FLASH)
+            if (m_Settings.Config.Disk == MemoryType.Flash)
             {
                 cmbDisk.SelectedIndex = 0;
             }
@@ -170,7 +170,7 @@ namespace DCT
 
             cmbOverwrite.Items.Add(new ComboBoxItem() { Content = App.Language.GetValueFromLanguageFileByID("lang_text_dct_datalogger_0045") });
             cmbOverwrite.Items.Add(new ComboBoxItem() { Content = App.Language.GetValueFromLanguageFileByID("lang_text_dct_datalogger_0046") });
-            if (m_Settings.Config.OverWrite == OverWriteType.ON)
+            if (m_Settings.Config.OverWrite == OverWriteType.Yes)
             {
                 cmbOverwrite.SelectedIndex = 0;
             }
@@ -181,7 +181,7 @@ namespace DCT
                         
             cmbMode.Items.Add(new ComboBoxItem() { Content = App.Language.GetValueFromLanguageFileByID("lang_text_dct_datalogger_0047") });
             cmbMode.Items.Add(new ComboBoxItem() { Content = App.Language.GetValueFromLanguageFileByID("lang_text_dct_datalogger_0048") });
-            if (m_Settings.Config.Mode == TriggerMode.AutoTrigger)
+            if (m_Settings.Config.Mode == TriggerMode.Auto)
             {
                 cmbMode.SelectedIndex = 0;
             }
@@ -245,7 +245,7 @@ namespace DCT
 
                     if (editLimit1.Text.Length > 0)
                     {
-                        DLTrigger temptrigger = new DLTrigger("", SignalCategoryType.TwoActiveLimits, "");
+                        DLTrigger temptrigger = new DLTrigger("", SignalCategoryType.Constant, "");
                         temptrigger.Signal = editLimit1.Text.ToString(numberFormat);
                         settingstoload.Triggers.Add(temptrigger);
                     }
@@ -255,11 +255,11 @@ namespace DCT
                     // The two range operators use limit 2. All other operators may carry a bitmask
                     // instead, and only when limit 1 is also set. A limit 2 or bitmask typed in
                     // under the other operator kind is not saved.
-                    if (notBitmaskType == OperatorType.BETWEEN || notBitmaskType == OperatorType.GREATER_OR_LESS_THAN)
+                    if (notBitmaskType == OperatorType.LessThanOneAndGreaterThanTwo || notBitmaskType == OperatorType.GreaterThanOneOrLessThanTwo)
                     {
                         if (editLimit2.Text.Length > 0)
                         {
-                            DLTrigger temptrigger = new DLTrigger("", SignalCategoryType.TwoActiveLimits, "");
+                            DLTrigger temptrigger = new DLTrigger("", SignalCategoryType.Constant, "");
                             temptrigger.Signal = editLimit2.Text.ToString(numberFormat);
                             settingstoload.Triggers.Add(temptrigger);
                         }
@@ -276,12 +276,12 @@ namespace DCT
                 if (checkFaultTrigger.IsChecked == true)
                 {
                     // The fault ID is saved as typed, even when the box is empty.
-                    settingstoload.Triggers.Add(new DLTrigger(editFaultTriggerID.Text, SignalCategoryType.UnsignedWord, ""));
+                    settingstoload.Triggers.Add(new DLTrigger(editFaultTriggerID.Text, SignalCategoryType.FaultID, ""));
                 }
 
                 if (cmbDisk.SelectedIndex == 0)
                 {
-                    settingstoload.Config.Disk = MemoryType.FLASH;
+                    settingstoload.Config.Disk = MemoryType.Flash;
                 }
                 else
                 {
@@ -290,20 +290,20 @@ namespace DCT
 
                 if (cmbOverwrite.SelectedIndex == 0)
                 {
-                    settingstoload.Config.OverWrite = OverWriteType.ON;
+                    settingstoload.Config.OverWrite = OverWriteType.Yes;
                 }
                 else
                 {
-                    settingstoload.Config.OverWrite = OverWriteType.OFF;
+                    settingstoload.Config.OverWrite = OverWriteType.No;
                 }
 
                 if (cmbMode.SelectedIndex == 0)
                 {
-                    settingstoload.Config.Mode = TriggerMode.AutoTrigger;
+                    settingstoload.Config.Mode = TriggerMode.Auto;
                 }
                 else
                 {
-                    settingstoload.Config.Mode = TriggerMode.NormalTrigger;
+                    settingstoload.Config.Mode = TriggerMode.Single;
                 }
 
                 // The slider snaps to whole numbers between 0 and 100, so the value always fits in
@@ -640,23 +640,24 @@ namespace DCT
             MenuItem customsignal = new MenuItem() { Header = App.Language.GetValueFromLanguageFileByID("lang_text_dct_datalogger_0058") };
             // New rows start with an empty name for the user to type in. Only the custom signal
             // gets the "DCT" source.
-            customsignal.Click += ((se, ev) => { listSignals.Items.Add(new DataLoggerSettingsSignal(m_Drive, new DLSignal("", SignalCategoryType.Standard, "DCT"))); });
+            customsignal.Click += ((se, ev) => { listSignals.Items.Add(new DataLoggerSettingsSignal(m_Drive, new DLSignal("", SignalCategoryType.VariableName, "DCT"))); });
             menu.Items.Add(customsignal);
 
+            // The signal kinds below are typed in by name; the data logger keeps them as RAM signals.
             MenuItem boolsignal = new MenuItem() { Header = App.Language.GetValueFromLanguageFileByID("lang_text_dct_datalogger_0059") };
-            boolsignal.Click += ((se, ev) => { listSignals.Items.Add(new DataLoggerSettingsSignal(m_Drive, new DLSignal("", SignalCategoryType.Boolean, ""))); });
+            boolsignal.Click += ((se, ev) => { listSignals.Items.Add(new DataLoggerSettingsSignal(m_Drive, new DLSignal("", SignalCategoryType.RAM, ""))); });
             menu.Items.Add(boolsignal);
 
             MenuItem twonbsignal = new MenuItem() { Header = App.Language.GetValueFromLanguageFileByID("lang_text_dct_datalogger_0060") };
-            twonbsignal.Click += ((se, ev) => { listSignals.Items.Add(new DataLoggerSettingsSignal(m_Drive, new DLSignal("", SignalCategoryType.Counter10Khz, ""))); });
+            twonbsignal.Click += ((se, ev) => { listSignals.Items.Add(new DataLoggerSettingsSignal(m_Drive, new DLSignal("", SignalCategoryType.RAM, ""))); });
             menu.Items.Add(twonbsignal);
 
             MenuItem Counter1Khzsignal = new MenuItem() { Header = App.Language.GetValueFromLanguageFileByID("lang_text_dct_datalogger_0061") };
-            Counter1Khzsignal.Click += ((se, ev) => { listSignals.Items.Add(new DataLoggerSettingsSignal(m_Drive, new DLSignal("", SignalCategoryType.Counter1Mhz, ""))); });
+            Counter1Khzsignal.Click += ((se, ev) => { listSignals.Items.Add(new DataLoggerSettingsSignal(m_Drive, new DLSignal("", SignalCategoryType.RAM, ""))); });
             menu.Items.Add(Counter1Khzsignal);
 
             MenuItem Counter100Hzsignal = new MenuItem() { Header = App.Language.GetValueFromLanguageFileByID("lang_text_dct_datalogger_0062") };
-            Counter100Hzsignal.Click += ((se, ev) => { listSignals.Items.Add(new DataLoggerSettingsSignal(m_Drive, new DLSignal("", SignalCategoryType.Counter100Khz, ""))); });
+            Counter100Hzsignal.Click += ((se, ev) => { listSignals.Items.Add(new DataLoggerSettingsSignal(m_Drive, new DLSignal("", SignalCategoryType.RAM, ""))); });
             menu.Items.Add(Counter100Hzsignal);
 
             menu.IsOpen = true;
@@ -774,7 +775,7 @@ namespace DCT
             if (cmbOperand.SelectedItem != null)
             {
                 OperatorType selected = m_Operands[cmbOperand.SelectedItem as string];
-                if (selected == OperatorType.GREATER_OR_LESS_THAN || selected == OperatorType.BETWEEN)
+                if (selected == OperatorType.GreaterThanOneOrLessThanTwo || selected == OperatorType.LessThanOneAndGreaterThanTwo)
                 {
                     editLimit2.IsEnabled = true;
                     editBitmask.IsEnabled = false;

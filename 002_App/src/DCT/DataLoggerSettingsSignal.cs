@@ -53,7 +53,7 @@ namespace DCT
             {
                 string value = string.Empty;
                 // The "Menu - " prefix only appears when a dropdown entry is selected, e.g. "Menu
-                // - DCTVARIABLE".
+                // - VariableName".
                 if (SelectedItem != null)
                     value = "Menu - ";
                 value += Signal.ActualCategory.ToString();
@@ -85,7 +85,7 @@ namespace DCT
         {
             // Only signals from DCT get a dropdown; for others Signals keeps whatever it held, and
             // the template selector shows a text box while it is empty.
-            if (Signal.FromDCT)
+            if (Signal.Comment == "DCT")
             {
                 Signals.Clear();
                 // Fill in the combobox items
@@ -110,13 +110,13 @@ namespace DCT
                 // An empty variable name falls through to the ID; an ID of 0 falls through to a
                 // module:table:row address, e.g. module 2, table 5, row 7 gives "2:5:7".
                 if (item.Item.ItemVarName != string.Empty)
-                    Signal = new DataLogger.DLSignal(item.Item.ItemVarName, SignalCategoryType.DCTVARIABLE, "DCT");
+                    Signal = new DataLogger.DLSignal(item.Item.ItemVarName, SignalCategoryType.VariableName, "DCT");
                 else if(item.Item.ItemID != 0)
                 {
-                    Signal = new DataLogger.DLSignal(item.Item.ItemID.ToString(), SignalCategoryType.DCTRID, "DCT");
+                    Signal = new DataLogger.DLSignal(item.Item.ItemID.ToString(), SignalCategoryType.ID, "DCT");
                 }
                 else
-                    Signal = new DataLogger.DLSignal(item.Item.Module.ToString() + ":" + item.Item.Table.ToString() + ":" + item.Item.Row.ToString(), SignalCategoryType.DCTRID, "DCT");
+                    Signal = new DataLogger.DLSignal(item.Item.Module.ToString() + ":" + item.Item.Table.ToString() + ":" + item.Item.Row.ToString(), SignalCategoryType.MTR, "DCT");
                 // Type depends on SelectedItem and the new Signal's category, so its binding is
                 // refreshed after both change.
                 if (PropertyChanged != null) PropertyChanged(this, new PropertyChangedEventArgs("Type"));
@@ -131,15 +131,15 @@ namespace DCT
                 // parameter; the two are the same object when called from UpdateSignals.
                 switch(Signal.ActualCategory)
                 {
-                    case SignalCategoryType.DCTVARIABLE:
+                    case SignalCategoryType.VariableName:
                         if (it.Item.ItemVarName == signal.Signal)
                             return it;
                         break;
-                    case SignalCategoryType.DCTRID:
+                    case SignalCategoryType.ID:
                         if (it.Item.ItemID.ToString() == signal.Signal)
                             return it;
                         break;
-                    case SignalCategoryType.AXISBOARD:
+                    case SignalCategoryType.MTR:
                         // A value that does not split into exactly three parts never matches an
                         // address, and the loop moves on.
                         string[] parts = signal.Signal.Split(':');

@@ -43,6 +43,7 @@ namespace DCT
                 toolbar.Children.Add(NewButton(App.Language.GetValueFromLanguageFileByID("lang_text_dct_datalogger_0002"), (s, e) => Report(m_dataLogger.StartLogger())));
                 toolbar.Children.Add(NewButton(App.Language.GetValueFromLanguageFileByID("lang_text_dct_datalogger_0003"), (s, e) => Report(m_dataLogger.StopLogger())));
                 toolbar.Children.Add(NewButton(App.Language.GetValueFromLanguageFileByID("lang_text_dct_datalogger_0004"), (s, e) => OpenSessions()));
+                toolbar.Children.Add(NewButton(App.Language.GetValueFromLanguageFileByID("lang_text_dct_datalogger_0005"), (s, e) => OpenSettings()));
                 m_status.Margin = new Thickness(6, 0, 0, 0);
                 m_status.VerticalAlignment = VerticalAlignment.Center;
                 toolbar.Children.Add(m_status);
@@ -138,6 +139,27 @@ namespace DCT
                 return;
 
             DataLoggerOpenDialog dialog = new DataLoggerOpenDialog(m_drive, m_dataLogger);
+            dialog.Owner = Application.Current.MainWindow;
+            dialog.ShowDialog();
+        }
+
+        /// <summary>
+        /// The settings dialog on the logger's current settings; without a logger, on defaults
+        /// (load and save as .vdl only).
+        /// </summary>
+        private void OpenSettings()
+        {
+            DLSettings settings = new DLSettings();
+            if (m_dataLogger != null)
+            {
+                DLFacadeReturn<DLSettings> current = m_dataLogger.GetCurrentSettings();
+                if (current.OperationSuccessful)
+                    settings = current.ReturnValue;
+                else
+                    Report(current);
+            }
+
+            DataLoggerSettings dialog = new DataLoggerSettings(m_drive, m_dataLogger, settings);
             dialog.Owner = Application.Current.MainWindow;
             dialog.ShowDialog();
         }
