@@ -164,7 +164,7 @@ namespace DCT.Tests.Views2
                         names.Add(Path.GetFileName(entry.Name));
                 }
                 names.Sort();
-                Assert.Equal(new[] { "CommunicationDiagnostics.txt", "DriveInfo.xml", "Faults.dfd" }, names);
+                Assert.Equal(new[] { "CommunicationDiagnostics.txt", "DriveInfo.txt", "Faults.dfd" }, names);
                 Assert.False(Directory.Exists(directoryPath));
             }
         }

@@ -65,7 +65,7 @@ namespace DCT
                     case ServiceInfos.Faults:
                         return "Faults.dfd";
                     case ServiceInfos.DriveInfo:
-                        return "DriveInfo.xml";
+                        return "DriveInfo.txt";
                     case ServiceInfos.GeneralInfo:
                         return "GeneralInfo.txt";
                     case ServiceInfos.Events:
