@@ -35,6 +35,7 @@ namespace DCT
         public static RoutedUICommand ServiceInfoCmd = new RoutedUICommand("Service information", "ServiceInfo", typeof(MainWindow));
         public static RoutedUICommand OptionsCmd = new RoutedUICommand("Options", "Options", typeof(MainWindow));
         public static RoutedUICommand CustomizeCmd = new RoutedUICommand("Customize", "Customize", typeof(MainWindow));
+        public static RoutedUICommand ReloadBrandCmd = new RoutedUICommand("Reload brand", "ReloadBrand", typeof(MainWindow));
         public static RoutedUICommand AboutCmd = new RoutedUICommand("About", "About", typeof(MainWindow));
 
         #endregion
@@ -44,6 +45,8 @@ namespace DCT
         private DriveManager m_driveManager = new DriveManager();
         private List<Drive> m_availableOnlineDrives = new List<Drive>();
         private List<string> m_unsavedItems = new List<string>();
+        private TabItemGroup m_drivesHeading;
+        private TabItemGroup m_filesHeading;
 
         #endregion
 
@@ -51,6 +54,14 @@ namespace DCT
         {
             InitializeComponent();
             Title = App.GetProductName() + " " + App.GetVersion();
+
+            // The tabs on the left: drives reached over a connection, then the drives opened from
+            // files, each group under its heading.
+            m_drivesHeading = new TabItemGroup(TabItemGroup.Mode.Drives);
+            m_filesHeading = new TabItemGroup(TabItemGroup.Mode.Files);
+            SideTabs.Items.Add(m_drivesHeading);
+            SideTabs.Items.Add(m_filesHeading);
+
             InitializeViews();
         }
 
@@ -76,6 +87,9 @@ namespace DCT
 
         /// <summary>Passes the options just applied on to the open views.</summary>
         partial void ApplySettingsToViews();
+
+        /// <summary>Shows the selected drive in the status bar.</summary>
+        partial void CurrentDriveChanged(Drive drive);
 
         /// <summary>Starts the online work: the communication settings of a new drive.</summary>
         partial void StartOnline();
@@ -143,9 +157,25 @@ namespace DCT
             }
 
             TabItem sideTab = NewSideTab(drive);
-            SideTabs.Items.Add(sideTab);
+            if (IsFileDrive(drive))
+            {
+                SideTabs.Items.Add(sideTab);
+            }
+            else
+            {
+                SideTabs.Items.Insert(SideTabs.Items.IndexOf(m_filesHeading), sideTab);
+            }
             CreateDriveWindows(drive, sideTab);
             SideTabs.SelectedItem = sideTab;
+        }
+
+        /// <summary>
+        /// Drives opened from a parameter, fault or user set file.
+        /// </summary>
+        private static bool IsFileDrive(Drive drive)
+        {
+            DriveProperties.DriveType type = drive.DriveProperties.Type;
+            return type == DriveProperties.DriveType.File || type == DriveProperties.DriveType.USERSET || type == DriveProperties.DriveType.OFFLINE;
         }
 
         /// <summary>
@@ -241,12 +271,17 @@ namespace DCT
             tab.EventTabitemClosing += delegate (TabItemWithClose closing) { RemoveDrive(drive); };
             tab.Tag = drive;
             tab.Header = drive.DriveName;
-            tab.Content = new TabControl();
+            // The drive's own area: its views in a tab control, its operating bar docked below.
+            DockPanel driveDockPanel = new DockPanel();
+            driveDockPanel.LastChildFill = true;
+            driveDockPanel.Children.Add(new TabControl());
+            tab.Content = driveDockPanel;
             return tab;
         }
 
         private void SideTabs_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
+            CurrentDriveChanged(GetCurrentDrive());
             CommandManager.InvalidateRequerySuggested();
         }
 
@@ -355,6 +390,14 @@ namespace DCT
             {
                 EventStorage.AddAndReport(new DCTEvent(EventDefinitionManager.GetDefinitionText("MAIN19") + EventDefinitionManager.FormatException(err.Message), DCTEvent.EventType.ERROR));
             }
+        }
+
+        /// <summary>
+        /// Reads the brand file in use again and applies its resources.
+        /// </summary>
+        private void ReloadBrandCmd_Executed(object sender, ExecutedRoutedEventArgs e)
+        {
+            ((App)Application.Current).ReloadBrandResources(string.Empty);
         }
 
         private void HelpCmd_Executed(object sender, ExecutedRoutedEventArgs e)
