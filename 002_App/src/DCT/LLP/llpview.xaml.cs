@@ -15,7 +15,6 @@ using RendaNia;
 using GalbeVan;
 using DCT.LLP.Functionality.Blocks;
 using RendaNia.Diagramming;
-using DCTSimpleParameterBrowser;
 using System.ComponentModel;
 using System.Threading;
 using PrintUtils;
