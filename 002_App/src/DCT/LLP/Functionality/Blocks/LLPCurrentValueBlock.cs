@@ -94,7 +94,7 @@ namespace DCT.LLP.Functionality.Blocks
         }
 
         /// <summary>
-        /// Shows the section's output item (its only item of Type 2) and offers the input lines of
+        /// Shows the section's output item (its only value item) and offers the input lines of
         /// the given function blocks as route targets. Returns the output item, null when the
         /// section has none.
         /// </summary>

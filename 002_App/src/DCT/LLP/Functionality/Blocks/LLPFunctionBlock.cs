@@ -68,7 +68,7 @@ namespace DCT.LLP.Functionality.Blocks
         #endregion
 
         /// <summary>
-        /// The group must hold exactly one item of Type 1 and exactly one of Type 2; otherwise the
+        /// The group must hold exactly one parameter item and exactly one value item; otherwise the
         /// block is left without an item, name or subcontrols and no error is raised.
         /// </summary>
         public void Init(int functionBlockNumber, ItemGroup itemGroup)

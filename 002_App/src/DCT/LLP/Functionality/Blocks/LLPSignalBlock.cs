@@ -185,7 +185,7 @@ namespace DCT.LLP.Functionality.Blocks
         #region Init this instance
 
         /// <summary>
-        /// Needs exactly one Type 1 item and one Type 2 item; otherwise the checkbox is never found
+        /// Needs exactly one parameter item and one value item; otherwise the checkbox is never found
         /// and later checkbox code would fail on a null reference.
         /// </summary>
         public void Init(ItemGroup itemGroup)
