@@ -16,7 +16,7 @@ namespace CommUtils
 
         #region type tests
 
-        /// <summary>Explicit strings: code 800 + length.</summary>
+        /// <summary>Explicit strings: code 800 + length in characters (one byte each), 801..899.</summary>
         public const int ExplicitStringBase = 800;
         public const int ExplicitStringLast = 899;
 
@@ -36,6 +36,11 @@ namespace CommUtils
         {
             return type == (int)IECDataTypes.WSTRING;
         }
+
+        /// <summary>Encoding of the byte strings (STRING and the explicit strings, which the drive
+        /// also reports as STRING): one byte a character, so that an explicit string's size
+        /// (type - 800) is its length in characters.</summary>
+        private static readonly Encoding ByteText = Encoding.GetEncoding(28591);
 
         /// <summary>A drive-defined structure type: positive, neither a base nor a string type.</summary>
         public bool IsSpecialType(int type)
@@ -218,7 +223,7 @@ namespace CommUtils
                     }
                     string text = IsWide(type)
                         ? Encoding.Unicode.GetString(data, offset, length - (length % 2))
-                        : Encoding.UTF8.GetString(data, offset, length);
+                        : ByteText.GetString(data, offset, length);
                     int end = text.IndexOf('\0');
                     result = end >= 0 ? text.Substring(0, end) : text;
                     return true;
@@ -280,7 +285,7 @@ namespace CommUtils
         /// its size, STRING and WSTRING as long as the text with a closing zero.</summary>
         public byte[] StringToBinary(string value, int type)
         {
-            byte[] text = IsWide(type) ? Encoding.Unicode.GetBytes(value ?? string.Empty) : Encoding.UTF8.GetBytes(value ?? string.Empty);
+            byte[] text = IsWide(type) ? Encoding.Unicode.GetBytes(value ?? string.Empty) : ByteText.GetBytes(value ?? string.Empty);
             int size = GetIECSize(type);
             if (size == 0)
             {

@@ -1,7 +1,7 @@
 // Stand-in for the maker's communication framework: CommUtils.IECDataTypes (the IEC 61131 type
 // codes a drive reports for its values) and CommUtils.Language. The numbering is this stand-in's:
-// base types 1..19, STRING+n (0..99) a string of n bytes, WSTRING+n a wide string of n characters;
-// any other positive code is a drive-defined special (structure) type.
+// base types 1..21 (STRING and WSTRING sized by their value), 800+n (801..899) an explicit string
+// of n characters, one byte each; any other positive code is a drive-defined special (structure) type.
 namespace CommUtils
 {
     public enum IECDataTypes

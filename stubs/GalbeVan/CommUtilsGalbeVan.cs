@@ -3,18 +3,6 @@
 // callers.
 namespace CommUtils
 {
-    public partial class IECTypeConverter
-    {
-        /// <summary>
-        /// The bytes of one value to its text, under the name DeviceScan's IdentificationChecker
-        /// calls (the obfuscated name of ConvertToType(byte[], int, ref string)).
-        /// </summary>
-        public bool c63dbdce511fc05db0064f0a413efe684(byte[] data, int iecType, ref string value)
-        {
-            return ConvertToType(data, iecType, ref value);
-        }
-    }
-
     /// <summary>
     /// Special data types of the drives. The explicit string types 801..899 (text of at most
     /// type - 800 characters) share one format, registered under __EXPLICIT_VISIBLE_STRING.

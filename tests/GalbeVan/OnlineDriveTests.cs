@@ -137,6 +137,29 @@ namespace DCT.Tests.GalbeVan
         }
 
         [Fact]
+        public void Download_SetOfItemsByIDAndByAddress_ValuesReadBack()
+        {
+            using (OnlineDrive online = new OnlineDrive().Connect())
+            {
+                DriveCommunication communication = online.Drive.DriveCommunication;
+                byte status = 0;
+                string name = null;
+                List<string> values = null;
+                // An explicit string of 16 characters, two of them outside ASCII.
+                string sixteen = "P\u00e4\u00e4pumppu no 123";
+
+                Assert.True(communication.SetItemValueAsString(1101, (int)CommUtils.IECDataTypes.REAL, "4.5", ref status));
+                Assert.True(communication.SetItemValueAsString(1103, (int)CommUtils.IECDataTypes.UINT16, "1500", ref status));
+                Assert.True(communication.SetItemValueAsString(1, 80, 7, 816, sixteen, ref status));
+
+                Assert.True(communication.ReadMultipleValuesFromDrive(new List<CommUtils.clsMtr> { new CommUtils.clsID(1101), new CommUtils.clsID(1103) }, ref values));
+                Assert.Equal(new List<string> { "4.5", "1500" }, values);
+                Assert.True(communication.GetItemValueAsString(1, 80, 7, 816, ref name));
+                Assert.Equal(sixteen, name);
+            }
+        }
+
+        [Fact]
         public void Connect_DriveNotAnswering_FailsAndReportsAnError()
         {
             using (OnlineDrive online = new OnlineDrive())
@@ -253,6 +276,7 @@ namespace DCT.Tests.GalbeVan
                 Assert.Equal("Current limit", limit["Name"]);
                 Assert.Equal("150", limit["Max"]);
                 Assert.Equal("80", limit["Var_TABLE"]);
+                Assert.Equal("%", limit["UnitText"]);
             }
         }
 

@@ -176,6 +176,8 @@ namespace DriveSimulation
     public partial class DriveImage
     {
         public const int IDModule = clsMtr.IDModule;
+        /// <summary>Module by which the parameter services address a value by its ID (-2,0,ID).</summary>
+        public const int ParameterIDModule = -2;
         public const int SystemModule = 998;
 
         /// <summary>Variable IDs with a meaning of their own.</summary>

@@ -167,7 +167,8 @@ namespace DriveSimulation
                 case EMIService.GetParameterValue:
                     {
                         a.UInt16();
-                        int module = a.UInt16(), table = a.UInt16(), row = a.UInt16();
+                        int module = (short)a.UInt16(), table = a.UInt16(), row = a.UInt16();
+                        ParameterByID(ref module, ref table, ref row);
                         int type;
                         byte[] value;
                         if (!m_image.TryGetValue(module, table, row, out type, out value))
@@ -180,7 +181,8 @@ namespace DriveSimulation
                 case EMIService.SetParameterValue:
                     {
                         a.UInt16();
-                        int module = a.UInt16(), table = a.UInt16(), row = a.UInt16();
+                        int module = (short)a.UInt16(), table = a.UInt16(), row = a.UInt16();
+                        ParameterByID(ref module, ref table, ref row);
                         return m_image.SetValue(module, table, row, a.Block());
                     }
                 case EMIService.GetRowCount:
@@ -364,6 +366,18 @@ namespace DriveSimulation
                     return FileService(service, a, p);
             }
             return EMIResult.UnknownService;
+        }
+
+        /// <summary>The parameter services address a value by its ID as -2,0,ID: the variable of
+        /// that ID (999,ID,0).</summary>
+        private static void ParameterByID(ref int module, ref int table, ref int row)
+        {
+            if (module == DriveImage.ParameterIDModule && table == 0)
+            {
+                module = DriveImage.IDModule;
+                table = row;
+                row = 0;
+            }
         }
 
         /// <summary>Reads the user, module, table and row of a table request.</summary>
