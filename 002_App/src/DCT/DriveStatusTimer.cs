@@ -43,7 +43,7 @@ namespace DCT
                 {
                     if (drv != null)
                     {
-                        if (drv.IsOnline && drv.Mode == DriveProperties.RunMode.DCTool)
+                        if (drv.IsOnline && drv.Mode == (int)DriveMode.Online)
                         {   // Request motor status from the drive
                             drv.GetMotorStatus();
                         }

@@ -243,13 +243,13 @@ namespace DCT
 			{
 				// The drive has dropped out of communication mode while still online, so the state
 				// restarts at Connect and the retry count goes back to zero.
-				if (m_drive.Mode != CommunicationManager.Mode.COMMUNICATION && m_drive.IsOnline)
+				if (m_drive.Mode != (int)DriveMode.Online && m_drive.IsOnline)
 				{
 					m_communicationOnline = false;
 					m_workerState = WorkerState.Connect;
 					m_reconnectCount = 0;
 				}
-				if (m_drive.Mode == CommunicationManager.Mode.COMMUNICATION)
+				if (m_drive.Mode == (int)DriveMode.Online)
 				{
 					m_communicationOnline = true;
 				}
@@ -311,7 +311,7 @@ namespace DCT
                                 {
                                     m_drive.SetWorkingStatus(Drive.WorkingStatusSource.TAB_WINDOW, m_languageManager.GetValueFromLanguageFileByID("lang_text_dct_parameter_0014"), true);
 
-                                    if (m_drive.Mode == CommunicationManager.Mode.COMMUNICATION)
+                                    if (m_drive.Mode == (int)DriveMode.Online)
                                     {
                                         m_communicationOnline = true;
 

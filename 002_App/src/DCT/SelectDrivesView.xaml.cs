@@ -208,23 +208,23 @@ namespace DCT
                 Drive drive = new Drive(DriveProperties.DriveType.Normal);
                 drive.CommunicationManager.SetConnection(window.SelectedList[i].Connection);
 
-                // The baud rate follows the model: VT200 9600, VT500 57600, VT1000 115200. Any
+                // The baud rate follows the model: JalravoRS2 9600, JalravoMi 57600, JalravoRCM 115200. Any
                 // other model is skipped entirely by the continue below.
                 switch (window.SelectedList[i].DriveModelType)
                 {
-                    case (int)Globals.DriveModelType.VT200:
+                    case (int)DriveProperties.DriveModelType.JalravoRS2:
                         {
-                            drive.CommunicationSettings.Baudrate = Globals.CommunicationTransferRates.Baudrate9600;
+                            drive.CommunicationSettings.Baudrate = 9600;
                             break;
                         }
-                    case (int)Globals.DriveModelType.VT500:
+                    case (int)DriveProperties.DriveModelType.JalravoMi:
                         {
-                            drive.CommunicationSettings.Baudrate = Globals.CommunicationTransferRates.Baudrate57600;
+                            drive.CommunicationSettings.Baudrate = 57600;
                             break;
                         }
-                    case (int)Globals.DriveModelType.VT1000:
+                    case (int)DriveProperties.DriveModelType.JalravoRCM:
                         {
-                            drive.CommunicationSettings.Baudrate = Globals.CommunicationTransferRates.Baudrate115200;
+                            drive.CommunicationSettings.Baudrate = 115200;
                             break;
                         }
                     default:

@@ -266,7 +266,7 @@ namespace DCT
 
             // Live values are shown only when the drive is online and in normal mode; any other
             // mode falls through to the reset branch.
-            if (drive != null && drive.IsOnline && drive.Mode == TargetInfo.ModeOfOperation.NORMAL_MODE)
+            if (drive != null && drive.IsOnline && drive.Mode == (int)DriveMode.Online)
             {
                 CommMode.Text = App.Language.GetValueFromLanguageFileByID("lang_text_dct_0081");
                 CommModeLed.Fill = StatusGreenLed;

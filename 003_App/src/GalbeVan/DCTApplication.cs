@@ -19,6 +19,15 @@ namespace GalbeVan
         Mondeo      = 100,
         // The name some callers use for Undefined.
         NOT_DEFINED = Undefined,
+        // Models the DCT views tell apart by name; the ids the drives report for them are the
+        // hidden values TargetInfo.Model maps from.
+        NT_0150_V103 = 11,
+        NT_0300_V103 = 12,
+        VFC_10100_E_BV_200 = 101,
+        TTC250 = 200,
+        TTC500 = 201,
+        TTC500_IIA = 202,
+        Neptune = 300,
     }
 
     public delegate void UpdateDriveNameEventDelegate();

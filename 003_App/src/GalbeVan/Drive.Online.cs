@@ -81,23 +81,23 @@ namespace GalbeVan
 
 			m_driveCommunication = new DriveCommunication(this, m_communicationManager, USER_ID);
 			m_driveCommunication.GroupReadyEvent += OnGroupReady;
-			Identify();
+			if (!Identify(m_communicationSettings.Info))
+				throw new TimeoutException("Drive " + DriveName + " does not answer.");
 			IsOnline = true;
 		}
 
 		/// <summary>
 		/// Reads the identification structure of the drive and fills the target info from it and
-		/// from the supported device it names.
+		/// from the supported device it names. False when the drive does not answer.
 		/// </summary>
-		private void Identify()
+		private bool Identify(TargetInfo info)
 		{
 			int? timeoutMs = CommunicationTimeout.HasValue ? CommunicationTimeout.Value * 1000 : (int?)null;
 			IdentificationChecker checker = new IdentificationChecker(m_communicationManager.CommunicationObject, timeoutMs);
 			IdentificationStructure identification;
 			if (!checker.CheckIdentification(out identification))
-				throw new TimeoutException("Drive " + DriveName + " does not answer.");
+				return false;
 
-			TargetInfo info = m_communicationSettings.Info;
 			info.MCode = checker.GetAsString(identification.WelvoviaCode);
 			info.DeviceType = identification.DeviceType;
 			info.SerialNumber = checker.GetAsString(identification.SerialNumber);
@@ -119,6 +119,7 @@ namespace GalbeVan
 			{
 				EventStorage.AddEvent(new DCTEvent("Version information of " + DriveName + " not read. " + EventDefinitionManager.FormatException(e.Message), DriveName, DCTEvent.EventType.Warning));
 			}
+			return true;
 		}
 
 		/// <summary>
@@ -183,11 +184,16 @@ namespace GalbeVan
 		}
 
 		/// <summary>
-		/// Reads the identification of the drive from the drive info values.
+		/// Reads the identification of the drive again; a drive that does not answer gives a
+		/// target info without model type (0).
 		/// </summary>
-		public bool CheckDriveInformation()
+		public TargetInfo CheckDriveInformation()
 		{
-			return m_isOnline && m_driveCommunication != null;
+			TargetInfo info = new TargetInfo();
+			info.DriveName = m_communicationSettings.Info.DriveName;
+			if (m_isOnline && m_driveCommunication != null)
+				Identify(info);
+			return info;
 		}
 
 		/// <summary>

@@ -42,6 +42,11 @@ namespace GalbeVan
 			return true;
 		}
 		
+		public void Init(string name)
+		{
+			Init(name, string.Empty);
+		}
+
 		public void Init(string name, string sNotAvaiableText)
 		{
 			m_rootDriveInfoGroup = new DriveInfoGroup(name, name);
@@ -281,6 +286,10 @@ namespace GalbeVan
 		{
 
 		}
+
+		public DriveInfoGroup(string UItext) : this(UItext, UItext)
+		{
+		}
 		
 		/// <summary>
 		/// Elements that are neither a group nor an item are ignored. Accepted elements get this
@@ -359,6 +368,8 @@ namespace GalbeVan
 		public enum DriveInfoItemType
 		{
 			Normal,
+			// The name the DCT views use for Normal.
+			STANDARD = Normal,
 			SLOTC_Name,
 			SLOTC_Serial,
 			SLOTD_Name,
@@ -371,7 +382,12 @@ namespace GalbeVan
 			POWER1_BoardLabel,
 			POWER1_ModuleLabel,
 			POWER1_ProductLabel,
-			POWER1_FreqConverterProductLabel
+			POWER1_FreqConverterProductLabel,
+			MONDEO_ENGINEERING_SW_VERSION,
+			MONDEO_ENGINEERING_SW_SERIAL_NUMBER,
+			MONDEO_ADDITIONAL_SW_VERSION,
+			MONDEO_ADDITIONAL_SW_SERIAL_NUMBER,
+			MONDEO_COMPLETE_DEVICE_SERIALNUMBER
 		};
 
 		private DriveInfoItemType m_type = DriveInfoItemType.Normal;
@@ -392,6 +408,14 @@ namespace GalbeVan
 				//Special case; ID 0 is CHECKSUM
 				m_ready = true;
 			}
+		}
+
+		public DriveInfoItem(string UItext, string value, CommUtils.clsMtr mtr, bool update) : this(UItext, UItext, value, mtr, update)
+		{
+		}
+
+		public DriveInfoItem(string UItext, string value, CommUtils.clsMtr mtr, bool update, DriveInfoItemType type) : this(UItext, UItext, value, mtr, update, type)
+		{
 		}
 
 		public DriveInfoItem(string name, string UItext, string value, CommUtils.clsMtr mtr, bool update, DriveInfoItemType type) : this(name, UItext, value, mtr, update)

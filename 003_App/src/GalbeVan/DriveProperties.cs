@@ -32,6 +32,16 @@ namespace GalbeVan
 		}
 
 		/// <summary>
+		/// Model type ids of the drives a scan finds (TargetInfo.DriveModelType).
+		/// </summary>
+		public enum DriveModelType
+		{
+			JalravoRS2 = (int)DriveModel.Micro,
+			JalravoMi = (int)DriveModel.Twenty,
+			JalravoRCM = (int)DriveModel.Mondeo
+		}
+
+		/// <summary>
 		/// A enumeration for Type of File
 		/// </summary>
 		public enum FileKind

@@ -51,6 +51,8 @@ namespace GalbeVan
 		public const int ATTRIBUTE_BITFIELD = 0x20;
 		/// <summary>A group whose Attributes carry this bit is read when the tree opens.</summary>
 		public const int ATTRIBUTE_LOADED = 0x40;
+		/// <summary>The drive keeps the value of an item with this bit only until power off.</summary>
+		public const int ATTRIBUTE_NOT_SAVED = 0x80;
 
 		/// <summary>IEC type of an attribute without type information.</summary>
 		public const int IEC_TYPE_NONE = 0;
@@ -284,6 +286,26 @@ namespace GalbeVan
 			}
 		}
 
+		/// <summary>
+		/// Name of the group the item stands in.
+		/// </summary>
+		public string ParentName
+		{
+			get
+			{
+				ItemGroup group = Parent as ItemGroup;
+				return group != null ? group.UIText : string.Empty;
+			}
+		}
+
+		/// <summary>
+		/// The item as a signal is listed: its index and its name.
+		/// </summary>
+		public string SignalName
+		{
+			get { return ItemIndex + " " + ItemName; }
+		}
+
 		public string ItemUnit
 		{
 			get { return GetAttributeText(TABLE_COLUMN_NAME_UNITTEXT); }
@@ -383,6 +405,19 @@ namespace GalbeVan
 		public bool TriggerSpecialFunctionAfterValueChange
 		{
 			get { return IsTrigger; }
+		}
+
+		public bool ParameterValueNotSavedOverPowerOff
+		{
+			get { return (Attributes & ATTRIBUTE_NOT_SAVED) != 0; }
+		}
+
+		/// <summary>
+		/// The item may not be changed now: its VisibleLock value is set.
+		/// </summary>
+		public bool Locked
+		{
+			get { return GetAttributeInt(TABLE_COLUMN_NAME_VISIBLELOCK, 0) != 0; }
 		}
 
 		public bool SetForHmiUser()
@@ -509,6 +544,31 @@ namespace GalbeVan
 				return false;
 			SetValue(text);
 			return true;
+		}
+
+		/// <summary>
+		/// Raw bytes of a special type value; null when the value is not held as bytes.
+		/// </summary>
+		public byte[] ItemValueAsArrayForSpecialType
+		{
+			get
+			{
+				object value = null;
+				GetValue(ref value);
+				return value as byte[];
+			}
+		}
+
+		/// <summary>
+		/// An item shown as a button (a trigger) starts its function: its value is written to the
+		/// drive.
+		/// </summary>
+		public void ButtonPressed()
+		{
+			if (m_drive == null || !m_drive.IsOnline)
+				return;
+			byte status = 0;
+			m_drive.WriteValue(this, false, ref status);
 		}
 
 		public bool HasValueChanged

@@ -51,6 +51,16 @@ namespace GalbeVan
         }
 
         /**
+        * @brief Constructor for a scanned device: serial number, description number, customer
+        * code and segment label stay unset.
+        */
+        public TargetInfo(int finalDriveType, String driveName, String brand, String driveType,
+                     String mcode, UInt16 deviceType)
+            : this(finalDriveType, driveName, brand, driveType, mcode, String.Empty, 0, deviceType, 0, 0)
+        {
+        }
+
+        /**
 		* @brief This property holds the "model"(Do not mix up with the MFC model objects used to save files! ) object corresponding to the drive type id
 		*
 		*/
