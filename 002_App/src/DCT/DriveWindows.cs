@@ -5,7 +5,6 @@ using System.Windows.Controls;
 using System.Windows.Data;
 using System.Printing;
 using System.Xml.Linq;
-using WPFPrinting;
 using GalbeVan;
 using RendaNia;
 using RendaNia.EventReporting;

@@ -37,6 +37,7 @@ namespace DCT
         public static RoutedUICommand CustomizeCmd = new RoutedUICommand("Customize", "Customize", typeof(MainWindow));
         public static RoutedUICommand ReloadBrandCmd = new RoutedUICommand("Reload brand", "ReloadBrand", typeof(MainWindow));
         public static RoutedUICommand AboutCmd = new RoutedUICommand("About", "About", typeof(MainWindow));
+        public static RoutedUICommand CheckForUpdatesCmd = new RoutedUICommand("Check for updates", "CheckForUpdates", typeof(MainWindow));
 
         #endregion
 
@@ -403,6 +404,20 @@ namespace DCT
         private void HelpCmd_Executed(object sender, ExecutedRoutedEventArgs e)
         {
             App.Help.OpenPage(Help.HelpManager.HelpPages.MainWindow);
+        }
+
+        /// <summary>
+        /// Asks the update servers for a newer version; the updater window opens only when there is one.
+        /// </summary>
+        private void CheckForUpdatesCmd_Executed(object sender, ExecutedRoutedEventArgs e)
+        {
+            DCT.Updater.UpdaterViewVM viewModel = new DCT.Updater.UpdaterViewVM(DCT.Updater.UpdateServerSettings.Servers, new DCT.Updater.UpdateLogger(), new global::App.Drives.UpdateDialogTexts(App.Language));
+            if (viewModel.CheckForUpdates())
+            {
+                viewModel.ParentView = new global::App.Drives.UpdaterWindow(viewModel);
+                viewModel.ParentView.Owner = this;
+                viewModel.ParentView.ShowDialog();
+            }
         }
 
         private void AboutCmd_Executed(object sender, ExecutedRoutedEventArgs e)

@@ -3129,9 +3129,9 @@ namespace DCT
 
 		#region Compare View
 
-		private CompareView InitCompareView()
+		private global::RendaNia.UIComponents.CompareView InitCompareView()
 		{
-			CompareView CV = new CompareView(
+			global::RendaNia.UIComponents.CompareView CV = new global::RendaNia.UIComponents.CompareView(
 										m_languageManager.GetValueFromLanguageFileByID("lang_text_dct_parameter_0029"),		// Title
 										m_languageManager.GetValueFromLanguageFileByID("lang_text_dct_parameter_0054"),		// Description
 										string.Empty,																		// Description2
@@ -3154,7 +3154,7 @@ namespace DCT
 
 		private bool? ShowCompareView(List<CompareRow> rows)
 		{
-			CompareView compareView = InitCompareView();
+			global::RendaNia.UIComponents.CompareView compareView = InitCompareView();
 
 			foreach (CompareRow row in rows)
 			{

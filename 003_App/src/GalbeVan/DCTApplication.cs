@@ -28,6 +28,8 @@ namespace GalbeVan
         TTC500 = 201,
         TTC500_IIA = 202,
         Neptune = 300,
+        New_Mode = 400,
+        drareza_workbench = 500,
     }
 
     public delegate void UpdateDriveNameEventDelegate();
