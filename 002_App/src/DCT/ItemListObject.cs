@@ -57,6 +57,29 @@ namespace DCT
         }
 
         /// <summary>
+        /// Editor of the value cell: text for what cannot be written and for special types (the
+        /// cell opens their editor itself), a button for triggers, a combo box for items with a
+        /// conversion table, else an edit box.
+        /// </summary>
+        public MultiComponentCell.CellComponentsTypes ComponentType
+        {
+            get
+            {
+                if (m_item == null)
+                    return MultiComponentCell.CellComponentsTypes.Invalid;
+                if (!m_item.IsWritable)
+                    return MultiComponentCell.CellComponentsTypes.Text;
+                if (m_item.ISSpecialType)
+                    return MultiComponentCell.CellComponentsTypes.Text;
+                if (m_item.IsTrigger)
+                    return MultiComponentCell.CellComponentsTypes.Button;
+                if (m_item.IsComboBox)
+                    return MultiComponentCell.CellComponentsTypes.Combo;
+                return MultiComponentCell.CellComponentsTypes.Edit;
+            }
+        }
+
+        /// <summary>
         /// Conversion table of the item, null when it has none.
         /// </summary>
         public ConvPairTable CPTable
