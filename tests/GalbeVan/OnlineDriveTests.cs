@@ -81,11 +81,12 @@ namespace DCT.Tests.GalbeVan
                 Drive drive = online.Drive;
                 online.Simulation.Image.ActiveFaults.Clear();
 
-                Assert.True(drive.WriteProcessData(2, 1, new byte[] { 0, 0, 0x03, 0xE8 }));
+                // 50.5 % as the operating bar writes it: percent × 10000 = 505000 (0x0007B4A8).
+                Assert.True(drive.WriteProcessData(2, 1, new byte[] { 0, 0x07, 0xB4, 0xA8 }));
                 Assert.True(drive.WriteDriveCommand(Drive.DriveCommand.Run));
 
-                Assert.Equal(1000, drive.GetSpeedReference());
-                Assert.Equal(1000, drive.GetActualSpeed());
+                Assert.Equal(50.5, drive.GetSpeedReference());
+                Assert.Equal(5050, drive.GetActualSpeed());
                 Assert.Equal((int)Drive.DriveState.Running, drive.GetMotorRunning());
                 Assert.True(drive.WriteDriveCommand(Drive.DriveCommand.Stop));
                 Assert.Equal(0, drive.GetActualSpeed());

@@ -446,13 +446,14 @@ namespace GalbeVan
 		}
 
 		/// <summary>
-		/// The speed reference given to the drive (process data word 2).
+		/// The speed reference given to the drive (process data word 2) in percent; the word
+		/// holds percent × 10000, as the operating bar writes it.
 		/// </summary>
-		public int GetSpeedReference()
+		public double GetSpeedReference()
 		{
 			uint word;
 			if (ReadProcessDataWord(PD_SPEED_REFERENCE_INDEX, out word))
-				return (int)(word & 0xFFFF);
+				return word / 10000.0;
 			return 0;
 		}
 

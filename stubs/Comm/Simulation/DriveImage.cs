@@ -362,7 +362,8 @@ namespace DriveSimulation
         }
 
         /// <summary>Writing process data: the control word's bit 0 runs the motor at the speed
-        /// reference; status bit 0 tells it runs, bit 3 that a fault is active.</summary>
+        /// reference (percent × 10000, as the operating bar writes it; the actual speed is given
+        /// in percent × 100 to fit its 16 bits); status bit 0 tells it runs, bit 3 that a fault is active.</summary>
         public void WriteProcessData(int index, byte[] data)
         {
             for (int i = 0; i + 3 < data.Length && index + i / 4 < ProcessData.Length; i += 4)
@@ -375,7 +376,7 @@ namespace DriveSimulation
         public void UpdateProcess()
         {
             bool run = (ProcessData[PDControl] & 0x1) != 0 && ActiveFaults.Count == 0;
-            ProcessData[PDActualSpeed] = run ? ProcessData[PDSpeedReference] & 0xFFFF : 0;
+            ProcessData[PDActualSpeed] = run ? ProcessData[PDSpeedReference] / 100 & 0xFFFF : 0;
             uint status = ProcessData[PDStatus] & ~0x9u;
             if (run) status |= 0x1;
             if (ActiveFaults.Count > 0) status |= 0x8;
