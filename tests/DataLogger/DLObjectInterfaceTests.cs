@@ -134,6 +134,9 @@ namespace DCT.Tests.DataLogger
                     Assert.True(dl.Control_ForceTrigger().OperationSuccessful);
                 }
                 Assert.Equal("/log/logdata3.vbn", dl.Log_GetLatestLogFilePath().ReturnValue);
+                // The listing holds more than the name; the paths come back cut after the
+                // extension, the latest first.
+                Assert.Equal(new[] { "/log/logdata3.vbn", "/log/logdata1.vbn", "/log/logdata2.vbn" }, dl.Log_GetLogFilePaths().ReturnValue);
 
                 DLFacadeReturn<DLSession> session = dl.Log_GetDataLoggerSession("/log/logdata3.vbn");
                 Assert.True(session.OperationSuccessful);

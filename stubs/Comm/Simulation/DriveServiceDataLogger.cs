@@ -265,10 +265,12 @@ namespace DriveSimulation
                             .Select(k => k.Substring(directory.Length))
                             .OrderBy(k => k, StringComparer.OrdinalIgnoreCase)
                             .ToList();
+                        // An entry is the name and, after a tab, the size in bytes: the data
+                        // logger cuts each entry after the file extension.
                         p.UInt16(names.Count);
                         foreach (string name in names)
                         {
-                            p.Text(name);
+                            p.Text(name + "\t" + m_image.Files[directory + name].Length);
                         }
                         return EMIResult.OK;
                     }
