@@ -92,14 +92,14 @@ namespace DCT.Tests.MultiMonitoring
         }
 
         [Fact]
-        public void GetPoints_RangeInMilliseconds_UnknownSignalGetsNull()
+        public void GetPoints_RangeInSeconds_UnknownSignalGetsNull()
         {
             var source = new DriveTrendDataSource(NewDrive("Drive 1"), null, new ManualClock(), new ListLogger());
             var speed = new Variable { Name = "Speed", Device = source.Devices[0] };
             source.AddSignal(speed);
             source.StartTime = System.DateTime.Now;
-            for (int ms = 1; ms <= 4; ms++)
-                source.AddPoint(speed, ms, ms * 2);
+            for (int sec = 1; sec <= 4; sec++)
+                source.AddPoint(speed, sec * 1000, sec * 2);
 
             IList<SamplePoint> read = null;
             source.GetPoints(speed, 2, 3, (s, signal, points) => read = points);

@@ -208,10 +208,11 @@ namespace App.Drives {
         public override void GetPoints(ISignal signal, double from, double to, SignalPointsReadEvent callback) {
             IsBusy = true;
             if (_buffers.ContainsKey(signal)) {
-                // The range arrives in milliseconds while points hold ticks, so both ends are
-                // scaled. For example, from=2 and to=3 keep ticks 20000 to 30000 inclusive. The
-                // filter runs on a list built from the buffer, not on the buffer itself.
-                callback(this, signal, _buffers[signal].ToList().FindAll(c => c.Tick >= from * TimeSpan.TicksPerMillisecond && c.Tick <= to * TimeSpan.TicksPerMillisecond));
+                // The range arrives in seconds, as the recorder and the chart ask for it, while
+                // points hold ticks, so both ends are scaled. For example, from=2 and to=3 keep
+                // ticks 20000000 to 30000000 inclusive. The filter runs on a list built from the
+                // buffer, not on the buffer itself.
+                callback(this, signal, _buffers[signal].ToList().FindAll(c => c.Tick >= from * TimeSpan.TicksPerSecond && c.Tick <= to * TimeSpan.TicksPerSecond));
             }
             else {
                 // A signal without a buffer is answered with null rather than an empty list.
@@ -246,9 +247,10 @@ namespace App.Drives {
 
         public override PointDataSourceType Type => PointDataSourceType.Digital;
 
-        public override double MaxTick => _maxTick;
+        // The range is kept in milliseconds and given in seconds, the unit of its callers.
+        public override double MaxTick => _maxTick / 1000;
 
-        public override double MinTick => _minTick;
+        public override double MinTick => _minTick / 1000;
 
         public override void AddSignal(ISignal signal) {
             if (!_buffers.ContainsKey(signal)) {
