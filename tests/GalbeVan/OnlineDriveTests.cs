@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using DeviceScan;
 using DriveSimulation;
 using GalbeVan;
@@ -109,6 +110,9 @@ namespace DCT.Tests.GalbeVan
                 bool success = false;
                 Assert.True(online.Drive.UploadFaultsFromDrive(Drive.FaultType.AllFaults, ref success));
                 Assert.Equal(3, online.Drive.FaultGroup.Children.Count);
+                // The history's second fault is stored at 2025-12-30 17:40 (day 364 of the year).
+                Dictionary<string, string> time = ((ItemGroup)online.Drive.FaultGroup.Children[2]).Children.OfType<Item>().ToDictionary(i => i.ItemName, i => i.ItemValue);
+                Assert.Equal(new[] { "2025", "364", "17", "40" }, new[] { time["Year"], time["Day"], time["Hour"], time["Minute"] });
                 Assert.Equal(Drive.DriveFault.off2Active, online.Drive.IsFaulty());
                 Assert.True(communication.ClearActiveFaults(DriveModel.Micro));
                 Assert.Empty(communication.V20FaultActive());

@@ -55,7 +55,6 @@ namespace DriveSimulation
         public byte Counter;
         public string Text = string.Empty;
         public DateTime Time;
-        public ulong OperatingMs;
         public ushort SpecialDataType;
         public byte DeviceNumber;
         public ushort SpecialCode;
@@ -63,9 +62,10 @@ namespace DriveSimulation
 
         public const int RecordLength = 119;
 
-        /// <summary>Bytes 0-3 code, class, type flags, counter; 4-63 text (UTF-16LE); 64-71
-        /// operating time in ms (little-endian); 72-103 drive values at the fault (zero here);
-        /// 104-111 date and time (year LE, month, day, hour, minute, second, 0); 112-113 special
+        /// <summary>Bytes 0-3 code, class, type flags, counter; 4-63 text (UTF-16LE); 64-71 the
+        /// fault's time as the fault reader takes it (year, day of the year and hour 16-bit LE,
+        /// minute, second); 72-103 drive values at the fault (zero here); 104-111 date and time
+        /// (year LE, month, day, hour, minute, second, 0); 112-113 special
         /// data type, 114 device number, 115-116 special code, 117-118 subcode (little-endian).</summary>
         public byte[] ToRecord()
         {
@@ -76,7 +76,11 @@ namespace DriveSimulation
             record[3] = Counter;
             byte[] text = Encoding.Unicode.GetBytes(Text ?? string.Empty);
             Array.Copy(text, 0, record, 4, Math.Min(60, text.Length));
-            Array.Copy(BitConverter.GetBytes(OperatingMs), 0, record, 64, 8);
+            Array.Copy(BitConverter.GetBytes((ushort)Time.Year), 0, record, 64, 2);
+            Array.Copy(BitConverter.GetBytes((ushort)Time.DayOfYear), 0, record, 66, 2);
+            Array.Copy(BitConverter.GetBytes((ushort)Time.Hour), 0, record, 68, 2);
+            record[70] = (byte)Time.Minute;
+            record[71] = (byte)Time.Second;
             record[104] = (byte)Time.Year;
             record[105] = (byte)(Time.Year >> 8);
             record[106] = (byte)Time.Month;

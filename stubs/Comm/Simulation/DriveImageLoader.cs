@@ -111,7 +111,6 @@ namespace DriveSimulation
                         Counter = (byte)Number(f, "counter", 1),
                         Text = Text(f, "text", string.Empty),
                         Time = DateTime.ParseExact(Text(f, "time", "2026-01-01T00:00:00"), "s", CultureInfo.InvariantCulture),
-                        OperatingMs = (ulong)Number(f, "operatingMs", 0),
                         SpecialCode = (ushort)Number(f, "specialCode", 0),
                         Subcode = (ushort)Number(f, "subcode", 0),
                         DeviceNumber = (byte)Number(f, "device", 0)
