@@ -45,7 +45,9 @@ namespace DCT.Tests.DataLogger
                 Assert.True(dl.SetCurrentSettings(MakeSettings()).OperationSuccessful);
                 DLFacadeReturn<DLSettings> current = dl.GetCurrentSettings();
                 Assert.True(current.OperationSuccessful);
-                Assert.Equal(new DLSettings(drive.Image.Files[logger.CurrentSettingsPath]).Config.SampleRate, current.ReturnValue.Config.SampleRate);
+                // The settings written stay in force after the reset that follows them.
+                Assert.Equal((ushort)125, current.ReturnValue.Config.SampleRate);
+                Assert.Equal((ushort)125, new DLSettings(drive.Image.Files[logger.CurrentSettingsPath]).Config.SampleRate);
 
                 Assert.True(dl.StartLogger().OperationSuccessful);
                 Assert.True(logger.Running);
@@ -59,6 +61,32 @@ namespace DCT.Tests.DataLogger
                 // A closed handle is refused by the drive: the failure comes back, nothing is thrown.
                 Assert.False(dl.StartLogger().OperationSuccessful);
                 Assert.False(logger.Running);
+            }
+        }
+
+        [Fact]
+        public void LoggerStartedWithATriggerSavesALogWhenTheDrivesValueMeetsIt()
+        {
+            using (SimulatedDrive drive = new SimulatedDrive())
+            {
+                DLSettings settings = new DLSettings();
+                settings.Signals.Add(new DLSignal("MotorSpeed", SignalCategoryType.VariableName, "ApplicationVariable:MotorSpeed"));
+                settings.Triggers.Add(new DLTrigger("CurrentLimit", SignalCategoryType.VariableName, "ApplicationVariable:CurrentLimit"));
+                settings.Triggers.Add(new DLTrigger("100", SignalCategoryType.Constant, ""));
+                settings.Config.Operator = OperatorType.GreaterThan;
+                DLObjectInterface dl = new DLObjectInterface(1, Connect(drive));
+                Assert.True(dl.OpenConnection().OperationSuccessful);
+                Assert.True(dl.SetCurrentSettings(settings).OperationSuccessful);
+                Assert.True(dl.StartLogger().OperationSuccessful);
+
+                // CurrentLimit is 90: the trigger waits.
+                Assert.Equal(TriggerState.Running, dl.Status_GetStatusAndSignalValues().ReturnValue.ActualStatus.Buffer1TriggerState);
+                Assert.Empty(dl.Log_GetLogFilePaths().ReturnValue);
+
+                drive.Image.FindVariable(1, 80, 3).Value = BitConverter.GetBytes((ushort)120);
+                Assert.Equal(TriggerState.Trigged, dl.Status_GetStatusAndSignalValues().ReturnValue.ActualStatus.Buffer1TriggerState);
+                Assert.Equal(new[] { "/log/logdata1.vbn" }, dl.Log_GetLogFilePaths().ReturnValue);
+                Assert.True(dl.CloseConnection().OperationSuccessful);
             }
         }
 

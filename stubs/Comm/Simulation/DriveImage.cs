@@ -170,6 +170,8 @@ namespace DriveSimulation
         public uint Multiple = 1;
         public bool Running;
         public bool Triggered;
+        /// <summary>The trigger signal's value at the last check (for rising and falling edges).</summary>
+        public double? TriggerValue;
         public byte SavedFiles;
         public byte LatestFile;
         public List<SimDataLoggerSignal> Signals = new List<SimDataLoggerSignal>();

@@ -3,6 +3,7 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
+using System.Text;
 using CommUtils;
 using EMI;
 
@@ -87,6 +88,7 @@ namespace DriveSimulation
         private byte LoggerStatus(int infoType, WireWriter p)
         {
             SimDataLogger logger = m_image.DataLogger;
+            CheckTrigger();
             switch (infoType)
             {
                 case 1:
@@ -121,8 +123,9 @@ namespace DriveSimulation
             return EMIResult.BadRequest;
         }
 
-        /// <summary>1 default settings, 2 stop, 3 start, 4 delete files, 5 reset settings, 6 force
-        /// trigger, 7 lock log file n, 8 release log file n.</summary>
+        /// <summary>1 default settings, 2 stop, 3 start with the current settings, 4 delete files,
+        /// 5 reset the logger to the current settings as written, 6 force trigger, 7 lock log file
+        /// n, 8 release log file n.</summary>
         private byte LoggerControl(int command, int parameter)
         {
             SimDataLogger logger = m_image.DataLogger;
@@ -136,14 +139,13 @@ namespace DriveSimulation
                     logger.Running = false;
                     return EMIResult.OK;
                 case 3:
-                    // Starting takes the user's settings when they were sent.
-                    CopyFile(logger.UserSettingsPath, logger.CurrentSettingsPath);
                     if (!m_image.Files.ContainsKey(logger.CurrentSettingsPath))
                     {
                         return EMIResult.NotFound;
                     }
                     logger.Running = true;
                     logger.Triggered = false;
+                    logger.TriggerValue = null;
                     return EMIResult.OK;
                 case 4:
                     if (logger.Running)
@@ -160,8 +162,7 @@ namespace DriveSimulation
                     return EMIResult.OK;
                 case 5:
                     logger.Running = false;
-                    m_image.Files.Remove(logger.UserSettingsPath);
-                    CopyFile(logger.DefaultSettingsPath, logger.CurrentSettingsPath);
+                    logger.Triggered = false;
                     return EMIResult.OK;
                 case 6:
                     if (!logger.Running)
@@ -182,6 +183,163 @@ namespace DriveSimulation
                     return EMIResult.OK;
             }
             return EMIResult.BadRequest;
+        }
+
+        /// <summary>While the logger runs, the trigger of its current settings is checked on the
+        /// drive's values: the first trigger entry names the signal (1 variable name, 2
+        /// "module:table:row", 3 ID), the constants (5) are the levels, a bit mask (7, "0x..") is
+        /// applied to the value first, and a fault ID (6) fires while that fault is active. The
+        /// operator is the config's; REAL values are compared times 10000, as DCT writes their
+        /// levels. When it holds, the recording is triggered as by command 6.</summary>
+        private void CheckTrigger()
+        {
+            SimDataLogger logger = m_image.DataLogger;
+            byte[] file;
+            if (!logger.Running || !m_image.Files.TryGetValue(logger.CurrentSettingsPath, out file))
+            {
+                return;
+            }
+            Dictionary<string, List<Dictionary<string, string>>> tables = ReadSettingsTables(file);
+            List<Dictionary<string, string>> triggers, config;
+            if (!tables.TryGetValue("DL_TRIGGERS", out triggers) || !tables.TryGetValue("DL_CONFIG", out config))
+            {
+                return;
+            }
+            double? value = null;
+            long? mask = null;
+            List<double> levels = new List<double>();
+            bool fault = false;
+            foreach (Dictionary<string, string> trigger in triggers)
+            {
+                string signal = Cell(trigger, "Signal").Trim();
+                double level;
+                switch (Cell(trigger, "Category"))
+                {
+                    case "1":
+                    case "2":
+                    case "3":
+                        if (value == null)
+                        {
+                            value = SignalValue(Cell(trigger, "Category"), signal);
+                        }
+                        break;
+                    case "5":
+                        if (double.TryParse(signal, NumberStyles.Float, CultureInfo.InvariantCulture, out level))
+                        {
+                            levels.Add(level);
+                        }
+                        break;
+                    case "6":
+                        fault |= m_image.ActiveFaults.Any(f => f.Code.ToString(CultureInfo.InvariantCulture) == signal);
+                        break;
+                    case "7":
+                        long bits;
+                        if (long.TryParse(signal.StartsWith("0x", StringComparison.OrdinalIgnoreCase) ? signal.Substring(2) : signal, NumberStyles.HexNumber, CultureInfo.InvariantCulture, out bits))
+                        {
+                            mask = bits;
+                        }
+                        break;
+                }
+            }
+            if (value != null && mask != null)
+            {
+                value = (long)value.Value & mask.Value;
+            }
+            string op = config.Where(r => Cell(r, "Define") == "Operator").Select(r => Cell(r, "Value")).FirstOrDefault();
+            bool fired = fault || (value != null && levels.Count > 0 && Holds(op, value.Value, logger.TriggerValue, levels));
+            logger.TriggerValue = value;
+            if (fired)
+            {
+                logger.Triggered = true;
+                logger.Running = false;
+                SaveLog();
+            }
+        }
+
+        private static bool Holds(string op, double v, double? previous, List<double> levels)
+        {
+            double l1 = levels[0], l2 = levels.Count > 1 ? levels[1] : l1;
+            switch (op)
+            {
+                case ">=": return v >= l1;
+                case ">": return v > l1;
+                case "<=": return v <= l1;
+                case "<": return v < l1;
+                case "==": return v == l1;
+                case "!=": return v != l1;
+                case "^=": return previous < l1 && v >= l1;
+                case "v=": return previous > l1 && v <= l1;
+                case ">x>": return v < l1 && v > l2;
+                case "<x<": return v > l1 || v < l2;
+            }
+            return false;
+        }
+
+        /// <summary>The value of a trigger signal as a number; null when the drive has no such signal.</summary>
+        private double? SignalValue(string category, string signal)
+        {
+            int type = 0;
+            byte[] bytes = null;
+            string[] mtr = signal.Split(':');
+            int id, module, table, row;
+            bool found = category == "1" ? FindByName(signal, out type, out bytes)
+                : category == "2" ? mtr.Length == 3 && int.TryParse(mtr[0], out module) && int.TryParse(mtr[1], out table)
+                    && int.TryParse(mtr[2], out row) && m_image.TryGetValue(module, table, row, out type, out bytes)
+                : int.TryParse(signal, out id) && m_image.TryGetVariableByID(id, out type, out bytes);
+            string text = null;
+            double value;
+            if (!found || !m_converter.ConvertToType(bytes, type, ref text) || !double.TryParse(text, NumberStyles.Float, CultureInfo.InvariantCulture, out value))
+            {
+                return null;
+            }
+            return type == (int)IECDataTypes.REAL ? value * 10000 : value;
+        }
+
+        private bool FindByName(string name, out int type, out byte[] value)
+        {
+            SimVariable variable = m_image.Variables.Values.FirstOrDefault(v => string.Equals(v.Name, name, StringComparison.OrdinalIgnoreCase));
+            type = variable != null ? variable.Type : 0;
+            value = variable != null ? variable.Value : null;
+            return variable != null;
+        }
+
+        private static string Cell(Dictionary<string, string> row, string column)
+        {
+            string cell;
+            return row.TryGetValue(column, out cell) ? cell : string.Empty;
+        }
+
+        /// <summary>The tables of a settings file: lines of tab-separated cells, each table
+        /// opened by a "\$TABLE", name, attribute line and its column names.</summary>
+        private static Dictionary<string, List<Dictionary<string, string>>> ReadSettingsTables(byte[] file)
+        {
+            Dictionary<string, List<Dictionary<string, string>>> tables = new Dictionary<string, List<Dictionary<string, string>>>();
+            List<Dictionary<string, string>> rows = null;
+            string[] columns = null;
+            foreach (string line in Encoding.UTF8.GetString(file).Split('\n'))
+            {
+                string[] cells = line.TrimEnd('\r').Split('\t');
+                if (cells[0] == "\\$TABLE" && cells.Length > 1)
+                {
+                    rows = new List<Dictionary<string, string>>();
+                    tables[cells[1]] = rows;
+                    columns = null;
+                }
+                else if (rows != null && columns == null)
+                {
+                    columns = cells;
+                }
+                else if (rows != null && line.Trim().Length > 0)
+                {
+                    Dictionary<string, string> row = new Dictionary<string, string>();
+                    for (int i = 0; i < columns.Length; i++)
+                    {
+                        row[columns[i]] = i < cells.Length ? cells[i] : string.Empty;
+                    }
+                    rows.Add(row);
+                }
+            }
+            return tables;
         }
 
         /// <summary>A triggered recording becomes the next log file of the ring of MaxFiles files,
