@@ -76,25 +76,32 @@ namespace DCT.Tests.SUT
         }
 
         [Fact]
-        public void FilterListCriteriaMarkMatchingSegments()
+        public void FilterListSelectsWhatTheUnattendedRunPrograms()
         {
-            ItemNode root = new ItemNode();
-            root.Name = "project";
-            ItemNode alpha = Segment(root, "Alpha_1");
-            ItemNode beta = Segment(root, "Beta_2");
-            ItemNode gamma = Segment(root, "Gamma");
-            beta.ControlBits = "0101";
+            string project = Path.Combine(m_folder, "board.vcx");
+            File.WriteAllText(project, "<Project Name='Board' Identifier='B1' Version='2'><Connection Kind='Serial' Address='COM1' Parameter='115200'/>" +
+                "<Configuration Name='Full'><Item Name='Alpha_1'><Action Name='EraseFlash' Path='2:'/></Item>" +
+                "<Item Name='Beta_2' ControlBits='0101'><Action Name='EraseFlash' Path='3:'/></Item>" +
+                "<Item Name='Gamma'><Action Name='EraseFlash' Path='4:'/></Item></Configuration></Project>");
+            ProgramDomain domain = new ProgramDomain();
+            Assert.True(domain.LoadFile(project));
+            Assert.True(domain.Run(false, false));
+            ItemNode root = domain.Project.RootNode;
 
             FilterListParser parser = new FilterListParser(new Host());
             parser.LoadFilterList(WriteFilterList(
                 "<Element Name=\"SetControlBits\" Value=\"beta.2.setcontrolbits.on\"/>",
                 "<Element Name=\"SetGroupEnableDisable\" Value=\"alpha.1\"/>"));
+            Assert.True(parser.TryLoadRules(domain.Project));
+            // As the main window's ApplyFilterRules: the root node is the one rule.
+            domain.ApplyRules(new List<ItemNode> { root });
+            domain.Finish();
 
-            Assert.True(parser.TryLoadRules(new RuleSource(root)));
-            Assert.True(alpha.Selected);
-            Assert.False(beta.Selected);
-            Assert.True(beta.IsControlBits);
-            Assert.False(gamma.Selected);
+            Assert.True(((ItemNode)root.Children[0]).Selected);
+            Assert.False(((ItemNode)root.Children[1]).Selected);
+            Assert.True(((ItemNode)root.Children[1]).IsControlBits);
+            Assert.False(((ItemNode)root.Children[2]).Selected);
+            Assert.Equal(1, domain.TotalCount);
         }
 
         [Fact]

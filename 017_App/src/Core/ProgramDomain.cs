@@ -276,7 +276,9 @@ namespace App
         }
 
         /// <summary>
-        /// Marks the given items for programming and starts the programming run.
+        /// Marks the given items for programming, each as it is given (the items below it keep
+        /// the selection the options tree or the filter list gave them), and starts the
+        /// programming run.
         /// </summary>
         public void ApplyRules(List<ItemNode> rules)
         {
@@ -286,7 +288,7 @@ namespace App
             }
             foreach (ItemNode rule in rules)
             {
-                RuleApplier.Apply(rule, true, m_debug);
+                rule.Selected = true;
             }
             Succeeded = false;
             ErrorMessage = string.Empty;
