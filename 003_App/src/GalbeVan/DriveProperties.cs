@@ -19,16 +19,14 @@ namespace GalbeVan
 		public enum DriveType
 		{
 			None,
-			Normal,
-			Servo,
-			AFE,
-			Real,
-			Device,
-			COMMUNICATION,
-			OFFLINE,
-			File,
-			Monitor,
-			USERSET
+			Primary,
+			Secondary,
+			Tertiary,
+			// The names the views use for the three kinds: a drive reached online, a parameter file
+			// opened offline and a user set.
+			COMMUNICATION = Primary, Normal = Primary, Servo = Primary, Device = Primary, Real = Primary,
+			OFFLINE = Secondary, File = Secondary,
+			USERSET = Tertiary, AFE = Tertiary, Monitor = Tertiary
 		}
 
 		/// <summary>
