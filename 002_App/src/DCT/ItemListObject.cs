@@ -128,6 +128,11 @@ namespace DCT
             get { return m_item == null ? string.Empty : m_item.ItemMax; }
         }
 
+        public string Help
+        {
+            get { return m_item == null ? string.Empty : m_item.GetItemHelp(); }
+        }
+
         /// <summary>
         /// The value as shown; setting it stores an edited value (scaled by the item's decimals).
         /// </summary>

@@ -15,37 +15,32 @@ namespace RendaNia
     /// </summary>
     public enum ColumnName
     {
-        Name = 0,
-        Description = 1,
-        Min = 2,
-        Max = 3,
-        Default = 4,
-        Scale = 5,
-        Unit = 6,
-        OffLineValue = 7,
-        OnLineValue = 8,
+        Index = 0,
+        VariableText = 1,
+        Value = 2,
+        Default = 3,
+        Unit = 4,
+        Min = 5,
+        Max = 6,
+        ID = 7,
+        Help = 8,
         Comment,
         AccessLevel,
         Unique,
         NonVolatile,
         Dangerous,
         ControlActive,
-        Index,
-        Help,
         ASSIGNED_VALUE,
         Date,
         Hour,
         Number,
         Reset,
-        Value,
         Factor,
         DeWeiIndex,
         StarPoint,
         FactoryDefault,
         PreInitialValue,
-        InitialValue,
-        VariableText,
-        ID
+        InitialValue
     };
 
     #endregion Module Directory

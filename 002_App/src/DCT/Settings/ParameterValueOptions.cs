@@ -198,33 +198,33 @@ namespace DCT.Settings
             }
 
             // Only 1 selects the online layout; every other value, including negatives, gets the
-            // standalone one. The two layouts differ only in the second flag of the OnLineValue
+            // standalone one. The two layouts differ only in the second flag of the Help
             // column.
             switch (order)
             {
                 case 1:
                     //on Line
-                    this.TableColumns.Add(new ColumnOption(true, true, Convert.ToInt32(0), ColumnName.Name, DCTSettingsForm.ParamIndex));
-                    this.TableColumns.Add(new ColumnOption(true, true, Convert.ToInt32(1), ColumnName.Description, DCTSettingsForm.ParamInfo));
+                    this.TableColumns.Add(new ColumnOption(true, true, Convert.ToInt32(0), ColumnName.Index, DCTSettingsForm.ParamIndex));
+                    this.TableColumns.Add(new ColumnOption(true, true, Convert.ToInt32(1), ColumnName.VariableText, DCTSettingsForm.ParamInfo));
                     this.TableColumns.Add(new ColumnOption(true, true, Convert.ToInt32(2), ColumnName.Min, DCTSettingsForm.ParamMin));
                     this.TableColumns.Add(new ColumnOption(true, true, Convert.ToInt32(3), ColumnName.Max, DCTSettingsForm.ParamMax));
                     this.TableColumns.Add(new ColumnOption(true, false, Convert.ToInt32(4), ColumnName.Default, DCTSettingsForm.ParamDefault));
-                    this.TableColumns.Add(new ColumnOption(true, true, Convert.ToInt32(5), ColumnName.Scale, DCTSettingsForm.ParamScale));
+                    this.TableColumns.Add(new ColumnOption(true, true, Convert.ToInt32(5), ColumnName.ID, DCTSettingsForm.ParamScale));
                     this.TableColumns.Add(new ColumnOption(true, false, Convert.ToInt32(6), ColumnName.Unit, DCTSettingsForm.ParamUnit));
-                    this.TableColumns.Add(new ColumnOption(true, true, Convert.ToInt32(7), ColumnName.OffLineValue, DCTSettingsForm.ParamOfflineValue));
-                    this.TableColumns.Add(new ColumnOption(true, true, Convert.ToInt32(8), ColumnName.OnLineValue, DCTSettingsForm.ParamOnlineValue));
+                    this.TableColumns.Add(new ColumnOption(true, true, Convert.ToInt32(7), ColumnName.Value, DCTSettingsForm.ParamOfflineValue));
+                    this.TableColumns.Add(new ColumnOption(true, true, Convert.ToInt32(8), ColumnName.Help, DCTSettingsForm.ParamOnlineValue));
                     break;
                 default:
                     //standalone
-                    this.TableColumns.Add(new ColumnOption(true, true, Convert.ToInt32(0), ColumnName.Name, DCTSettingsForm.ParamIndex));
-                    this.TableColumns.Add(new ColumnOption(true, true, Convert.ToInt32(1), ColumnName.Description, DCTSettingsForm.ParamInfo));
+                    this.TableColumns.Add(new ColumnOption(true, true, Convert.ToInt32(0), ColumnName.Index, DCTSettingsForm.ParamIndex));
+                    this.TableColumns.Add(new ColumnOption(true, true, Convert.ToInt32(1), ColumnName.VariableText, DCTSettingsForm.ParamInfo));
                     this.TableColumns.Add(new ColumnOption(true, true, Convert.ToInt32(2), ColumnName.Min, DCTSettingsForm.ParamMin));
                     this.TableColumns.Add(new ColumnOption(true, true, Convert.ToInt32(3), ColumnName.Max, DCTSettingsForm.ParamMax));
                     this.TableColumns.Add(new ColumnOption(true, false, Convert.ToInt32(4), ColumnName.Default, DCTSettingsForm.ParamDefault));
-                    this.TableColumns.Add(new ColumnOption(true, true, Convert.ToInt32(5), ColumnName.Scale, DCTSettingsForm.ParamScale));
+                    this.TableColumns.Add(new ColumnOption(true, true, Convert.ToInt32(5), ColumnName.ID, DCTSettingsForm.ParamScale));
                     this.TableColumns.Add(new ColumnOption(true, false, Convert.ToInt32(6), ColumnName.Unit, DCTSettingsForm.ParamUnit));
-                    this.TableColumns.Add(new ColumnOption(true, true, Convert.ToInt32(7), ColumnName.OffLineValue, DCTSettingsForm.ParamOfflineValue));
-                    this.TableColumns.Add(new ColumnOption(true, false, Convert.ToInt32(8), ColumnName.OnLineValue, DCTSettingsForm.ParamOnlineValue));
+                    this.TableColumns.Add(new ColumnOption(true, true, Convert.ToInt32(7), ColumnName.Value, DCTSettingsForm.ParamOfflineValue));
+                    this.TableColumns.Add(new ColumnOption(true, false, Convert.ToInt32(8), ColumnName.Help, DCTSettingsForm.ParamOnlineValue));
                     break;
             }
 
@@ -383,8 +383,7 @@ namespace DCT.Settings
         {
             foreach (ColumnOption col in this.TableColumns)
             {
-                // Only the first matching column is changed. Neither default layout adds a column
-                // with this name, so on default settings this does nothing.
+                // Only the first matching column is changed.
                 if (col.Name == ColumnName.Index)
                 {
                     col.Visible = visible;
@@ -420,7 +419,7 @@ namespace DCT.Settings
             foreach (ColumnOption Co in TableColumns)
             {
                 // Returns the Active flag, not Visible, of the first Help column. It returns false
-                // when no Help column exists, which holds for both default layouts.
+                // when no Help column exists.
                 if (Co.Name == ColumnName.Help)
                 {
                     return Co.Active;
