@@ -1481,56 +1481,56 @@ namespace DCT
 			// case. Columns with other names are never searched.
 			while (App.Options.ParameterAndValueOptions.NextColumn(out co))
 			{
-				if (co.Name.Equals("Index"))
+				if (co.Name == ColumnName.Index)
 				{
 					if (lito.Item.ItemIndex.ToLower().Contains(searchWord.ToLower()))
 					{
 						matchFound = true;
 					}
 				}
-				else if (co.Name.Equals("VariableText"))
+				else if (co.Name == ColumnName.VariableText)
 				{
 					if (lito.Item.ItemName.ToLower().Contains(searchWord.ToLower()))
 					{
 						matchFound = true;
 					}
 				}
-				else if (co.Name.Equals("Value"))
+				else if (co.Name == ColumnName.Value)
 				{
 					if (lito.Item.ItemFormattedValue.ToLower().Contains(searchWord.ToLower()))
 					{
 						matchFound = true;
 					}
 				}
-				else if (co.Name.Equals("Min"))
+				else if (co.Name == ColumnName.Min)
 				{
 					if (lito.Item.ItemMin.ToLower().Contains(searchWord.ToLower()))
 					{
 						matchFound = true;
 					}
 				}
-				else if (co.Name.Equals("Max"))
+				else if (co.Name == ColumnName.Max)
 				{
 					if (lito.Item.ItemMax.ToLower().Contains(searchWord.ToLower()))
 					{
 						matchFound = true;
 					}
 				}
-				else if (co.Name.Equals("Unit"))
+				else if (co.Name == ColumnName.Unit)
 				{
 					if (lito.Item.ItemUnit.ToLower().Contains(searchWord.ToLower()))
 					{
 						matchFound = true;
 					}
 				}
-				else if (co.Name.Equals("Default"))
+				else if (co.Name == ColumnName.Default)
 				{
 					if (lito.Item.ItemFormattedDefault.ToLower().Contains(searchWord.ToLower()))
 					{
 						matchFound = true;
 					}
 				}
-				else if(co.Name.Equals("ID"))
+				else if(co.Name == ColumnName.ID)
 				{
 					if (lito.Item.ItemID.ToString().ToLower().Contains(searchWord.ToLower()))
 					{
