@@ -542,6 +542,7 @@ namespace GalbeVan
 		public bool UploadFaultsFromDrive(FaultType type, ref bool success)
 		{
 			ItemGroup faults = new ItemGroup(this, ROOT_MODULE, ROOT_TABLE, 0);
+			faults.GroupLoadedFromDrive = true;
 			success = true;
 			if (type == FaultType.ActiveFaults || type == FaultType.AllFaults)
 				success &= AddFaults(faults, OnlineCommunication.V20FaultActive());
@@ -556,7 +557,13 @@ namespace GalbeVan
 			if (list == null)
 				return false;
 			foreach (V20Fault fault in list)
-				faults.AddElement(fault.BuildFaultItems(this));
+			{
+				// Each fault group is read whole, so it is marked loaded: the fault table shows
+				// only loaded groups, and the view would upload an unloaded one as a menu group.
+				ItemGroup group = fault.BuildFaultItems(this);
+				group.GroupLoadedFromDrive = true;
+				faults.AddElement(group);
+			}
 			return true;
 		}
 
