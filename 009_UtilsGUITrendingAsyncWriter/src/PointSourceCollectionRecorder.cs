@@ -267,9 +267,11 @@ namespace Utils.GUI.Trending.AsyncWriter
             // went through it are logged and dropped.
             if (_signalToLastSendSeconds.ContainsKey(signal))
             {
-                // Callback reads points[points.Count - 1] with no check, so an empty list throws.
-                // The source must only call back with at least one point. The stored value is in
-                // seconds, converted from the last tick of this batch.
+                // A source answers a range without new samples with an empty list; nothing is
+                // sent then and the last sent position stays.
+                if (points.Count == 0)
+                    return;
+                // The stored value is in seconds, converted from the last tick of this batch.
                 _signalToLastSendSeconds[signal] = DataSourceUtils.FromTickToSeconds(sender.PointTickUnit, points[points.Count - 1].Tick);
                 foreach (SamplePoint point in points)
                 {

@@ -92,6 +92,52 @@ namespace DCT.Tests.MultiMonitoring
         }
 
         [Fact]
+        public void RefreshWithoutNewSample_IsSkipped_LaterSamplesRecordedOnce()
+        {
+            NativeSqlite.PlaceBesideShadowCopy();
+            string folder = Path.Combine(Path.GetTempPath(), "dct-mm-" + Path.GetRandomFileName());
+            Directory.CreateDirectory(folder);
+            string path = Path.Combine(folder, "trend.db");
+            var logger = new ListLogger();
+            var clock = new ManualClock();
+            var source = new DriveTrendDataSource(NewDrive("Drive 8"), null, clock, logger);
+            var speed = new Variable { Name = "Speed", Device = source.Devices[0] };
+            source.AddSignal(speed);
+            var collection = new PointDataSourceCollection(0);
+            collection.AddDataSource(source);
+            var state = new ChartState(logger);
+            state.Initialize(collection, new AppendingBuffer());
+            var recorder = new PointSourceCollectionRecorder(collection, state, logger, new MonitorSQLiteSession(logger, path), TickUnit.Ticks);
+            Assert.True(recorder.Initialize());
+
+            // The sampler's passes: a sample and a refresh, a refresh with no new sample, a
+            // sample and a refresh.
+            source.StartTime = System.DateTime.Now;
+            source.AddPoint(speed, 1000, 10);
+            clock.CurrentTimeMs = 20000;
+            source.NotifyIfRefreshDue();
+            clock.CurrentTimeMs = 40000;
+            source.NotifyIfRefreshDue();
+            source.AddPoint(speed, 41000, 20);
+            clock.CurrentTimeMs = 60000;
+            source.NotifyIfRefreshDue();
+            recorder.Stop();
+            state.TearDown();
+
+            var storage = new MonitorSQLiteDBVer2(logger, "Data Source=" + path + ";Version=3;", new Database(1, path));
+            Assert.True(storage.SetConnection());
+            IList<IDevice> devices;
+            Assert.True(storage.TryLoadDevices(out devices));
+            IList<SignalContext> variables;
+            Assert.True(storage.TryLoadVariables(devices[0], out variables));
+            IList<SamplePoint> points;
+            Assert.True(storage.TryLoadPoints(variables.Single(), 0, long.MaxValue, out points));
+            Assert.Equal(new[] { 10000000L, 410000000L }, points.Select(p => p.Tick).OrderBy(t => t));
+            storage.CloseConnection();
+            Directory.Delete(folder, true);
+        }
+
+        [Fact]
         public void GetPoints_RangeInSeconds_UnknownSignalGetsNull()
         {
             var source = new DriveTrendDataSource(NewDrive("Drive 1"), null, new ManualClock(), new ListLogger());
