@@ -144,14 +144,14 @@ namespace DCT
             return fdw;
         }
 
-        public CompareView CreateParameterCompareView()
+        public global::App.Drives.DriveComparisonView CreateParameterCompareView()
         {
             return CreateParameterCompareView(null);
         }
 
-        public CompareView CreateParameterCompareView(Drive compareTo)
+        public global::App.Drives.DriveComparisonView CreateParameterCompareView(Drive compareTo)
         {
-            CompareView compView = new CompareView(TheDrive, compareTo);
+            global::App.Drives.DriveComparisonView compView = new global::App.Drives.DriveComparisonView(TheDrive, compareTo);
             AddNewView(compView);
 
             return compView;
@@ -423,17 +423,17 @@ namespace DCT
             }
         }
 
-        public List<CompareView> CompareViews
+        public List<global::App.Drives.DriveComparisonView> CompareViews
         {
             get
             {
-                List<CompareView> comparers = new List<CompareView>();
+                List<global::App.Drives.DriveComparisonView> comparers = new List<global::App.Drives.DriveComparisonView>();
 
                 foreach (LiveUserControlBase view in DriveViews)
                 {
-                    if (view is CompareView)
+                    if (view is global::App.Drives.DriveComparisonView)
                     {
-                        comparers.Add((CompareView)view);
+                        comparers.Add((global::App.Drives.DriveComparisonView)view);
                     }
                 }
 
@@ -552,7 +552,7 @@ namespace DCT
                 {
                     binding.XPath = "Text[@ID='lang_text_dct_0060']";
                 }
-                else if (lucb is CompareView)
+                else if (lucb is global::App.Drives.DriveComparisonView)
                 {
                     binding.XPath = "Text[@ID='lang_text_dct_0064']";
                 }

@@ -149,6 +149,30 @@ namespace DCT
         }
 
         /// <summary>
+        /// The item's type letter (P, S, V, ...).
+        /// </summary>
+        public string Type
+        {
+            get { return m_item == null ? string.Empty : m_item.TypeChar.ToString(); }
+        }
+
+        /// <summary>
+        /// The default value as the drive holds it.
+        /// </summary>
+        public string UnformattedDefault
+        {
+            get { return m_item == null ? string.Empty : m_item.UnformattedDefault; }
+        }
+
+        /// <summary>
+        /// True when the item's value is concealed.
+        /// </summary>
+        public bool IsValueHidden()
+        {
+            return m_item.IsHidden;
+        }
+
+        /// <summary>
         /// The raw bytes of a special-type value.
         /// </summary>
         public byte[] ValueAsArray

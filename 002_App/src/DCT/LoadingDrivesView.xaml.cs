@@ -444,7 +444,7 @@ namespace DCT
 
                 // The parameter comparison opens in the parent drive's window against the clicked
                 // row's drive. It does not open in this dialog.
-                global::DCT.CompareView cv = ((MainWindow)Application.Current.MainWindow).WindowManager.DriveWindows[m_drive].CreateParameterCompareView(item.DriveObject);
+                global::App.Drives.DriveComparisonView cv = ((MainWindow)Application.Current.MainWindow).WindowManager.DriveWindows[m_drive].CreateParameterCompareView(item.DriveObject);
 
                 ((MainWindow)Application.Current.MainWindow).WindowManager.DriveWindows[m_drive].SelectDriveTab();
 

@@ -686,7 +686,7 @@ namespace DCT
             {
                 return Help.HelpManager.HelpPages.Monitoring;
             }
-            if (content is CompareView)
+            if (content is global::App.Drives.DriveComparisonView)
             {
                 return Help.HelpManager.HelpPages.Compare;
             }

@@ -220,7 +220,7 @@ namespace DCT
                         source = Drive.WorkingStatusSource.MONITOR;
                     }
 
-                    else if (currentView is CompareView)
+                    else if (currentView is global::App.Drives.DriveComparisonView)
                     {
                         source = Drive.WorkingStatusSource.COMPARE;
                     }

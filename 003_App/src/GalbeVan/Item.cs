@@ -708,6 +708,40 @@ namespace GalbeVan
 			get { return GetAttributeString(TABLE_COLUMN_NAME_MAX); }
 		}
 
+		/// <summary>
+		/// The default value as the drive holds it; false when the item has none.
+		/// </summary>
+		public bool TryGetDefaultData(ref object data)
+		{
+			string text = UnformattedDefault;
+			if (text == string.Empty)
+				return false;
+			data = text;
+			return true;
+		}
+
+		/// <summary>
+		/// True when the data can't be the item's value: it doesn't parse as the item's IEC type,
+		/// or a number lies outside the item's min and max (both as the drive holds them). A
+		/// special type's value is bytes, which have no text form to check.
+		/// </summary>
+		public bool IsInvalidValue(object data)
+		{
+			if (ISSpecialType)
+				return false;
+			string text = Convert.ToString(data, CultureInfo.InvariantCulture);
+			object parsed = null;
+			string error;
+			if (!new IECTypeConverter().ValidateValue(ItemIECType, text, ref parsed, out error))
+				return true;
+			double number, limit;
+			if (!double.TryParse(text, NumberStyles.Float, CultureInfo.InvariantCulture, out number))
+				return false;
+			if (double.TryParse(ItemMinUnformatted, NumberStyles.Float, CultureInfo.InvariantCulture, out limit) && number < limit)
+				return true;
+			return double.TryParse(ItemMaxUnformatted, NumberStyles.Float, CultureInfo.InvariantCulture, out limit) && number > limit;
+		}
+
 		private string FormatValue(string raw)
 		{
 			if (raw == string.Empty)
@@ -749,6 +783,19 @@ namespace GalbeVan
 				if (format == string.Empty || int.TryParse(format, out number))
 					return string.Empty;
 				return format;
+			}
+		}
+
+		/// <summary>
+		/// True when the Format attribute is a plain number, which selects one of the drive's
+		/// format handlers instead of a format string.
+		/// </summary>
+		public bool HasSpecialFormatHandlingNumber
+		{
+			get
+			{
+				int number;
+				return int.TryParse(GetAttributeText(TABLE_COLUMN_NAME_FORMAT), out number);
 			}
 		}
 		#endregion

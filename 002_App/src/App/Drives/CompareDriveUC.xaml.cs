@@ -18,6 +18,13 @@ using DCT;
 using GalbeVan;
 using RendaNia;
 using RendaNia.UIComponents;
+using RendaNia.EventReporting;
+using ParameterCell = DCT.ItemListObject;
+using FailureDialog = RendaNia.UIComponents.FailureView;
+using MainWindow3 = DCT.MainWindow;
+using DownloadBuffer = GalbeVan.DLList;
+using ColumnSorter = RendaNia.ListViewSorter;
+using MessageBoxService = RendaNia.UIComponents.CustomMessageBox;
 
 namespace App.Drives
 {
@@ -64,28 +71,28 @@ namespace App.Drives
             {
                 get 
                 {
-                    return AppSettings.MessageCatalog.Translate( StringPool.ReadString( 6891 ) );
+                    return DCT.App.Language.GetValueFromLanguageFileByID( StringPool.ReadString( 6891 ) );
                 }
             }
             public string TextNoDifference
             {
                 get
                 {
-                    return AppSettings.MessageCatalog.Translate( StringPool.ReadString( 6944 ) );
+                    return DCT.App.Language.GetValueFromLanguageFileByID( StringPool.ReadString( 6944 ) );
                 }
             }
             public string TextMissing
             {
                 get
                 {
-                    return AppSettings.MessageCatalog.Translate( StringPool.ReadString( 6997 ) );
+                    return DCT.App.Language.GetValueFromLanguageFileByID( StringPool.ReadString( 6997 ) );
                 }
             }
             public string TextDifferent
             {
                 get
                 {
-                    return AppSettings.MessageCatalog.Translate( StringPool.ReadString( 7050 ) );
+                    return DCT.App.Language.GetValueFromLanguageFileByID( StringPool.ReadString( 7050 ) );
                 }
             }
 
@@ -198,15 +205,15 @@ namespace App.Drives
             {
                 if( m_firstIsLeft )
                 {
-                    if( m_firstItem.Item.IsSpecialType )
+                    if( m_firstItem.Item.ISSpecialType )
                     {
-                        return new FailureRow( m_firstItem.ID, m_firstItem.Item.ItemName, TextHelper.PrefixText( StringPool.ReadString( 7103 ) ), true );
+                        return new FailureRow( m_firstItem.ID, m_firstItem.Item.ItemName, EventDefinitionManager.GetDefinitionText( StringPool.ReadString( 7103 ) ), true );
                     }
                     if( m_firstItem.Item.IsInvalidValue( m_firstItem.Item.UnformattedDefault ) )
                     {
                         // --> notify ui in order to update solution button
                         FirePropertyChanged( m_firstValueColumnIdentifier );
-                        return new FailureRow( m_firstItem.ID, m_firstItem.Item.ItemName, TextHelper.PrefixText( StringPool.ReadString( 7114 ) ), true );
+                        return new FailureRow( m_firstItem.ID, m_firstItem.Item.ItemName, EventDefinitionManager.GetDefinitionText( StringPool.ReadString( 7114 ) ), true );
                     }
                 }
                 else
@@ -214,7 +221,7 @@ namespace App.Drives
                     object defaultData = null;
                     if( !m_secondItem.Item.TryGetDefaultData( ref defaultData ) )
                     {
-                        return new FailureRow( m_secondItem.ID, m_secondItem.Item.ItemName, TextHelper.PrefixText( StringPool.ReadString( 7125 ) ), true );
+                        return new FailureRow( m_secondItem.ID, m_secondItem.Item.ItemName, EventDefinitionManager.GetDefinitionText( StringPool.ReadString( 7125 ) ), true );
                     }
                     // When the source cell hides its value, the marker string is what gets
                     // validated, not the real default.
@@ -226,10 +233,10 @@ namespace App.Drives
                     {
                         // --> notify ui in order to update solution button
                         FirePropertyChanged( m_firstValueColumnIdentifier );
-                        return new FailureRow( m_firstItem.ID, m_firstItem.Item.ItemName, TextHelper.PrefixText( StringPool.ReadString( 7114 ) ), true );
+                        return new FailureRow( m_firstItem.ID, m_firstItem.Item.ItemName, EventDefinitionManager.GetDefinitionText( StringPool.ReadString( 7114 ) ), true );
                     }
                 }
-                return new FailureRow( m_firstItem.ID, m_firstItem.Item.ItemName, TextHelper.PrefixText( StringPool.ReadString( 7136 ) ), false );
+                return new FailureRow( m_firstItem.ID, m_firstItem.Item.ItemName, EventDefinitionManager.GetDefinitionText( StringPool.ReadString( 7136 ) ), false );
             }
 
             /// <summary>
@@ -242,7 +249,7 @@ namespace App.Drives
                 object defaultData = null;
                 if( !m_firstItem.Item.TryGetDefaultData( ref defaultData ) )
                 {
-                    return new FailureRow( m_firstItem.ID, m_firstItem.Item.ItemName, TextHelper.PrefixText( StringPool.ReadString( 7125 ) ), true );
+                    return new FailureRow( m_firstItem.ID, m_firstItem.Item.ItemName, EventDefinitionManager.GetDefinitionText( StringPool.ReadString( 7125 ) ), true );
                 }
                 if( m_firstItem.IsValueHidden() )
                 {
@@ -252,9 +259,9 @@ namespace App.Drives
                 {
                     // --> notify ui in order to update solution button
                     FirePropertyChanged( m_secondValueColumnIdentifier );
-                    return new FailureRow( m_secondItem.ID, m_secondItem.Item.ItemName, TextHelper.PrefixText( StringPool.ReadString( 7114 ) ), true );
+                    return new FailureRow( m_secondItem.ID, m_secondItem.Item.ItemName, EventDefinitionManager.GetDefinitionText( StringPool.ReadString( 7114 ) ), true );
                 }
-                return new FailureRow( m_secondItem.ID, m_secondItem.Item.ItemName, TextHelper.PrefixText( StringPool.ReadString( 7136 ) ), false );
+                return new FailureRow( m_secondItem.ID, m_secondItem.Item.ItemName, EventDefinitionManager.GetDefinitionText( StringPool.ReadString( 7136 ) ), false );
             }
 
             #endregion
@@ -354,7 +361,7 @@ namespace App.Drives
             {
                 get
                 {
-                    if( !( m_firstItem.Item.IsSpecialType ) || m_firstItem.Item.HasSpecialFormatHandlingNumber )
+                    if( !( m_firstItem.Item.ISSpecialType ) || m_firstItem.Item.HasSpecialFormatHandlingNumber )
                     {
                         return m_firstItem.UnformattedValue;
                     }
@@ -368,7 +375,7 @@ namespace App.Drives
                 {
                     if( m_firstIsLeft )
                     {
-                        if( !m_firstItem.Item.IsSpecialType || m_firstItem.Item.HasSpecialFormatHandlingNumber )
+                        if( !m_firstItem.Item.ISSpecialType || m_firstItem.Item.HasSpecialFormatHandlingNumber )
                         {
                             return m_firstItem.UnformattedDefault;
                         }
@@ -376,7 +383,7 @@ namespace App.Drives
                     }
                     else
                     {
-                        if( !( m_secondItem.Item.IsSpecialType ) || m_secondItem.Item.HasSpecialFormatHandlingNumber )
+                        if( !( m_secondItem.Item.ISSpecialType ) || m_secondItem.Item.HasSpecialFormatHandlingNumber )
                         {
                             return m_secondItem.UnformattedValue;
                         }
@@ -502,17 +509,17 @@ namespace App.Drives
                 {
                     if( OtherMissing )
                     {
-                        return AppSettings.MessageCatalog.Translate( StringPool.ReadString( 6997 ) );
+                        return DCT.App.Language.GetValueFromLanguageFileByID( StringPool.ReadString( 6997 ) );
                     }
                     if( InvalidID )
                     {
-                        return AppSettings.MessageCatalog.Translate( StringPool.ReadString( 6891 ) );
+                        return DCT.App.Language.GetValueFromLanguageFileByID( StringPool.ReadString( 6891 ) );
                     }
                     if( Differences )
                     {
-                        return AppSettings.MessageCatalog.Translate( StringPool.ReadString( 7050 ) );
+                        return DCT.App.Language.GetValueFromLanguageFileByID( StringPool.ReadString( 7050 ) );
                     }
-                    return AppSettings.MessageCatalog.Translate( StringPool.ReadString( 6944 ) );
+                    return DCT.App.Language.GetValueFromLanguageFileByID( StringPool.ReadString( 6944 ) );
                 }
             }
 
@@ -803,7 +810,7 @@ namespace App.Drives
         }
 
         public DriveComparisonView( Drive drive1, Drive drive2 )
-            : base( ( DriveKey )drive1 )
+            : base( drive1 )
         {
             // Configured constants decide whether parameters are shown at first and whether filter
             // flags start out set. Monitoring values start out hidden.
@@ -852,7 +859,7 @@ namespace App.Drives
             }
             catch( Exception exception )
             {
-                ErrorLog.ReportError( new LogEntry( TextHelper.PrefixText( StringPool.ReadString( 6880 ) ) + TextHelper.FormatMessage( exception.Message ), LogEntry.LogSeverity.Error ) );
+                EventStorage.AddAndReport( new DCTEvent( EventDefinitionManager.GetDefinitionText( StringPool.ReadString( 6880 ) ) + EventDefinitionManager.FormatException( exception.Message ), DCTEvent.EventType.ERROR ) );
             }
         }
 
@@ -968,7 +975,7 @@ namespace App.Drives
             AddColumn( m_typeColumnIdentifier, StringPool.ReadString( 2567 ), differenceList );
 
             DCT.Settings.ColumnOption option = null;
-            while( AppSettings.AppConfig.ParameterAndValueOptions.NextColumn( out option ) )
+            while( DCT.App.Options.ParameterAndValueOptions.NextColumn( out option ) )
             {
                 if( option.Name == ColumnName.Index )
                 {
@@ -995,7 +1002,7 @@ namespace App.Drives
             Binding columnBinding = new Binding( binding );
 
             GridViewColumn column = new GridViewColumn();
-            column.Header = AppSettings.MessageCatalog.Translate( text );
+            column.Header = DCT.App.Language.GetValueFromLanguageFileByID( text );
             column.DisplayMemberBinding = columnBinding;
 
             (( GridView )view.View).Columns.Add( column );
@@ -1003,7 +1010,7 @@ namespace App.Drives
 
         private void UpdateIcon( ButtonBase button, string filename )
         {
-            Image img = ImageLoader.LoadImage( filename );
+            Image img = WPFTools.LoadImageFromFile( filename );
             if( img != null )
             {
                 img.Style = ( Style )Application.Current.Resources[StringPool.ReadString( 2936 )];
@@ -1181,6 +1188,27 @@ namespace App.Drives
             }
         }
 
+        /// <summary>
+        /// Compares with a parameter file or user set the user picks, read into a drive of its own.
+        /// </summary>
+        private void Compare_with_File()
+        {
+            Microsoft.Win32.OpenFileDialog dialog = new Microsoft.Win32.OpenFileDialog();
+            dialog.Filter = "Parameter file (.dpd)|*.dpd|User set (.par)|*.par";
+            if( dialog.ShowDialog( ParentWindow ) != true )
+            {
+                return;
+            }
+            try
+            {
+                CreateCompareArrayList( m_drive1, DriveFileOpener.Open( dialog.FileName ) );
+            }
+            catch( Exception exc )
+            {
+                EventStorage.AddAndReport( new DCTEvent( EventDefinitionManager.GetDefinitionText( "MAIN1" ) + EventDefinitionManager.FormatException( exc.Message ), DCTEvent.EventType.ERROR ) );
+            }
+        }
+
         private void CreateCompareArrayList( Drive firstDrive, Drive secondDrive )
         {
             if( firstDrive == null || secondDrive == null )
@@ -1194,9 +1222,9 @@ namespace App.Drives
             // Drives of different product types are not compared, and the previous rows stay as
             // they were. Note that m_fullDrive and m_drive2 have already been reassigned by this
             // point.
-            if( firstDrive.CommunicationSettings.ProductType != secondDrive.CommunicationSettings.ProductType )
+            if( firstDrive.CommunicationSettings.Info.DriveModelType != secondDrive.CommunicationSettings.Info.DriveModelType )
             {
-                MessageBoxResult result = MessageBoxService.Show( Application.Current.MainWindow, TextHelper.PrefixText( StringPool.ReadString( 5196 ) ), TextHelper.PrefixText( StringPool.ReadString( 5207 ) ), MessageBoxButton.OK, MessageBoxImage.Warning );
+                MessageBoxResult result = MessageBoxService.Show( Application.Current.MainWindow, EventDefinitionManager.GetDefinitionText( StringPool.ReadString( 5196 ) ), EventDefinitionManager.GetDefinitionText( StringPool.ReadString( 5207 ) ), MessageBoxButton.OK, MessageBoxImage.Warning );
                 return;
             }
 
@@ -1260,71 +1288,41 @@ namespace App.Drives
             }
         }
 
+        /// <summary>
+        /// The other version read four version strings per control model from its product record
+        /// (ConnectedProduct, ControlModel), which is in no source. DCT's drives keep their
+        /// identification as keyed entries, so the table gets a row per comparable entry of either
+        /// drive, named by the entry's language ID.
+        /// </summary>
         private void CreateVersionTable( Drive drive1, Drive drive2 )
         {
             m_filterObservable.Clear();
 
-            VersionListItem mainproc = new VersionListItem();
-            VersionListItem intelli = new VersionListItem();
-            VersionListItem inverter = new VersionListItem();
-            VersionListItem safety = new VersionListItem();
-
-            if( drive1 != null )
+            DriveIdentification first = drive1 == null ? null : drive1.CommunicationSettings.Info.VersionInfos;
+            DriveIdentification second = drive2 == null ? null : drive2.CommunicationSettings.Info.VersionInfos;
+            List<string> keys = new List<string>();
+            foreach( DriveIdentification infos in new DriveIdentification[] { first, second } )
             {
-                // Which version-info block is read depends on the control model. The Micro model
-                // reads the block under the other name, so the pairing must stay as it is written.
-                if( drive1.CommunicationSettings.ConnectedProduct.Model == ControlModel.Micro )
+                if( infos != null )
                 {
-                    mainproc.Name = AppSettings.MessageCatalog.Translate( StringPool.ReadString( 5218 ) ) + StringPool.ReadString( 5255 ) + AppSettings.MessageCatalog.Translate( StringPool.ReadString( 5258 ) );
-                    intelli.Name = AppSettings.MessageCatalog.Translate( StringPool.ReadString( 5218 ) ) + StringPool.ReadString( 5255 ) + AppSettings.MessageCatalog.Translate( StringPool.ReadString( 5295 ) );
-                    inverter.Name = AppSettings.MessageCatalog.Translate( StringPool.ReadString( 5332 ) );
-                    safety.Name = AppSettings.MessageCatalog.Translate( StringPool.ReadString( 5369 ) );
-
-                    mainproc.Value = drive1.CommunicationSettings.ConnectedProduct.MondeoVersionInfos.SoftwareVersionString;
-                    intelli.Value = drive1.CommunicationSettings.ConnectedProduct.MondeoVersionInfos.SoftwareVariantString;
-                    inverter.Value = drive1.CommunicationSettings.ConnectedProduct.MondeoVersionInfos.InverterVersionString;
-                    safety.Value = drive1.CommunicationSettings.ConnectedProduct.MondeoVersionInfos.SupervizorVersionString;
-                }
-                else
-                {
-                    mainproc.Name = AppSettings.MessageCatalog.Translate( StringPool.ReadString( 5406 ) );
-                    intelli.Name = AppSettings.MessageCatalog.Translate( StringPool.ReadString( 5443 ) );
-                    inverter.Name = AppSettings.MessageCatalog.Translate( StringPool.ReadString( 5480 ) );
-                    safety.Name = AppSettings.MessageCatalog.Translate( StringPool.ReadString( 5517 ) );
-
-                    mainproc.Value = drive1.CommunicationSettings.ConnectedProduct.MicroVersionInfos.SoftwareVersionString;
-                    intelli.Value = drive1.CommunicationSettings.ConnectedProduct.MicroVersionInfos.SoftwareVariantString;
-                    inverter.Value = drive1.CommunicationSettings.ConnectedProduct.MicroVersionInfos.ControlVersionString;
-                    safety.Value = drive1.CommunicationSettings.ConnectedProduct.MicroVersionInfos.PowerstageVersionString;
+                    keys.AddRange( infos.Infos.Keys.Where( key => !keys.Contains( key ) && infos.Infos[key].Comparable ).ToList() );
                 }
             }
-            if( drive2 != null )
+            foreach( string key in keys )
             {
-                if( drive2.CommunicationSettings.ConnectedProduct.Model == ControlModel.Micro )
-                {
-                    mainproc.SecondValue = drive2.CommunicationSettings.ConnectedProduct.MondeoVersionInfos.SoftwareVersionString;
-                    intelli.SecondValue = drive2.CommunicationSettings.ConnectedProduct.MondeoVersionInfos.SoftwareVariantString;
-                    inverter.SecondValue = drive2.CommunicationSettings.ConnectedProduct.MondeoVersionInfos.InverterVersionString;
-                    safety.SecondValue = drive2.CommunicationSettings.ConnectedProduct.MondeoVersionInfos.SupervizorVersionString;
-                }
-                else
-                {
-                    mainproc.SecondValue = drive2.CommunicationSettings.ConnectedProduct.MicroVersionInfos.SoftwareVersionString;
-                    intelli.SecondValue = drive2.CommunicationSettings.ConnectedProduct.MicroVersionInfos.SoftwareVariantString;
-                    inverter.SecondValue = drive2.CommunicationSettings.ConnectedProduct.MicroVersionInfos.ControlVersionString;
-                    safety.SecondValue = drive2.CommunicationSettings.ConnectedProduct.MicroVersionInfos.PowerstageVersionString;
-                }
+                VersionListItem row = new VersionListItem();
+                IdentificationValue info = first != null && first.Infos.ContainsKey( key ) ? first.Infos[key] : second.Infos[key];
+                row.Name = DCT.App.Language.GetValueFromLanguageFileByID( info.LanguageID );
+                row.Value = first == null ? null : first.GetInfo( key ).Value;
+                row.SecondValue = second == null ? null : second.GetInfo( key ).Value;
+                m_filterObservable.Add( row );
             }
-            m_filterObservable.Add( mainproc );
-            m_filterObservable.Add( intelli );
-            m_filterObservable.Add( inverter );
-            m_filterObservable.Add( safety );
         }
 
         void CompareNotification()
         {
-            string caption = AppSettings.MessageCatalog.Translate( StringPool.ReadString( 5554 ) );
-            string msg = AppSettings.MessageCatalog.Translate( StringPool.ReadString( 5607 ) );
+            string caption = DCT.App.Language.GetValueFromLanguageFileByID( StringPool.ReadString( 5554 ) );
+            string msg = DCT.App.Language.GetValueFromLanguageFileByID( StringPool.ReadString( 5607 ) );
             MessageBoxResult result = MessageBoxService.Show( Application.Current.MainWindow, msg, caption, MessageBoxButton.OK, MessageBoxImage.Warning );
         }
 
@@ -1349,7 +1347,7 @@ namespace App.Drives
                     if( element is Item )
                     {
                         Item item = element as Item;
-                        if( ( item.IsParameter() && m_rightParamRemark ) || ( item.IsMonitorValue() && m_leftParamRemark ) )
+                        if( ( item.IsParameter() && m_rightParamRemark ) || ( item.IsValue() && m_leftParamRemark ) )
                         {
                             items.Add( new ParameterCell( drive, item ) );
                         }
@@ -1365,7 +1363,7 @@ namespace App.Drives
                 if( element is Item && element.Visible )
                 {
                     Item item = element as Item;
-                    if( item.IsParameter() || item.IsMonitorValue() )
+                    if( item.IsParameter() || item.IsValue() )
                     {
                         return true;
                     }
@@ -1444,12 +1442,12 @@ namespace App.Drives
         private FailureDialog CreateFailureResultWindow( string buttonTooltip )
         {
             FailureDialog browser = new FailureDialog(
-                buttonTooltip + StringPool.ReadString( 2270 ) + AppSettings.MessageCatalog.Translate( StringPool.ReadString( 5660 ) ),
+                buttonTooltip + StringPool.ReadString( 2270 ) + DCT.App.Language.GetValueFromLanguageFileByID( StringPool.ReadString( 5660 ) ),
                 string.Empty,
-                AppSettings.MessageCatalog.Translate( StringPool.ReadString( 2767 ) ),
-                AppSettings.MessageCatalog.Translate( StringPool.ReadString( 5713 ) ),
-                AppSettings.MessageCatalog.Translate( StringPool.ReadString( 2883 ) ),
-                AppSettings.MessageCatalog.Translate( StringPool.ReadString( 5750 ) ) );
+                DCT.App.Language.GetValueFromLanguageFileByID( StringPool.ReadString( 2767 ) ),
+                DCT.App.Language.GetValueFromLanguageFileByID( StringPool.ReadString( 5713 ) ),
+                DCT.App.Language.GetValueFromLanguageFileByID( StringPool.ReadString( 2883 ) ),
+                DCT.App.Language.GetValueFromLanguageFileByID( StringPool.ReadString( 5750 ) ) );
             MainWindow3 main = Application.Current.MainWindow as MainWindow3;
 
             browser.Owner = main;
@@ -1481,10 +1479,10 @@ namespace App.Drives
             drive.DownloadItemsBuffer =
                 new DownloadBuffer( list, ConstantPool.ReadInt32( 860 ) != 0, ConstantPool.ReadInt32( 864 ) != 0 );
 
-            // This assumes the window manager holds a window for this drive's key.
+            // This assumes the window manager holds a window for this drive.
             if( drive.IsOnline )
             {
-                main.WindowManager.Windows[( DriveKey )drive].DownloadThread.AddJob();
+                main.WindowManager.DriveWindows[drive].ParameterBrowser.ActiveDownloadSelected();
             }
         }
 
@@ -1496,16 +1494,16 @@ namespace App.Drives
                 string separator = StringPool.ReadString( 5787 );
                 string content = "";
 
-                content = content + AppSettings.MessageCatalog.Translate( StringPool.ReadString( 5790 ) ) + separator + DateTime.Now.ToString( StringPool.ReadString( 5827 ) ) + Environment.NewLine;
-                content = content + AppSettings.MessageCatalog.Translate( StringPool.ReadString( 5866 ) ) + separator + m_fullDrive.FullDriveTabHeader + Environment.NewLine;
-                content = content + AppSettings.MessageCatalog.Translate( StringPool.ReadString( 5919 ) ) + separator;
+                content = content + DCT.App.Language.GetValueFromLanguageFileByID( StringPool.ReadString( 5790 ) ) + separator + DateTime.Now.ToString( StringPool.ReadString( 5827 ) ) + Environment.NewLine;
+                content = content + DCT.App.Language.GetValueFromLanguageFileByID( StringPool.ReadString( 5866 ) ) + separator + m_fullDrive.DriveName + Environment.NewLine;
+                content = content + DCT.App.Language.GetValueFromLanguageFileByID( StringPool.ReadString( 5919 ) ) + separator;
                 if( m_drive2 != null )
                 {
-                    content += m_drive2.FullDriveTabHeader;
+                    content += m_drive2.DriveName;
                 }
                 else
                 {
-                    content += AppSettings.MessageCatalog.Translate( StringPool.ReadString( 5972 ) );
+                    content += DCT.App.Language.GetValueFromLanguageFileByID( StringPool.ReadString( 5972 ) );
                 }
                 content += Environment.NewLine;
                 content += Environment.NewLine;
@@ -1526,7 +1524,7 @@ namespace App.Drives
                             content = content + to.Type + separator;
 
                             DCT.Settings.ColumnOption option = null;
-                            while( AppSettings.AppConfig.ParameterAndValueOptions.NextColumn( out option ) )
+                            while( DCT.App.Options.ParameterAndValueOptions.NextColumn( out option ) )
                             {
                                 if( option.Name == ColumnName.Index )
                                 {
@@ -1559,7 +1557,7 @@ namespace App.Drives
             }
             catch( Exception exc )
             {
-                ErrorLog.ReportError( new LogEntry( TextHelper.PrefixText( StringPool.ReadString( 6028 ) ) + TextHelper.FormatMessage( exc.Message ), LogEntry.LogSeverity.Error ) );
+                EventStorage.AddAndReport( new DCTEvent( EventDefinitionManager.GetDefinitionText( StringPool.ReadString( 6028 ) ) + EventDefinitionManager.FormatException( exc.Message ), DCTEvent.EventType.ERROR ) );
             }
             finally
             {
@@ -1590,13 +1588,13 @@ namespace App.Drives
                     // locks the same object, not changes made through binding.
                     lock( m_dataToSortObservable )
                     {
-                        string typeHeader = AppSettings.MessageCatalog.Translate( StringPool.ReadString( 2567 ) );
-                        string indexHeader = AppSettings.MessageCatalog.Translate( StringPool.ReadString( 2631 ) );
-                        string variableTextHeader = AppSettings.MessageCatalog.Translate( StringPool.ReadString( 2709 ) );
-                        string idHeader = AppSettings.MessageCatalog.Translate( StringPool.ReadString( 2767 ) );
-                        string firstValueHeader = AppSettings.MessageCatalog.Translate( StringPool.ReadString( 2429 ) );
-                        string secondValueHeader = AppSettings.MessageCatalog.Translate( StringPool.ReadString( 2505 ) );
-                        string resultHeader = AppSettings.MessageCatalog.Translate( StringPool.ReadString( 2883 ) );
+                        string typeHeader = DCT.App.Language.GetValueFromLanguageFileByID( StringPool.ReadString( 2567 ) );
+                        string indexHeader = DCT.App.Language.GetValueFromLanguageFileByID( StringPool.ReadString( 2631 ) );
+                        string variableTextHeader = DCT.App.Language.GetValueFromLanguageFileByID( StringPool.ReadString( 2709 ) );
+                        string idHeader = DCT.App.Language.GetValueFromLanguageFileByID( StringPool.ReadString( 2767 ) );
+                        string firstValueHeader = DCT.App.Language.GetValueFromLanguageFileByID( StringPool.ReadString( 2429 ) );
+                        string secondValueHeader = DCT.App.Language.GetValueFromLanguageFileByID( StringPool.ReadString( 2505 ) );
+                        string resultHeader = DCT.App.Language.GetValueFromLanguageFileByID( StringPool.ReadString( 2883 ) );
 
                         // This walks the view's items rather than the source collection, so the
                         // current header sort order is kept. Columns are matched by their
@@ -1657,27 +1655,27 @@ namespace App.Drives
             try
             {
                 List<string> firstSection = new List<string>();
-                firstSection.Add( AppSettings.MessageCatalog.Translate( StringPool.ReadString( 5790 ) ) );
-                firstSection.Add( AppSettings.MessageCatalog.Translate( StringPool.ReadString( 5866 ) ) );
-                firstSection.Add( AppSettings.MessageCatalog.Translate( StringPool.ReadString( 5919 ) ) );
+                firstSection.Add( DCT.App.Language.GetValueFromLanguageFileByID( StringPool.ReadString( 5790 ) ) );
+                firstSection.Add( DCT.App.Language.GetValueFromLanguageFileByID( StringPool.ReadString( 5866 ) ) );
+                firstSection.Add( DCT.App.Language.GetValueFromLanguageFileByID( StringPool.ReadString( 5919 ) ) );
 
                 List<string> secondSection = new List<string>();
 
                 secondSection.Add( DateTime.Now.ToString( StringPool.ReadString( 5827 ) ) );
-                secondSection.Add( m_fullDrive.FullDriveTabHeader );
+                secondSection.Add( m_fullDrive.DriveName );
 
                 if( m_drive2 != null )
                 {
-                    secondSection.Add( m_drive2.FullDriveTabHeader );
+                    secondSection.Add( m_drive2.DriveName );
                 }
                 else
                 {
-                    secondSection.Add( AppSettings.MessageCatalog.Translate( StringPool.ReadString( 5972 ) ) );
+                    secondSection.Add( DCT.App.Language.GetValueFromLanguageFileByID( StringPool.ReadString( 5972 ) ) );
                 }
 
                 TextTable headerTable = new TextTable();
-                headerTable.Columns.Add( new TextColumn( AppSettings.MessageCatalog.Translate( StringPool.ReadString( 5713 ) ), firstSection ) );
-                headerTable.Columns.Add( new TextColumn( AppSettings.MessageCatalog.Translate( StringPool.ReadString( 6102 ) ), secondSection ) );
+                headerTable.Columns.Add( new TextColumn( DCT.App.Language.GetValueFromLanguageFileByID( StringPool.ReadString( 5713 ) ), firstSection ) );
+                headerTable.Columns.Add( new TextColumn( DCT.App.Language.GetValueFromLanguageFileByID( StringPool.ReadString( 6102 ) ), secondSection ) );
 
                 TextTable stringTable = new TextTable();
 
@@ -1760,6 +1758,35 @@ namespace App.Drives
             }
         }
 
+        /// <summary>
+        /// Asks for the report file: a .csv file gets the table as CSV, any other the text report.
+        /// </summary>
+        private void ShowSaveReportDialog()
+        {
+            Microsoft.Win32.SaveFileDialog dialog = new Microsoft.Win32.SaveFileDialog();
+            dialog.Filter = "Text (.txt)|*.txt|CSV (.csv)|*.csv";
+            dialog.FileName = m_fullDrive.DriveName;
+            if( dialog.ShowDialog( ParentWindow ) != true )
+            {
+                return;
+            }
+            try
+            {
+                if( Path.GetExtension( dialog.FileName ).ToLowerInvariant() == ".csv" )
+                {
+                    SaveReportAsCsv( dialog.FileName );
+                }
+                else
+                {
+                    SaveReport( dialog.FileName );
+                }
+            }
+            catch( Exception exc )
+            {
+                EventStorage.AddAndReport( new DCTEvent( EventDefinitionManager.FormatException( exc.Message ), DCTEvent.EventType.ERROR ) );
+            }
+        }
+
         private string SetAsterixForLength( int length )
         {
             string stringStar = string.Empty;
@@ -1794,7 +1821,7 @@ namespace App.Drives
 
             foreach( Drive drive in (( MainWindow3 )Application.Current.MainWindow).DriveManager.Drives )
             {
-                if( drive.CommunicationSettings.ProductType != ProductType.Unknown )
+                if( drive.CommunicationSettings.Info.DriveModelType != 0 )
                 {
                     if( drive.RootGroup != null )
                     {
@@ -1829,24 +1856,24 @@ namespace App.Drives
             }
         }
 
-        public override bool CanSaveDocument()
+        public override bool IsClosingViewOK()
         {
             return true;
         }
 
-        public override void PrintContent()
+        public override void CloseView()
         {
         }
 
-        public override void RefreshView()
+        public override void ViewActivated()
         {
             if( IsAttached )
             {
-                AppSettings.MessageBus.RequestHelp( ( HelpLauncher.HelpTopicId )ConstantPool.ReadInt32( 1004 ), floatingWindow );
+                DCT.App.Help.UpdatePage( DCT.Help.HelpManager.HelpPages.Compare );
             }
         }
 
-        public override void UpdateState()
+        public override void CopyViewToClipboard()
         {
             // The capture is taken at 96 dpi at the panel's current size, and it is placed on the
             // clipboard as a bitmap.
@@ -1855,7 +1882,7 @@ namespace App.Drives
             Clipboard.SetDataObject( new DataObject( DataFormats.Bitmap, bmp ) );
         }
 
-        public override bool CanUndo()
+        public override bool CopyViewToClipboard_CanExecute()
         {
             return true;
         }
@@ -2000,19 +2027,9 @@ namespace App.Drives
 
         private bool IsAvailableDriveUploadProgress( Drive drive )
         {
-            // If the parameters are locked, the unlock dialog is shown. The copy goes ahead only
-            // if the drive is unlocked once the dialog closes, whatever the dialog returned.
-            if( !drive.ParameterPassword.IsUnlocked )
-            {
-                DriveDialogWindow dialog = new DriveDialogWindow( drive );
-                dialog.Owner = Application.Current.MainWindow as MainWindow3;
-                dialog.WindowStartupLocation = WindowStartupLocation.CenterOwner;
-                bool? dialogResult = dialog.ShowDialog();
-                if( !drive.ParameterPassword.IsUnlocked )
-                {
-                    return false;
-                }
-            }
+            // The other version's parameter lock and its unlock dialog (ParameterPassword,
+            // DriveDialogWindow) are in no source: DCT's drives have no parameter lock, and the
+            // copy is written as the parameter browser writes a download.
             return true;
         }
 
@@ -2045,7 +2062,7 @@ namespace App.Drives
             }
 
             CreateDownloadThread( m_drive2, itemList );
-            CreateFailureResultWindowThread( failureRows, AppSettings.MessageCatalog.Translate( StringPool.ReadString( 6513 ) ) );
+            CreateFailureResultWindowThread( failureRows, DCT.App.Language.GetValueFromLanguageFileByID( StringPool.ReadString( 6513 ) ) );
         }
 
         public bool HasVisibleRows()
@@ -2099,7 +2116,7 @@ namespace App.Drives
             }
 
             CreateDownloadThread( m_fullDrive, itemList );
-            CreateFailureResultWindowThread( failureRows, AppSettings.MessageCatalog.Translate( StringPool.ReadString( 6566 ) ) );
+            CreateFailureResultWindowThread( failureRows, DCT.App.Language.GetValueFromLanguageFileByID( StringPool.ReadString( 6566 ) ) );
         }
 
         private bool SetAllFromSecond_Allowed()
@@ -2138,7 +2155,7 @@ namespace App.Drives
             }
 
             CreateDownloadThread( m_drive2, itemList );
-            CreateFailureResultWindowThread( failureRows, AppSettings.MessageCatalog.Translate( StringPool.ReadString( 6619 ) ) );
+            CreateFailureResultWindowThread( failureRows, DCT.App.Language.GetValueFromLanguageFileByID( StringPool.ReadString( 6619 ) ) );
         }
 
         private bool SetSelectedFromFirst_Allowed()
@@ -2180,7 +2197,7 @@ namespace App.Drives
             }
 
             CreateDownloadThread( m_fullDrive, itemList );
-            CreateFailureResultWindowThread( failureRows, AppSettings.MessageCatalog.Translate( StringPool.ReadString( 6672 ) ) );
+            CreateFailureResultWindowThread( failureRows, DCT.App.Language.GetValueFromLanguageFileByID( StringPool.ReadString( 6672 ) ) );
         }
 
         private bool SetSelectedFromSecond_Allowed()
@@ -2192,23 +2209,34 @@ namespace App.Drives
             return false;
         }
 
+        /// <summary>
+        /// The other version showed its filter panel (ValidationResultView, in a FilterMenuItem),
+        /// which shares XMLParameterization.cs with types in no source: the menu holds a checkable
+        /// item per result state instead, checked while the rows of that state are hidden.
+        /// </summary>
         private void FilterByResults()
         {
-            ValidationResultView resultView = new ValidationResultView( m_filter );
-
-            FilterMenuItem menuItem = new FilterMenuItem();
-            menuItem.Name = StringPool.ReadString( 6725 );
-            menuItem.Header = resultView;
-
             ContextMenu menu = new ContextMenu();
             menu.Name = StringPool.ReadString( 6776 );
-            int index = menu.Items.Add( menuItem );
+            menu.Items.Add( NewFilterItem( m_filter.TextNoDifference, "NoDifference" ) );
+            menu.Items.Add( NewFilterItem( m_filter.TextDifferent, "Difference_Text" ) );
+            menu.Items.Add( NewFilterItem( m_filter.TextMissing, "Missing_Text" ) );
+            menu.Items.Add( NewFilterItem( m_filter.TextInvalidID, "InvalidID" ) );
 
             contextMenuButton.ContextMenu = menu;
             contextMenuButton.ContextMenu.IsOpen = true;
-            // Width is set after the menu has opened, so that the view's ActualWidth has already
-            // been measured.
-            contextMenuButton.ContextMenu.Width = resultView.ActualWidth + ConstantPool.ReadDouble( 1160 );
+        }
+
+        private MenuItem NewFilterItem( string header, string flag )
+        {
+            MenuItem item = new MenuItem();
+            item.Header = header;
+            item.IsCheckable = true;
+            item.StaysOpenOnClick = true;
+            Binding b = new Binding( flag );
+            b.Source = m_filter;
+            item.SetBinding( MenuItem.IsCheckedProperty, b );
+            return item;
         }
 
         /// <summary>
@@ -2224,7 +2252,7 @@ namespace App.Drives
 
         private bool ShowParamValue_Allowed( bool views, bool values )
         {
-            if( drive.RootGroup == null )
+            if( m_drive1.RootGroup == null )
             {
                 return false;
             }

@@ -1,4 +1,4 @@
-using CellComponents;
+using ParameterCell = DCT.ItemListObject;
 using GalbeVan;
 
 namespace App.Drives
