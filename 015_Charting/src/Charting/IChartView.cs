@@ -1,21 +1,19 @@
 using System.Collections.Generic;
 using System.Windows;
 
-namespace Charting {
+namespace Monitor {
   /// <summary>
   /// Common surface for chart views, so a host can swap implementations and reach each one as a WPF
   /// element.
   /// </summary>
-  interface IChartView {
-    FrameworkElement AsElement();
-    void SetMonitor(Monitor.Monitor monitor);
-    void ApplySettings(RulerCanvas canvas);
-    void RequestClear();
-    double GetValueAt(DataSeries line, double position);
-    void ResetView();
-    void Attach();
-    List<System.Windows.Point> GetLinePoints(DataSeries line);
-    void SetTickInterval(long tickInterval);
-    void Detach();
+  interface IRenderer {
+    FrameworkElement GetFrameworkElement();
+    void SetMonitor(Monitor monitor);
+    void SetOverlay(MonitorPanelOverlay mpo);
+    void LinesChanged();
+    double GetValueAt(Line line, double position);
+    void Invalidate();
+    List<System.Windows.Point> GetLineData(Line line);
+    void SetBufferSize(long points);
   }
 }

@@ -1,31 +1,6 @@
 namespace Monitor
 {
     /// <summary>
-    /// The four rulers of a chart: Left and Right are vertical lines placed on the time axis, Top
-    /// and Bottom (also called Upper and Lower) are horizontal lines placed in pixels from the top
-    /// of the plot.
-    /// </summary>
-    public enum RulerType
-    {
-        None,
-        Left,
-        Right,
-        Top,
-        Bottom,
-        Upper = Top,
-        Lower = Bottom
-    }
-
-    /// <summary>
-    /// How vertical rulers follow a change of the time axis range.
-    /// </summary>
-    public enum RulerOrientation
-    {
-        Value,
-        Percent
-    }
-
-    /// <summary>
     /// One ruler. Position is an X value for Left/Right and a pixel Y for Top/Bottom; LinePosition
     /// is the pixel where it was last drawn.
     /// </summary>
