@@ -704,4 +704,34 @@ namespace DCT
 
         #endregion
     }
+
+    /// <summary>
+    /// A start by a tool calling interface (the TCILoadSettings command).
+    /// </summary>
+    public partial class MainWindow
+    {
+        private string m_tciErrorMessage;
+
+        /// <summary>
+        /// Set when DCT was started with a TCI settings file.
+        /// </summary>
+        public bool OpenedFromTCI { get; set; }
+
+        /// <summary>
+        /// Why the TCI start could not open its drive; started from TCI, a new message is shown as
+        /// the other failures are.
+        /// </summary>
+        public string TCIErrorMessage
+        {
+            get { return m_tciErrorMessage; }
+            set
+            {
+                if (OpenedFromTCI && !string.IsNullOrEmpty(value) && value != m_tciErrorMessage)
+                {
+                    EventStorage.AddAndReport(new DCTEvent(value, DCTEvent.EventType.Error));
+                }
+                m_tciErrorMessage = value;
+            }
+        }
+    }
 }

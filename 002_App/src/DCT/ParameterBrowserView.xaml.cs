@@ -861,7 +861,7 @@ namespace DCT
 		/// Gets all Item objects from the drivegroup (also from inside childgroups)
 		/// </summary>
 		/// <returns></returns>
-		private List<Item> GetAllItems()
+		public List<Item> GetAllItems()
 		{
 			List<Item> itemList = new List<Item>();
 			if (m_drive.RootGroup != null)

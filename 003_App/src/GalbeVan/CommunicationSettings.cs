@@ -58,6 +58,16 @@ namespace GalbeVan
 		}
 
 		/// <summary>
+		/// Serial number of the drive, for addressing it by that number instead of its IP address.
+		/// </summary>
+		public string SerialNumber { get; set; }
+
+		/// <summary>
+		/// Product code of the drive to reach, as the launching tool names it.
+		/// </summary>
+		public string ProductCode { get; set; }
+
+		/// <summary>
 		/// Determines whether a HMI Server should be used
 		/// </summary>
 		public bool UseHMIServer { get; set; }

@@ -62,10 +62,15 @@ namespace RENBERA.Services.CLI
         /// <summary>
         /// Hands each option's value to its setter. An option without a value gets an empty
         /// string; a token that is neither an option of this command nor a value is rejected.
+        /// A command without options reads its arguments itself.
         /// </summary>
         public void Parse(IList<string> arguments)
         {
             EnsureOptionSet();
+            if (options.Count == 0)
+            {
+                return;
+            }
             CLIOption pending = null;
             foreach (string argument in arguments)
             {

@@ -1,3 +1,5 @@
+using System.Collections.Generic;
+
 namespace App.Drives
 {
     /// <summary>
@@ -9,5 +11,10 @@ namespace App.Drives
         /// Communication timeout in seconds; null keeps the drive's own default.
         /// </summary>
         public static int? CommunicationTimeout { get; set; }
+
+        /// <summary>
+        /// The arguments DCT was started with, as CommandLine runs them.
+        /// </summary>
+        public static IList<string> CommandLineArgs { get; set; }
     }
 }

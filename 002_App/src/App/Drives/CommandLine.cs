@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using RENBERA.Services.CLI;
 using RendaNia.EventReporting;
 
@@ -14,7 +15,20 @@ namespace App.Drives
     {
         public static CLICommandProcessor CreateProcessor()
         {
-            return new CLICommandProcessor(new SetTimeoutCommand());
+            CLICommandProcessor processor = new CLICommandProcessor(new SetTimeoutCommand(), new ConnectDriveCommand(),
+                new OpenDriveCommand(), new OpenFileCommand(), new OpenDriveCommand2());
+            // DriveLoadCommand reads its name and options from the hidden strings (StringPool);
+            // while they are absent it can't be made, so it can't be named, and the other
+            // commands and the file arguments run without it.
+            try
+            {
+                processor.Commands.Add(new DriveLoadCommand());
+            }
+            catch (TypeInitializationException ex)
+            {
+                Trace.WriteLine("DriveLoadCommand not available: " + ex.Message, "Command line");
+            }
+            return processor;
         }
 
         /// <summary>
@@ -23,6 +37,7 @@ namespace App.Drives
         /// </summary>
         public static bool Run(IList<string> arguments)
         {
+            AppSettings.CommandLineArgs = arguments;
             try
             {
                 return CreateProcessor().Execute(arguments);

@@ -1,5 +1,5 @@
-using DCT.TabItemWithClose;
 using GalbeVan;
+using RendaNia.EventReporting;
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -44,13 +44,13 @@ namespace App.Drives
 
         protected override void RunCommand()
         {
-            MainWindow3 mw = Application.Current.MainWindow as MainWindow3;
+            DCT.MainWindow mw = Application.Current.MainWindow as DCT.MainWindow;
 
             try
             {
                 if (!String.IsNullOrEmpty(RENLATORFilePath))
                 {
-                    FilePaths.CLIVCGLocation = RENLATORFilePath;
+                    GalbeVan.VCX_RENLATOR.PackageManager.CLIVCGLocation = RENLATORFilePath;
                 }
 
                 // An IP address (Prefix) is needed only when no remote host name (Notes) is given;
@@ -73,7 +73,7 @@ namespace App.Drives
                 //
                 // create drive and load nickname file if any
                 //
-                Drive d = new Drive(DriveProperties.DriveKind.DriveGen4, AppSettings.CommunicationTimeout);
+                Drive d = new Drive(DriveProperties.DriveType.Servo, AppSettings.CommunicationTimeout);
 
                 if (Compare)
                 {
@@ -95,19 +95,18 @@ namespace App.Drives
                     {
                         //Connect to Local or EtherNet
                         Debug("Connect To Ip {0}/{1}", Prefix, Limit);
-                        d.CommunicationSettings.ConnectionType = CommunicationModes.CommunicationMode.EtherNet;
-                        d.CommunicationSettings.ConnectionMedium = d.CommunicationSettings.GetConnectionMedium(Prefix);
-                        d.CommunicationSettings.DriveIPAddress = Prefix;
-                        d.CommunicationSettings.DrivePort = Limit;
+                        d.CommunicationSettings.Media = CommunicationSettings.CommunicationType.Ethernet;
+                        d.CommunicationSettings.IP = Prefix;
+                        d.CommunicationSettings.Port = Limit.ToString();
                     }
                 }
                 else
                 {
                     //Connect to Remote
                     Debug("Connect To Remote Drive {0}", Notes, Title);
-                    d.CommunicationSettings.ConnectionType = CommunicationModes.CommunicationMode.Remote;
-                    d.CommunicationSettings.HostName = Notes;
-                    d.CommunicationSettings.DriveBus = Title;
+                    // DCT reaches a drive by its IP address or serial port; it has no remote
+                    // drives by host name and bus.
+                    throw new NotSupportedException("DCT has no remote drives: give the drive's IP address (-m).");
                 }
 
                 // Without the compare option the cfg file is the source and must already exist; it
@@ -121,37 +120,26 @@ namespace App.Drives
                     }
 
                     Debug("Loading Nicknames from file {0}", Filter);
-                    TempDrive = mw.OpenDriveFile(Filter);
+                    TempDrive = DCT.DriveFileOpener.Open(Filter);
+                    mw.AddDrive(TempDrive);
+                    mw.WindowManager.DriveWindows[TempDrive].CreateParameterBrowserView();
                 }
 
-                // The parameter tree is loaded at startup only in compare mode, where
-                // PrintCompareCfgFile saves it from RootGroup; in load mode the values come from
-                // the opened file instead.
-                d.DontLoadTreeAtStartUp = !Compare;
-
-                // Both handlers are attached before ConnectDeviceAsync so an early connect or
-                // disconnect is not missed; each handler detaches both again so they run at most
-                // once per drive.
-                d.OnConnected += new Drive.ConnectedDelegate(HandleConnected);
-                d.OnDisconnected += new Drive.DisconnectedDelegate(HandleDisconnected);
+                // The handler is attached before connecting so the connect or disconnect is not
+                // missed; it detaches itself so it runs at most once per drive.
+                d.DriveStatusChanged += HandleDriveStatusChanged;
 
                 //
                 // Try to connect the drive
                 //
-                if (d.ConnectDeviceAsync())
+                if (d.TryConnect())
                 {
-                    // The tab is added only after a connection attempt starts, and it gets NoClose
-                    // so the user cannot remove the drive while the command runs.
-                    mw.AddDriveTab(d);
-                    mw.WindowManager.Windows[d].SideTab.TabMode = TabModeKind.NoClose;
-                    MainWindow4 wav = mw.WindowManager.Windows[d].GetActiveWindowAndView(d);
-                    mw.WindowManager.Windows[d].ActiveView.Activate();
+                    // The drive's tab and its parameter browser, in which the tree is loaded.
+                    mw.AddDrive(d);
+                    mw.EnterOnline(d, mw);
                 }
                 else
                 {
-                    // The result is unused; the call is made for its effect on the drive's online
-                    // state before the failure is reported.
-                    bool dummy = d.InitializeOnlineState();
                     throw new Exception(StringPool.ReadString(41766));
                 }
             }
@@ -163,14 +151,25 @@ namespace App.Drives
             }
         }
 
+        private void HandleDriveStatusChanged(Drive sender)
+        {
+            if (sender.IsOnline)
+            {
+                HandleConnected(sender);
+            }
+            else
+            {
+                HandleDisconnected(sender);
+            }
+        }
+
         private void HandleDisconnected(Drive sender)
         {
             // A disconnect that leaves the drive online is ignored; only a real loss of connection
             // ends the process.
             if (!sender.IsOnline)
             {
-                sender.OnConnected -= new Drive.ConnectedDelegate(HandleConnected);
-                sender.OnDisconnected -= new Drive.DisconnectedDelegate(HandleDisconnected);
+                sender.DriveStatusChanged -= HandleDriveStatusChanged;
 
                 // Drive events may arrive off the UI thread, so closing the window and exiting the
                 // process are queued on the main window's dispatcher.
@@ -184,8 +183,7 @@ namespace App.Drives
 
         private void HandleConnected(Drive sender)
         {
-            sender.OnConnected -= new Drive.ConnectedDelegate(HandleConnected);
-            sender.OnDisconnected -= new Drive.DisconnectedDelegate(HandleDisconnected);
+            sender.DriveStatusChanged -= HandleDriveStatusChanged;
 
             // Compare mode saves the drive's configuration into the cfg file, while the default
             // mode opens the comparison dialog with the values from the file.
@@ -220,14 +218,15 @@ namespace App.Drives
         // specified by the "cfg" option and close the main window.
         private void PrintCompareCfgFile(Drive sender)
         {
-            MainWindow3 mw = Application.Current.MainWindow as MainWindow3;
+            DCT.MainWindow mw = Application.Current.MainWindow as DCT.MainWindow;
 
             // With no parameter tree nothing is saved and the window stays open.
             if (sender.RootGroup != null)
             {
                 Debug("Comparing output to cfg file {0}", Filter);
 
-                DriveSaver saver = new DriveSaver(sender, mw, DriveSaver.SaveFileKind.Cfg, Filter, sender.RootGroup);
+                DCT.SaveAs saver = new DCT.SaveAs(mw, DCT.SaveAs.Type.PARAM_DPD, sender.CommunicationSettings.Info, Filter, sender.RootGroup,
+                    sender.ConvPairTableStorage, sender.SDTFormatManager, DCT.App.GetVersion());
                 saver.Save();
                 CloseMainWindow();
             }
@@ -237,25 +236,19 @@ namespace App.Drives
 
         private void LoadingCompleted(Drive sender)
         {
-            MainWindow3 mw = Application.Current.MainWindow as MainWindow3;
+            DCT.MainWindow mw = Application.Current.MainWindow as DCT.MainWindow;
 
             // This is the view of the loaded file
-            MainWindow4 TempView = mw.WindowManager.Windows[TempDrive].ActiveView;
-            // A drive window without an active view falls back to its main view; the connected
-            // drive has no such fallback.
-            if (TempView == null)
-            {
-                TempView = mw.WindowManager.Windows[TempDrive].MainView;
-            }
+            DCT.ParameterBrowserView TempView = mw.WindowManager.DriveWindows[TempDrive].ParameterBrowser;
 
             // This is the view of the connected drive
-            MainWindow4 DriveView = mw.WindowManager.Windows[sender].ActiveView;
+            DCT.ParameterBrowserView DriveView = mw.WindowManager.DriveWindows[sender].ParameterBrowser;
 
             // Without both views there is nothing to compare, so the failure is logged and the
             // process exits with its own code.
             if (TempView == null || DriveView == null)
             {
-                ErrorLog.LogEvent(new LogEntry(StringPool.ReadString(41837), LogEntry.LogSeverity.Critical));                      // A log needs to be written.
+                EventStorage.LogEvent(new DCTEvent(StringPool.ReadString(41837), DCTEvent.EventType.Error));                      // A log needs to be written.
                 CloseMainWindow();
                 Environment.Exit(ConstantPool.ReadInt32(10156));
             }
@@ -266,20 +259,20 @@ namespace App.Drives
 
                 // Subscribed before the dialog opens so that writing values to the drive closes
                 // the main window.
-                DriveView.ValuesLoadedToDrive += new MainWindow4.DriveEventHandler(tempDrive_ValuesLoadedToDrive);
+                DriveView.ValuesLoadedToDrive += new DCT.ParameterBrowserView.ValuesLoadedEventHandler(tempDrive_ValuesLoadedToDrive);
 
-                DriveCompareWindow wain;
-                wain = new DriveCompareWindow(TempDrive, new List<Drive> { sender }, TempItemList, false, Headless);
+                DCT.LoadingDrivesView wain;
+                wain = new DCT.LoadingDrivesView(TempDrive, new List<Drive> { sender }, TempItemList);
                 wain.Owner = mw;
-                // ShowDialog blocks until the dialog closes; Headless is passed on so the dialog
-                // can run without user input.
+                // ShowDialog blocks until the dialog closes. LoadingDrivesView always shows its
+                // progress: the Headless option has no counterpart there.
                 bool? result = wain.ShowDialog();     // no feedback needed
             }
             catch (Exception exp)
             {
                 // Any failure while building or showing the dialog is logged and ends the process
                 // with a code distinct from the missing-view case.
-                ErrorLog.LogEvent(new LogEntry(exp.Message, LogEntry.LogSeverity.Critical));            // A log needs to be written.
+                EventStorage.LogEvent(new DCTEvent(exp.Message, DCTEvent.EventType.Error));            // A log needs to be written.
                 CloseMainWindow();
                 Environment.Exit(ConstantPool.ReadInt32(10168));
             }

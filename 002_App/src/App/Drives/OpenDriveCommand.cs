@@ -15,13 +15,7 @@ namespace App.Drives
         /// </summary>
         protected override void RunCommand()
         {
-            MainWindow3 mainWindow;
-
-            // Null if the main window is not a MainWindow3; the later AddDriveTab call would then
-            // throw.
-            mainWindow = System.Windows.Application.Current.MainWindow as MainWindow3;
-
-            GalbeVan.Drive drive = new GalbeVan.Drive(GalbeVan.DriveProperties.DriveKind.ServiceReference, AppSettings.CommunicationTimeout);
+            GalbeVan.Drive drive = new GalbeVan.Drive(GalbeVan.DriveProperties.DriveType.Servo, AppSettings.CommunicationTimeout);
 
             bool connected;
             if (string.IsNullOrEmpty(ProfileName))
@@ -35,39 +29,38 @@ namespace App.Drives
 
                 Debug(Messages.CONNECT_ADDRESS, Address, Port);
 
-                drive.CommunicationSettings.CommunicationMode = CommunicationModes.CommunicationMode.Ethernet;
-                drive.CommunicationSettings.IPAddress = drive.CommunicationSettings.ParseIPAddress(Address);
-                // The raw text is kept next to the parsed address.
-                drive.CommunicationSettings.IPAddressText = Address;
-                drive.CommunicationSettings.Port = Port;
+                drive.CommunicationSettings.Media = GalbeVan.CommunicationSettings.CommunicationType.Ethernet;
+                drive.CommunicationSettings.IP = Address;
+                drive.CommunicationSettings.Port = Port.ToString();
             }
             else
             {
                 Debug(Messages.CONNECT_PROFILE, ProfileName, Host);
 
-                drive.CommunicationSettings.CommunicationMode = CommunicationModes.CommunicationMode.Profile;
-                drive.CommunicationSettings.ProfileName = ProfileName;
-                drive.CommunicationSettings.Host = Host;
+                // DCT reaches a drive by its address only; it keeps no connection profiles.
+                throw new NotSupportedException("DCT has no connection profiles: give the drive's address (-host).");
             }
 
-            // The tab is added whether or not the connection succeeded, so the user sees the drive
-            // either way.
-            connected = drive.Connect();
+            connected = drive.TryConnect();
 
-            mainWindow.AddDriveTab(drive);
-            // AddDriveTab must run first so that the window lookup by DriveKey finds an entry.
-            mainWindow.WindowManager.Windows[(DriveKey)drive].SideTab.TabMode = DCT.TabItemWithClose.TabModeKind.Online;
-            mainWindow.WindowManager.Windows[(DriveKey)drive].OpenDriveWindow(drive);
+            ShowDrive(drive, connected);
+        }
 
+        /// <summary>
+        /// The tab is added whether or not the connection succeeded, so the user sees the drive
+        /// either way; an online drive goes on in its parameter browser.
+        /// </summary>
+        private static void ShowDrive(GalbeVan.Drive drive, bool connected)
+        {
+            DCT.MainWindow mainWindow = System.Windows.Application.Current.MainWindow as DCT.MainWindow;
+
+            mainWindow.AddDrive(drive);
             if (connected)
             {
-                // Live updates start only on a successful connection.
-                mainWindow.WindowManager.Windows[(DriveKey)drive].LiveControl.StartLiveUpdate();
+                mainWindow.EnterOnline(drive, mainWindow);
                 return;
             }
-
-            // On failure the drive is left in its initial online state instead of polling.
-            drive.InitializeOnlineState();
+            mainWindow.WindowManager.DriveWindows[drive].CreateParameterBrowserView();
         }
 
     }

@@ -1,6 +1,10 @@
 using DCT;
+using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.IO;
+using System.Threading;
+using DeviceScan;
 using GalbeVan;
 using RENBERA.Services.CLI;
 
@@ -12,6 +16,11 @@ namespace App.Drives
         private const string PRODUCT_CODE = "PRODUCT_CODE";
         private string file_param = null;
         private string TCI_Device = null;
+
+        /// <summary>
+        /// How long the Ethernet scan looks for the drive, as long as the scan view scans.
+        /// </summary>
+        private const int SCAN_TIME_MS = 10000;
 
         public OpenDriveCommand2()
             : base("TCILoadSettings", "Opens a Device Control window via TCI launch parameters",
@@ -49,23 +58,11 @@ namespace App.Drives
                 return;
             }
 
-            var mainWindow = System.Windows.Application.Current.MainWindow as MainWindow3;
-
-            mainWindow.OpenedFromTCI = SOURCE_PORT_NUMBER == "65381" ? true : false;
-
-
             // Takes the serial-number parameter value from the first selected device across all
             // subsystems; null when no selected device carries that parameter.
             TCI_Device = tcistubvernnum.SubsystemList.SelectMany(s => s.DeviceList, (sys, deviceItem) => new { sys, deviceItem })
                 .Where(t => t.deviceItem.IsSelected == true).SelectMany(t => t.deviceItem.ParameterList, (t, param) => new { t, param })
                 .Where(p => p.param.Name == "LS_CMD_SD_Number__EVP_Serial_#_").Select(p => p.param.Value).FirstOrDefault();
-
-            // A missing serial number only records an error message; execution still continues to
-            // delete the file and attempt the connection.
-            if (string.IsNullOrEmpty(TCI_Device))
-            {
-                mainWindow.TCIErrorMessage = AppSettings.MessageCatalog.Get("TCI_No_Device");
-            }
 
             // The settings file is deleted once read, so the same launch parameters cannot be
             // replayed.
@@ -74,39 +71,109 @@ namespace App.Drives
                 System.IO.File.Delete(file_param);
             }
 
-            LoadDDW(mainWindow);
+            LoadDDW();
         }
 
-        private void LoadDDW(MainWindow3 mainWindow)
+        private void LoadDDW()
         {
-            var drive = new Drive(DriveProperties.DriveKind.Drive, AppSettings.CommunicationTimeout);
+            var drive = new Drive(DriveProperties.DriveType.Servo, AppSettings.CommunicationTimeout);
             var conn = "connection, port properties: ";
 
             Debug(conn, TCI_Device, PRODUCT_CODE);
 
-            drive.CommunicationSettings.ConnectionType = CommunicationModes.CommunicationMode.Ethernet;
+            drive.CommunicationSettings.Media = CommunicationSettings.CommunicationType.Ethernet;
             drive.CommunicationSettings.SerialNumber = TCI_Device;
             drive.CommunicationSettings.ProductCode = PRODUCT_CODE;
 
-            bool success = drive.OpenConnection();
-            // The tab and dialog are added whether or not the connection succeeded, so a failed
-            // connection still shows a window.
-            mainWindow.AddDriveTab(drive);
-            // TabModeKind.None is set on the side tab of this drive's window.
-            mainWindow.WindowManager.Windows[drive].SideTab.TabMode = TabItemWithClose.TabModeKind.None;
+            bool success = OpenConnection(drive);
+            if (!success)
+            {
+                var message = "connection failed, port properties: ";
+                Debug(message, TCI_Device, PRODUCT_CODE);
+            }
+            ShowDrive(drive, success);
+        }
 
-            MainWindow4 dialog = mainWindow.WindowManager.Windows[drive].AddDialog(drive);
+        /// <summary>
+        /// The drive is addressed by its serial number: each drive an Ethernet scan finds is
+        /// connected to in turn until one identifies with that number, which stays connected.
+        /// </summary>
+        private static bool OpenConnection(Drive drive)
+        {
+            if (string.IsNullOrEmpty(drive.CommunicationSettings.SerialNumber))
+            {
+                return false;
+            }
+
+            Scanner scanner = IntPtr.Size == 4 ? (Scanner)new Scanner_x86() : new Scanner_x64();
+            List<EthernetHMIScannerNotificationMessage> found = new List<EthernetHMIScannerNotificationMessage>();
+            scanner.NewMessage += message => { lock (found) { found.Add(message); } };
+            scanner.SetBrandIDFactoryScanSetting(new List<string> { "0", "1" });
+            scanner.StartScanner();
+            try
+            {
+                DateTime end = DateTime.Now.AddMilliseconds(SCAN_TIME_MS);
+                int next = 0;
+                while (DateTime.Now < end)
+                {
+                    EthernetHMIScannerNotificationMessage message = null;
+                    lock (found)
+                    {
+                        if (next < found.Count)
+                        {
+                            message = found[next++];
+                        }
+                    }
+                    if (message == null)
+                    {
+                        Thread.Sleep(50);
+                        continue;
+                    }
+                    drive.CommunicationSettings.IP = message.IpAddress;
+                    drive.CommunicationSettings.Port = message.Port.ToString();
+                    if (drive.TryConnect())
+                    {
+                        if (drive.CommunicationSettings.Info.SerialNumber == drive.CommunicationSettings.SerialNumber)
+                        {
+                            return true;
+                        }
+                        drive.GoOffline();
+                    }
+                }
+                return false;
+            }
+            finally
+            {
+                scanner.Close();
+            }
+        }
+
+        /// <summary>
+        /// The drive's tab is added whether or not the connection succeeded, so a failed
+        /// connection still shows a window; the error message tells why.
+        /// </summary>
+        private void ShowDrive(Drive drive, bool success)
+        {
+            var mainWindow = System.Windows.Application.Current.MainWindow as DCT.MainWindow;
+
+            mainWindow.OpenedFromTCI = SOURCE_PORT_NUMBER == "65381" ? true : false;
+
+            // A missing serial number only records an error message; the drive is still shown.
+            if (string.IsNullOrEmpty(TCI_Device))
+            {
+                mainWindow.TCIErrorMessage = DCT.App.Language.GetValueFromLanguageFileByID("TCI_No_Device");
+            }
+
+            mainWindow.AddDrive(drive);
 
             if (success)
             {
-                mainWindow.WindowManager.Windows[drive].TabManager.ActivateDefaultTab();
+                mainWindow.EnterOnline(drive, mainWindow);
             }
             else
             {
-                var ok = drive.InitializeOnlineState();
-                var message = "connection failed, port properties: ";
-                Debug(message, TCI_Device, PRODUCT_CODE);
-                mainWindow.TCIErrorMessage = AppSettings.MessageCatalog.Get("TCI_No_Device");
+                mainWindow.WindowManager.DriveWindows[drive].CreateParameterBrowserView();
+                mainWindow.TCIErrorMessage = DCT.App.Language.GetValueFromLanguageFileByID("TCI_No_Device");
             }
         }
     }

@@ -14,8 +14,8 @@ namespace App.Drives
         #region Properties and Constants
 
         /// <summary>
-        /// GetTempFileName returns a name ending in .tmp, which is replaced below so OpenDriveFile
-        /// sees a drive file extension.
+        /// GetTempFileName returns a name ending in .tmp, which is replaced below so the file is
+        /// opened by its drive file extension.
         /// </summary>
         private const string TempExtension = ".tmp";
         private const string ParametersExtension = ".dpd";
@@ -72,12 +72,10 @@ namespace App.Drives
 
         protected override void RunCommand()
         {
-            // The cast gives null when the main window is not a MainWindow3, and then the
-            // Dispatcher access and the Title read in finally both throw.
-            MainWindow3 mainWindow = Application.Current.MainWindow as MainWindow3;
             try
             {
-                dispatcher = mainWindow.Dispatcher;
+                // The command runs on the main window's thread.
+                dispatcher = Dispatcher.CurrentDispatcher;
                 this.Debug("RunCommand", this.filePath);
                 if (!File.Exists(this.filePath))
                 {
@@ -101,14 +99,14 @@ namespace App.Drives
                     {
                         case ParametersExtension:
                             {
-                                drive = mainWindow.OpenDriveFile(this.filePath);
+                                drive = DCT.DriveFileOpener.Open(this.filePath);
                                 SaveDrive(drive, OpenTarget.Parameters);
                                 CloseMainWindow();
                                 break;
                             }
                         case FaultValuesExtension:
                             {
-                                drive = mainWindow.OpenDriveFile(this.filePath);
+                                drive = DCT.DriveFileOpener.Open(this.filePath);
                                 SaveDrive(drive, OpenTarget.Faults);
                                 CloseMainWindow();
                                 break;
@@ -117,9 +115,8 @@ namespace App.Drives
                         // the window is closed in OnDriveLoaded instead of here.
                         case FaultsExtension:
                             {
-                                drive = mainWindow.OpenDriveFile(this.filePath);
-                                FaultTreeWindow faultTree = mainWindow.WindowManager.Windows[(DriveKey)drive].FaultTree;
-                                faultTree.Loaded += OnFaultTreeLoaded;
+                                drive = DCT.DriveFileOpener.Open(this.filePath);
+                                ShowFaultTree(drive);
                                 break;
                             }
                         case ZipExtension:
@@ -143,24 +140,21 @@ namespace App.Drives
                                     // names; the parameters are exported before the faults entry
                                     // is read.
                                     zip.GetFileFromZip(filePath, ParametersFileName, out parametersContent);
-                                    FileContentReader.WriteAllBytes(parametersFile, parametersContent);
+                                    File.WriteAllBytes(parametersFile, parametersContent);
                                     GalbeVan.Drive parametersDrive;
-                                    parametersDrive = mainWindow.OpenDriveFile(parametersFile);
+                                    parametersDrive = DCT.DriveFileOpener.Open(parametersFile);
                                     SaveDrive(parametersDrive, OpenTarget.Parameters);
                                     byte[] faultsContent;
                                     zip.GetFileFromZip(filePath, FaultsFileName, out faultsContent);
-                                    FileContentReader.WriteAllBytes(faultsFile, faultsContent);
-                                    drive = mainWindow.OpenDriveFile(faultsFile);
-                                    // The indexer throws when OpenDriveFile did not register a
-                                    // window for this drive.
-                                    FaultTreeWindow faultTree = mainWindow.WindowManager.Windows[(DriveKey)drive].FaultTree;
-                                    faultTree.Loaded += OnFaultTreeLoaded;
+                                    File.WriteAllBytes(faultsFile, faultsContent);
+                                    drive = DCT.DriveFileOpener.Open(faultsFile);
+                                    ShowFaultTree(drive);
                                 }
                                 finally
                                 {
-                                    // Deleted as soon as this block ends, so OpenDriveFile must
-                                    // already have read both temp files before the fault tree
-                                    // finishes loading.
+                                    // Deleted as soon as this block ends, so both temp files
+                                    // must already have been read before the fault tree finishes
+                                    // loading.
                                     File.Delete(faultsFile);
                                     File.Delete(parametersFile);
                                 }
@@ -177,8 +171,20 @@ namespace App.Drives
             {
                 // Runs on success and on failure, so the logs are saved even when an exception
                 // escapes RunCommand.
-                WriteOutput(mainWindow.Title);
+                WriteOutput();
             }
+        }
+
+        /// <summary>
+        /// Shows the fault file's drive in fault diagnostics, which loads its faults; they are
+        /// saved once the view has loaded.
+        /// </summary>
+        private void ShowFaultTree(GalbeVan.Drive drive)
+        {
+            DCT.MainWindow mainWindow = Application.Current.MainWindow as DCT.MainWindow;
+            mainWindow.AddDrive(drive);
+            DCT.FaultDiagnosticsView faultTree = mainWindow.WindowManager.DriveWindows[drive].CreateFaultDiagnosticsView();
+            faultTree.Loaded += OnFaultTreeLoaded;
         }
         /// <summary>
         /// Stores the requested content of the drive.
@@ -187,7 +193,7 @@ namespace App.Drives
         /// <param name="target">OpenTarget</param>
         private void SaveDrive(GalbeVan.Drive drive, OpenFileCommand.OpenTarget target)
         {
-            MainWindow3 mainWindow = Application.Current.MainWindow as MainWindow3;
+            DCT.MainWindow mainWindow = Application.Current.MainWindow as DCT.MainWindow;
             switch (target)
             {
                 case OpenTarget.Parameters:
@@ -195,15 +201,16 @@ namespace App.Drives
                     // "Motor.dpd" gives "Motor.generic" in the output folder.
                     string outputFile = System.IO.Path.Combine(this.outputFolder, string.Concat(Path.GetFileNameWithoutExtension(filePath), ".generic"));
                     this.Debug($"Pass back: {outputFile}");
-                    DriveSaver parametersSaver = new DriveSaver(drive, mainWindow,
-                                                                    DriveSaver.SaveFileKind.DCPfile, outputFile, drive.RootGroup);
+                    DCT.SaveAs parametersSaver = new DCT.SaveAs(mainWindow, DCT.SaveAs.Type.PARAM_DPD, drive.CommunicationSettings.Info, outputFile,
+                                                                drive.RootGroup, drive.ConvPairTableStorage, drive.SDTFormatManager, DCT.App.GetVersion());
                     parametersSaver.Save();
                     break;
                 case OpenTarget.Faults:
                     outputFile = System.IO.Path.Combine(this.outputFolder, string.Concat(Path.GetFileNameWithoutExtension(filePath), ".VZFagr"));
                     this.Debug($"Pass back: {outputFile}");
-                    DriveSaver faultsSaver = new DriveSaver(drive, mainWindow,
-                                                            DriveSaver.SaveFileKind.DFVfile, outputFile, drive.RootGroup);
+                    // A .dfv file holds a user set.
+                    DCT.SaveAs faultsSaver = new DCT.SaveAs(mainWindow, DCT.SaveAs.Type.USER_SET_PAR, drive.CommunicationSettings.Info, outputFile,
+                                                            drive.RootGroup, drive.ConvPairTableStorage, drive.SDTFormatManager, DCT.App.GetVersion());
                     faultsSaver.Save();
                     break;
 
@@ -212,9 +219,10 @@ namespace App.Drives
                 case OpenTarget.Values:
                     outputFile = System.IO.Path.Combine(this.outputFolder, string.Concat(Path.GetFileNameWithoutExtension(filePath), ".DFDmsg"));
                     this.Debug($"Pass back: {outputFile}");
-                    FaultTreeWindow faultTree = mainWindow.WindowManager.Windows[(DriveKey)drive].FaultTree;
-                    DriveSaver valuesSaver = new DriveSaver(faultTree.GetParameterTable(), drive, mainWindow,
-                                                            DriveSaver.SaveFileKind.DFDfile, outputFile);
+                    // The fault table of the view (GetDataForPrint) is built from the fault tree
+                    // it loaded; SaveAs writes that tree as the table's rows (CSV).
+                    DCT.SaveAs valuesSaver = new DCT.SaveAs(mainWindow, DCT.SaveAs.Type.FAULT_CSV, drive.CommunicationSettings.Info, outputFile,
+                                                            drive.FaultGroup);
                     valuesSaver.Save();
                     break;
                 default:

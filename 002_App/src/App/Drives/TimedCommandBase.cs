@@ -91,6 +91,23 @@ namespace App.Drives
             }
         }
 
+        /// <summary>
+        /// WriteOutput under the main window's title, which is asked for only when a log file was
+        /// given.
+        /// </summary>
+        protected void WriteOutput()
+        {
+            if (!string.IsNullOrEmpty(OutputPath))
+            {
+                WriteOutput(MainWindowTitle());
+            }
+        }
+
+        private static string MainWindowTitle()
+        {
+            return Application.Current.MainWindow.Title;
+        }
+
         private void OnTimeout()
         {
             EventStorage.AddAndReport(new DCTEvent("A startup timeout occured.", DCTEvent.EventType.Error));

@@ -2,14 +2,12 @@ using GalbeVan;
 using System;
 using System.Windows;
 using System.Windows.Threading;
-using GalbeVan.DriveProperties;
 
 namespace App.Drives {
     public class ConnectDriveCommand : ExtendedCommandBase {
 
         bool addressOptionGiven;
         bool portOptionGiven;
-        ILogger logger;
         Dispatcher dispatcher;
 
         public ConnectDriveCommand()
@@ -22,9 +20,6 @@ namespace App.Drives {
         }
 
         protected override void RunCommand() {
-            MainWindow3 mainWindow = Application.Current.MainWindow as MainWindow3;
-            this.logger = mainWindow.Logger;
-
             try {
 
                 // Notes holds the blade number and Prefix the network address. At least one must
@@ -33,55 +28,59 @@ namespace App.Drives {
                     throw new ArgumentException("Provide either blade number or ip adress for drive to connect to (/help for more options).");
                 }
 
-                dispatcher = mainWindow.Dispatcher;
+                // The command runs on the main window's thread; drive events are passed on to it.
+                dispatcher = Dispatcher.CurrentDispatcher;
 
                 // The timeout is read here, so SetCommTimeout only takes effect if its option is
                 // processed before this command runs.
-                Drive drive = new Drive(DriveKind.SM3400, AppSettings.CommunicationTimeout);
+                Drive drive = new Drive(DriveProperties.DriveType.Servo, AppSettings.CommunicationTimeout);
                 this.Debug("Action=StartTools, DriveArchiveDirectory={0}", Filter);
 
                 if (!string.IsNullOrEmpty(Notes)) {
                     this.Debug("Drive-Parameters: bN={0}, i={1}", Notes, Title);
-                    drive.CommunicationSettings.Type = CommunicationModes.CommunicationMode.Blade;
-                    drive.CommunicationSettings.BladeNumber = Notes;
-                    drive.CommunicationSettings.DriveNumber = Title;
+                    // DCT reaches a drive by its IP address or serial port; it has no blade
+                    // addressing.
+                    throw new NotSupportedException("DCT has no blade addressing: give the drive's IP address (-m).");
 
                 } else if (!string.IsNullOrEmpty(Prefix)) {
                     this.Debug("Drive-Parameters: ip={0}, p={1}", Prefix, Limit);
-                    drive.CommunicationSettings.Type = CommunicationModes.CommunicationMode.TcpIp;
-                    drive.CommunicationSettings.Address = drive.CommunicationSettings.ParseAddress(Prefix);
-                    drive.CommunicationSettings.TCPIPAddressString = Prefix;
-                    drive.CommunicationSettings.TCPPort = Limit;
+                    drive.CommunicationSettings.Media = CommunicationSettings.CommunicationType.Ethernet;
+                    drive.CommunicationSettings.IP = Prefix;
+                    drive.CommunicationSettings.Port = Limit.ToString();
                 }
 
-                // Both handlers remove both subscriptions, so whichever event fires first is the
-                // only one handled.
-                drive.Connected += this.OnDriveConnected;
-                drive.OnlineStateChanged += this.OnOnlineStateChanged;
+                // The first status change is the only one handled: the drive going online, or
+                // going offline.
+                drive.DriveStatusChanged += this.OnDriveStatusChanged;
 
-                if (drive.Connect()) {
-                    mainWindow.AddDriveTab(drive);
-                    mainWindow.WindowManager.Windows[drive].SideTab.TabMode = DCT.TabItemWithClose.TabModeKind.Pinned;
-
-                    MainWindow4 liveWindow = mainWindow.WindowManager.Windows[drive].OpenLiveView(drive);
-                    mainWindow.WindowManager.Windows[drive].StatusBarItems.Refresh();
-
+                if (drive.TryConnect()) {
+                    ShowOnline(drive);
                 } else {
-                    // The result of InitializeOnlineState is ignored, and the exception is thrown
-                    // either way.
-                    bool initialized = drive.InitializeOnlineState();
                     throw new Exception("Failed to connect to drive.");
                 }
             } finally {
                 // The window title is written out on success and on failure alike.
-                this.WriteOutput(mainWindow.Title);
+                this.WriteOutput();
+            }
+        }
+
+        private static void ShowOnline(Drive drive) {
+            DCT.MainWindow mainWindow = Application.Current.MainWindow as DCT.MainWindow;
+            mainWindow.AddDrive(drive);
+            mainWindow.EnterOnline(drive, mainWindow);
+        }
+
+        private void OnDriveStatusChanged(Drive drive) {
+            if (drive.IsOnline) {
+                OnDriveConnected(drive);
+            } else {
+                OnOnlineStateChanged(drive);
             }
         }
 
         private void OnOnlineStateChanged(Drive drive) {
             if (!drive.IsOnline) {
-                drive.Connected -= this.OnDriveConnected;
-                drive.OnlineStateChanged -= this.OnOnlineStateChanged;
+                drive.DriveStatusChanged -= this.OnDriveStatusChanged;
 
                 // The close runs through the dispatcher because the event may fire off the UI
                 // thread. Environment.Exit then quits the process after the window closes.
@@ -90,14 +89,13 @@ namespace App.Drives {
         }
 
         private void OnDriveConnected(Drive drive) {
-            drive.Connected -= this.OnDriveConnected;
-            drive.OnlineStateChanged -= this.OnOnlineStateChanged;
+            drive.DriveStatusChanged -= this.OnDriveStatusChanged;
 
             // The dialog is created on the UI thread, and the main window closes once the dialog
             // returns, whatever the result.
             DispatcherOperation op = dispatcher.BeginInvoke(new Action(() => {
 
-                ExportWindow dlg = new ExportWindow("Initiale Parameter", Application.Current.MainWindow.Title, drive, ConstantPool.ReadInt32(31271) != 0, this.Filter, addressOptionGiven, ConstantPool.ReadInt32(31275) != 0, portOptionGiven, logger);
+                DCT.ServiceInfoView dlg = new DCT.ServiceInfoView("Initiale Parameter", DCT.App.GetVersion(), drive);
                 bool? result = dlg.ShowDialog();
                 this.CloseMainWindow();
             }), new object[] { });
