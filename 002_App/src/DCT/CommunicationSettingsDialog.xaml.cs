@@ -43,7 +43,7 @@ namespace DCT
             if (drive != null)
                 m_drive = drive;
             else
-                m_drive = new Drive( DriveProperties.DriveType.Servo );
+                m_drive = new Drive( DriveProperties.DriveType.Servo, global::App.Drives.AppSettings.CommunicationTimeout );
             m_createNewDrive = createNewDrive;
 
 
@@ -132,7 +132,7 @@ namespace DCT
             List<string> list = new List<string>(new string[] { "0", "1" });
 
             DeviceScan.VisibleColumns visibleColumns = (DeviceScan.VisibleColumns)Application.Current.Resources["DeviceScanVisibleColumns"];
-            var view = new DeviceScan.DeviceScanView(Style, true, list, DeviceScan.DeviceList.SupportedDevices, visibleColumns,
+            var view = new DeviceScan.DeviceScanView(global::App.Drives.AppSettings.CommunicationTimeout, null, Style, true, list, DeviceScan.DeviceList.SupportedDevices, visibleColumns,
                 (System.Windows.Data.XmlDataProvider)Application.Current.MainWindow.FindResource("Language"), ethernet, serial);
             view.ThrowExceptionEvent += view_ThrowExceptionEvent;
 
@@ -146,7 +146,7 @@ namespace DCT
                 m_additionalDrives.Clear();
                 for (int i = 0; i < view.SelectedList.Count; i++)
                 {
-                    Drive tmpDrive = new Drive(DriveProperties.DriveType.Servo);
+                    Drive tmpDrive = new Drive(DriveProperties.DriveType.Servo, global::App.Drives.AppSettings.CommunicationTimeout);
                     // Only the first selected device replaces or fills m_drive; every later one
                     // gets its own new Drive and ends up in m_additionalDrives.
                     if (i == 0)
@@ -157,7 +157,7 @@ namespace DCT
                         // Drive; otherwise the first result overwrites the settings of the drive
                         // picked in the combo.
                         if (((DriveComboBoxItem)comboDrive.Items[comboDrive.SelectedIndex]).Drive == null)
-                            tmpDrive = new Drive(DriveProperties.DriveType.Servo);
+                            tmpDrive = new Drive(DriveProperties.DriveType.Servo, global::App.Drives.AppSettings.CommunicationTimeout);
                         else
                         {
                             tmpDrive = ((DriveComboBoxItem)comboDrive.Items[comboDrive.SelectedIndex]).Drive;
@@ -247,7 +247,7 @@ namespace DCT
                 // drive picked earlier is replaced by a fresh one.
                 if (((DriveComboBoxItem)comboDrive.Items[comboDrive.SelectedIndex]).Drive == null)
                 {
-                    m_drive = new Drive(DriveProperties.DriveType.Servo);
+                    m_drive = new Drive(DriveProperties.DriveType.Servo, global::App.Drives.AppSettings.CommunicationTimeout);
                     m_isNewDrive = true;
                 }
                 else

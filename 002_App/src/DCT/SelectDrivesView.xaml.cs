@@ -196,7 +196,7 @@ namespace DCT
             connectionTypeVt200.Add("0");
             connectionTypeVt200.Add("1");
             VisibleColumns visibleColumns = (VisibleColumns)Application.Current.Resources["DeviceScanVisibleColumns"];
-            DeviceScanView window = new DeviceScanView(this.Style, true, connectionTypeVt200, DeviceList.SupportedDevices, visibleColumns, (XmlDataProvider)Application.Current.MainWindow.FindResource("Language"), true, true);
+            DeviceScanView window = new DeviceScanView(global::App.Drives.AppSettings.CommunicationTimeout, null, this.Style, true, connectionTypeVt200, DeviceList.SupportedDevices, visibleColumns, (XmlDataProvider)Application.Current.MainWindow.FindResource("Language"), true, true);
             window.Owner = Application.Current.MainWindow;
             window.ShowDialog();
 
@@ -205,7 +205,7 @@ namespace DCT
             {
                 // A fresh Drive is created for every selected entry, so scanning the same device
                 // twice yields a second row.
-                Drive drive = new Drive(DriveProperties.DriveType.Normal);
+                Drive drive = new Drive(DriveProperties.DriveType.Normal, global::App.Drives.AppSettings.CommunicationTimeout);
                 drive.CommunicationManager.SetConnection(window.SelectedList[i].Connection);
 
                 // The baud rate follows the model: JalravoRS2 9600, JalravoMi 57600, JalravoRCM 115200. Any
