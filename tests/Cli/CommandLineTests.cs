@@ -8,8 +8,8 @@ namespace DCT.Tests.Cli
     public class CommandLineTests
     {
         /// <summary>
-        /// Reads back the option fields ExtendedCommandBase fills; no drive command built on it
-        /// is in the build (see the README), so the test stands in for one.
+        /// Reads back the option fields ExtendedCommandBase fills, which the drive commands built
+        /// on it (StartTools, DriveLoadCommand) read when they run.
         /// </summary>
         private class FileCommand : ExtendedCommandBase
         {
