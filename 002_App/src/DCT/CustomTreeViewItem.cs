@@ -1,7 +1,10 @@
+using System;
 using System.Collections.ObjectModel;
 using System.Linq;
 using System.Windows.Controls;
 using GalbeVan;
+using RendaNia.EventReporting;
+using EventDefinitionManager = RendaNia.EventDefinitionManager;
 
 namespace DCT
 {
@@ -66,12 +69,21 @@ namespace DCT
         }
 
         /// <summary>
-        /// Makes the node and its subnodes match the group tree as it is now.
+        /// Makes the node and its subnodes match the group tree as it is now. A group whose name
+        /// can't be had is reported, and the node stays without its subnodes.
         /// </summary>
         public void UpdateTree()
         {
-            Header = m_rootGroup.GroupName;
             Items.Clear();
+            try
+            {
+                Header = m_rootGroup.GroupName;
+            }
+            catch (Exception err)
+            {
+                EventStorage.AddAndReport(new DCTEvent(EventDefinitionManager.GetDefinitionText("DRIVE2") + EventDefinitionManager.FormatException(err.Message), DCTEvent.EventType.ERROR));
+                return;
+            }
 
             lock (m_rootGroup)
             {
