@@ -4,9 +4,9 @@ using RendaNia.EventReporting;
 namespace DCT.Updater
 {
     /// <summary>
-    /// Writes what the update check logs to DCT's event log.
+    /// Writes what the update check and the archive reader (ILog) log to DCT's event log.
     /// </summary>
-    public class UpdateLogger : A.ILogger
+    public class UpdateLogger : A.ILogger, VFC.CommInterfaces.ILog
     {
         public void Debug(string message)
         {
