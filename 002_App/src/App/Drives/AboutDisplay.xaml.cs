@@ -20,14 +20,14 @@ namespace App.Drives
             // Both the window icon and the header image come from DCT.ico in the application
             // folder, not from the working directory.
             string baseDir = AppDomain.CurrentDomain.BaseDirectory;
-            Icon = ImageLoader.LoadBitmapFrame(System.IO.Path.Combine(baseDir, "DCT.ico"));
-            AppIcon.Source = ImageLoader.LoadBitmapFrame(System.IO.Path.Combine(baseDir, "DCT.ico"));
+            Icon = RendaNia.WPFTools.LoadIconFromFile(System.IO.Path.Combine(baseDir, "DCT.ico"));
+            AppIcon.Source = RendaNia.WPFTools.LoadIconFromFile(System.IO.Path.Combine(baseDir, "DCT.ico"));
 
             // The logo is optional; without logo.png the image is collapsed so it takes no space
             // in the panel.
             if (File.Exists(System.IO.Path.Combine(baseDir, "logo.png")))
             {
-                var logo = ImageLoader.LoadBitmapFrame(System.IO.Path.Combine(baseDir, "logo.png"));
+                var logo = RendaNia.WPFTools.LoadIconFromFile(System.IO.Path.Combine(baseDir, "logo.png"));
                 LogoImage.Source = logo;
                 // Sizing to the bitmap's pixel size shows the logo unscaled, for example a 200x60
                 // file takes 200x60 units.
@@ -41,16 +41,16 @@ namespace App.Drives
 
             // Runs before the resource labels below, so the product name and subtitle come from
             // application resources, not the catalog.
-            SetInfo(AppSettings.MessageCatalog);
+            SetInfo(global::DCT.App.Language);
 
             ProductNameText.Text = (string)Application.Current.Resources["ResDCT_LabelVersion"];
             SubtitleText.Text = (string)Application.Current.Resources["ResDCT_LabelBuildDate"];
         }
 
-        void SetInfo(LocalizationManager localizer)
+        void SetInfo(global::DCT.LanguageManager localizer)
         {
-            this.Title = localizer.LookupText("DCT");
-            this.VersionText.Text = localizer.LookupText("Version");
+            this.Title = localizer.GetValueFromLanguageFileByID("lang_text_dct_0036");
+            this.VersionText.Text = localizer.GetValueFromLanguageFileByID("lang_text_dct_0037") + " " + global::DCT.App.GetVersion();
             string copyrightFile = System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "cpy-notice.rtf");
             if (File.Exists(copyrightFile))
             {
@@ -79,9 +79,9 @@ namespace App.Drives
             }
 
             //Please Do Not Remove 
-            if (!string.IsNullOrEmpty(AppSettings.Copyright))
+            if (!string.IsNullOrEmpty(global::DCT.App.GetCopyright()))
             {
-                this.CopyrightText.Text = AppSettings.Copyright;
+                this.CopyrightText.Text = global::DCT.App.GetCopyright();
             }
         }
 
