@@ -606,6 +606,15 @@ namespace DCT
                 }
                 catch (Exception) { }
             }
+            // The files registered by the other parts (print previews, opened archives).
+            try
+            {
+                TempFileManager.DeleteTempFiles();
+            }
+            catch (Exception exc)
+            {
+                EventStorage.AddEvent(new DCTEvent(EventDefinitionManager.GetDefinitionText("MAIN4") + EventDefinitionManager.FormatException(exc.Message), DCTEvent.EventType.Error));
+            }
         }
 
         #endregion
@@ -874,6 +883,22 @@ namespace DCT
                     aProduct = pa.Product;
             }
             return aProduct;
+        }
+
+        public static string GetCopyright()
+        {
+            Assembly assembly = Assembly.GetEntryAssembly();
+            string aCopyright = string.Empty;
+
+            // Get assembly copyright information attribute
+            object[] attributes = assembly.GetCustomAttributes(typeof(AssemblyCopyrightAttribute), true);
+            if (attributes != null && attributes.Length > 0)
+            {
+                AssemblyCopyrightAttribute ca = attributes[0] as AssemblyCopyrightAttribute;
+                if (ca != null)
+                    aCopyright = ca.Copyright;
+            }
+            return aCopyright;
         }
 
         public static string GetVersion()
