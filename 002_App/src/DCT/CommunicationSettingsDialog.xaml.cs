@@ -280,6 +280,8 @@ namespace DCT
                 m_drive.CommunicationSettings.Baudrate = baudrate;
                 m_drive.CommunicationSettings.IP = ip;
                 m_drive.CommunicationSettings.Port = port;
+                // The HMI server option is for drives reached over Ethernet.
+                m_drive.CommunicationSettings.UseHMIServer = m_drive.CommunicationSettings.Media == GalbeVan.CommunicationSettings.CommunicationType.Ethernet && App.Options.CommOptions.UseHMIServer;
 
             }
 
