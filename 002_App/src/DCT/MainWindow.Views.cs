@@ -79,6 +79,14 @@ namespace DCT
             CommandBindings.Add(new CommandBinding(ApplicationCommands.Paste, PasteCmd_Executed, PasteCmd_CanExecute));
             CommandBindings.Add(new CommandBinding(ApplicationCommands.Undo, UndoCmd_Executed, UndoCmd_CanExecute));
             CommandBindings.Add(new CommandBinding(ApplicationCommands.Find, FindCmd_Executed, FindCmd_CanExecute));
+            // Each view is its own focus scope, so the menu and the tool bar reach the views' save
+            // and print through these bindings, for the view on the selected drive's tab.
+            CommandBindings.Add(new CommandBinding(ApplicationCommands.Save, SaveCmd_Executed, SaveCmd_CanExecute));
+            CommandBindings.Add(new CommandBinding(ApplicationCommands.SaveAs, SaveAsCmd_Executed, SaveCmd_CanExecute));
+            CommandBindings.Add(new CommandBinding(ApplicationCommands.Print, PrintCmd_Executed, PrintCmd_CanExecute));
+
+            // The fault diagnostics option counts from the start, not only after Apply.
+            ApplyFaultDiagnosticsSettings();
         }
 
         /// <summary>
@@ -150,6 +158,31 @@ namespace DCT
             e.CanExecute = CurrentView is ParameterBrowserView || CurrentView is FaultDiagnosticsView;
         }
 
+        private void SaveCmd_Executed(object sender, ExecutedRoutedEventArgs e)
+        {
+            ExecuteSave(CurrentView);
+        }
+
+        private void SaveAsCmd_Executed(object sender, ExecutedRoutedEventArgs e)
+        {
+            ExecuteSaveAs(CurrentView);
+        }
+
+        private void SaveCmd_CanExecute(object sender, CanExecuteRoutedEventArgs e)
+        {
+            e.CanExecute = CanSaveAsExecute(CurrentView);
+        }
+
+        private void PrintCmd_Executed(object sender, ExecutedRoutedEventArgs e)
+        {
+            ExecutePrint(CurrentView);
+        }
+
+        private void PrintCmd_CanExecute(object sender, CanExecuteRoutedEventArgs e)
+        {
+            e.CanExecute = CanPrintExecute(CurrentView);
+        }
+
         private void HasDrive(object sender, CanExecuteRoutedEventArgs e)
         {
             e.CanExecute = CurrentDriveWindows != null;
@@ -195,13 +228,45 @@ namespace DCT
         }
 
         /// <summary>
-        /// A monitor file (.dmd) opens in a monitor view of the selected drive.
+        /// A monitor file (.dmd) opens in a monitor view of the selected drive, a data logger file
+        /// (.vdl) in the data logger file viewer of a drive of its own. The files of a .dct or
+        /// .dsd archive open each as its kind does; a drive read from one is saved to a file of
+        /// its own.
         /// </summary>
         partial void OpenViewFile(string path, ref bool handled)
         {
-            if (Path.GetExtension(path).ToLowerInvariant() == ".dmd" && CurrentDriveWindows != null)
+            string extension = Path.GetExtension(path).ToLowerInvariant();
+            if (extension == ".dmd" && CurrentDriveWindows != null)
             {
                 CurrentDriveWindows.CreateMonitorView(path);
+                handled = true;
+            }
+            else if (extension == ".vdl")
+            {
+                Drive drive = new Drive(DriveProperties.DriveType.File);
+                drive.DriveName = Path.GetFileNameWithoutExtension(path);
+                drive.DriveProperties.FilePath = path;
+                AddDrive(drive);
+                m_windowManager.DriveWindows[drive].CreateDataloggerViewFromFile(path);
+                handled = true;
+            }
+            else if (DriveFileOpener.IsArchive(path))
+            {
+                foreach (string file in DriveFileOpener.ExtractArchive(path))
+                {
+                    if (DriveFileOpener.IsDriveFile(file))
+                    {
+                        Drive drive = DriveFileOpener.Open(file);
+                        drive.DriveProperties.FilePath = null;
+                        AddDrive(drive);
+                        ShowOpenedFile(drive, Path.GetExtension(file).ToLowerInvariant());
+                    }
+                    else
+                    {
+                        bool opened = false;
+                        OpenViewFile(file, ref opened);
+                    }
+                }
                 handled = true;
             }
         }
@@ -306,7 +371,12 @@ namespace DCT
         /// </summary>
         public void EnterOnline(Drive drive, object sender)
         {
-            drive.Connect();
+            // TryConnect closes what it opened and stores why the drive could not be reached.
+            if (!drive.TryConnect())
+            {
+                EventStorage.AddAndReport(new DCTEvent(EventDefinitionManager.GetDefinitionText("COMM1"), drive.DriveName, DCTEvent.EventType.ERROR));
+                return;
+            }
             DriveWindows windows;
             if (drive.IsOnline && m_windowManager.DriveWindows.TryGetValue(drive, out windows) && windows.ParameterBrowser == null)
             {
@@ -328,16 +398,30 @@ namespace DCT
 
         private void ShowDriveInfo()
         {
-            InfoBox box = new InfoBox(GetCurrentDrive());
-            box.Owner = this;
-            box.ShowDialog();
+            try
+            {
+                InfoBox box = new InfoBox(GetCurrentDrive());
+                box.Owner = this;
+                box.ShowDialog();
+            }
+            catch (Exception err)
+            {
+                EventStorage.AddAndReport(new DCTEvent(EventDefinitionManager.GetDefinitionText("INFO1") + EventDefinitionManager.FormatException(err.Message), DCTEvent.EventType.ERROR));
+            }
         }
 
         private void ShowServiceInfo()
         {
-            ServiceInfoView view = new ServiceInfoView(string.Empty, App.GetVersion(), GetCurrentDrive());
-            view.Owner = this;
-            view.ShowDialog();
+            try
+            {
+                ServiceInfoView view = new ServiceInfoView(string.Empty, App.GetVersion(), GetCurrentDrive());
+                view.Owner = this;
+                view.ShowDialog();
+            }
+            catch (Exception err)
+            {
+                EventStorage.AddAndReport(new DCTEvent(EventDefinitionManager.GetDefinitionText("SERVICEINFO1") + EventDefinitionManager.FormatException(err.Message), DCTEvent.EventType.ERROR));
+            }
         }
 
         #endregion
@@ -384,19 +468,26 @@ namespace DCT
         /// </summary>
         public void ExecuteSave(LiveUserControlBase view)
         {
-            Drive drive = GetViewDrive(view);
-            string path = drive.DriveProperties.FilePath;
-            SaveAs.Type type = SaveAs.Type.UNDEFINED;
-            if (!string.IsNullOrEmpty(path))
+            try
             {
-                type = GetSaveType(view, Path.GetExtension(path));
+                Drive drive = GetViewDrive(view);
+                string path = drive.DriveProperties.FilePath;
+                SaveAs.Type type = SaveAs.Type.UNDEFINED;
+                if (!string.IsNullOrEmpty(path))
+                {
+                    type = GetSaveType(view, Path.GetExtension(path));
+                }
+                if (type == SaveAs.Type.UNDEFINED || drive.DriveProperties.ReadOnly)
+                {
+                    ExecuteSaveAs(view);
+                    return;
+                }
+                SaveView(view, drive, type, path);
             }
-            if (type == SaveAs.Type.UNDEFINED || drive.DriveProperties.ReadOnly)
+            catch (Exception err)
             {
-                ExecuteSaveAs(view);
-                return;
+                EventStorage.AddAndReport(new DCTEvent(EventDefinitionManager.GetDefinitionText("MAIN10") + EventDefinitionManager.FormatException(err.Message), DCTEvent.EventType.ERROR));
             }
-            SaveView(view, drive, type, path);
         }
 
         /// <summary>
@@ -469,7 +560,9 @@ namespace DCT
         /// A monitor writes its own file; the other views write the drive's tree (the fault tree
         /// for fault files) through SaveAs, on a thread of its own. The drive leaves UnsavedItems
         /// as its save starts, so while the window closes the last save to finish (SaveAs) closes
-        /// it. When the file is written the drive is no longer modified.
+        /// it. When the file is written the drive is no longer modified; SaveAs reports a failure
+        /// as an error event on its own thread before it raises SaveReadyEvent, and the drive then
+        /// stays modified.
         /// </summary>
         private void SaveView(LiveUserControlBase view, Drive drive, SaveAs.Type type, string path)
         {
@@ -479,7 +572,7 @@ namespace DCT
             {
                 ((MonitorView)view).SaveMonitorFilePath = path;
                 ((MonitorView)view).SaveMonitorFile(type);
-                SaveDone(drive, path);
+                SaveDone(drive, path, true);
                 if (MainIsClosing && UnsavedItems.Count == 0)
                 {
                     UnsavedItemsHandled = true;
@@ -491,21 +584,34 @@ namespace DCT
             ItemGroup root = (type == SaveAs.Type.FAULT_DFD || type == SaveAs.Type.FAULT_CSV) ? drive.FaultGroup : drive.RootGroup;
             SaveAs saveAs = new SaveAs(this, type, drive.CommunicationSettings.Info, path, root,
                 drive.ConvPairTableStorage, drive.SDTFormatManager, App.GetVersion());
+            Thread saveThread = new Thread(new ThreadStart(saveAs.Save));
+            bool saved = true;
+            EventAdded failed = delegate (DCTEvent report)
+            {
+                if (Thread.CurrentThread == saveThread && report.Type == DCTEvent.EventType.ERROR)
+                {
+                    saved = false;
+                }
+            };
+            EventStorage.EventAdded += failed;
             saveAs.SaveReadyEvent += delegate ()
             {
-                Dispatcher.BeginInvoke(new Action(delegate () { SaveDone(drive, path); }));
+                EventStorage.EventAdded -= failed;
+                Dispatcher.BeginInvoke(new Action(delegate () { SaveDone(drive, path, saved); }));
             };
             Cursor = Cursors.Wait;
-            Thread saveThread = new Thread(new ThreadStart(saveAs.Save));
             saveThread.IsBackground = false;
             saveThread.Start();
         }
 
-        private void SaveDone(Drive drive, string path)
+        private void SaveDone(Drive drive, string path, bool saved)
         {
             Cursor = Cursors.Arrow;
-            drive.DriveProperties.FilePath = path;
-            drive.DriveProperties.FileModified = false;
+            if (saved)
+            {
+                drive.DriveProperties.FilePath = path;
+                drive.DriveProperties.FileModified = false;
+            }
         }
 
         /// <summary>

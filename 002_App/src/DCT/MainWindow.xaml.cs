@@ -63,6 +63,17 @@ namespace DCT
             SideTabs.Items.Add(m_drivesHeading);
             SideTabs.Items.Add(m_filesHeading);
 
+            // The data logger and LLP are offered only when their switch is given.
+            App app = (App)Application.Current;
+            if (!app.EnableDatalogger)
+            {
+                menuDatalogger.Visibility = Visibility.Collapsed;
+            }
+            if (!app.EnableLLP)
+            {
+                menuLLP.Visibility = Visibility.Collapsed;
+            }
+
             InitializeViews();
         }
 
@@ -292,7 +303,8 @@ namespace DCT
 
         /// <summary>
         /// Opens a file; its extension picks the view. Parameter (.dpd), fault (.dfd) and user set
-        /// (.par) files are read into a new drive of the workspace.
+        /// (.par, .dfv) files are read into a new drive of the workspace; the other kinds go to
+        /// OpenViewFile.
         /// </summary>
         public void OpenFile(string path)
         {
@@ -322,7 +334,7 @@ namespace DCT
         private void OpenCmd_Executed(object sender, ExecutedRoutedEventArgs e)
         {
             Microsoft.Win32.OpenFileDialog dlg = new Microsoft.Win32.OpenFileDialog();
-            dlg.Filter = "DCT files|*.dpd;*.dfd;*.par;*.dmd;*.vdl|All files|*.*";
+            dlg.Filter = "DCT files|*.dpd;*.dfd;*.par;*.dfv;*.dmd;*.vdl;*.dct;*.dsd|All files|*.*";
             dlg.Multiselect = true;
             if (dlg.ShowDialog(this) == true)
             {
@@ -361,7 +373,10 @@ namespace DCT
                 DCTSettingsDialog dialog = new DCTSettingsDialog(DCTSettingsDialog.SettingDialogTab.Application);
                 dialog.Owner = this;
                 dialog.ApplySettingsEvent += delegate () { ApplySettingsToViews(); };
-                dialog.ShowDialog();
+                if (dialog.ShowDialog() == true)
+                {
+                    ApplySettingsToViews();
+                }
             }
             catch (Exception err)
             {
@@ -411,18 +426,27 @@ namespace DCT
         /// </summary>
         private void CheckForUpdatesCmd_Executed(object sender, ExecutedRoutedEventArgs e)
         {
-            DCT.Updater.UpdaterViewVM viewModel = new DCT.Updater.UpdaterViewVM(DCT.Updater.UpdateServerSettings.Servers, new DCT.Updater.UpdateLogger(), new global::App.Drives.UpdateDialogTexts(App.Language));
-            if (viewModel.CheckForUpdates())
+            try
             {
-                viewModel.ParentView = new global::App.Drives.UpdaterWindow(viewModel);
-                viewModel.ParentView.Owner = this;
-                viewModel.ParentView.ShowDialog();
+                DCT.Updater.UpdaterViewVM viewModel = new DCT.Updater.UpdaterViewVM(DCT.Updater.UpdateServerSettings.Servers, new DCT.Updater.UpdateLogger(), new global::App.Drives.UpdateDialogTexts(App.Language));
+                if (viewModel.CheckForUpdates())
+                {
+                    viewModel.ParentView = new global::App.Drives.UpdaterWindow(viewModel);
+                    viewModel.ParentView.Owner = this;
+                    viewModel.ParentView.ShowDialog();
+                }
+            }
+            catch (Exception err)
+            {
+                EventStorage.AddAndReport(new DCTEvent(EventDefinitionManager.GetDefinitionText("MAIN26") + EventDefinitionManager.FormatException(err.Message), DCTEvent.EventType.ERROR));
             }
         }
 
         private void AboutCmd_Executed(object sender, ExecutedRoutedEventArgs e)
         {
-            RendaNia.UIComponents.CustomMessageBox.Show(this, Title, Title, MessageBoxButton.OK, MessageBoxImage.Information);
+            global::App.Drives.AboutDialog about = new global::App.Drives.AboutDialog();
+            about.Owner = this;
+            about.ShowDialog();
         }
 
         #endregion
