@@ -1,0 +1,27 @@
+using System.Reflection;
+using Xunit;
+
+namespace DCT.Tests.Start
+{
+    public class LanguageFileTests
+    {
+        [Fact]
+        public void ShippedLanguageFileLoadsThroughLanguageManagerAndGivesTheTextsTheStartReads()
+        {
+            // App_Startup initializes the manager: it reads Languages\DCT\*.xml beside the program.
+            LanguageManager manager = new LanguageManager();
+            manager.Initialize();
+            Language language = Assert.Single(manager.GetAvailableLanguages());
+            Assert.Equal("en-US", language.CultureName);
+            Assert.Equal("English", language.LanguageCountryRegion);
+
+            // The main window's UpdateToCurrentLanguage picks it (through App.Options, which
+            // Mono can't load); the texts are then read by ID.
+            typeof(LanguageManager).GetField("m_selectedLanguage", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(manager, language);
+            Assert.Equal("General", manager.GetValueFromLanguageFileByID("lang_text_dct_0100"));
+            Assert.Equal("New drive", manager.GetValueFromLanguageFileByID("lang_text_dct_0032"));
+            Assert.Equal("<New drive>", manager.GetValueFromLanguageFileByID("lang_text_dct_0167"));
+            Assert.Equal(string.Empty, manager.GetValueFromLanguageFileByID("lang_text_dct_9999"));
+        }
+    }
+}
