@@ -40,7 +40,7 @@ namespace App.Drives
             }
 
             // Runs before the resource labels below, so the product name and subtitle come from
-            // application resources, not the catalog.
+            // application resources, not the language file.
             SetInfo(global::DCT.App.Language);
 
             ProductNameText.Text = (string)Application.Current.Resources["ResDCT_LabelVersion"];
