@@ -342,7 +342,7 @@ namespace GalbeVan
 		/// Gets application variable descriptions. Starts loading them in the background if not yet loaded.
 		/// </summary>
 		/// <returns>Loaded descriptions or null if not yet available.</returns>
-		internal SortedList<string, VariableDescription> GetApplicationVariableDescriptions()
+		public SortedList<string, VariableDescription> GetApplicationVariableDescriptions()
 		{
 			if (m_drive.CommunicationSettings.Model != DriveModel.Mondeo)
 			{
@@ -373,7 +373,7 @@ namespace GalbeVan
 		/// Gets firmware variable descriptions. Starts loading them in the background if not yet loaded.
 		/// </summary>
 		/// <returns>Loaded descriptions or null if not yet available.</returns>
-		internal SortedList<string, VariableDescription> GetFirmwareVariableDescriptions()
+		public SortedList<string, VariableDescription> GetFirmwareVariableDescriptions()
 		{
 			if (m_drive.CommunicationSettings.Model != DriveModel.Mondeo)
 			{

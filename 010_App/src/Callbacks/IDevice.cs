@@ -20,5 +20,10 @@ namespace Callbacks
         /// Identification entries of the device by key.
         /// </summary>
         Dictionary<uint, string> Identification { get; set; }
+
+        /// <summary>
+        /// When the monitoring of the device started.
+        /// </summary>
+        System.DateTime DeviceMonitoringStartTime { get; set; }
     }
 }

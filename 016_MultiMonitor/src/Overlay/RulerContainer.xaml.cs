@@ -8,6 +8,6 @@ namespace MultiMonitor.Overlay
     /// Names the chart edge a ruler is attached to; one value per side.
     /// </summary>
     public enum RulerType
-    { Left, Right, Top, Bottom }
+    { Left, Right, Top, Bottom, Center }
 
 }

@@ -56,5 +56,11 @@ namespace MultiMonitor.VM
             get { return original.Identification; }
             set { original.Identification = value; }
         }
+
+        public System.DateTime DeviceMonitoringStartTime
+        {
+            get { return original.DeviceMonitoringStartTime; }
+            set { original.DeviceMonitoringStartTime = value; }
+        }
     }
 }

@@ -166,6 +166,7 @@ namespace MultiMonitor.VM
             {
                 TickUnit unit = Collection.DataSources.First().PointTickUnit;
                 _recorder = new PointSourceCollectionRecorder(Collection, MultiMonitorVm.State, Logger, session, unit);
+                _recorder.ContinuousMonitorErrorOccured += OnContinuousMonitorError;
                 if (!_recorder.Initialize())
                     Logger.Error("Recording could not be started.");
             }
@@ -190,6 +191,13 @@ namespace MultiMonitor.VM
             ICommand clearChart = MultiMonitorVm.State.ClearCommand;
             if (clearChart.CanExecute(sender))
                 clearChart.Execute(sender);
+        }
+
+        /// <summary>
+        /// Told of the recorder's write errors; nothing is done with them here.
+        /// </summary>
+        protected virtual void OnContinuousMonitorError(ContinuousMonitor.ContinuousMonitorError error)
+        {
         }
 
         private void RaiseStateChanged()

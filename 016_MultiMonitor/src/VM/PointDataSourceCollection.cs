@@ -90,10 +90,20 @@ namespace MultiMonitor.VM
         {
             if (source == null || dataSources.Contains(source))
                 return false;
+            return AddDataSource(new PointDataSourceVM(source, converters));
+        }
+
+        /// <summary>
+        /// Adds a source with the view model made for it.
+        /// </summary>
+        public bool AddDataSource(PointDataSourceVM vm)
+        {
+            IPointDataSource source = vm.DataSource;
+            if (dataSources.Contains(source))
+                return false;
             if (maxDataSources != 0 && dataSources.Count >= maxDataSources)
                 return false;
 
-            PointDataSourceVM vm = new PointDataSourceVM(source, converters);
             dataSources.Add(source);
             dataSourcesVm.Add(vm);
             source.PointsChanged += OnPointsChanged;

@@ -98,6 +98,14 @@ namespace MultiMonitor.VM
 
         public ReadOnlyObservableCollection<SignalVM> SignalsVM { get; private set; }
 
+        /// <summary>
+        /// The signals of the source itself.
+        /// </summary>
+        public IList<SignalContext> Signals
+        {
+            get { return dataSource.Signals; }
+        }
+
         public ReadOnlyObservableCollection<DeviceVm> DevicesVm { get; private set; }
 
         /// <summary>
@@ -106,6 +114,13 @@ namespace MultiMonitor.VM
         public DeviceVm FindDevice(IDevice device)
         {
             return devices.FirstOrDefault(d => d.Original == device || d == device);
+        }
+
+        /// <summary>
+        /// Releases what the source holds; a plain source holds nothing.
+        /// </summary>
+        public virtual void Dispose()
+        {
         }
 
         internal void Detach()

@@ -26,6 +26,8 @@ namespace A
 
         public Dictionary<uint, string> Identification { get; set; }
 
+        public System.DateTime DeviceMonitoringStartTime { get; set; }
+
         public bool TryGetIdentification(out string value, uint key)
         {
             value = null;

@@ -1,6 +1,8 @@
 namespace App.Drives {
     using DCT.Monitoring;
     using DCT.Monitoring.Enums;
+    using StepSettings = DCT.Monitoring.MonitorUISettings;
+    using AutoResizeColumn = DCT.CustomGridViewColumn;
 
     public delegate void TabItemCloseHandler(DCT.TabItemWithClose tabItem);
 
@@ -91,7 +93,7 @@ namespace App.Drives {
 
         DCT.Settings.MonitoringOptions.DrawingStyle LineDrawStyle { get; }
 
-        DCT.Monitoring.Settings.MonitoringSettings SerializableSettings { get; }
+        MonitorSignalGroup SerializableSettings { get; }
     }
 
     public delegate void SenderSignal(object sender);

@@ -2,6 +2,7 @@ using System;
 using GalbeVan;
 using MultiMonitor.VM.Core;
 using CommUtils;
+using ISignal = Callbacks.SignalContext;
 
 namespace App.Drives
 {

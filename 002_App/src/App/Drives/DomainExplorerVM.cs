@@ -1,6 +1,7 @@
 using System;
 using GalbeVan;
 using Utils.GUI.Common.Controls.ViewModels;
+using ItemLocation = GalbeVan.VariableDescription;
 
 namespace App.Drives
 {

@@ -7,6 +7,14 @@ using GalbeVan;
 using MultiMonitor.VM;
 using MultiMonitor.VM.Core;
 using MultiMonitor.Utils;
+using A;
+using Utils.Adapter.GUI.Trending.Base.Renderer;
+using Utils.Core.IO.Monitoring.Enums;
+using Signal = Callbacks.SignalContext;
+using DriveCollection = GalbeVan.DriveManager;
+using VariableDescriptor = GalbeVan.VariableDescription;
+using BitVariable = GalbeVan.AppVariableDescription;
+using WordVariable = GalbeVan.FWVariableDescription;
 using Utils.Core.GUI.Trending.Data;
 using Utils.GUI.Common.Controls.ViewModels;
 
@@ -54,11 +62,6 @@ namespace App.Drives
         /// Palette passed to the created datasources.
         /// </summary>
         public readonly ColorPalette SecondaryPalette = new ColorPalette();
-
-        /// <summary>
-        /// Collects the items of a drive recursively
-        /// </summary>
-        private readonly ItemCollector2 _getItemRecursive = new ItemCollector2();
 
         /// <summary>
         /// IECTypeConverter to get the value ranges of the datatypes
@@ -189,9 +192,9 @@ namespace App.Drives
         /// <returns>Returns a list of communication types.</returns>
         public override IList<ValueSelectorVM<SignalType>> GetTypes(Drive device)
         {
-            // Any model type other than TRIVIS gets the reduced list without Item and ObsItem, so
-            // GetSignals is only asked for those types for TRIVIS drives.
-            if (device.CommunicationSettings.KeyconnectionData.DriveModelType != DriveModelType.TRIVIS)
+            // A drive without an item tree gets the reduced list without Item and ObsItem, so
+            // GetSignals is only asked for those types for drives with items.
+            if (device.RootGroup == null)
             {
                 return _simpleItemTypes;
             }
@@ -256,7 +259,7 @@ namespace App.Drives
             {
                 case SignalType.Field:
                     {
-                        SortedList<string, VariableDescriptor> items = drive.GetVirtualPortFields();
+                        SortedList<string, VariableDescriptor> items = drive.DriveCommunication.GetApplicationVariableDescriptions();
                         if (items != null)
                         {
                             // The merge runs only when the counts differ. A change that swaps one
@@ -301,7 +304,7 @@ namespace App.Drives
 
                 case SignalType.VirtualPort0:
                     {
-                        SortedList<string, VariableDescriptor> items = drive.GetVirtualPorts();
+                        SortedList<string, VariableDescriptor> items = drive.DriveCommunication.GetFirmwareVariableDescriptions();
                         if (items != null)
                         {
                             // Unlike the field case the whole list is rebuilt, so existing
@@ -327,13 +330,13 @@ namespace App.Drives
                     }
 
                 case SignalType.Item:
-                    // run through the recursive item search and build a known collection of items
-                    List<Item> items = _getItemRecursive.CollectItems(drive.RootGroup, Item.ItemKind.All, false).ToList();
-                    MergeItemsSignals(typeSignals, items);
+                    // the drive's visible parameters (the items of its tree), special types left out
+                    List<Item> itemsAll = drive.GetItems().Where(i => i.Type == Item.ItemType.Parameter && !i.IsSpecialType() && i.Visible).ToList();
+                    MergeItemsSignals(typeSignals, itemsAll);
                     break;
                 case SignalType.ObsItem:
-                    // run through the recursive item search and build a known collection of items
-                    List<Item> itemsObs = _getItemRecursive.CollectItems(drive.RootGroup, Item.ItemKind.Observer, true).ToList();
+                    // the drive's visible monitor signals, without the unaccounted value (ID 0)
+                    List<Item> itemsObs = drive.GetItems().Where(i => i.Type == Item.ItemType.MonitorSignal && !i.IsSpecialType() && i.Visible && i.ItemID != 0).ToList();
                     MergeItemsSignals(typeSignals, itemsObs);
                     break;
             }
@@ -446,24 +449,24 @@ namespace App.Drives
             {
                 Item item = content as Item;
                 ChannelSettings intsig = new ChannelSettings(ds.Devices[0], item.ItemName);
-                intsig.Decimals = item.VisibleDecimals;
+                intsig.Decimals = (uint)item.EditableDecimals;
                 intsig.DataType = (uint)item.ItemIECType;
                 intsig.VariableModule = (uint)item.Module;
                 intsig.VariableRow = (uint)item.Row;
                 intsig.VariableTable = (uint)item.Table;
                 intsig.VariableID = (uint)item.ItemID;
-                intsig.MonitorMax = item.UnformattedItemMax;
-                intsig.MonitorMin = item.UnformattedItemMin;
+                intsig.MonitorMax = double.TryParse(item.ItemMax, out double itemMax) ? itemMax : 0;
+                intsig.MonitorMin = double.TryParse(item.ItemMin, out double itemMin) ? itemMin : 0;
                 intsig.Unit = item.ItemUnit;
 
                 // Both checks run, and Type is left unchanged for items that are neither bool nor
                 // float.
-                if (item.IsBool())
+                if (item.ItemIECType == (int)IECDataTypes.BOOL)
                 {
                     intsig.Type = SignalType.Item;
                 }
 
-                if (item.IsFloat())
+                if (item.ItemIECType == (int)IECDataTypes.REAL || item.ItemIECType == (int)IECDataTypes.LREAL)
                 {
                     intsig.Type = SignalType.ObsItem;
                 }
@@ -479,19 +482,19 @@ namespace App.Drives
                 uint channelDecimals = 0;
 
                 // Only these two data types get four decimals; all others show none.
-                if (channel.DataType == ConstantPool.ReadInt32(5476) || channel.DataType == ConstantPool.ReadInt32(5480))
+                if (channel.IECType == ConstantPool.ReadInt32(5476) || channel.IECType == ConstantPool.ReadInt32(5480))
                 {
                     channelDecimals = 4;
                 }
 
                 ChannelSettings intsig = new ChannelSettings(ds.Devices[0], channel.Name);
                 intsig.Decimals = channelDecimals;
-                intsig.DataType = (uint)channel.DataType;
+                intsig.DataType = (uint)channel.IECType;
                 intsig.VariableModule = (uint)channel.Module;
                 intsig.VariableRow = (uint)channel.Row;
                 intsig.VariableTable = (uint)channel.Table;
-                intsig.MonitorMin = _iecTypeConverter.GetMinValue(channel.DataType);
-                intsig.MonitorMax = _iecTypeConverter.GetMaxValue(channel.DataType);
+                intsig.MonitorMin = _iecTypeConverter.GetMinValue(channel.IECType);
+                intsig.MonitorMax = _iecTypeConverter.GetMaxValue(channel.IECType);
 
                 // A variable that is neither bit nor word keeps the default Type.
                 if (content is BitVariable)

@@ -1,4 +1,4 @@
-using Utils.Core.GUI.Trending.Modeling;
+using Utils.Core.IO.Monitoring.Enums;
 
 using System;
 using System.ComponentModel;
@@ -8,7 +8,7 @@ using MultiMonitor.Resources;
 
 using Utils.GUI.Common.MVVM;
 using Utils.Core.GUI.Trending.Data;
-using Utils.GUI.Trending.AsyncReader;
+using static Utils.GUI.Common.MVVM.PropertyResolver;
 
 namespace App.Drives
 {
@@ -30,9 +30,9 @@ namespace App.Drives
 
         private void OnTextProviderChanged(object S, PropertyChangedEventArgs E)
         {
-            // Only a GenericTitle change triggers a refresh; it is taken as the signal that the
+            // Only a MenuParameter change triggers a refresh; it is taken as the signal that the
             // language has changed.
-            if (E.PropertyName == GetPropertyName(() => strings.GenericTitle))
+            if (E.PropertyName == GetPropertyName(() => strings.MenuParameter))
             {
                 NotifyPropertyChanged(() => Name);
             }

@@ -21,10 +21,18 @@ using CommUtils;
 using Utils.GUI.Common.Controls.ViewModels;
 using MultiMonitor.VM;
 using MultiMonitor.VM.Core;
+using RendaNia;
+using LiveUserControlBase = DCT.LiveUserControlBase;
+using MainWindow3 = DCT.MainWindow;
+using DriveKey = GalbeVan.Drive;
+using ILogger2 = A.ILogger;
+using MessageLogger = DCT.Updater.UpdateLogger;
+using ISignal = Callbacks.SignalContext;
+using ChannelKind = Utils.Core.IO.Monitoring.Enums.SignalType;
 
 namespace App.Drives
 {
-    public partial class MultiMonitorPanel : LiveUserControlBase, IViewContent, IPrintableView
+    public partial class MultiMonitorPanel : LiveUserControlBase
     {
         private readonly ILogger2 _logger;
         private readonly PointDataSourceCollection _dataSources = new PointDataSourceCollection((uint)ConstantPool.ReadInt32(3036));
@@ -35,7 +43,7 @@ namespace App.Drives
         private readonly MonitoringOptions _monitoringOptions;
         private readonly IList<IBaseValueConverter<double, ISignal>> _valueConverters;
         private readonly IECTypeConverter _iecTypeConverter = new IECTypeConverter();
-        private readonly string _previousSignalsFilePath = string.Concat(AppSettings.GetAppDirectory(), StringPool.ReadString(14640));
+        private readonly string _previousSignalsFilePath = string.Concat(DCT.App.GetApplicationDataLocation(), StringPool.ReadString(14640));
         private double _signalGridRowSpacing;
 
         public MultiMonitorPanel(DriveKey driveKey, MonitoringOptions monitoringOptions, bool loadPreviousSignals) : base(driveKey)
@@ -57,7 +65,7 @@ namespace App.Drives
             _signalViewVm = new SignalViewVM<Drive, object>(_dataSources, _signalProvider, _signalProvider);
             // The detach commands are passed in so the recorder toolbar can trigger detaching from
             // its own buttons.
-            _viewManager = new RecorderToolbarVM(_multiMonitorVM, new ArchiveReader(_logger), _signalProvider, _dataSources, DetachCommand, DetachFullScreenCommand, _valueConverters, _logger);
+            _viewManager = new RecorderToolbarVM(_multiMonitorVM, new ArchiveReader(_logger), _signalProvider, _dataSources, DetachCmd, DetachFullScreenCmd, _valueConverters, _logger);
 
             SetToolboxIcons();
             SetLabelStyles();
@@ -86,7 +94,7 @@ namespace App.Drives
                     _multiMonitorVM.Renderer.DrawMode = _monitoringOptions.MultiMonitorDrawMode;
                     // The property depends on the monitoring options, so it is re-raised whenever
                     // the options are reapplied.
-                    RaisePropertyChangedFor(() => BindVerticalRulersToView);
+                    NotifyChanged("BindVerticalRulersToView");
                 }
             }
         }
@@ -121,24 +129,24 @@ namespace App.Drives
             var datas = _signalProvider.GetTypes(drive);
             foreach (var data in datas)
             {
-                if (data.Value == ChannelKind.Status)
+                if (data.Value == ChannelKind.ObsItem)
                 {
                     cyclicTypeVm = data;
                 }
-                else if (data.Value == ChannelKind.GlobalData)
+                else if (data.Value == ChannelKind.Item)
                 {
                     acyclicTypeVm = data;
                 }
             }
 
             ValueSelectorVM<ChannelKind> selectedTypeVm = null;
-            // signal.Type is compared against the ChannelKind values as integers. Any type other
-            // than Status or GlobalData adds nothing.
-            if (signal.Type == (int)ChannelKind.Status)
+            // Monitor signals are offered among the observed items, parameters among the items. Any
+            // other item type adds nothing.
+            if (signal.Type == Item.ItemType.MonitorSignal)
             {
                 selectedTypeVm = cyclicTypeVm;
             }
-            else if (signal.Type == (int)ChannelKind.GlobalData)
+            else if (signal.Type == Item.ItemType.Parameter)
             {
                 selectedTypeVm = acyclicTypeVm;
             }
@@ -207,12 +215,12 @@ namespace App.Drives
             return monitorVM;
         }
 
-        public override bool CanSaveDocument()
+        public override bool IsClosingViewOK()
         {
             return true;
         }
 
-        public override void PrintContent()
+        public override void CloseView()
         {
             // Signals are saved first because saving reads the live data sources, which are
             // disposed and torn down further down.
@@ -231,23 +239,23 @@ namespace App.Drives
             _multiMonitorVM.TearDown();
         }
 
-        public override void RefreshView()
+        public override void ViewActivated()
         {
 
         }
 
-        public override void UpdateState()
+        public override void CopyViewToClipboard()
         {
         }
 
-        public override bool CanUndo()
+        public override bool CopyViewToClipboard_CanExecute()
         {
             return true;
         }
 
-        public override string ViewName
+        public string ViewName
         {
-            get { return documentSource.TabHeader; }
+            get { return AutomationProperties.GetName(this); }
         }
 
         /// <summary>
@@ -329,7 +337,7 @@ namespace App.Drives
             }
             // Tooltips bind by XPath into the window's "DataSource" resource. FindResource throws
             // if that resource is missing.
-            var binding = new Binding() { Source = app.FindResource("DataSource"), XPath = key };
+            var binding = new Binding() { Source = app.FindResource("Language"), XPath = key };
             control.SetBinding(property, binding);
         }
         /// <summary>
@@ -338,7 +346,7 @@ namespace App.Drives
         /// <param name="path"> path of the image file</param>
         private static void SetContentControlImage(ContentControl control, string path)
         {
-            var im = ImageLoader.ImageFromFile(path);
+            var im = WPFTools.LoadImageFromFile(path);
             // A missing or unreadable image leaves the control's existing content unchanged.
             if (im == null)
                 return;
@@ -372,7 +380,7 @@ namespace App.Drives
                 }), null);
             Dispatcher.PushFrame(frame);
 
-            var image = ImageLoader.RenderImage(MultiMonitorViewControl, ConstantPool.ReadDouble(2892), ConstantPool.ReadDouble(2900));
+            var image = WPFTools.RendeUIComponentAsImage(MultiMonitorViewControl, ConstantPool.ReadDouble(2892), ConstantPool.ReadDouble(2900));
             // The symbol and histogram settings changed for printing are reset here, after the
             // image is taken, so the live view is not left in its print state.
             _multiMonitorVM.Renderer.DisplaySymbolsForSignals = ConstantPool.ReadInt32(2908) != 0;
@@ -405,33 +413,6 @@ namespace App.Drives
             }
         }
         public void PrintView() { }
-
-        public IList<ExportColumn> BuildExportColumns()
-        {
-            IList<ExportColumn> retLeads = new List<ExportColumn>();
-            retLeads.Add(new ExportColumn(AppSettings.MessageCatalog.GetText(StringPool.ReadString(14480)), (ExportColumnKind.ColumnType)ConstantPool.ReadInt32(2940)));
-            retLeads.Add(new ExportColumn(AppSettings.MessageCatalog.Strings.Name, (ExportColumnKind.ColumnType)ConstantPool.ReadInt32(2944)));
-            retLeads.Add(new ExportColumn(AppSettings.MessageCatalog.Strings.Type, (ExportColumnKind.ColumnType)ConstantPool.ReadInt32(2948)));
-            retLeads.Add(new ExportColumn(AppSettings.MessageCatalog.Strings.Unit, (ExportColumnKind.ColumnType)ConstantPool.ReadInt32(2952)));
-            retLeads.Add(new ExportColumn(AppSettings.MessageCatalog.Strings.Min, (ExportColumnKind.ColumnType)ConstantPool.ReadInt32(2956)));
-            retLeads.Add(new ExportColumn(AppSettings.MessageCatalog.Strings.Max, (ExportColumnKind.ColumnType)ConstantPool.ReadInt32(2960)));
-            // Ruler columns are added only for the rulers that are enabled, so the column count
-            // varies from 6 to 12.
-            if (_viewManager.HorizontalRulersEnabled)
-            {
-                retLeads.Add(new ExportColumn(AppSettings.MessageCatalog.Strings.TopRuler, (ExportColumnKind.ColumnType)ConstantPool.ReadInt32(2964)));
-                retLeads.Add(new ExportColumn(AppSettings.MessageCatalog.Strings.BottomRuler, (ExportColumnKind.ColumnType)ConstantPool.ReadInt32(2968)));
-                retLeads.Add(new ExportColumn(AppSettings.MessageCatalog.Strings.RulerDeltaY, (ExportColumnKind.ColumnType)ConstantPool.ReadInt32(2972)));
-            }
-
-            if (_viewManager.VerticalRulersEnabled)
-            {
-                retLeads.Add(new ExportColumn(AppSettings.MessageCatalog.Strings.LeftRuler, (ExportColumnKind.ColumnType)ConstantPool.ReadInt32(2976)));
-                retLeads.Add(new ExportColumn(AppSettings.MessageCatalog.Strings.RightRuler, (ExportColumnKind.ColumnType)ConstantPool.ReadInt32(2980)));
-                retLeads.Add(new ExportColumn(AppSettings.MessageCatalog.Strings.RulerDeltaX, (ExportColumnKind.ColumnType)ConstantPool.ReadInt32(2984)));
-            }
-            return retLeads;
-        }
 
         private void LoadPreviousSignals()
         {

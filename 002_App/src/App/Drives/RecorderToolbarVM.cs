@@ -14,6 +14,13 @@ using Utils.Core.IO.Monitoring.Enums;
 using Utils.GUI.Common.MVVM;
 using Utils.GUI.Trending.AsyncWriter;
 using ContinuousMonitorError = Utils.GUI.Trending.AsyncWriter.ContinuousMonitor.ContinuousMonitorError;
+using A;
+using Utils.Core.GUI.Trending.Utils;
+using Recording.Models;
+using Utils.Adapter.IO.Monitoring.SQLite;
+using Signal = Callbacks.SignalContext;
+using StatusMessage = RendaNia.EventReporting.DCTEvent;
+using Logger2 = RendaNia.EventReporting.EventStorage;
 
 namespace App.Drives
 {
@@ -79,24 +86,24 @@ namespace App.Drives
         {
             return IsDynamic;
         }
-        private void OnContinuousMonitorError(ContinuousMonitorError error)
+        protected override void OnContinuousMonitorError(ContinuousMonitorError error)
         {
             switch (error)
             {
-                case ContinuousMonitorError.DbPointAdded:
-                    Logger2.ReportInfo(new StatusMessage(AppHost.Localizer.Translate(StringPool.ReadString(11230)), (StatusMessage.ErrorSeverity)ConstantPool.ReadInt32(2336)));
+                case ContinuousMonitorError.Timeout:
+                    Logger2.AddEvent(new StatusMessage(AppHost.Localizer.Translate(StringPool.ReadString(11230)), (StatusMessage.EventType)ConstantPool.ReadInt32(2336)));
                     break;
-                case ContinuousMonitorError.DbCannotCreateTable:
-                    Logger2.ReportInfo(new StatusMessage(AppHost.Localizer.Translate(StringPool.ReadString(11283)), (StatusMessage.ErrorSeverity)ConstantPool.ReadInt32(2340)));
+                case ContinuousMonitorError.Connection_TemporaryLost:
+                    Logger2.AddEvent(new StatusMessage(AppHost.Localizer.Translate(StringPool.ReadString(11283)), (StatusMessage.EventType)ConstantPool.ReadInt32(2340)));
 
-                    // The table-creation failure stops the recording, but it is queued on the UI
+                    // A lost write connection stops the recording, but it is queued on the UI
                     // dispatcher because this handler may run off the UI thread and the stop
                     // updates bound command state. The return skips nothing further, since this
                     // case ends the switch.
                     System.Windows.Application.Current.Dispatcher.BeginInvoke(new Action(OnBackgroundDataLoaded), new object[0]);
                     return;
-                case ContinuousMonitorError.SingleTon:
-                    Logger2.ReportInfo(new StatusMessage(AppHost.Localizer.Translate(StringPool.ReadString(11336)), (StatusMessage.ErrorSeverity)ConstantPool.ReadInt32(2348)));
+                case ContinuousMonitorError.WritingFailed:
+                    Logger2.AddEvent(new StatusMessage(AppHost.Localizer.Translate(StringPool.ReadString(11336)), (StatusMessage.EventType)ConstantPool.ReadInt32(2348)));
                     break;
             }
         }
@@ -229,22 +236,22 @@ namespace App.Drives
                         if (!collector.ExportRange(state.ViewAreaXmin, state.ViewAreaxMax))
                         {
                             failed = true;
-                            Logger2.ReportError(new StatusMessage(AppHost.Localizer.Translate(StringPool.ReadString(11836)),
-                                (StatusMessage.ErrorSeverity)ConstantPool.ReadInt32(2540)));
+                            Logger2.AddAndReport(new StatusMessage(AppHost.Localizer.Translate(StringPool.ReadString(11836)),
+                                (StatusMessage.EventType)ConstantPool.ReadInt32(2540)));
                         }
                     }
                     else
                     {
                         failed = true;
-                        Logger2.ReportError(new StatusMessage(AppHost.Localizer.Translate(StringPool.ReadString(11836)),
-                            (StatusMessage.ErrorSeverity)ConstantPool.ReadInt32(2548)));
+                        Logger2.AddAndReport(new StatusMessage(AppHost.Localizer.Translate(StringPool.ReadString(11836)),
+                            (StatusMessage.EventType)ConstantPool.ReadInt32(2548)));
                     }
                 }
                 catch (Exception e)
                 {
                     failed = true;
-                    Logger2.ReportError(new StatusMessage(AppHost.Localizer.Translate(StringPool.ReadString(11836)),
-                        (StatusMessage.ErrorSeverity)ConstantPool.ReadInt32(2556)));
+                    Logger2.AddAndReport(new StatusMessage(AppHost.Localizer.Translate(StringPool.ReadString(11836)),
+                        (StatusMessage.EventType)ConstantPool.ReadInt32(2556)));
                     Logger.Error(AppHost.Localizer.Translate(StringPool.ReadString(11836)) + StringPool.ReadString(11881)
                                  + snapFile + StringPool.ReadString(11886) + e.Message);
                 }
@@ -264,8 +271,8 @@ namespace App.Drives
                 catch (Exception ex)
                 {
                     failed = true;
-                    Logger2.ReportError(new StatusMessage(AppHost.Localizer.Translate(StringPool.ReadString(11836)),
-                        (StatusMessage.ErrorSeverity)ConstantPool.ReadInt32(2588)));
+                    Logger2.AddAndReport(new StatusMessage(AppHost.Localizer.Translate(StringPool.ReadString(11836)),
+                        (StatusMessage.EventType)ConstantPool.ReadInt32(2588)));
                     Logger.Error(AppHost.Localizer.Translate(StringPool.ReadString(11836)) + StringPool.ReadString(11881)
                                  + snapFile + StringPool.ReadString(11886) + ex.Message);
                 }
@@ -342,6 +349,14 @@ namespace App.Drives
             }
         }
 
+        /// <summary>
+        /// A run is recorded into a new trend database in the recording folder of the options.
+        /// </summary>
+        protected override ISession CreateSession()
+        {
+            return new MonitorSQLiteSession(Logger, Path.Combine(AppHost.AppOptions2.MonitorOptions.RecordingFilePath, DefaultFileName));
+        }
+
         private string DefaultFileName
         {
             get
@@ -349,45 +364,6 @@ namespace App.Drives
                 var now = DateTime.Now;
                 return StringPool.ReadString(12032) + now.ToString(StringPool.ReadString(12065)) + StringPool.ReadString(6180) + now.ToString(StringPool.ReadString(12082));
             }
-        }
-
-        /// <summary>
-        /// Returns false when brand checks are enabled and the device is not in the allowed list.
-        /// The target is still handed back through the out parameter in that case.
-        /// </summary>
-        private bool CheckTargetFromFile(string filepath, out TargetInfo targetInfo, bool useCloudDriveStorageType)
-        {
-            var result = false;
-
-            ITargetInfoReader wFileRepository;
-            if (useCloudDriveStorageType)
-            {
-                wFileRepository = new WrappedTargetReader(new DriveTarget(new ChartLogger()));
-            }
-            else
-            {
-                wFileRepository = new DefaultTargetReader();
-            }
-
-            var target = wFileRepository.ReadTargetInfo(filepath);
-
-            // A file that yields no target information throws instead of returning false, so
-            // callers must handle the exception.
-            if (target == null)
-                throw new Exception(TextHelper.PrefixText(StringPool.ReadString(7945)));
-
-            if (AppHost.AppOptions2.AppOptions.IgnoreBrand == false &&
-                DeviceList.IsDeviceAllowed(target.DriveModelType, target.Brand, target.MCode,
-                                (int)target.DeviceType) == false)
-            {
-                Logger2.ReportError(new StatusMessage(TextHelper.PrefixText(StringPool.ReadString(7958)), (StatusMessage.ErrorSeverity)ConstantPool.ReadInt32(2632)));
-                result = false;
-            }
-            else
-                result = true;
-
-            targetInfo = target;
-            return result;
         }
 
         private void OnBackgroundDataLoaded()

@@ -11,6 +11,9 @@ using MultiMonitor.VM;
 using Utils.Core.GUI.Trending.Data;
 using Utils.Core.GUI.Trending.Utils;
 using Utils.Core.IO.Monitoring.Enums;
+using ISignal = Callbacks.SignalContext;
+using Callbacks;
+using TimeConverter = App.UnixTime.UnixTimeConverter;
 
 namespace App.Drives
 {
@@ -86,7 +89,7 @@ namespace App.Drives
             sOutput.AppendLine(@"Sequence Time (sec), Description");
             // Only break points of the display type are listed here. Real-time ones follow in
             // their own section.
-            var displayBreakPoints = breakPoints.Where(e => e.Type == BreakPointTypeHelper.BreakPointTypeToDisplay).ToList();
+            var displayBreakPoints = breakPoints.Where(e => e.Type == BreakPointType.User).ToList();
             foreach (BreakPointVm item in displayBreakPoints)
             {
                 // A RealTime of 0 means there is no wall-clock time, so the line omits the date
@@ -106,7 +109,7 @@ namespace App.Drives
             sOutput.AppendLine(@"Real time records ");
             sOutput.AppendLine(StringPool.ReadString(8414));
             // This section takes only break points of the real-time type.
-            var realTimeBreakPoints = breakPoints.Where(e => e.Type == BreakPointTypeHelper.BreakPointTypeRealTime).ToList();
+            var realTimeBreakPoints = breakPoints.Where(e => e.Type == BreakPointType.System).ToList();
             foreach (BreakPointVm item in realTimeBreakPoints)
             {
                 if (item.RealTime == 0)

@@ -8,7 +8,7 @@ namespace MultiMonitor.VM.Core
     /// </summary>
     public interface ISignalEditorProvider<TDevice, TSignal> : ISignalSelectionProvider<TDevice, TSignal>
     {
-        ValueSelectorVM<Utils.Core.IO.Monitoring.Enums.SignalType> GetSignalType(SignalContext s);
+        ValueSelectorVM<global::Utils.Core.IO.Monitoring.Enums.SignalType> GetSignalType(SignalContext s);
         ValueSelectorVM<TDevice> GetSignalDevice(SignalContext s);
         ValueSelectorVM<TSignal> GetSignalSignal(SignalContext s);
     }

@@ -22,14 +22,40 @@ namespace MultiMonitor.VM.Core
 
         public abstract void CreateSignal(ValueSelectorVM<TDevice> device, ValueSelectorVM<SignalType> type, ValueSelectorVM<TSignal> signal);
 
+        /// <summary>
+        /// The choices each created signal was made from, so editing it shows them again.
+        /// </summary>
+        private readonly Dictionary<SignalContext, object[]> choices = new Dictionary<SignalContext, object[]>();
+
+        protected void AddSignalToCache(SignalContext signal, ValueSelectorVM<TDevice> device, ValueSelectorVM<SignalType> type, ValueSelectorVM<TSignal> selection)
+        {
+            choices[signal] = new object[] { device, type, selection };
+        }
+
+        protected void RemoveSignalFromCache(SignalContext signal)
+        {
+            choices.Remove(signal);
+        }
+
+        private object Cached(SignalContext s, int index)
+        {
+            object[] made;
+            SignalContext original = s is SignalVM vm ? vm.Original : s;
+            return choices.TryGetValue(original, out made) ? made[index] : null;
+        }
+
         public virtual ValueSelectorVM<TDevice> GetSignalDevice(SignalContext s)
         {
+            if (Cached(s, 0) != null)
+                return (ValueSelectorVM<TDevice>)Cached(s, 0);
             IDevice device = OriginalDevice(s);
             return GetDevices().FirstOrDefault(d => ReferenceEquals(d.Value, device));
         }
 
         public virtual ValueSelectorVM<SignalType> GetSignalType(SignalContext s)
         {
+            if (Cached(s, 1) != null)
+                return (ValueSelectorVM<SignalType>)Cached(s, 1);
             ValueSelectorVM<TDevice> device = GetSignalDevice(s);
             if (device == null)
                 return null;
@@ -38,6 +64,8 @@ namespace MultiMonitor.VM.Core
 
         public virtual ValueSelectorVM<TSignal> GetSignalSignal(SignalContext s)
         {
+            if (Cached(s, 2) != null)
+                return (ValueSelectorVM<TSignal>)Cached(s, 2);
             ValueSelectorVM<TDevice> device = GetSignalDevice(s);
             if (device == null)
                 return null;

@@ -16,6 +16,11 @@ namespace Utils.Core.GUI.Trending.Data
 
         SignalDrawMode DrawMode { get; set; }
 
+        /// <summary>
+        /// True when each signal's symbol is drawn along its curve.
+        /// </summary>
+        bool DisplaySymbolsForSignals { get; set; }
+
         bool ChangeDataSource(IPointDataSourceCollection collection);
 
         /// <summary>
