@@ -92,6 +92,17 @@ namespace DCT
             return monitor;
         }
 
+        /// <summary>
+        /// A multi-monitoring view of the drives, opened for this drive with DCT's monitor options.
+        /// </summary>
+        public global::App.Drives.MultiMonitorPanel CreateMultiMonitorPanel()
+        {
+            global::App.Drives.MultiMonitorPanel panel = new global::App.Drives.MultiMonitorPanel(TheDrive, App.Options.MonitorOptions, false);
+            AddNewView(panel);
+
+            return panel;
+        }
+
         public void CreateDataloggerView(DataLogger.DLSession session)
         {
             try
@@ -466,6 +477,10 @@ namespace DCT
             else if (lucb is DataloggerView)
             {
                 tiwc.Header = ((DataloggerView)lucb).GetLoggerName();
+            }
+            else if (lucb is global::App.Drives.MultiMonitorPanel)
+            {
+                tiwc.Header = ((global::App.Drives.MultiMonitorPanel)lucb).ViewName;
             }
             else
             {

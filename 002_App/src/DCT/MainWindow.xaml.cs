@@ -39,6 +39,20 @@ namespace DCT
         public static RoutedUICommand AboutCmd = new RoutedUICommand("About", "About", typeof(MainWindow));
         public static RoutedUICommand CheckForUpdatesCmd = new RoutedUICommand("Check for updates", "CheckForUpdates", typeof(MainWindow));
 
+        /// <summary>
+        /// Opens a multi-monitoring view for the selected drive.
+        /// </summary>
+        public ICommand ViewMultiMonitoringCommand
+        {
+            get
+            {
+                return _viewMultiMonitoringCommand ?? (_viewMultiMonitoringCommand = new global::App.Drives.RelayCommand(
+                            param => CurrentDriveWindows.CreateMultiMonitorPanel(),
+                            param => GetCurrentDrive() != null));
+            }
+        }
+        private ICommand _viewMultiMonitoringCommand;
+
         #endregion
 
         #region Fields

@@ -2087,6 +2087,20 @@ namespace DCT
 
 				monitorItem.Items.Add(newMonitorItem);
 
+				// New multi-monitoring of the selected items.
+				RoutedCommand ctxNewMultiMonitoringCmd = new RoutedCommand("newMultiMonitorCmd", typeof(global::App.Drives.MultiMonitorPanel));
+				this.CommandBindings.Add(new CommandBinding(ctxNewMultiMonitoringCmd, delegate (object sender, ExecutedRoutedEventArgs e)
+				{
+					MainWindow window = Application.Current.MainWindow as MainWindow;
+					global::App.Drives.MultiMonitorPanel panel = window.WindowManager.DriveWindows[m_drive].CreateMultiMonitorPanel();
+					foreach (ItemListObject item in listParam.SelectedItems)
+					{
+						if (!(item is DummyILO))
+							panel.CreateSignalFromItem(item.Item, m_drive);
+					}
+				}));
+				monitorItem.Items.Add(new MenuItem { Header = "New multi-monitoring", Command = ctxNewMultiMonitoringCmd });
+
 				MainWindow mainWindow = Application.Current.MainWindow as MainWindow;
 
 				if(mainWindow.WindowManager.DriveWindows[m_drive].Monitors.Count > 0)
