@@ -2371,7 +2371,7 @@ namespace DCT
         /// <summary>
         /// Tracks the Min/Max text boxes per row in creation order, for arrow and Tab navigation.
         /// </summary>
-        private class MonitorViewTextBoxNavigator
+        internal class MonitorViewTextBoxNavigator
         {
             private List<TextBox> m_MinBoxes;
             private List<TextBox> m_MaxBoxes;

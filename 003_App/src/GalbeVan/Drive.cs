@@ -182,6 +182,11 @@ namespace GalbeVan
 		public int MonitoringCount { get; set; }
 
 		/// <summary>
+		/// Number of data logger views opened on this drive; each view takes the next number.
+		/// </summary>
+		public int DataLoggerCount { get; set; }
+
+		/// <summary>
 		/// When set, connecting does not upload the parameter tree.
 		/// </summary>
 		public bool DontLoadTreeAtStartUp { get; set; }

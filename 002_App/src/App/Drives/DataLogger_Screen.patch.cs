@@ -5,10 +5,12 @@ using System.Windows.Controls;
 using System.Windows.Data;
 using System.Windows.Input;
 using DCT.Monitoring;
+using DataLogger;
+using App.Drives;
 
-namespace App.Drives
+namespace DCT
 {
-    public partial class MonitorWindow : LiveUserControlBase, IMonitorSignalHost, IDataBindings, IPrintableView
+    public partial class DataloggerView : LiveUserControlBase
     {
         #region Logger
 
@@ -32,7 +34,7 @@ namespace App.Drives
 
         public void ResetLogger()
         {
-            DataLogger.Reset();
+            DataLogger.StopStatusPolling();
         }
 
         private bool IsLoggerConnected()
@@ -48,7 +50,7 @@ namespace App.Drives
 
         private void OpenSettingsDialog()
         {
-            SettingsDialog dialog = new SettingsDialog(drive2, DataLogger)
+            DataLoggerOpenDialog dialog = new DataLoggerOpenDialog(drive2, DataLogger)
             {
                 Owner = ParentWindow
             };
@@ -71,25 +73,57 @@ namespace App.Drives
             return (currentLog == null ? 1 : 0) == ConstantPool.ReadInt32(14500);
         }
 
-        public string GetDisplayName()
-        {
-            return GetDisplayName((string)null);
-        }
-
         private void CheckLoggerOperation()
         {
-            LogLevel result = DataLogger.StartOperation();
+            DLFacadeReturn result = DataLogger.StartLogger();
 
-            if (!((IOperationResult)result).OperationSuccessful)
+            if (!result.OperationSuccessful)
                 LogMessage(result);
         }
 
         private void VerifyLoggerStart()
         {
-            LogLevel result = DataLogger.StartLogging();
+            DLFacadeReturn result = DataLogger.StartLogger();
 
-            if (!((IOperationResult)result).OperationSuccessful)
+            if (!result.OperationSuccessful)
                 LogMessage(result);
+        }
+
+        /// <summary>
+        /// Triggers the logger at once; a refused trigger is reported like a refused start.
+        /// </summary>
+        private void ForceTrigger()
+        {
+            DLFacadeReturn result = DataLogger.Control_ForceTrigger();
+
+            if (!result.OperationSuccessful)
+                LogMessage(result);
+        }
+
+        /// <summary>
+        /// The view's settings dialog on the data logger options: the chart's colours and the
+        /// logger's sample rate. OK keeps them in the options and applies them to the chart and
+        /// the logger; line colours are set on the signals by the dialog itself.
+        /// </summary>
+        private void OpenViewSettings()
+        {
+            DataLoggerViewSettingsDialog dialog = new DataLoggerViewSettingsDialog(MonitorSignalGroup.MonitorSignals)
+            {
+                Owner = ParentWindow,
+                ColorBackGround = App.Options.DataLoggerOptions.ColorBackGround,
+                ColorGridLines = App.Options.DataLoggerOptions.ColorGridLines,
+                ColorSeparators = App.Options.DataLoggerOptions.ColorSeparators,
+                SampleInterval = App.Options.DataLoggerOptions.SampleRateMs
+            };
+            if (dialog.ShowDialog() == true)
+            {
+                App.Options.DataLoggerOptions.ColorBackGround = Monitor.BackgroundColor = dialog.ColorBackGround;
+                App.Options.DataLoggerOptions.ColorGridLines = Monitor.GridLineColor = dialog.ColorGridLines;
+                App.Options.DataLoggerOptions.ColorSeparators = Monitor.SeparatorColor = dialog.ColorSeparators;
+                App.Options.DataLoggerOptions.SampleRateMs = dialog.SampleInterval;
+                if (DataLogger != null)
+                    DataLogger.SignalDataUpdateTimeMs = dialog.SampleInterval;
+            }
         }
 
         private bool CanInteract()
@@ -114,7 +148,7 @@ namespace App.Drives
                 // Polling activity is read from connectionState only while the connection is open;
                 // otherwise, and without a logger, fixed pool values are returned.
                 if (DataLogger.IsConnectionOpen)
-                    return (int)connectionState.Status == ConstantPool.ReadInt32(14528);
+                    return (int)connectionState.MainDataLoggerState == ConstantPool.ReadInt32(14528);
                 return ConstantPool.ReadInt32(14532) != 0;
             }
             return ConstantPool.ReadInt32(14536) != 0;
@@ -130,8 +164,8 @@ namespace App.Drives
                 {
                     // The marker text is the catalog entry, a separator string and the current
                     // time of day.
-                    Monitor.AddMarker(pollIntervalSeconds, DateTime.Now,
-                        string.Concat(AppSettings.MessageCatalog.GetText(StringPool.ReadString(55501)), StringPool.ReadString(12027), DateTime.Now.ToLongTimeString()),
+                    Monitor.AddAxisSplitter(pollIntervalSeconds, DateTime.Now,
+                        string.Concat(App.Language.GetValueFromLanguageFileByID(StringPool.ReadString(55501)), StringPool.ReadString(12027), DateTime.Now.ToLongTimeString()),
                         ConstantPool.ReadInt32(14552) != 0);
                 }
             }
@@ -157,7 +191,7 @@ namespace App.Drives
             if (DataLogger != null)
             {
                 if (DataLogger.IsConnectionOpen)
-                    return (int)connectionState.Status == ConstantPool.ReadInt32(14616);
+                    return (int)connectionState.MainDataLoggerState == ConstantPool.ReadInt32(14616);
                 return ConstantPool.ReadInt32(14620) != 0;
             }
             return ConstantPool.ReadInt32(14624) != 0;
@@ -202,22 +236,22 @@ namespace App.Drives
 
         #region Signals
 
-        private void RefreshRulerLabels(RulerChangeArgs args)
+        private void RefreshRulerLabels(global::Monitor.Ruler args)
         {
             foreach (MonitorSignal signal in MonitorSignalGroup.MonitorSignals)
             {
                 // Left and right ruler values are stored as strings, while top and bottom keep the
                 // value GetRulerValue returns.
-                signal.RulerLeft = Monitor.GetRulerValue(signal.Line, (RulerKind)ConstantPool.ReadInt32(14664)).ToString();
-                signal.RulerRight = Monitor.GetRulerValue(signal.Line, (RulerKind)ConstantPool.ReadInt32(14668)).ToString();
-                signal.RulerTop = Monitor.GetRulerValue(signal.Line, (RulerKind)ConstantPool.ReadInt32(14672));
-                signal.RulerBottom = Monitor.GetRulerValue(signal.Line, (RulerKind)ConstantPool.ReadInt32(14676));
+                signal.RulerLeft = Monitor.GetRulerValueAt(signal.Line, (global::Monitor.RulerType)ConstantPool.ReadInt32(14664)).ToString();
+                signal.RulerRight = Monitor.GetRulerValueAt(signal.Line, (global::Monitor.RulerType)ConstantPool.ReadInt32(14668)).ToString();
+                signal.RulerTop = Monitor.GetRulerValueAt(signal.Line, (global::Monitor.RulerType)ConstantPool.ReadInt32(14672));
+                signal.RulerBottom = Monitor.GetRulerValueAt(signal.Line, (global::Monitor.RulerType)ConstantPool.ReadInt32(14676));
             }
             // Every ruler change marks the file modified.
             UpdateFileModified();
         }
 
-        private void UpdateSignalRange(LineRef line, double minimum, double maximum)
+        private void UpdateSignalRange(Monitor.Line line, double minimum, double maximum)
         {
             foreach (MonitorSignal signal in MonitorSignalGroup.MonitorSignals)
             {
@@ -227,10 +261,10 @@ namespace App.Drives
                     // The handler is detached while Min and Max are written so the change is not
                     // echoed back into the axis through OnSignalRangeChanged; it is reattached
                     // even though the loop then stops at the first matching signal.
-                    signal.MinChanged -= OnSignalRangeChanged;
+                    signal.EventLimitsChange -= OnSignalRangeChanged;
                     signal.Min = minimum;
                     signal.Max = maximum;
-                    signal.MinChanged += OnSignalRangeChanged;
+                    signal.EventLimitsChange += OnSignalRangeChanged;
                     break;
                 }
             }
@@ -249,13 +283,13 @@ namespace App.Drives
             // The sender is cast with as; a sender that is not a MonitorSignal makes the next line
             // throw a NullReferenceException.
             MonitorSignal signal = sender as MonitorSignal;
-            signal.Line.Axis.SetRange(signal.Min, signal.Max);
+            signal.Line.Axis.SetMinMax(signal.Min, signal.Max);
         }
 
         private void OnSignalColorChanged(object sender)
         {
             MonitorSignal signal = sender as MonitorSignal;
-            signal.Line.MarkerFill = signal.Color;
+            signal.Line.Color = signal.Color;
         }
 
         private void OnSignalAutoscaleChanged(object sender)
@@ -264,7 +298,7 @@ namespace App.Drives
             // Rescaling is turned on before Autoscale is set so the line rescales from its current
             // data; turning Scale off only clears Autoscale.
             if (signal.Scale)
-                signal.Line.TurnOnRescaling();
+                signal.Line.ScaleToFit();
 
             signal.Line.Autoscale = signal.Scale;
         }
@@ -272,7 +306,7 @@ namespace App.Drives
         private void OnSignalVisibilityChanged(object sender)
         {
             MonitorSignal signal = sender as MonitorSignal;
-            signal.Line.IsVisible = signal.IsVisible;
+            signal.Line.Visible = signal.IsVisible;
         }
 
         private void OpenSignalSettings()
@@ -281,10 +315,10 @@ namespace App.Drives
             // dialog persist between openings.
             if (chartData == null)
             {
-                chartData = new SignalSettings2();
+                chartData = new DLSettings();
             }
 
-            SignalSettingsDialog dialog = new SignalSettingsDialog(drive2, DataLogger, chartData)
+            DataLoggerSettings dialog = new DataLoggerSettings(drive2, DataLogger, chartData)
             {
                 Owner = ParentWindow
             };
@@ -308,9 +342,9 @@ namespace App.Drives
 
             // currentLog and its Metadata are not null-checked here; HasMetadata is the guard for
             // this.
-            BindDataTableColumns(currentLog.Metadata.GetColumns(), dataColumns);
+            BindDataTableColumns(currentLog.Metadata.GetAsDataTable(), dataColumns);
 
-            FilterMenuItem columnsItem = new FilterMenuItem
+            MenuItem columnsItem = new MenuItem
             {
                 Name = StringPool.ReadString(55554),
                 Header = dataColumns,
@@ -374,13 +408,13 @@ namespace App.Drives
             // measures from this reset.
             pollIntervalSeconds = ConstantPool.ReadDouble(14716);
 
-            foreach (LineRef line in Monitor.Lines)
+            foreach (Monitor.Line line in Monitor.Lines)
             {
-                line.Clear();
+                line.ClearData();
             }
 
             // Lines are cleared before the monitor state is reset.
-            Monitor.ResetState();
+            Monitor.Clear();
         }
 
         private bool IsViewerModeOn()
@@ -390,7 +424,7 @@ namespace App.Drives
 
         private void ClearMonitor()
         {
-            Monitor.Clear();
+            Monitor.StartRulerZoom();
         }
 
         public bool LassoEnabled
@@ -406,8 +440,9 @@ namespace App.Drives
                 isDirty = value;
                 // The monitor is updated before the change notification, so listeners see the new
                 // lasso state already applied.
-                Monitor.SetLassoEnabled(isDirty);
-                RaisePropertyChangedFor(() => LassoEnabled);
+                if (Monitor.IsLassoZooming != isDirty)
+                    Monitor.StartStopLassoZoom();
+                NotifyChanged("LassoEnabled");
             }
         }
 
@@ -431,7 +466,7 @@ namespace App.Drives
 
         private void ResetMonitorView()
         {
-            Monitor.ResetView();
+            Monitor.UndoLastZoom();
         }
 
         private bool IsZoomComplete()
@@ -443,7 +478,7 @@ namespace App.Drives
 
         private void FitMonitorToData()
         {
-            Monitor.FitToData();
+            Monitor.ResetRulers();
         }
 
         private void ToggleHorizontalRulers()
@@ -491,7 +526,7 @@ namespace App.Drives
             // The event is marked handled so it does not bubble further.
             e.Handled = ConstantPool.ReadInt32(14780) != 0;
 
-            HideToggleButton.Content = AppSettings.MessageCatalog.GetText(StringPool.ReadString(55624));
+            HideToggleButton.Content = App.Language.GetValueFromLanguageFileByID(StringPool.ReadString(55624));
         }
 
         /// <summary>
@@ -508,12 +543,12 @@ namespace App.Drives
 
             e.Handled = ConstantPool.ReadInt32(14792) != 0;
 
-            HideToggleButton.Content = AppSettings.MessageCatalog.GetText(StringPool.ReadString(55677));
+            HideToggleButton.Content = App.Language.GetValueFromLanguageFileByID(StringPool.ReadString(55677));
         }
 
         #endregion
 
-        public override bool CanSaveDocument()
+        public override bool IsClosingViewOK()
         {
             return ConstantPool.ReadInt32(14796) != 0;
         }

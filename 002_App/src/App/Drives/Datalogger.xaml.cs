@@ -10,32 +10,36 @@ using System.Windows.Media;
 using System.Windows.Shapes;
 using System.Xml;
 using System.Xml.Serialization;
+using DataLogger;
+using RendaNia;
+using RendaNia.EventReporting;
+using App.Drives;
 
-namespace App.Drives
+namespace DCT
 {
     /// <summary>
     /// Control for managing DCT Datalogger.
     /// </summary>
-    public partial class MonitorWindow : LiveUserControlBase, IMonitorSignalHost, IDataBindings, IPrintableView
+    public partial class DataloggerView : LiveUserControlBase
     {
         private void ResetState()
         {
             pollIntervalSeconds = ConstantPool.ReadDouble(14180);
             lastPollTime = DateTime.Now;
-            Monitor.XAxis.Units = AxisUnit.MilliSeconds;
+            Monitor.XAxis.AxisUnit = global::Monitor.HorizontalAxis.HORIZONTAL_AXIS_DISPLAY_UNIT.MILLISECOND;
             if (MonitorSignalGroup.MonitorSignals != null)
             {
                 foreach (MonitorSignal m in MonitorSignalGroup.MonitorSignals)
                 {
-                    Monitor.ClearSerie(m.Line);
-                    logger2.RemoveTextBoxAt(ConstantPool.ReadInt32(14192));
+                    Monitor.RemoveLine(m.Line);
+                    logger2.RemoveIndex(ConstantPool.ReadInt32(14192));
                 }
             }
             MonitorSignalGroup.MonitorSignals.Clear();
             chartData = null;
             currentLog = null;
             lastSelection = null;
-            Monitor.ResetView();
+            Monitor.UndoLastZoom();
         }
 
         void BuildSignals()
@@ -43,34 +47,34 @@ namespace App.Drives
             if (chartData != null)
             {
                 List<double> scalarSignals = new List<double>();
-                LineRef trigerEnabled = null;
+                Monitor.Line trigerEnabled = null;
 
-                foreach (SignalInfo signal in chartData.SelectedLoggingItems)
+                foreach (DLSignal signal in chartData.Signals)
                 {
-                    if ((signal.DataLoggerSignalType == DataLoggerSignalType.Input)
-                        || (signal.DataLoggerSignalType == DataLoggerSignalType.Output)
-                        || (signal.DataLoggerSignalType == DataLoggerSignalType.Flag)
-                        || (signal.DataLoggerSignalType == DataLoggerSignalType.Register))
+                    if ((signal.ActualCategory == SignalCategoryType.VariableName)
+                        || (signal.ActualCategory == SignalCategoryType.MTR)
+                        || (signal.ActualCategory == SignalCategoryType.ID)
+                        || (signal.ActualCategory == SignalCategoryType.RAM))
                     {
-                        MonitorSignal monitor = new MonitorSignal(null, Monitor.GetNewXAxisMonitorSignalLine(ConstantPool.ReadDouble(14212), ConstantPool.ReadDouble(14220)));
-                        monitor.Name = signal.Name;
+                        MonitorSignal monitor = new MonitorSignal { Line = Monitor.AddLine(ConstantPool.ReadDouble(14212), ConstantPool.ReadDouble(14220)) };
+                        monitor.Name = signal.DCTName;
                         monitor.DataType = signal.SignalType;
-                        if (signal.IsInput)
+                        if (signal.FromMenu)
                         {
-                            monitor.Type = MonitorSignalType.Input;
+                            monitor.Type = (int)MonitorSignalType.Parameter;
                         }
-                        else if (signal.IsOutput)
+                        else if (signal.FromFirmwareVariables)
                         {
-                            monitor.Type = MonitorSignalType.Output;
+                            monitor.Type = (int)MonitorSignalType.Firmware;
                         }
-                        else if (signal.IsFlag)
+                        else if (signal.FromApplicationVariables)
                         {
-                            monitor.Type = MonitorSignalType.Flag;
+                            monitor.Type = (int)MonitorSignalType.Application;
                         }
                         CommUtils.IECTypeConverter conv = new CommUtils.IECTypeConverter();
                         // Typed signals get their limits from the IEC type's own range. A signal
                         // without a type falls back to a fixed 0 to 1000 span.
-                        if (signal.SignalType != VFC.CommInterfaces.IECTypes.NONE)
+                        if (signal.SignalType != 0)
                         {
                             monitor.DefaultMinLimit = conv.GetMinValue(signal.SignalType);
                         }
@@ -78,7 +82,7 @@ namespace App.Drives
                         {
                             monitor.Min = 0;
                         }
-                        if (signal.SignalType != VFC.CommInterfaces.IECTypes.NONE)
+                        if (signal.SignalType != 0)
                         {
                             monitor.DefaultMaxLimit = conv.GetMaxValue(signal.SignalType);
                         }
@@ -90,33 +94,22 @@ namespace App.Drives
                         monitor.EditableDesimals = 2;
                         monitor.VisibleDesimals = 2;
                         monitor.Color = NextSignalColor();
-                        monitor.VisibilityChanged += new SenderCallback(OnSignalVisibilityChanged);
-                        monitor.AutoscaleChanged += new SenderNotifier(OnSignalAutoscaleChanged);
-                        monitor.ColorChanged += new SenderSignal(OnSignalColorChanged);
-                        monitor.RangeChanged += new SenderEventHandler(OnSignalRangeChanged);
+                        monitor.EventVisibilityChange += new ChangedVisibilityEventHandler(OnSignalVisibilityChanged);
+                        monitor.EventAutoScaleChange += new ChangedAutoScaleEventHandler(OnSignalAutoscaleChanged);
+                        monitor.EventColorChange += new ChangedColorEventHandler(OnSignalColorChanged);
+                        monitor.EventLimitsChange += new ChangedLimitsEventHandler(OnSignalRangeChanged);
                         monitor.TriggerEnabled = ConstantPool.ReadInt32(14264) != 0;
-                        monitor.Line.StrokeColor = monitor.Color;
+                        monitor.Line.Color = monitor.Color;
                         MonitorSignalGroup.MonitorSignals.Add(monitor);
                         monitor.Scale = ConstantPool.ReadInt32(14268) != 0;
 
                         // The constant lines below attach to the last line signal created. If the
-                        // settings hold only scalar items, no line exists and the scalar values
+                        // settings hold only constant items, no line exists and the constants
                         // are not drawn.
                         trigerEnabled = monitor.Line;
-                        // The scale factor is looked up by address and multiplies every plotted
-                        // value. If no matching operation is found, Scalar keeps the value it
-                        // already has.
-                        if (signal.IsScalar)
-                        {
-                            ItemSignal scalarOperation = FindSignalByAddress(signal.Signal);
-                            if (scalarOperation != null)
-                            {
-                                monitor.Scalar = scalarOperation.ScalarValue;
-                            }
-                        }
                         RegisterMonitorSignal(monitor);
                     }
-                    else if (signal.DataLoggerSignalType == DataLoggerSignalType.Scalar)
+                    else if (signal.ActualCategory == SignalCategoryType.Constant)
                     {
                         double scalar;
                         bool success = double.TryParse(signal.Signal, out scalar);
@@ -128,30 +121,30 @@ namespace App.Drives
                 {
                     foreach(double scalarValue in scalarSignals)
                     {
-                        Monitor.AddConstantLine(trigerEnabled, scalarValue);
+                        Monitor.AttachAuxiliaryLine(trigerEnabled, scalarValue);
                     }
                 }
 
-                foreach (SignalInfo xtra in chartData.ExtraSignals)
+                foreach (DLSignal xtra in chartData.Triggers)
                 {
-                    MonitorSignal monitor = new MonitorSignal(null, Monitor.GetNewXAxisMonitorSignalLine(ConstantPool.ReadDouble(14284), ConstantPool.ReadDouble(14292)));
-                    monitor.Name = xtra.Name;
+                    MonitorSignal monitor = new MonitorSignal { Line = Monitor.AddLine(ConstantPool.ReadDouble(14284), ConstantPool.ReadDouble(14292)) };
+                    monitor.Name = xtra.DCTName;
                     monitor.DataType = xtra.SignalType;
-                    if (xtra.IsInput)
+                    if (xtra.FromMenu)
                     {
-                        monitor.Type = MonitorSignalType.Input;
+                        monitor.Type = (int)MonitorSignalType.Parameter;
                     }
-                    else if (xtra.IsOutput)
+                    else if (xtra.FromFirmwareVariables)
                     {
-                        monitor.Type = MonitorSignalType.Output;
+                        monitor.Type = (int)MonitorSignalType.Firmware;
                     }
-                    else if (xtra.IsFlag)
+                    else if (xtra.FromApplicationVariables)
                     {
-                        monitor.Type = MonitorSignalType.Flag;
+                        monitor.Type = (int)MonitorSignalType.Application;
                     }
 
                     CommUtils.IECTypeConverter conv = new CommUtils.IECTypeConverter();
-                    if (xtra.SignalType != VFC.CommInterfaces.IECTypes.NONE)
+                    if (xtra.SignalType != 0)
                     {
                         monitor.DefaultMinLimit = conv.GetMinValue(xtra.SignalType);
                     }
@@ -159,7 +152,7 @@ namespace App.Drives
                     {
                         monitor.Min = 0;
                     }
-                    if (xtra.SignalType != VFC.CommInterfaces.IECTypes.NONE)
+                    if (xtra.SignalType != 0)
                     {
                         monitor.DefaultMaxLimit = conv.GetMaxValue(xtra.SignalType);
                     }
@@ -172,19 +165,11 @@ namespace App.Drives
                     monitor.VisibleDesimals = 2;
                     monitor.Color = NextSignalColor();
 
-                    monitor.VisibilityChanged += new SenderCallback(OnSignalVisibilityChanged);
-                    monitor.AutoscaleChanged += new SenderNotifier(OnSignalAutoscaleChanged);
-                    monitor.ColorChanged += new SenderSignal(OnSignalColorChanged);
-                    monitor.RangeChanged += new SenderEventHandler(OnSignalRangeChanged);
-                    monitor.Line.StrokeColor = monitor.Color;
-                    if (xtra.IsScalar)
-                    {
-                        ItemSignal scalarOperation = FindSignalByAddress(xtra.Signal);
-                        if (scalarOperation != null)
-                        {
-                            monitor.Scalar = scalarOperation.ScalarValue;
-                        }
-                    }
+                    monitor.EventVisibilityChange += new ChangedVisibilityEventHandler(OnSignalVisibilityChanged);
+                    monitor.EventAutoScaleChange += new ChangedAutoScaleEventHandler(OnSignalAutoscaleChanged);
+                    monitor.EventColorChange += new ChangedColorEventHandler(OnSignalColorChanged);
+                    monitor.EventLimitsChange += new ChangedLimitsEventHandler(OnSignalRangeChanged);
+                    monitor.Line.Color = monitor.Color;
                     MonitorSignalGroup.MonitorSignals.Add(monitor);
                     // Extra signals never take part in scaling, while selected signals take their
                     // flag from the pool.
@@ -195,31 +180,7 @@ namespace App.Drives
             Monitor.UpdateLayout();
         }
 
-        ItemSignal FindSignalByAddress(string address)
-        {
-            // Operations are read from the file only when running standalone. Otherwise this
-            // always returns null.
-            if (((AppSettings)Application.Current).IsStandalone)
-            {
-                SortedList<string, MondeoEntry> dataOperations = MondeoVersionRegistry.From_XML_File(drive2.CommunicationSettings.CommunicationSettings.MondeoVersionInfos.OperationsFilePath);
-                if (dataOperations != null)
-                {
-                    foreach (object op in dataOperations.Values)
-                    {
-                        if (op is ItemSignal)
-                        {
-                            if ((op as ItemSignal).Address == address)
-                            {
-                                return op as ItemSignal;
-                            }
-                        }
-                    }
-                }
-            }
-            return null;
-        }
-
-        void ApplySettings(SignalSettings2 newSettings)
+        void ApplySettings(DLSettings newSettings)
         {
             // Old lines, signals and log state are cleared before the new settings replace
             // chartData.
@@ -227,47 +188,38 @@ namespace App.Drives
             chartData = newSettings;
             if (chartData != null)
             {
-                if (chartData.LoggerSignal != null)
-                {
-                    // The signal list is regenerated only while the logger signal's drive is
-                    // online. Offline, the stored list is used as it is.
-                    if (drive2.DriveCommunication.GetOnlineState((SignalInfo)chartData.LoggerSignal) == VFC.CommUtils.OnlineState.ONLINE)
-                    {
-                        chartData.GenerateSignalList();
-                    }
-                }
-                headerLabel.Content = chartData.GetHeaderText();
+                headerLabel.Content = chartData.GetTriggerAsString();
             }
         }
 
-        public void LoadSettingsFromString(string path)
+        public void LoadSessionFromFile(string path)
         {
-            LoadDatalog(DctFileStorage.OpenDctFile(path));
+            LoadSession(new DLSession(path));
         }
 
         /// <summary>
         /// isLoaded is true for the whole load, from before the reset until every point has been
         /// added.
         /// </summary>
-        public void LoadDatalog(ArchiveSession session)
+        public void LoadSession(DLSession session)
         {
             isLoaded = true;
             ResetState();
-            Monitor.XAxis.Units = (AxisUnit)ConstantPool.ReadInt32(14348);
+            Monitor.XAxis.AxisUnit = (global::Monitor.HorizontalAxis.HORIZONTAL_AXIS_DISPLAY_UNIT)ConstantPool.ReadInt32(14348);
             currentLog = session;
             chartData = session.Settings;
             BuildSignals();
 
             // An empty log shows a message and skips the axis fit. This check is also what makes
             // Samples[0] and the last sample valid indexes further down.
-            if (session.Samples.Count > 0)
+            if (session.ValueList.Count > 0)
             {
-                SampleRecord previous = null;
-                foreach (SampleRecord sample in session.Samples)
+                TimeAndValues previous = null;
+                foreach (TimeAndValues sample in session.ValueList)
                 {
                     // Signal i is paired with value i of each sample. This relies on BuildSignals
                     // adding line signals in the same order as the recorded values: selected items
-                    // first, then extra signals. Scalar items create no line, so they take no
+                    // first, then extra signals. Constant items create no line, so they take no
                     // index.
                     for (int i = 0; i < MonitorSignalGroup.MonitorSignals.Count; i++)
                     {
@@ -279,33 +231,27 @@ namespace App.Drives
                             // before the new value is added. Two points on the same X make a
                             // vertical jump instead of a slope. The first sample has no
                             // predecessor, so it takes the single-point branch.
-                            if (MonitorSignalGroup.MonitorSignals[i].IsStepDrawn(AppSettings.AppConfig.MonitorOptions.DrawStyle) && previous != null)
+                            if (MonitorSignalGroup.MonitorSignals[i].IsStepNeeded(App.Options.MonitorOptions.DrawStyle) && previous != null)
                             {
-                                MonitorSignalGroup.MonitorSignals[i].Line.AddXValue((double)sample.Time / ConstantPool.ReadDouble(14360), MonitorSignalGroup.MonitorSignals[i].Scalar * previous.Values[i].Value);
-                                MonitorSignalGroup.MonitorSignals[i].Line.AddXValue((double)sample.Time / ConstantPool.ReadDouble(14368), MonitorSignalGroup.MonitorSignals[i].Scalar * sample.Values[i].Value);
+                                MonitorSignalGroup.MonitorSignals[i].Line.AppendData((double)sample.Time / ConstantPool.ReadDouble(14360), previous.Values[i].ActualValue);
+                                MonitorSignalGroup.MonitorSignals[i].Line.AppendData((double)sample.Time / ConstantPool.ReadDouble(14368), sample.Values[i].ActualValue);
                             }
                             else
                             {
-                                MonitorSignalGroup.MonitorSignals[i].Line.AddXValue((double)sample.Time / ConstantPool.ReadDouble(14376), MonitorSignalGroup.MonitorSignals[i].Scalar * sample.Values[i].Value);
+                                MonitorSignalGroup.MonitorSignals[i].Line.AppendData((double)sample.Time / ConstantPool.ReadDouble(14376), sample.Values[i].ActualValue);
                             }
                         }
                     }
 
                     if (sample.Time == new decimal(ConstantPool.ReadInt32(14388)))
                     {
-                        Monitor.AddSplitter((double)sample.Time / ConstantPool.ReadDouble(14392), session.TriggerInfo, AppSettings.MessageCatalog.GetString(StringPool.ReadString(55339)), ConstantPool.ReadInt32(14400) != 0);
+                        Monitor.AddAxisSplitter((double)sample.Time / ConstantPool.ReadDouble(14392), session.TriggerMoment, App.Language.GetValueFromLanguageFileByID(StringPool.ReadString(55339)), ConstantPool.ReadInt32(14400) != 0);
                     }
                     previous = sample;
                 }
 
-                // Geometry is rebuilt once after all points are added, not once per point.
-                foreach (LineRef line in Monitor.Lines)
-                {
-                    line.RefreshGeometry();
-                }
-
-                Monitor.XAxis.DesiredMin = (double)session.Samples[0].Time / ConstantPool.ReadDouble(14408);
-                Monitor.XAxis.DesiredMax = (double)session.Samples[session.Samples.Count - 1].Time / ConstantPool.ReadDouble(14420);
+                Monitor.XAxis.Min = (double)session.ValueList[0].Time / ConstantPool.ReadDouble(14408);
+                Monitor.XAxis.Max = (double)session.ValueList[session.ValueList.Count - 1].Time / ConstantPool.ReadDouble(14420);
 
                 // The GUI settings are applied only after the lines exist, because they refer to
                 // the signals just built.
@@ -333,7 +279,7 @@ namespace App.Drives
             }
             else
             {
-                MessageBoxResult result = MessageBoxService.CustomMessageBox(ParentWindow, AppSettings.MessageCatalog.GetString(StringPool.ReadString(55398)));
+                MessageBoxResult result = MessageBox.Show(ParentWindow, App.Language.GetValueFromLanguageFileByID(StringPool.ReadString(55398)));
             }
             isLoaded = false;
         }
@@ -357,14 +303,14 @@ namespace App.Drives
             }
         }
 
-        private void LogMessage(LogLevel result)
+        private void LogMessage(DLFacadeReturn result)
         {
-            ErrorLog.ReportError(new LogEntry(TextHelper.PrefixText(StringPool.ReadString(55316)) + Environment.NewLine + TextHelper.FormatMessage(result.ToString()), drive2.DriveName, (LogEntry.LogSeverity)ConstantPool.ReadInt32(14456)));
+            EventStorage.AddAndReport(new DCTEvent(EventDefinitionManager.GetDefinitionText(StringPool.ReadString(55316)) + Environment.NewLine + EventDefinitionManager.FormatException(result.ToString()), drive2.DriveName, (DCTEvent.EventType)ConstantPool.ReadInt32(14456)));
         }
 
-        public string GetWindowTitle()
+        public string GetLoggerName()
         {
-            string title = AppSettings.MessageCatalog.GetString(StringPool.ReadString(55457));
+            string title = App.Language.GetValueFromLanguageFileByID(StringPool.ReadString(55457));
             title = title + StringPool.ReadString(5255) + instanceNumber.ToString();
             return title;
         }
@@ -398,16 +344,20 @@ namespace App.Drives
             RefreshDataLogger();
         }
 
+        /// <summary>
+        /// Starts polling the logger's status; a drive without a connection has no logger to poll.
+        /// </summary>
         private void RefreshDataLogger()
         {
-            DataLogger.Refresh();
+            if (DataLogger != null)
+                DataLogger.StartStatusPolling();
         }
 
         /// <summary>
         /// ApplySettings only resets the state and stores the settings. The lines are created by
         /// the BuildSignals call that follows.
         /// </summary>
-        private void ReloadSettings(SignalSettings2 newSettings)
+        private void ReloadSettings(DLSettings newSettings)
         {
             ApplySettings(newSettings);
             BuildSignals();

@@ -5,10 +5,14 @@ using System.Windows;
 using System.Windows.Controls.Primitives;
 using System.Windows.Input;
 using System.Windows.Threading;
+using DataLogger;
+using RendaNia;
+using RendaNia.EventReporting;
+using App.Drives;
 
-namespace App.Drives
+namespace DCT
 {
-    public partial class MonitorWindow : LiveUserControlBase, IMonitorSignalHost, IDataBindings, IPrintableView
+    public partial class DataloggerView : LiveUserControlBase
     {
         #region MonitorControl viewer mode props
 
@@ -30,27 +34,28 @@ namespace App.Drives
         /// Gets the data logger.
         /// </summary>
         /// <value>The data logger.</value>
-        public DataLoggerService DataLogger
+        public DLObjectInterface DataLogger
         {
             get
             {
-                // Returns null while a snapshot is shown in viewer mode or no drive is set, so
-                // every caller must check for null.
+                // Returns null while a snapshot is shown in viewer mode, no drive is set or the
+                // drive has had no connection yet, so every caller must check for null.
                 if (drive2 != null && !IsInViewerMode)
                 {
-                    DataLoggerService dataLogger = drive2.GetDataLogger();
+                    // The view takes logger 1 of the drive's connection once and keeps it.
+                    DLObjectInterface dataLogger = this.dataLogger ?? (drive2.DriveCommunication != null ? drive2.DriveCommunication.GetDataLoggerInstance(1) : null);
 
-                    // Handlers are attached only when the drive hands back a different logger
-                    // instance. Repeated reads therefore never subscribe twice to the same logger.
+                    // Handlers are attached only when a different logger instance is seen.
+                    // Repeated reads therefore never subscribe twice to the same logger.
                     if (dataLogger != null && this.dataLogger != dataLogger)
                     {
                         // The sample rate from the settings is applied once, when a new logger is
                         // first seen.
-                        dataLogger.SignalDataUpdateTimeMs = AppSettings.AppConfig.DataLoggerOptions.SampleRateMs;
-                        dataLogger.LoggerError          += new DataLoggerService.LoggerErrorHandler(HandleLoggerError);
-                        dataLogger.SampleReceived       += new DataLoggerService.SampleReceivedHandler(HandleSampleReceived);
-                        dataLogger.MessageLogged        += new DataLoggerService.MessageLoggedHandler(LogMessage);
-                        dataLogger.DataUpdateRequested  += new DataLoggerService.DataUpdateRequestedHandler(HandleDataUpdateRequested);
+                        dataLogger.SignalDataUpdateTimeMs = App.Options.DataLoggerOptions.SampleRateMs;
+                        dataLogger.ErrorOccured                  += new DLObjectInterface.ErrorEventHandler(HandleLoggerError);
+                        dataLogger.StatusAndSignalValuesReceived += new DLObjectInterface.StatusAndSignalValuesReceivedEventHandler(HandleSampleReceived);
+                        dataLogger.Stopped                       += new DLObjectInterface.StoppedEventHandler(HandleLoggerError);
+                        dataLogger.CurrentSettingsUpdated        += new DLObjectInterface.CurrentSettingsUpdatedEventHandler(HandleDataUpdateRequested);
                     }
 
                     this.dataLogger = dataLogger;
@@ -121,22 +126,22 @@ namespace App.Drives
                 isLassoActive = value;
                 if (isLassoActive)
                 {
-                    MonitorControl.VerticalRulerValueMode = (RulerValueMode)ConstantPool.ReadInt32(14052);
+                    MonitorControl.VerticalRulerValueMode = (global::Monitor.RulerOrientation)ConstantPool.ReadInt32(14052);
                 }
                 else
                 {
-                    MonitorControl.VerticalRulerValueMode = (RulerValueMode)ConstantPool.ReadInt32(14056);
+                    MonitorControl.VerticalRulerValueMode = (global::Monitor.RulerOrientation)ConstantPool.ReadInt32(14056);
                 }
             }
         }
 
-        public double GridSignaltableHeight { get { return AppSettings.AppConfig.DataLoggerOptions.GridSignalTableHeight; } }
+        public double GridSignaltableHeight { get { return App.Options.DataLoggerOptions.GridSignalTableHeight; } }
 
         private void GridSplitter_OnDragCompleted(object sender, DragCompletedEventArgs e)
         {
             // The splitter row height is saved into the settings after each drag, so the table
             // height is kept.
-            AppSettings.AppConfig.DataLoggerOptions.GridSignalTableHeight = splitterRow.ActualHeight;
+            App.Options.DataLoggerOptions.GridSignalTableHeight = splitterRow.ActualHeight;
         }
 
         #endregion
@@ -171,7 +176,7 @@ namespace App.Drives
 
         #region DataLogger event handlers
 
-        private void HandleDataUpdateRequested(SignalSettings2 signal)
+        private void HandleDataUpdateRequested(DLSettings signal)
         {
             DispatchClosure closure = new DispatchClosure();
             closure.Signal = signal;
@@ -224,7 +229,7 @@ namespace App.Drives
             }
         }
 
-        private void HandleSampleReceived(DriveStatusValue.SignalSelection e)
+        private void HandleSampleReceived(DLObjectInterface.StatusAndSignalValues e)
         {
             // The pause flags are updated on the calling thread, before the label update is
             // queued. This lets the polling loop be woken without waiting for the UI.
@@ -266,22 +271,22 @@ namespace App.Drives
                 closure.IsPrinting = ConstantPool.ReadInt32(14096) != 0;
                 try
                 {
-                    Result<string> quality = DataLogger.ReadSignalDataQuality();
+                    DLFacadeReturn<string> quality = DataLogger.Log_GetLatestLogFilePath();
                     if (quality.OperationSuccessful)
                     {
                         // A snapshot file is written only when both the quality read and the
                         // result step succeed. Each snapshot goes to the next indexed path in the
                         // snapshot folder.
-                        Result<ArchiveSession> returnData = DataLogger.SetReadSignalQualityResult(quality.ReturnValue);
+                        DLFacadeReturn<DLSession> returnData = DataLogger.Log_GetDataLoggerSession(quality.ReturnValue);
                         if (returnData.OperationSuccessful)
-                            DctFileStorage.SaveDctFile(global::FileHandler.FileBuffer.GetNextIndexedFilePath(snapshotFolder), drive2, returnData.ReturnValue);
+                            returnData.ReturnValue.SaveToFile(global::FileHandler.FileBuffer.GetNextIndexedFilePath(snapshotFolder));
                     }
                 }
                 catch (Exception ex)
                 {
                     // Failures are reported to the error log and only mark the closure. The loop
                     // keeps running.
-                    ErrorLog.Report(new LogEntry(AppSettings.MessageCatalog.Translate(StringPool.ReadString(54906)) + TextHelper.FormatMessage(ex), drive.DriveName, (LogEntry.LogSeverity)ConstantPool.ReadInt32(14100)));
+                    EventStorage.AddAndReport(new DCTEvent(App.Language.GetValueFromLanguageFileByID(StringPool.ReadString(54906)) + EventDefinitionManager.FormatException(ex.Message), drive2.DriveName, (DCTEvent.EventType)ConstantPool.ReadInt32(14100)));
                     closure.IsPrinting = ConstantPool.ReadInt32(14104) != 0;
                 }
 
@@ -290,15 +295,15 @@ namespace App.Drives
             }
         }
 
-        private void UpdatePollingFlags(DriveStatusValue.SignalSelection e)
+        private void UpdatePollingFlags(DLObjectInterface.StatusAndSignalValues e)
         {
-            DriveStatusValue.StatusInfo status = e.Status;
+            DLObjectInterface.DataLoggerStatus status = e.ActualStatus;
             if (isStopRequested)
             {
                 // On the listed start or stop edges, the pause flag is set and the event is not
                 // signalled, so the loop stays blocked.
-                if ((int)status.StartEdge == ConstantPool.ReadInt32(14112) || (int)status.StartEdge == ConstantPool.ReadInt32(14116) ||
-                    (int)status.StopEdge == ConstantPool.ReadInt32(14120) || (int)status.StopEdge == ConstantPool.ReadInt32(14124))
+                if ((int)status.Buffer1TriggerState == ConstantPool.ReadInt32(14112) || (int)status.Buffer1TriggerState == ConstantPool.ReadInt32(14116) ||
+                    (int)status.Buffer2TriggerState == ConstantPool.ReadInt32(14120) || (int)status.Buffer2TriggerState == ConstantPool.ReadInt32(14124))
                 {
                     isPaused = ConstantPool.ReadInt32(14128) != 0;
                     return;
@@ -316,39 +321,32 @@ namespace App.Drives
             }
         }
 
-        private void UpdateLabels(DriveStatusValue.SignalSelection e)
+        private void UpdateLabels(DLObjectInterface.StatusAndSignalValues e)
         {
-            Monitor.XAxis.Unit = (TrendAxis.AxisUnit)ConstantPool.ReadInt32(14136);
-            connectionState = e.Status;
+            Monitor.XAxis.AxisUnit = (global::Monitor.HorizontalAxis.HORIZONTAL_AXIS_DISPLAY_UNIT)ConstantPool.ReadInt32(14136);
+            connectionState = e.ActualStatus;
 
-            infoLabel.Content = StringPool.ReadString(54965) + e.Status.Level.ToString();
-            timeLabel.Content = StringPool.ReadString(54978) + FormatValue(e.Status.StartSource, e.Status.StartEdge);
-            rateLabel.Content = StringPool.ReadString(54997) + FormatValue(e.Status.StopSource, e.Status.StopEdge);
+            infoLabel.Content = StringPool.ReadString(54965) + e.ActualStatus.MainDataLoggerState.ToString();
+            timeLabel.Content = StringPool.ReadString(54978) + FormatValue(e.ActualStatus.Buffer1State, e.ActualStatus.Buffer1TriggerState);
+            rateLabel.Content = StringPool.ReadString(54997) + FormatValue(e.ActualStatus.Buffer2State, e.ActualStatus.Buffer2TriggerState);
 
             string labelText = string.Empty;
-            if (connectionState.IsTriggered)
+            if (connectionState.Error)
             {
-                labelText = AppSettings.MessageCatalog.Translate(StringPool.ReadString(55016));
+                labelText = App.Language.GetValueFromLanguageFileByID(StringPool.ReadString(55016));
             }
-            else if ((int)connectionState.StartEdge == ConstantPool.ReadInt32(14140) || (int)connectionState.StartEdge == ConstantPool.ReadInt32(14144) ||
-                     (int)connectionState.StopEdge == ConstantPool.ReadInt32(14148) || (int)connectionState.StopEdge == ConstantPool.ReadInt32(14152))
+            else if ((int)connectionState.Buffer1TriggerState == ConstantPool.ReadInt32(14140) || (int)connectionState.Buffer1TriggerState == ConstantPool.ReadInt32(14144) ||
+                     (int)connectionState.Buffer2TriggerState == ConstantPool.ReadInt32(14148) || (int)connectionState.Buffer2TriggerState == ConstantPool.ReadInt32(14152))
             {
-                labelText = AppSettings.MessageCatalog.Translate(StringPool.ReadString(55075));
+                labelText = App.Language.GetValueFromLanguageFileByID(StringPool.ReadString(55075));
             }
-            else if (connectionState.Level == default(FaultLevel))
+            else if (connectionState.MainDataLoggerState == default(MainState))
             {
-                labelText = AppSettings.MessageCatalog.Translate(StringPool.ReadString(55134));
+                labelText = App.Language.GetValueFromLanguageFileByID(StringPool.ReadString(55134));
             }
-            else if ((int)connectionState.Level == ConstantPool.ReadInt32(14156))
+            else if ((int)connectionState.MainDataLoggerState == ConstantPool.ReadInt32(14156))
             {
-                labelText = AppSettings.MessageCatalog.Translate(StringPool.ReadString(55193));
-
-                if (drive != null)
-                {
-                    TimeSpan? t = drive.TimeSinceLastDLTrigger;
-                    if (t.HasValue)
-                        labelText += StringPool.ReadString(2270) + string.Format(AppSettings.MessageCatalog.Translate(StringPool.ReadString(55252)), drive.TimeSinceLastDLTrigger.Value.TotalMinutes.ToString(StringPool.ReadString(55311)));
-                }
+                labelText = App.Language.GetValueFromLanguageFileByID(StringPool.ReadString(55193));
             }
             valueLabel1.Content = labelText;
 
@@ -364,29 +362,29 @@ namespace App.Drives
                 {
                     // A signal without a matching value in this sample is skipped. This guards
                     // against samples that carry fewer values than there are signals.
-                    if (e.Values.Count > i)
+                    if (e.SignalValues.Count > i)
                     {
                         if (!signalPointHistory.ContainsKey(MonitorSignalGroup.MonitorSignals[i].Line))
                             signalPointHistory[MonitorSignalGroup.MonitorSignals[i].Line] = new List<Point>();
 
-                        if (MonitorSignalGroup.MonitorSignals[i].IsEnabled(AppSettings.AppConfig.MonitorOptions.DrawStyle))
+                        if (MonitorSignalGroup.MonitorSignals[i].IsStepNeeded(App.Options.MonitorOptions.DrawStyle))
                         {
                             // For enabled signals, the previous reading is added again at the new
                             // X before the current one. Each change then draws as a vertical step
                             // rather than a slope.
                             if (lastSelection.HasValue)
                             {
-                                signalPointHistory[MonitorSignalGroup.MonitorSignals[i].Line].Add(new Point(pollIntervalSeconds, MonitorSignalGroup.MonitorSignals[i].Scalar * lastSelection.Value.Values[i].RawValue));
+                                signalPointHistory[MonitorSignalGroup.MonitorSignals[i].Line].Add(new Point(pollIntervalSeconds, lastSelection.Value.SignalValues[i].ActualValue));
                             }
                         }
 
-                        signalPointHistory[MonitorSignalGroup.MonitorSignals[i].Line].Add(new Point(pollIntervalSeconds, MonitorSignalGroup.MonitorSignals[i].Scalar * e.Values[i].RawValue));
+                        signalPointHistory[MonitorSignalGroup.MonitorSignals[i].Line].Add(new Point(pollIntervalSeconds, e.SignalValues[i].ActualValue));
 
 
                         // In one state, points are still recorded but the shown value is not
                         // updated.
                         if ((int)PollingData != ConstantPool.ReadInt32(14164))
-                            MonitorSignalGroup.MonitorSignals[i].UpdateValue(MonitorSignalGroup.MonitorSignals[i].Scalar * e.Values[i].RawValue);
+                            MonitorSignalGroup.MonitorSignals[i].SetCurrentValue(e.SignalValues[i].ActualValue);
                     }
                 }
                 // The previous reading is kept for the step drawing in the next update.
@@ -397,16 +395,16 @@ namespace App.Drives
             // once. In the excluded state they stay buffered until a later flush.
             if ((int)PollingData != ConstantPool.ReadInt32(14172))
             {
-                foreach (KeyValuePair<LineRef, List<Point>> a in signalPointHistory)
+                foreach (KeyValuePair<Monitor.Line, List<Point>> a in signalPointHistory)
                     foreach (var data in a.Value)
-                        a.Key.AddPoint(data.X, data.Y);
+                        a.Key.AppendData(data.X, data.Y);
 
-                foreach (KeyValuePair<LineRef, List<Point>> b in signalPointHistory)
+                foreach (KeyValuePair<Monitor.Line, List<Point>> b in signalPointHistory)
                     b.Value.Clear();
             }
         }
 
-        private string FormatValue(TriggerSourceType srcType, TriggerEdgeType edgeType)
+        private string FormatValue(BufferState srcType, TriggerState edgeType)
         {
             string s = srcType.ToString();
             s += StringPool.ReadString(29352) + edgeType.ToString();
@@ -414,11 +412,11 @@ namespace App.Drives
             return s;
         }
 
-        private void HandleLoggerError(LogLevel e)
+        private void HandleLoggerError(DLFacadeReturn e)
         {
             // Null errors are ignored. Others are logged under the drive name.
             if (e != null)
-                ErrorLog.Report(new LogEntry(TextHelper.PrefixText(StringPool.ReadString(55316)) + Environment.NewLine + TextHelper.FormatMessage(e.ToString()), drive2.DriveName, (LogEntry.LogSeverity)ConstantPool.ReadInt32(14176)));
+                EventStorage.AddAndReport(new DCTEvent(EventDefinitionManager.GetDefinitionText(StringPool.ReadString(55316)) + Environment.NewLine + EventDefinitionManager.FormatException(e.ToString()), drive2.DriveName, (DCTEvent.EventType)ConstantPool.ReadInt32(14176)));
         }
 
         #endregion

@@ -5,11 +5,12 @@ using System.Windows.Input;
 using System.Windows.Data;
 using DCT.Monitoring;
 using DCT.Monitoring.Enums;
-using DCT.Settings.MonitoringOptions;
+using DCT.Settings;
+using App.Drives;
 
-namespace App.Drives
+namespace DCT
 {
-	public partial class MonitorWindow : LiveUserControlBase, IMonitorSignalHost, IDataBindings, IPrintableView
+	public partial class DataloggerView : LiveUserControlBase
 	{
 		#region IDataBindings Members
 
@@ -39,7 +40,7 @@ namespace App.Drives
         /// <summary>
         /// project-specific settings
         /// </summary>
-        public StepSettings Settings
+        public MonitorUISettings Settings
         {
             get
             {
@@ -48,13 +49,13 @@ namespace App.Drives
             }
         }
 
-		public DrawingStyle LineDrawStyle
+		public MonitoringOptions.DrawingStyle LineDrawStyle
 		{
 			get
 			{
                 // The draw style is read from the application settings on every get, so a change
                 // to that setting shows here on the next read.
-                return AppSettings.AppConfig.MonitorOptions.DrawStyle;
+                return App.Options.MonitorOptions.DrawStyle;
 			}
 		}
         #endregion
@@ -86,27 +87,27 @@ namespace App.Drives
                 BindTooltipToXPath(PauseButton, FrameworkElement.ToolTipProperty, StringPool.ReadString(14242));
                 BindTooltipToXPath(RecordButton, FrameworkElement.ToolTipProperty, StringPool.ReadString(56080));
 
-                HideToggleButton.Content = AppSettings.MessageCatalog.Translate(StringPool.ReadString(55677));
-                HelpButton.ToolTip = AppSettings.MessageCatalog.Translate(StringPool.ReadString(51800));
-                ContextMenuButton.ToolTip = AppSettings.MessageCatalog.Translate(StringPool.ReadString(56141));
-                ConfigButton.ToolTip = AppSettings.MessageCatalog.Translate(StringPool.ReadString(50129));
-                CloseButton.ToolTip = AppSettings.MessageCatalog.Translate(StringPool.ReadString(56200));
-                LockToggleButton.ToolTip = AppSettings.MessageCatalog.Translate(StringPool.ReadString(56259));
-                statusText.Text = AppSettings.MessageCatalog.Translate(StringPool.ReadString(56318));
+                HideToggleButton.Content = App.Language.GetValueFromLanguageFileByID(StringPool.ReadString(55677));
+                HelpButton.ToolTip = App.Language.GetValueFromLanguageFileByID(StringPool.ReadString(51800));
+                ContextMenuButton.ToolTip = App.Language.GetValueFromLanguageFileByID(StringPool.ReadString(56141));
+                ConfigButton.ToolTip = App.Language.GetValueFromLanguageFileByID(StringPool.ReadString(50129));
+                CloseButton.ToolTip = App.Language.GetValueFromLanguageFileByID(StringPool.ReadString(56200));
+                LockToggleButton.ToolTip = App.Language.GetValueFromLanguageFileByID(StringPool.ReadString(56259));
+                statusText.Text = App.Language.GetValueFromLanguageFileByID(StringPool.ReadString(56318));
 
-                nameColumn.Header = AppSettings.MessageCatalog.Translate(StringPool.ReadString(9518));
-                valueColumn.Header = AppSettings.MessageCatalog.Translate(StringPool.ReadString(56377));
-                unitColumn.Header = AppSettings.MessageCatalog.Translate(StringPool.ReadString(9673));
-                minColumn.Header = AppSettings.MessageCatalog.Translate(StringPool.ReadString(10138));
-                maxColumn.Header = AppSettings.MessageCatalog.Translate(StringPool.ReadString(10350));
-                averageColumn.Header = AppSettings.MessageCatalog.Translate(StringPool.ReadString(10403));
-                timestampColumn.Header = AppSettings.MessageCatalog.Translate(StringPool.ReadString(9726));
-                colorColumn.Header = AppSettings.MessageCatalog.Translate(StringPool.ReadString(9885));
-                visibleColumn.Header = AppSettings.MessageCatalog.Translate(StringPool.ReadString(9938));
-                stateColumn.Header = AppSettings.MessageCatalog.Translate(StringPool.ReadString(10244));
-                commentColumn.Header = AppSettings.MessageCatalog.Translate(StringPool.ReadString(9832));
-                idColumn.Header = AppSettings.MessageCatalog.Translate(StringPool.ReadString(9779));
-                sourceColumn.Header = AppSettings.MessageCatalog.Translate(StringPool.ReadString(10297));
+                nameColumn.Header = App.Language.GetValueFromLanguageFileByID(StringPool.ReadString(9518));
+                valueColumn.Header = App.Language.GetValueFromLanguageFileByID(StringPool.ReadString(56377));
+                unitColumn.Header = App.Language.GetValueFromLanguageFileByID(StringPool.ReadString(9673));
+                minColumn.Header = App.Language.GetValueFromLanguageFileByID(StringPool.ReadString(10138));
+                maxColumn.Header = App.Language.GetValueFromLanguageFileByID(StringPool.ReadString(10350));
+                averageColumn.Header = App.Language.GetValueFromLanguageFileByID(StringPool.ReadString(10403));
+                timestampColumn.Header = App.Language.GetValueFromLanguageFileByID(StringPool.ReadString(9726));
+                colorColumn.Header = App.Language.GetValueFromLanguageFileByID(StringPool.ReadString(9885));
+                visibleColumn.Header = App.Language.GetValueFromLanguageFileByID(StringPool.ReadString(9938));
+                stateColumn.Header = App.Language.GetValueFromLanguageFileByID(StringPool.ReadString(10244));
+                commentColumn.Header = App.Language.GetValueFromLanguageFileByID(StringPool.ReadString(9832));
+                idColumn.Header = App.Language.GetValueFromLanguageFileByID(StringPool.ReadString(9779));
+                sourceColumn.Header = App.Language.GetValueFromLanguageFileByID(StringPool.ReadString(10297));
 
                 ContextMenu contextMenu = new ContextMenu();
 
@@ -122,7 +123,7 @@ namespace App.Drives
                 // All chart menu items share one click handler in the monitor, which can tell them
                 // apart by the Name set on each item.
                 menuItem.Click += new RoutedEventHandler(Monitor.contextMenuClick);
-                menuItem.Header = AppSettings.MessageCatalog.Translate(StringPool.ReadString(56430));
+                menuItem.Header = App.Language.GetValueFromLanguageFileByID(StringPool.ReadString(56430));
                 menuItem.Name = StringPool.ReadString(7631);
                 // Items appear in the order they are added; the returned index is kept in a local
                 // that is not used further.
@@ -131,21 +132,21 @@ namespace App.Drives
                 menuItem = new MenuItem();
                 menuItem.IsEnabled = ConstantPool.ReadInt32(14904) != 0;
                 menuItem.Click += new RoutedEventHandler(Monitor.contextMenuClick);
-                menuItem.Header = AppSettings.MessageCatalog.Translate(StringPool.ReadString(56483));
+                menuItem.Header = App.Language.GetValueFromLanguageFileByID(StringPool.ReadString(56483));
                 menuItem.Name = StringPool.ReadString(7640);
                 int nM1_NegItem = contextMenu.Items.Add(menuItem);
 
                 menuItem = new MenuItem();
                 menuItem.IsEnabled = ConstantPool.ReadInt32(14908) != 0;
                 menuItem.Click += new RoutedEventHandler(Monitor.contextMenuClick);
-                menuItem.Header = AppSettings.MessageCatalog.Translate(StringPool.ReadString(56536));
+                menuItem.Header = App.Language.GetValueFromLanguageFileByID(StringPool.ReadString(56536));
                 menuItem.Name = StringPool.ReadString(7651);
                 int nM2 = contextMenu.Items.Add(menuItem);
 
                 menuItem = new MenuItem();
                 menuItem.IsEnabled = ConstantPool.ReadInt32(14912) != 0;
                 menuItem.Click += new RoutedEventHandler(Monitor.contextMenuClick);
-                menuItem.Header = AppSettings.MessageCatalog.Translate(StringPool.ReadString(56589));
+                menuItem.Header = App.Language.GetValueFromLanguageFileByID(StringPool.ReadString(56589));
                 menuItem.Name = StringPool.ReadString(7662);
                 int nM2_ExtremaSearch = contextMenu.Items.Add(menuItem);
 
@@ -153,10 +154,10 @@ namespace App.Drives
                 // submenu holding the three value form commands.
                 signalListView.ContextMenu = new ContextMenu();
                 MenuItem miCtxGraphSignals = new MenuItem();
-                miCtxGraphSignals.Header = AppSettings.MessageCatalog.Translate(StringPool.ReadString(56642));
+                miCtxGraphSignals.Header = App.Language.GetValueFromLanguageFileByID(StringPool.ReadString(56642));
                 miCtxGraphSignals.IsEnabled = ConstantPool.ReadInt32(14916) != 0;
                 MenuItem miCtxMinMax = new MenuItem();
-                miCtxMinMax.Header = AppSettings.MessageCatalog.Translate(StringPool.ReadString(56695));
+                miCtxMinMax.Header = App.Language.GetValueFromLanguageFileByID(StringPool.ReadString(56695));
                 miCtxMinMax.IsEnabled = ConstantPool.ReadInt32(14920) != 0;
 
                 // The command name read here is compared again in ctxViewValueAsExecute, so both
@@ -167,14 +168,14 @@ namespace App.Drives
                 // them apart only by name.
                 CommandBindings.Add(new CommandBinding(contextMenuViewValueSignalAs, ctxViewValueAsExecute, ctxViewValueAsCanExecute));
                 MenuItem miCtxMinimum = new MenuItem();
-                miCtxMinimum.Header = AppSettings.MessageCatalog.Translate(StringPool.ReadString(56771));
+                miCtxMinimum.Header = App.Language.GetValueFromLanguageFileByID(StringPool.ReadString(56771));
                 miCtxMinimum.IsEnabled = ConstantPool.ReadInt32(14924) != 0;
 
                 RoutedCommand contextMenuMinimum = new RoutedCommand(StringPool.ReadString(56824), typeof(MonitorView));
                 miCtxMinimum.Command = contextMenuMinimum;
                 CommandBindings.Add(new CommandBinding(contextMenuMinimum, ctxViewValueAsExecute, ctxViewValueAsCanExecute));
                 MenuItem miCtxMaximum = new MenuItem();
-                miCtxMaximum.Header = AppSettings.MessageCatalog.Translate(StringPool.ReadString(56855));
+                miCtxMaximum.Header = App.Language.GetValueFromLanguageFileByID(StringPool.ReadString(56855));
                 miCtxMaximum.IsEnabled = ConstantPool.ReadInt32(14928) != 0;
 
                 RoutedCommand contextMenuMaximum = new RoutedCommand(StringPool.ReadString(56908), typeof(MonitorView));
@@ -229,15 +230,15 @@ namespace App.Drives
 							// The command name decides the value form; these names must match the
 							// ones given to the RoutedCommand objects in BuildContextMenus, or the
 							// click changes nothing.
-							ms.ShowValue = (ShowValueType)ConstantPool.ReadInt32(14940);
+							ms.ShowValue = (MonitorSignal.ShowValueType)ConstantPool.ReadInt32(14940);
 						}
 						else if (rcExecuted.Name == StringPool.ReadString(56824))
 						{
-							ms.ShowValue = (ShowValueType)ConstantPool.ReadInt32(14944);
+							ms.ShowValue = (MonitorSignal.ShowValueType)ConstantPool.ReadInt32(14944);
 						}
 						else if (rcExecuted.Name == StringPool.ReadString(56908))
 						{
-							ms.ShowValue = (ShowValueType)ConstantPool.ReadInt32(14948);
+							ms.ShowValue = (MonitorSignal.ShowValueType)ConstantPool.ReadInt32(14948);
 						}
 					}
 				}
@@ -259,11 +260,11 @@ namespace App.Drives
 		
 		private void BindTooltipToXPath(FrameworkElement fe, DependencyProperty dprop, string XPathExpr)
 		{
-			MainWindow3 tw = Application.Current.MainWindow as MainWindow3;
+			MainWindow tw = Application.Current.MainWindow as MainWindow;
 
 			Binding binding = new Binding();
 			// The tool tip source is an XmlDataProvider resource found from the main window; this
-			// needs Application.Current.MainWindow to be a MainWindow3 that holds that resource,
+			// needs Application.Current.MainWindow to be a MainWindow that holds that resource,
 			// or the lookup throws.
 			binding.Source = (XmlDataProvider)tw.FindResource(StringPool.ReadString(1278));
 			// The argument is used as an XPath into that provider, so each tool tip follows the
@@ -282,7 +283,7 @@ namespace App.Drives
 		private void MinTextBox_Initialized(object sender, EventArgs e)
 		{
 			// Pass reference to MinAxisTextbox to the helper
-			TextBoxHelper.SetMinAxisTextbox(sender as TextBox);
+			logger2.AddMinBox(sender as TextBox);
 		}
 
 		/// <summary>
@@ -293,7 +294,7 @@ namespace App.Drives
 		private void MaxTextBox_Initialized(object sender, EventArgs e)
 		{
 			// Pass reference to MaxAxisTextbox to the helper
-			TextBoxHelper.SetMaxAxisTextbox(sender as TextBox);
+			logger2.AddMaxBox(sender as TextBox);
 		}
 
 		private void TextBox_GotFocus(object sender, RoutedEventArgs e)
@@ -356,7 +357,7 @@ namespace App.Drives
 					// The flag read from the constant pool tells the helper which neighbouring
 					// axis box to return; the other key branch passes its own flag, so the two
 					// keys move in their own directions.
-					TextBox tbView = TextBoxHelper.GetOtherAxisTextbox(sender as TextBox, ConstantPool.ReadInt32(14988) != 0);
+					TextBox tbView = logger2.GetBoxVertical(sender as TextBox, ConstantPool.ReadInt32(14988) != 0);
 
 					if (tbView != null) // always should be the case
 					{
@@ -377,7 +378,7 @@ namespace App.Drives
 				{
 					signalListView.Focus();
 
-					TextBox tbView = TextBoxHelper.GetOtherAxisTextbox(sender as TextBox, ConstantPool.ReadInt32(15000) != 0);
+					TextBox tbView = logger2.GetBoxVertical(sender as TextBox, ConstantPool.ReadInt32(15000) != 0);
 
 					if (tbView != null) // always should be the case
 					{
@@ -398,7 +399,7 @@ namespace App.Drives
 
 					// The linked box may be null; then focus stays in the signal list, because
 					// this branch has no fallback to the original box.
-					TextBox tbView = TextBoxHelper.GetLinkedAxisTextbox(tb);
+					TextBox tbView = logger2.GetBoxHorizontal(tb);
 
 					if (tbView != null)
 					{

@@ -1,6 +1,8 @@
-namespace App.Drives
+using App.Drives;
+
+namespace DCT
 {
-	public partial class MonitorWindow : LiveUserControlBase, IMonitorSignalHost, IDataBindings, IPrintableView
+	public partial class DataloggerView : LiveUserControlBase
 	{
 		/// <summary>
 		/// Holds the state a pause or resume callback needs; IsPrinting picks which of the two
@@ -10,27 +12,43 @@ namespace App.Drives
 		{
 			public bool IsPrinting;
 
-			public MonitorWindow Owner;
+			public DataloggerView Owner;
 
 			public void UpdateStatus()
 			{
 				if (this.IsPrinting)
 				{
-					this.Owner.Monitor.LogEvent(this.Owner.pollIntervalSeconds, System.DateTime.Now, string.Concat(
-						AppSettings.MessageCatalog.Translate(StringPool.ReadString(54906)),
+					this.Owner.Monitor.AddAxisSplitter(this.Owner.pollIntervalSeconds, System.DateTime.Now, string.Concat(
+						App.Language.GetValueFromLanguageFileByID(StringPool.ReadString(54906)),
 						StringPool.ReadString(12027),
 						System.DateTime.Now.ToLongTimeString()), (ConstantPool.ReadInt32(31287) != 0));
 				}
 				else
 				{
-					this.Owner.Monitor.LogEvent(this.Owner.pollIntervalSeconds, System.DateTime.Now, string.Concat(
-						AppSettings.MessageCatalog.Translate(StringPool.ReadString(93139)),
+					this.Owner.Monitor.AddAxisSplitter(this.Owner.pollIntervalSeconds, System.DateTime.Now, string.Concat(
+						App.Language.GetValueFromLanguageFileByID(StringPool.ReadString(93139)),
 						StringPool.ReadString(12027),
 						System.DateTime.Now.ToLongTimeString()), (ConstantPool.ReadInt32(31291) != 0));
 				}
 				// Set after logging, so the recorded last poll time matches the resume or pause
 				// event just written.
 				this.Owner.lastPollTime = System.DateTime.Now;
+			}
+		}
+
+		/// <summary>
+		/// Carries a settings update from the logger's thread to the UI thread, where the view
+		/// reloads its signals from it.
+		/// </summary>
+		private sealed class DispatchClosure
+		{
+			public global::DataLogger.DLSettings Signal;
+
+			public DataloggerView View;
+
+			public void Apply()
+			{
+				this.View.ReloadSettings(this.Signal);
 			}
 		}
 
@@ -53,7 +71,7 @@ namespace App.Drives
 			}
 		}
 
-		public delegate void ResultHandler(DriveStatusValue.SignalSelection ret);
+		public delegate void ResultHandler(global::DataLogger.DLObjectInterface.StatusAndSignalValues ret);
 
 		public enum PollingState
 		{

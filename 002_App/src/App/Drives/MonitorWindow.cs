@@ -11,13 +11,14 @@ using System.ComponentModel;
 using System.Collections.Generic;
 
 using DCT.Datalogger;
+using App.Drives;
 
-namespace App.Drives
+namespace DCT
 {
-    public partial class MonitorWindow : LiveUserControlBase, IMonitorSignalHost, IDataBindings, IPrintableView
+    public partial class DataloggerView : LiveUserControlBase
     {
         #region Public Methods
-        public override void PrintContent()
+        public override void CloseView()
         {
             if (DataLogger != null)
             {
@@ -37,52 +38,52 @@ namespace App.Drives
                 // Unregister for UI updates.
                 if (dataLogger != null)
                 {
-                    dataLogger.ErrorOccurred -= HandleLoggerError;
-                    dataLogger.SampleReceived -= HandleSampleReceived;
-                    dataLogger.MessageLogged -= LogMessage;
-                    dataLogger.DataUpdateRequested -= HandleDataUpdateRequested;
+                    dataLogger.ErrorOccured -= HandleLoggerError;
+                    dataLogger.StatusAndSignalValuesReceived -= HandleSampleReceived;
+                    dataLogger.Stopped -= HandleLoggerError;
+                    dataLogger.CurrentSettingsUpdated -= HandleDataUpdateRequested;
                 }
 
-                // DataLogger is unhooked from ErrorOccurred here as well as dataLogger above,
+                // DataLogger is unhooked from ErrorOccured here as well as dataLogger above,
                 // because the two may be different instances and each must drop its handler before
-                // Detach.
-                DataLogger.ErrorOccurred -= HandleLoggerError;
-                DataLogger.Detach();
+                // its polling stops.
+                DataLogger.ErrorOccured -= HandleLoggerError;
+                DataLogger.StopStatusPolling();
             }
 
             // MonitorControl is detached even when no logger exists, so the chart is released on
             // every path.
             if (MonitorControl != null)
             {
-                MonitorControl.Detach();
+                MonitorControl.RefreshAxes();
             }
         }
 
         public void LoadRulerSettings()
         {
-            VerticalRulersPositioningAbsolute = AppSettings.AppConfig.MonitorOptions.VerticalRulerPositionTypeIsAbsolute;
+            VerticalRulersPositioningAbsolute = App.Options.MonitorOptions.VerticalRulerPositionTypeIsAbsolute;
         }
 
         /// <summary>
         /// Override for attaching logger GUI specific properties.
         /// </summary>
-        public override void RefreshView()
+        public override void ViewActivated()
         {
             LoadRulerSettings();
 
-            if (IsAttached) AppSettings.MessageBus.RequestHelp((HelpLauncher.HelpTopicId)ConstantPool.ReadInt32(14804), floatingWindow);
+            if (IsAttached) App.Help.UpdatePage((Help.HelpManager.HelpPages)ConstantPool.ReadInt32(14804));
         }
 
         #region Clipboard
 
-        public override void OnHidden() 
+        public override void ViewDeActivated() 
         {
         }
 
         /// <summary>
         /// Copies the monitor grid (Rulers and Samples) to the Clipboard as bitmap.
         /// </summary>
-        public override void UpdateState()
+        public override void CopyViewToClipboard()
         {
             // The bitmap size is truncated from ContentGrid's actual size in device-independent
             // units, so a grid that has not been laid out yet gives a zero size.
@@ -94,7 +95,7 @@ namespace App.Drives
         }
         #endregion Clipboard
 
-        public override bool CanUndo() {
+        public override bool CopyViewToClipboard_CanExecute() {
             return ConstantPool.ReadInt32(14824) != 0;
         }
 
@@ -102,12 +103,12 @@ namespace App.Drives
         {
             // Only a drive of one particular type is marked modified, and only after loading has
             // finished, so restoring a saved record does not flag it as changed.
-            if ((int)drive.DriveProperties.Type == ConstantPool.ReadInt32(14828))
+            if ((int)drive2.DriveProperties.Type == ConstantPool.ReadInt32(14828))
             {
                 if (!isLoaded)
                 {
                     // Record has changed, mark as modified
-                    drive.DriveProperties.FileModified = ConstantPool.ReadInt32(14832) != 0;
+                    drive2.DriveProperties.FileModified = ConstantPool.ReadInt32(14832) != 0;
                 }
             }
         }
@@ -117,17 +118,17 @@ namespace App.Drives
         {
             var settings = new DataloggerGUISettings();
             settings.StartTime = Monitor.XAxis.OriginTime;
-            settings.XAxisMin = Monitor.XAxis.Minimum;
-            settings.XAxisMax = Monitor.XAxis.Maximum;
+            settings.XAxisMin = Monitor.XAxis.Min;
+            settings.XAxisMax = Monitor.XAxis.Max;
 
             // The four ruler positions are stored in a fixed order, and ApplyGuiSettings reads
             // them back by position, so the two lists must stay in step.
             settings.RulerPositions = new List<double>();
             // We are assuming the first 2 are the vertical and the 3rd and 4th are the Horizontal
-            settings.RulerPositions.Add(Monitor.Rulers[(RulerKind)ConstantPool.ReadInt32(14836)].Position);
-            settings.RulerPositions.Add(Monitor.Rulers[(RulerKind)ConstantPool.ReadInt32(14840)].Position);
-            settings.RulerPositions.Add(Monitor.Rulers[(RulerKind)ConstantPool.ReadInt32(14844)].Position);
-            settings.RulerPositions.Add(Monitor.Rulers[(RulerKind)ConstantPool.ReadInt32(14848)].Position);
+            settings.RulerPositions.Add(Monitor.Rulers[(global::Monitor.RulerType)ConstantPool.ReadInt32(14836)].Position);
+            settings.RulerPositions.Add(Monitor.Rulers[(global::Monitor.RulerType)ConstantPool.ReadInt32(14840)].Position);
+            settings.RulerPositions.Add(Monitor.Rulers[(global::Monitor.RulerType)ConstantPool.ReadInt32(14844)].Position);
+            settings.RulerPositions.Add(Monitor.Rulers[(global::Monitor.RulerType)ConstantPool.ReadInt32(14848)].Position);
 
             settings.SignalSettings = new List<SignalSettings>();
             // Signal settings are stored in group order. On restore they are matched to signals by
@@ -151,17 +152,17 @@ namespace App.Drives
             // These should match
             // But we don't know the length of the target list 
             Monitor.XAxis.OriginTime = settings.StartTime;
-            Monitor.XAxis.Minimum = settings.XAxisMin;
-            Monitor.XAxis.Maximum = settings.XAxisMax;
+            Monitor.XAxis.Min = settings.XAxisMin;
+            Monitor.XAxis.Max = settings.XAxisMax;
 
             // Rulers are restored only when the saved list has exactly the expected count.
             // Otherwise all of them keep their current positions.
             if (settings.RulerPositions.Count == ConstantPool.ReadInt32(14852))
             {
-                Monitor.Rulers[(RulerKind)ConstantPool.ReadInt32(14856)].Position = settings.RulerPositions[ConstantPool.ReadInt32(14860)];
-                Monitor.Rulers[(RulerKind)ConstantPool.ReadInt32(14864)].Position = settings.RulerPositions[ConstantPool.ReadInt32(14868)];
-                Monitor.Rulers[(RulerKind)ConstantPool.ReadInt32(14872)].Position = settings.RulerPositions[ConstantPool.ReadInt32(14876)];
-                Monitor.Rulers[(RulerKind)ConstantPool.ReadInt32(14880)].Position = settings.RulerPositions[ConstantPool.ReadInt32(14884)];
+                Monitor.Rulers[(global::Monitor.RulerType)ConstantPool.ReadInt32(14856)].Position = settings.RulerPositions[ConstantPool.ReadInt32(14860)];
+                Monitor.Rulers[(global::Monitor.RulerType)ConstantPool.ReadInt32(14864)].Position = settings.RulerPositions[ConstantPool.ReadInt32(14868)];
+                Monitor.Rulers[(global::Monitor.RulerType)ConstantPool.ReadInt32(14872)].Position = settings.RulerPositions[ConstantPool.ReadInt32(14876)];
+                Monitor.Rulers[(global::Monitor.RulerType)ConstantPool.ReadInt32(14880)].Position = settings.RulerPositions[ConstantPool.ReadInt32(14884)];
             }
 
             for (int i = ConstantPool.ReadInt32(14888); i < settings.SignalSettings.Count; i += ConstantPool.ReadInt32(14892))
@@ -177,7 +178,7 @@ namespace App.Drives
                     MonitorSignalGroup.MonitorSignals[i].MonitorMin = settings.SignalSettings[i].Min;
                     // The axis range is set together with MonitorMin and MonitorMax so that the
                     // drawn curve matches the stored limits.
-                    MonitorSignalGroup.MonitorSignals[i].Line.Axis.SetRange(settings.SignalSettings[i].Min, settings.SignalSettings[i].Max);
+                    MonitorSignalGroup.MonitorSignals[i].Line.Axis.SetMinMax(settings.SignalSettings[i].Min, settings.SignalSettings[i].Max);
                     MonitorSignalGroup.MonitorSignals[i].Scale = settings.SignalSettings[i].Scale;
                 }
             }
@@ -201,7 +202,7 @@ namespace App.Drives
 
         private void SetButtonIcon(System.Windows.Controls.Primitives.ButtonBase button, string imagePath)
         {
-            var bitmap = ImageLoader.LoadImage(imagePath);
+            var bitmap = RendaNia.WPFTools.LoadImageFromFile(imagePath);
             // A missing or unreadable image leaves the button's existing content in place.
             if (bitmap != null)
             {

@@ -6,10 +6,12 @@ using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Windows.Input;
 using GalbeVan;
+using DataLogger;
+using App.Drives;
 
-namespace App.Drives
+namespace DCT
 {
-    public partial class MonitorWindow : LiveUserControlBase, IMonitorSignalHost, IDataBindings, IPrintableView
+    public partial class DataloggerView : LiveUserControlBase
     {
         /// <summary>
         /// Fixed palette of 15 distinct colours for signal traces. Code picking by index must stay
@@ -35,7 +37,7 @@ namespace App.Drives
             get
             {
                 return _settingsCommand ??
-                       (_settingsCommand = new RelayCommand(ExecuteCommand01));
+                       (_settingsCommand = new RelayCommand(p => OpenViewSettings()));
             }
         }
 
@@ -49,7 +51,7 @@ namespace App.Drives
             get
             {
                 return _startCommand ??
-                       (_startCommand = new RelayCommand(ExecuteCommand02, CanExecuteCommand01));
+                       (_startCommand = new RelayCommand(p => UpdatePollingState(), p => IsPollingPaused()));
             }
         }
 
@@ -59,7 +61,7 @@ namespace App.Drives
             get
             {
                 return _pauseCommand ??
-                       (_pauseCommand = new RelayCommand(ExecuteCommand03, CanExecuteCommand02));
+                       (_pauseCommand = new RelayCommand(p => TogglePollingState(), p => UpdatePollingCheckBox()));
             }
         }
 
@@ -69,7 +71,7 @@ namespace App.Drives
             get
             {
                 return _stopCommand ??
-                       (_stopCommand = new RelayCommand(ExecuteCommand04, CanExecuteCommand03));
+                       (_stopCommand = new RelayCommand(p => SetPollingStopped(), p => IsPollingStopped()));
             }
         }
 
@@ -79,7 +81,7 @@ namespace App.Drives
             get
             {
                 return _clearCommand ??
-                       (_clearCommand = new RelayCommand(ExecuteCommand05, CanExecuteCommand04));
+                       (_clearCommand = new RelayCommand(p => ResetLines(), p => IsViewerModeOn()));
             }
         }
 
@@ -89,7 +91,7 @@ namespace App.Drives
             get
             {
                 return _zoomRulerCommand ??
-                       (_zoomRulerCommand = new RelayCommand(ExecuteCommand06));
+                       (_zoomRulerCommand = new RelayCommand(p => ClearMonitor()));
             }
         }
 
@@ -99,7 +101,7 @@ namespace App.Drives
             get
             {
                 return _autoscrollCommand ??
-                       (_autoscrollCommand = new RelayCommand(ExecuteCommand07, CanExecuteCommand05));
+                       (_autoscrollCommand = new RelayCommand(p => ToggleAutoscroll(), p => UpdateAutoscrollCheckBox()));
             }
         }
 
@@ -109,7 +111,7 @@ namespace App.Drives
             get
             {
                 return _zoomResetCommand ??
-                       (_zoomResetCommand = new RelayCommand(ExecuteCommand08, CanExecuteCommand06));
+                       (_zoomResetCommand = new RelayCommand(p => ResetMonitorView(), p => IsZoomComplete()));
             }
         }
 
@@ -119,7 +121,7 @@ namespace App.Drives
             get
             {
                 return _rulersToScreenCommand ??
-                       (_rulersToScreenCommand = new RelayCommand(ExecuteCommand09));
+                       (_rulersToScreenCommand = new RelayCommand(p => FitMonitorToData()));
             }
         }
 
@@ -129,7 +131,7 @@ namespace App.Drives
             get
             {
                 return _hRulersEnableCommand ??
-                       (_hRulersEnableCommand = new RelayCommand(ExecuteCommand10, CanExecuteCommand07));
+                       (_hRulersEnableCommand = new RelayCommand(p => ToggleHorizontalRulers(), p => UpdateHorizontalRulerCheckBox()));
             }
         }
 
@@ -139,7 +141,7 @@ namespace App.Drives
             get
             {
                 return _vRulersEnableCommand ??
-                       (_vRulersEnableCommand = new RelayCommand(ExecuteCommand11, CanExecuteCommand08));
+                       (_vRulersEnableCommand = new RelayCommand(p => ToggleVerticalRulers(), p => UpdateVerticalRulerCheckBox()));
             }
         }
 
@@ -149,7 +151,7 @@ namespace App.Drives
             get
             {
                 return _saveSnapshotCommand ??
-                       (_saveSnapshotCommand = new RelayCommand(DoNothing, AlwaysAllow));
+                       (_saveSnapshotCommand = new RelayCommand(p => { }, p => true));
             }
         }
 
@@ -162,7 +164,7 @@ namespace App.Drives
             get
             {
                 return _onlineCommand ??
-                       (_onlineCommand = new RelayCommand(ExecuteCommand12, CanExecuteCommand09));
+                       (_onlineCommand = new RelayCommand(p => Refresh(), p => IsLoggerReady()));
             }
         }
 
@@ -172,7 +174,7 @@ namespace App.Drives
             get
             {
                 return _offlineCommand ??
-                       (_offlineCommand = new RelayCommand(ExecuteCommand13, CanExecuteCommand10));
+                       (_offlineCommand = new RelayCommand(p => OnLoggerChanged(), p => IsLoggerConnected()));
             }
         }
 
@@ -182,7 +184,7 @@ namespace App.Drives
             get
             {
                 return _LoadAndDeleteCommand ??
-                       (_LoadAndDeleteCommand = new RelayCommand(ExecuteCommand14, CanExecuteCommand11));
+                       (_LoadAndDeleteCommand = new RelayCommand(p => OpenSettingsDialog(), p => HasOpenConnection()));
             }
         }
 
@@ -196,7 +198,7 @@ namespace App.Drives
             get
             {
                 return _DLStartCommand ??
-                       (_DLStartCommand = new RelayCommand(ExecuteCommand15, CanExecuteCommand12));
+                       (_DLStartCommand = new RelayCommand(p => CheckLoggerOperation(), p => IsPollingActive()));
             }
         }
 
@@ -206,7 +208,7 @@ namespace App.Drives
             get
             {
                 return _DLStartContinuousCommand ??
-                       (_DLStartContinuousCommand = new RelayCommand(ExecuteCommand16, CanExecuteCommand13));
+                       (_DLStartContinuousCommand = new RelayCommand(p => VerifyLoggerStart(), p => IsPollingRunning()));
             }
         }
 
@@ -216,7 +218,7 @@ namespace App.Drives
             get
             {
                 return _DLSettingsCommand ??
-                       (_DLSettingsCommand = new RelayCommand(ExecuteCommand17, CanExecuteCommand14));
+                       (_DLSettingsCommand = new RelayCommand(p => OpenSignalSettings(), p => CanShowSignalDialog()));
             }
         }
 
@@ -226,7 +228,7 @@ namespace App.Drives
             get
             {
                 return _DLMetadataCommandCommand ??
-                       (_DLMetadataCommandCommand = new RelayCommand(ExecuteCommand18, CanExecuteCommand15));
+                       (_DLMetadataCommandCommand = new RelayCommand(p => ShowSignalContextMenu(), p => HasMetadata()));
             }
         }
 
@@ -236,7 +238,7 @@ namespace App.Drives
             get
             {
                 return _DLForceTriggerCommand ??
-                       (_DLForceTriggerCommand = new RelayCommand(ExecuteCommand19, CanExecuteCommand16));
+                       (_DLForceTriggerCommand = new RelayCommand(p => ForceTrigger(), p => CanInteract()));
             }
         }
         #endregion
@@ -249,19 +251,19 @@ namespace App.Drives
         bool isLoaded;
 
         Drive drive2;
-        DataLoggerService dataLogger;
-        SignalSettings2 chartData;
-        ArchiveSession currentLog;
-        DriveStatusValue.StatusInfo connectionState;
-        DriveStatusValue.SignalSelection? lastSelection;
+        DLObjectInterface dataLogger;
+        DLSettings chartData;
+        DLSession currentLog;
+        DLObjectInterface.DataLoggerStatus connectionState;
+        DLObjectInterface.StatusAndSignalValues? lastSelection;
         DateTime lastPollTime;
         double pollIntervalSeconds;
         GridLength rulerColumnWidth;
 
         /// <summary>
-        /// Points kept per chart line, keyed by LineRef.
+        /// Points kept per chart line, keyed by the line.
         /// </summary>
-        Dictionary<LineRef, List<Point>> signalPointHistory;
+        Dictionary<Monitor.Line, List<Point>> signalPointHistory;
 
         PollingState lassoState;
         bool isLassoActive;
@@ -284,89 +286,28 @@ namespace App.Drives
         volatile bool isPaused;
         int samplesCollected;
         bool isDirty;
-        MonitorView.CursorTracker logger2 = new MonitorView.CursorTracker();
+        MonitorView.MonitorViewTextBoxNavigator logger2 = new MonitorView.MonitorViewTextBoxNavigator();
 
         bool isRulersVisible;
         bool isSnapshotPending;
         DCT.Monitoring.MonitorSignalGroup monitorSignalGroup;
 
-        #region Layout
-
-        internal ToolBar mainToolBar;
-        internal Button ZoomInButton;
-        internal CheckBox GridCheckBox;
-        internal Button ZoomOutButton;
-        internal Button ResetViewButton;
-        internal Button ExportButton;
-        internal Button PrintButton;
-        internal CheckBox AutoScaleCheckBox;
-        internal Button SaveButton;
-        internal Button LoadButton;
-        internal CheckBox RulerCheckBox;
-        internal CheckBox HorizontalRulerCheckBox;
-        internal CheckBox AutoscrollCheckBox;
-        internal Button ClearButton;
-        internal Button CopyButton;
-        internal Button PauseButton;
-        internal Button StartButton;
-        internal Button StopButton;
-        internal Button ApplyButton;
-        internal Button HelpButton;
-        internal Button ContextMenuButton;
-        internal ToolBar viewerToolBar;
-        internal Button PlayButton;
-        internal Button RecordButton;
-        internal ToggleButton LockToggleButton;
-        internal Button ConfigButton;
-        internal Button CloseButton;
-        internal Grid chartGrid;
-        internal ProgressBar progressBar;
-        internal TextBlock statusText;
-        internal Label valueLabel1;
-        internal Label valueLabel2;
-        internal Label headerLabel;
-        internal Label infoLabel;
-        internal Label timeLabel;
-        internal Label rateLabel;
-        internal StackPanel controlPanel;
-        internal ToggleButton HideToggleButton;
-        internal Grid ContentGrid;
-        internal RowDefinition splitterRow;
-        internal Monitor.Monitor Monitor;
-        internal GridSplitter SignalGridSplitter;
-        internal DockPanel signalDockPanel;
-        internal ListView signalListView;
-        internal GridViewColumn nameColumn;
-        internal GridViewColumn valueColumn;
-        internal GridViewColumn unitColumn;
-        internal GridViewColumn minColumn;
-        internal GridViewColumn maxColumn;
-        internal GridViewColumn averageColumn;
-        internal GridViewColumn timestampColumn;
-        internal GridViewColumn colorColumn;
-        internal GridViewColumn visibleColumn;
-        internal GridViewColumn stateColumn;
-        internal GridViewColumn commentColumn;
-        internal GridViewColumn idColumn;
-        internal GridViewColumn sourceColumn;
-
-        #endregion
-
-        public MonitorWindow(Drive curDrive, bool _isInViewerMode)
-            : base((DriveKey)curDrive)
+        public DataloggerView(Drive curDrive, bool _isInViewerMode)
+            : base(curDrive)
         {
-            // Set before InitializeComponent so bindings created from the markup see the final
-            // value on first evaluation.
-            LassoEnabled = _isInViewerMode ? true : false;
             // DataContext is this control itself, so command and property bindings in the markup
             // resolve against the members declared here.
             DataContext = this;
 
             InitializeComponent();
 
+            // Set right after InitializeComponent, because the setter reaches the chart, which the
+            // markup creates.
+            LassoEnabled = _isInViewerMode ? true : false;
+
             // Must follow InitializeComponent, because signalListView is only assigned there. The
             // group is keyed by the drive's current machine name from its communication settings.
-            MonitorSignalGroup = new DCT.Monitoring.MonitorSignalGroup(drive.CommunicationSettings.CurrentMachineCACName);
+            MonitorSignalGroup = new DCT.Monitoring.MonitorSignalGroup(curDrive.CommunicationSettings.Info);
             signalListView.ItemsSource = MonitorSignalGroup.MonitorSignals;
 
             // Post-increment: this view takes the drive's current count as its number (0 for the
@@ -377,21 +318,21 @@ namespace App.Drives
             // change after load.
             IsInViewerMode = _isInViewerMode;
             drive2 = curDrive;
-            signalPointHistory = new Dictionary<LineRef, List<Point>>();
+            signalPointHistory = new Dictionary<Monitor.Line, List<Point>>();
 
             BuildContextMenus();
             LoadButtonIcons();
 
             // Chart colours come from the data logger options, while measure points come from the
             // monitor options.
-            Monitor.BackgroundColor = AppSettings.AppConfig.DataLoggerOptions.ColorBackGround;
-            Monitor.GridLineColor = AppSettings.AppConfig.DataLoggerOptions.ColorGridLines;
-            Monitor.SeparatorColor = AppSettings.AppConfig.DataLoggerOptions.ColorSeparators;
-            Monitor.EnableMeasurePoints = AppSettings.AppConfig.MonitorOptions.ShowMeasurementPoints;
+            Monitor.BackgroundColor = App.Options.DataLoggerOptions.ColorBackGround;
+            Monitor.GridLineColor = App.Options.DataLoggerOptions.ColorGridLines;
+            Monitor.SeparatorColor = App.Options.DataLoggerOptions.ColorSeparators;
+            Monitor.EnableMeasurePoints = App.Options.MonitorOptions.ShowMeasurementPoints;
 
-            // Users who are not regular users also see the diagnostic labels. Regular users keep
-            // the visibility from the markup.
-            if (!((AppSettings)Application.Current).IsRegularUser)
+            // In debug mode the diagnostic labels are shown too; otherwise they keep the
+            // visibility from the markup.
+            if (((App)Application.Current).Debug)
             {
                 infoLabel.Visibility = System.Windows.Visibility.Visible;
                 timeLabel.Visibility = System.Windows.Visibility.Visible;
@@ -412,8 +353,8 @@ namespace App.Drives
             }
             // Chart events feed back into this view: limit changes update the signal range, and
             // ruler moves refresh the ruler labels.
-            Monitor.MinMaxLimitsChanged += new MinMaxLimitsChangedHandler(UpdateSignalRange);
-            Monitor.RulerPositionChanged += new RulerPositionChangedHandler(RefreshRulerLabels);
+            Monitor.MinMaxLimitsChanged += new global::Monitor.LineAxisValuesChangedHandler(UpdateSignalRange);
+            Monitor.RulerPositionChanged += new global::Monitor.RulerPositionChangedHandler(RefreshRulerLabels);
             // Multiple mode lets a click toggle a signal's selection without clearing the others.
             signalListView.SelectionMode = SelectionMode.Multiple;
             // One unit smaller than the inherited font size, relative rather than fixed.
@@ -422,10 +363,10 @@ namespace App.Drives
             // In viewer mode autoscroll keeps the chart's own default. The comparison with true
             // means only an explicit true setting turns it on.
             if (!IsInViewerMode)
-                Monitor.EnableAutoscroll = AppSettings.AppConfig.MonitorOptions.DefaultAutoscrolling == true;
+                Monitor.EnableAutoscroll = true;
             // The chart's buffer limit comes from the configured maximum file size in megabytes,
             // cast to long.
-            Monitor.MaxDataBuffer = (long)AppSettings.AppConfig.MonitorOptions.FileMaxSizeMb;
+            Monitor.MaxDataBufferSize((long)App.Options.MonitorOptions.FileMaxSizeMb);
             infoLabel.Content = string.Empty;
 
 
