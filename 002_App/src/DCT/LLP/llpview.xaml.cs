@@ -20,6 +20,7 @@ using System.Threading;
 using PrintUtils;
 using RendaNia.Diagramming.Connectors;
 using System.Printing;
+using InputMode = App.Drives.EditorMode;
 
 
 namespace DCT.LLP

@@ -9,6 +9,7 @@ using DCT.LLP.Functionality.SubControls;
 using RendaNia.UIComponents;
 using GalbeVan;
 using RendaNia.CustomEvents;
+using InputMode = App.Drives.EditorMode;
 
 // The Template.rt that connected with this class are persistent, from that reason all changes performed with this class
 // need to be aligned with the Template.rt and vice versa.

@@ -7,6 +7,7 @@ using System.Windows.Threading;
 using CommUtils;
 using FSC = RendaNia.UIComponents.MultiControlGrid.SubControls;
 using System.ComponentModel;
+using InputMode = App.Drives.EditorMode;
 
 namespace DCT.LLP.Functionality.SubControls
 {
