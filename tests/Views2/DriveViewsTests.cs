@@ -6,6 +6,7 @@ using GalbeVan;
 using ICSharpCode.SharpZipLib.Zip;
 using DCT.Tests.GalbeVan;
 using Xunit;
+using ServiceInfos = App.Drives.ServiceKind;
 
 namespace DCT.Tests.Views2
 {

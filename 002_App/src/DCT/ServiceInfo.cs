@@ -1,25 +1,8 @@
 using System.ComponentModel;
+using App.Drives;
 
 namespace DCT
 {
-    /// <summary>
-    /// Parts of a service-info package, in the order ServiceInfoView collects them.
-    /// </summary>
-    public enum ServiceInfos
-    {
-        UserComment,
-        CommunicationDiagnostics,
-        ParametersAndValues,
-        Faults,
-        DriveInfo,
-        GeneralInfo,
-        Events,
-        SessionFiles,
-        ZipFilePath,
-        Zip,
-        DeleteTemp
-    }
-
     public enum ServiceInfoStatus
     {
         Waiting,
@@ -34,17 +17,17 @@ namespace DCT
     /// </summary>
     public class ServiceInfo : INotifyPropertyChanged
     {
-        private ServiceInfos m_serviceInfo;
+        private ServiceKind m_serviceInfo;
         private ServiceInfoStatus m_status = ServiceInfoStatus.Waiting;
 
         public event PropertyChangedEventHandler PropertyChanged;
 
-        public ServiceInfo(ServiceInfos serviceInfo)
+        public ServiceInfo(ServiceKind serviceInfo)
         {
             m_serviceInfo = serviceInfo;
         }
 
-        public ServiceInfos ServiceInfoEnum
+        public ServiceKind ServiceInfoEnum
         {
             get { return m_serviceInfo; }
         }
@@ -58,17 +41,17 @@ namespace DCT
             {
                 switch (m_serviceInfo)
                 {
-                    case ServiceInfos.CommunicationDiagnostics:
+                    case ServiceKind.CommunicationDiagnostics:
                         return "CommunicationDiagnostics.txt";
-                    case ServiceInfos.ParametersAndValues:
+                    case ServiceKind.ParametersAndValues:
                         return "ParametersAndValues.dpd";
-                    case ServiceInfos.Faults:
+                    case ServiceKind.Faults:
                         return "Faults.dfd";
-                    case ServiceInfos.DriveInfo:
+                    case ServiceKind.DriveInfo:
                         return "DriveInfo.txt";
-                    case ServiceInfos.GeneralInfo:
+                    case ServiceKind.GeneralInfo:
                         return "GeneralInfo.txt";
-                    case ServiceInfos.Events:
+                    case ServiceKind.Events:
                         return "Events.txt";
                     default:
                         return string.Empty;

@@ -16,6 +16,7 @@ using System.Windows.Media;
 using System.Windows.Threading;
 using System.Data;
 using System.Windows.Controls.Primitives;
+using ServiceInfos = App.Drives.ServiceKind;
 
 namespace DCT
 {

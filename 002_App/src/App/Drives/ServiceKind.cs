@@ -7,7 +7,7 @@ namespace App.Drives
     /// Members are numbered from zero in declaration order, so inserting one renumbers every later
     /// member.
     /// </summary>
-    internal enum ServiceKind
+    public enum ServiceKind
     {
         UserComment,
         CommunicationDiagnostics,
