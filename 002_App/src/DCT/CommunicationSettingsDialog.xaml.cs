@@ -110,7 +110,7 @@ namespace DCT
             {
                 // Failures are swallowed on purpose so that the dialog still opens when the port
                 // change cannot be made.
-                MoxaRegistryChanger.ChangeAllMoxasTo4w();
+                global::App.SerialInterfaceRegistry.ResetSerialInterfaces();
             }
             catch (Exception)
             {
