@@ -1,9 +1,9 @@
 using System.Windows.Controls;
-using RendaNia;
+using App.Drives;
 
 namespace DCT
 {
-    public class FrequencySliderWithProgressBar : FrequencySlider
+    public class FrequencySliderWithProgressBar : ReleaseNotifyingSlider
     {
         private ProgressBar m_PB;
 

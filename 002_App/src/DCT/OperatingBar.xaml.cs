@@ -440,8 +440,7 @@ namespace DCT
             // Index 4 places the slider between StopButton and ResetButton in the panel.
             OperationPanel.Children.Insert(4, sliderFreq);
             sliderFreq.ValueChanged += new RoutedPropertyChangedEventHandler<double>(slider_ValueChanged);
-            sliderFreq.SliderStoppedEvent +=new FrequencySlider.FreqSliderEvent(sliderFreq_SliderStoppedEvent);
-            sliderFreq.SliderMovingEvent += new FrequencySlider.FreqSliderEvent(sliderFreq_SliderMovingEvent);   
+            sliderFreq.Released += new global::App.Drives.ReleaseNotifyingSlider.ReleaseHandler(sliderFreq_SliderStoppedEvent);
  
         }
         #endregion
