@@ -1,5 +1,5 @@
 // Stand-in for the maker's communication framework: the calling forms of IECTypeConverter that
-// differ from its members only in ref/out (callers use both).
+// differ from its members only in ref/out or in name (callers use both).
 namespace CommUtils
 {
     public static partial class IECTypeConverterCallForms
@@ -14,6 +14,16 @@ namespace CommUtils
         {
             result = null;
             return converter.ConvertToType(value, type, ref result);
+        }
+
+        public static bool ConvertStringToType(this IECTypeConverter converter, string value, int type, ref byte[] result)
+        {
+            return converter.ConvertToType(value, type, ref result);
+        }
+
+        public static int GetSizeInfoOfIECType(this IECTypeConverter converter, int type)
+        {
+            return converter.GetIECSize(type);
         }
 
         public static bool ValidateValue(this IECTypeConverter converter, int type, string value, ref object parsedValue, ref string errorText)

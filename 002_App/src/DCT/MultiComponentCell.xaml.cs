@@ -617,7 +617,7 @@ namespace DCT
                         System.Windows.Window mainWindow = Application.Current.MainWindow;
                        
                         if (UserEditingValueEvent != null) UserEditingValueEvent(parentItemListObject.Item.Drive);
-                        SpecialTypeEditor sTypeEditor = new SpecialTypeEditor(ref tempArray, parentItemListObject.Item.ItemIECType, parentItemListObject.Item.SpecialFormat, parentItemListObject.Item.Drive, parentItemListObject.Item);
+                        global::App.Drives.ValueEditorWindow sTypeEditor = new global::App.Drives.ValueEditorWindow(ref tempArray, parentItemListObject.Item.ItemIECType, parentItemListObject.Item.SpecialFormat, parentItemListObject.Item.Drive, parentItemListObject.Item);
                         sTypeEditor.ShowInTaskbar = true;
                         // Modal, so the comparison below runs only after the editor closes.
                         sTypeEditor.ShowDialog();

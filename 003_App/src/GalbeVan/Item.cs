@@ -708,6 +708,19 @@ namespace GalbeVan
 			get { return GetAttributeString(TABLE_COLUMN_NAME_MAX); }
 		}
 
+		/// <summary>
+		/// Limits of a special type as the drive's raw bytes; null when they are not held as bytes.
+		/// </summary>
+		public byte[] ItemMinAsArray
+		{
+			get { ItemAttribute attribute = GetAttribute(TABLE_COLUMN_NAME_MIN); return attribute == null ? null : attribute.Value as byte[]; }
+		}
+
+		public byte[] ItemMaxAsArray
+		{
+			get { ItemAttribute attribute = GetAttribute(TABLE_COLUMN_NAME_MAX); return attribute == null ? null : attribute.Value as byte[]; }
+		}
+
 		private string FormatValue(string raw)
 		{
 			if (raw == string.Empty)

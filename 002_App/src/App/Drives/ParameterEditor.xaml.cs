@@ -42,8 +42,8 @@ namespace App.Drives
         private int m_offset;
 
         private IECTypeConverter m_converter = new IECTypeConverter();
-        private FormatManager m_FormatManager = null;
-        private DriveValueSet m_format;
+        private SpecialDataTypeFormatManager m_FormatManager = null;
+        private SpecialDataTypeFormatInfo m_format;
         private Drive m_NumberBoxSource;
         private Item m_Item;
 
@@ -70,7 +70,7 @@ namespace App.Drives
             m_FormatManager = drive.SDTFormatManager;
             m_NumberBoxSource = drive;
             pTextElementName = textId;
-            m_format = m_FormatManager.GetFormat(index);
+            m_format = m_FormatManager.GetSpecialDataTypeFormatInformation(index);
             m_Item = item;
 
             // The header reads m_ziel and m_format, so it must run after both are set. The blocks
@@ -108,9 +108,9 @@ namespace App.Drives
         {
             try
             {
-                this.Icon = ImageLoader.LoadIcon(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, @"Icon.ico"));
+                this.Icon = RendaNia.WPFTools.LoadIconFromFile(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, @"Icon.ico"));
 
-                this.SetLanguageDictionary(AppSettings.MessageCatalog);
+                this.SetLanguageDictionary(global::DCT.App.Language);
      
             }
             catch (Exception ex)
@@ -123,22 +123,22 @@ namespace App.Drives
         /// Sets the texts of the window from the specified localization
         /// </summary>
         /// <param name="localizer">The localization that provides the texts of the window</param>
-        private void SetLanguageDictionary(LocalizationManager localizer)
+        private void SetLanguageDictionary(LanguageManager localizer)
         {
             try
             {
                 //Set title to the language selected
-                this.Title = localizer.LookupText("S_PE_Title");
+                this.Title = localizer.GetValueFromLanguageFileByID("S_PE_Title");
 
                 //Change the word on the button the language selected
-                this.okButton.Content = localizer.LookupText("S_OK");
-                this.cancelButton.Content = localizer.LookupText("S_Cancel");
+                this.okButton.Content = localizer.GetValueFromLanguageFileByID("lang_text_dct_0146");
+                this.cancelButton.Content = localizer.GetValueFromLanguageFileByID("lang_text_dct_0147");
 
                 //Change the word on the column header labels
-                nameLabel.Text = localizer.LookupText("S_PE_Heading_1");
-                minLabel.Text = localizer.LookupText("S_Min");
-                maxLabel.Text = localizer.LookupText("S_Max");
-                unitLabel.Text = localizer.LookupText("S_Value");
+                nameLabel.Text = localizer.GetValueFromLanguageFileByID("S_PE_Heading_1");
+                minLabel.Text = localizer.GetValueFromLanguageFileByID("S_Min");
+                maxLabel.Text = localizer.GetValueFromLanguageFileByID("S_Max");
+                unitLabel.Text = localizer.GetValueFromLanguageFileByID("S_Value");
             }
             catch (Exception ex)
             {
@@ -147,7 +147,7 @@ namespace App.Drives
         }
         private void InitializeHeader()
         {
-            string text = m_FormatManager.GetFormat(m_offset).GetPrintableValues(m_ziel, pTextElementName);
+            string text = m_FormatManager.GetSpecialDataTypeFormatInformation(m_offset).GetFormattedValue(m_ziel, pTextElementName);
             valuePreviewText.Text = text;
             // Makes WPF re-query CanExecute, so the OK button state follows the latest edit
             // without waiting for input.
@@ -159,14 +159,14 @@ namespace App.Drives
             try
             {
                 // get ordered list of root elements (base types)
-                ValueEditorModel eim = null;
+                FormatRuleManager eim = null;
                 // With a text element id the model is built from that id; otherwise it is built
                 // from the format's real type.
                 if (String.Empty != pTextElementName)
-                    eim = new ValueEditorModel(m_FormatManager, pTextElementName);
+                    eim = new FormatRuleManager(m_FormatManager, pTextElementName);
                 else
-                    eim = new ValueEditorModel(m_FormatManager, m_format.RealTypeValue);
-                List<int> elements = eim.GetRootElementIndexes();
+                    eim = new FormatRuleManager(m_FormatManager, m_format.FormatString);
+                List<int> elements = eim.GetMElementSelectorValues();
 
                 TextBlock Minbox;
                 TextBlock Maxbox;
@@ -176,7 +176,7 @@ namespace App.Drives
                 foreach (int byteoffset in elements)
                 {
                     // create block elements for min and max value
-                    if (!m_format.IsEmptyIECTypeFormat())
+                    if (!m_format.IsTable())
                     {
                         Minbox = new TextBlock();
                         // The byteoffset suffix is the only link back to the element.
@@ -209,17 +209,17 @@ namespace App.Drives
 
                             if (temparray != null)
                             {
-                                Minbox.Text = m_format.GetPrintableTypevalues(temparray, pTextElementName, byteoffset);
+                                Minbox.Text = m_format.GetMemberValueAsString(temparray, pTextElementName, byteoffset);
                             }
 
                             if (memarray != null)
                             {
-                                Maxbox.Text = m_format.GetPrintableTypevalues(memarray, pTextElementName, byteoffset);
+                                Maxbox.Text = m_format.GetMemberValueAsString(memarray, pTextElementName, byteoffset);
                             }
                         }
 
-                        // Root element indexes count from 1 while Descriptors counts from 0. For
-                        // example, element 3 uses Descriptors[2].
+                        // Root element indexes count from 1 while Members counts from 0. For
+                        // example, element 3 uses Members[2].
                         descriptorIndex = byteoffset - 1;
                     }
                     // we have not calculated the number of min/max elements
@@ -254,7 +254,7 @@ namespace App.Drives
 
                     // create another block element to show (optional) Id
                     TextBlock CurrentId = new TextBlock();
-                    CurrentId.Text = m_format.Descriptors[descriptorIndex].IdText;
+                    CurrentId.Text = m_format.Members[descriptorIndex].MemberName;
                     // An empty Id text is shown as N/A, like the missing limits.
                     if (CurrentId.Text == "")
                     {
@@ -265,15 +265,15 @@ namespace App.Drives
                     int comboindex = unitStackPanel.Children.Add(CurrentId);
 
                     // create Value control
-                    ValueOptions options = eim.GetValueOptions(byteoffset);
+                    FormatRule options = eim.GetRule(byteoffset);
 
-                    if (options.ComboValues != null)
+                    if (options.GetConvPairtable != null)
                     {
 
-                        SourceComboBox dummy = new SourceComboBox(options.ComboValues);
+                        ComboBox dummy = new ComboBox();
                         // The limits are passed as shown text. N/A or any non-numeric text turns
                         // off the range filtering of the list.
-                        InitializeComboBoxValues(byteoffset, options.ComboValues, ref dummy, Minbox.Text, Maxbox.Text);
+                        InitializeComboBoxValues(byteoffset, options.GetConvPairtable, ref dummy, Minbox.Text, Maxbox.Text);
                         dummy.Name = m_ComboBoxName + byteoffset.ToString();
 
                         dummy.SelectionChanged += new SelectionChangedEventHandler(ValueBox_SelectionChanged);
@@ -285,7 +285,7 @@ namespace App.Drives
                     else
                     {
                         TextBox dummy = new TextBox();
-                        this.BindingSyntax<TextBox>(dummy, TextBox.TextProperty, m_format.GetPrintableTypevalues(m_ziel, pTextElementName, byteoffset),
+                        this.BindingSyntax<TextBox>(dummy, TextBox.TextProperty, m_format.GetMemberValueAsString(m_ziel, pTextElementName, byteoffset),
                             Minbox.Text, Maxbox.Text);
                         // Hashtable.Add throws on a duplicate key, so each byteoffset may appear
                         // only once among the root elements.
@@ -334,7 +334,7 @@ namespace App.Drives
             return false;
         }
 
-        private void InitializeComboBoxValues(int index, FlagSet info, ref SourceComboBox combo, string minBoxValue, string maxBoxValue)
+        private void InitializeComboBoxValues(int index, ConvPairTable info, ref ComboBox combo, string minBoxValue, string maxBoxValue)
         {
             try
             {
@@ -348,15 +348,15 @@ namespace App.Drives
                     if (Double.TryParse(maxBoxValue, out tempMaxNumber))
                         ShowComboRangeLimited = true;
 
-                List<int> ByteOffsetArray = info.GetByteOffsetArray();
+                List<int> ByteOffsetArray = info.GetValues();
 
                 for (int i = 0; i < ByteOffsetArray.Count; i++)
                 {
                     // Only offsets flagged for the combo box become entries.
-                    if (info.GetComboBoxState(ByteOffsetArray[i]))
+                    if (info.IsVisible(ByteOffsetArray[i]))
                     {
 
-                        string currentValueString = m_format.GetPrintableTypevalues(m_ziel, pTextElementName, index);
+                        string currentValueString = m_format.GetMemberValueAsString(m_ziel, pTextElementName, index);
                         if (ShowComboRangeLimited)
                         {
                             // we want a range limited lists here ... do not show ALL available values, but only those greater and lower than a treshhold
@@ -370,7 +370,7 @@ namespace App.Drives
                                     valueState = true;
 
                                 string comboComment = string.Empty;
-                                bool dummy = info.GetComboBoxEntry(ByteOffsetArray[i], ref comboComment);
+                                bool dummy = info.GetText(ByteOffsetArray[i], ref comboComment);
 
                                 CPComboItem itemTemp = new CPComboItem(comboComment, ByteOffsetArray[i], valueState);
                                 Binding itembind1 = new Binding(CPComboItem.m_strName);
@@ -381,7 +381,7 @@ namespace App.Drives
                                 // CPComboItem.
                                 itembind2.Mode = BindingMode.TwoWay;
 
-                                ComboBoxItem newComboBoxItem = new CpComboBoxItem(itemTemp);
+                                ComboBoxItem newComboBoxItem = new ComboBoxItem { Tag = itemTemp };
 
 
                                 BindingExpressionBase bindingExpressionTemp = newComboBoxItem.SetBinding(ComboBoxItem.ContentProperty, itembind1);
@@ -401,7 +401,7 @@ namespace App.Drives
                                 valueState = true;
 
                             string comboComment = string.Empty;
-                            bool dummy = info.GetComboBoxEntry(ByteOffsetArray[i], ref comboComment);
+                            bool dummy = info.GetText(ByteOffsetArray[i], ref comboComment);
 
                             CPComboItem itemTemp = new CPComboItem(comboComment, ByteOffsetArray[i], valueState);
                             Binding itembind1 = new Binding(CPComboItem.m_strName);
@@ -410,7 +410,7 @@ namespace App.Drives
                             itembind2.Source = itemTemp;
                             itembind2.Mode = BindingMode.TwoWay;
 
-                            ComboBoxItem newComboBoxItem = new CpComboBoxItem(itemTemp);
+                            ComboBoxItem newComboBoxItem = new ComboBoxItem { Tag = itemTemp };
 
 
                             BindingExpressionBase bindingExpressionTemp = newComboBoxItem.SetBinding(ComboBoxItem.ContentProperty, itembind1);
@@ -508,10 +508,10 @@ namespace App.Drives
                     TextBlockOldMin = ((TextBlock)minStackPanel.Children[valueStackPanel.Children.IndexOf((TextBox)sender)]).Text;
                     TextBlockOldMax = ((TextBlock)maxStackPanel.Children[valueStackPanel.Children.IndexOf((TextBox)sender)]).Text;
                 }
-                else if (sender is SourceComboBox)
+                else if (sender is ComboBox)
                 {
                     Element = Convert.ToInt32(((ComboBox)sender).Name.Replace(m_ComboBoxName, ""));
-                    CPComboItem temporaryItem = ((CpComboBoxItem)((ComboBox)sender).SelectedItem).ComboItem;
+                    CPComboItem temporaryItem = (CPComboItem)((ComboBoxItem)((ComboBox)sender).SelectedItem).Tag;
                     TempBoxValue = temporaryItem.Value.ToString();
                     TextBlockOldMin = ((TextBlock)minStackPanel.Children[valueStackPanel.Children.IndexOf((ComboBox)sender)]).Text;
                     TextBlockOldMax = ((TextBlock)maxStackPanel.Children[valueStackPanel.Children.IndexOf((ComboBox)sender)]).Text;
@@ -529,11 +529,11 @@ namespace App.Drives
 
                 // The checks and the conversion all come before Array.Copy, so a failed edit never
                 // partly writes the buffer.
-                if (!m_format.IsEmptyIECTypeFormat())
+                if (!m_format.IsTable())
                 {
                     // calculate Offset by reading in real data                
-                    ValueDescriptor descriptor = m_format.Descriptors[Element - 1];
-                    iecType = descriptor.IecType;
+                    TypeMemberInfo descriptor = m_format.Members[Element - 1];
+                    iecType = descriptor.Type;
 
                     Byte[] destinationArray = null;
                     Boolean typeConverterisOk = m_converter.ConvertStringToType(TempBoxValue, iecType, ref destinationArray);
@@ -552,7 +552,7 @@ namespace App.Drives
 
                     // The descriptor gives the byte position, and the IEC type gives the length to
                     // copy.
-                    Int32 realoffset = m_format.Descriptors[Element - 1].Offset;
+                    Int32 realoffset = m_format.Members[Element - 1].Offset;
                     Int32 realsize = m_converter.GetSizeInfoOfIECType(iecType);
 
                     Array.Copy(ConversionBuffer, 0, m_ziel, realoffset, realsize);
@@ -560,8 +560,8 @@ namespace App.Drives
                 else
                 {
                     // calculate offset by costly manual calculation
-                    ValueDescriptor descriptor = m_format.Descriptors[0];
-                    iecType = descriptor.IecType;
+                    TypeMemberInfo descriptor = m_format.Members[0];
+                    iecType = descriptor.Type;
 
                     // Without per-element offsets, the elements are assumed to be laid out back to
                     // back with the first descriptor's type. For example, element 3 of a 4-byte
