@@ -114,7 +114,7 @@ namespace DCT
             }
             catch (Exception ex)
             {
-                Console.WriteLine("########## DL OPEN FAILED! " + ex.Message);
+                EventStorage.AddAndReport(new DCTEvent(EventDefinitionManager.GetDefinitionText("DATALOGGER1") + EventDefinitionManager.FormatException(ex.Message), TheDrive.DriveName, DCTEvent.EventType.Error));
             }
         }
 

@@ -65,13 +65,13 @@ namespace DCT
 
             CommandBindings.Add(new CommandBinding(NewDriveCmd, (s, e) => CreateNewDrive()));
             CommandBindings.Add(new CommandBinding(CommunicationSettingsCmd, (s, e) => CreateCommunication(GetCurrentDrive(), false, this), HasDrive));
-            CommandBindings.Add(new CommandBinding(ParameterBrowserCmd, (s, e) => CurrentDriveWindows.CreateParameterBrowserView(), HasDrive));
-            CommandBindings.Add(new CommandBinding(UserSetCmd, (s, e) => CreateUserSet(), HasDrive));
-            CommandBindings.Add(new CommandBinding(MonitorCmd, (s, e) => CurrentDriveWindows.CreateMonitorView(false), HasDrive));
-            CommandBindings.Add(new CommandBinding(FaultDiagnosticsCmd, (s, e) => CurrentDriveWindows.CreateFaultDiagnosticsView(), HasDrive));
+            CommandBindings.Add(new CommandBinding(ParameterBrowserCmd, (s, e) => OpenView("PBV6", () => CurrentDriveWindows.CreateParameterBrowserView()), HasDrive));
+            CommandBindings.Add(new CommandBinding(UserSetCmd, (s, e) => OpenView("PBV6", CreateUserSet), HasDrive));
+            CommandBindings.Add(new CommandBinding(MonitorCmd, (s, e) => OpenView("MONITOR1", () => CurrentDriveWindows.CreateMonitorView(false)), HasDrive));
+            CommandBindings.Add(new CommandBinding(FaultDiagnosticsCmd, (s, e) => OpenView("FDV2", () => CurrentDriveWindows.CreateFaultDiagnosticsView()), HasDrive));
             CommandBindings.Add(new CommandBinding(DataloggerCmd, (s, e) => CurrentDriveWindows.CreateDataloggerView(null), HasDrive));
             CommandBindings.Add(new CommandBinding(LLPCmd, (s, e) => CurrentDriveWindows.CreateLLPView(GetCurrentDrive()), HasDrive));
-            CommandBindings.Add(new CommandBinding(CompareCmd, (s, e) => CurrentDriveWindows.CreateParameterCompareView(), HasDrive));
+            CommandBindings.Add(new CommandBinding(CompareCmd, (s, e) => OpenView("COMP1", () => CurrentDriveWindows.CreateParameterCompareView()), HasDrive));
             CommandBindings.Add(new CommandBinding(OperatingBarCmd, (s, e) => CurrentDriveWindows.ToggleOperatingBar(), HasDrive));
             CommandBindings.Add(new CommandBinding(DriveInfoCmd, (s, e) => ShowDriveInfo(), HasDrive));
             CommandBindings.Add(new CommandBinding(ServiceInfoCmd, (s, e) => ShowServiceInfo(), HasDrive));
@@ -181,6 +181,22 @@ namespace DCT
         private void PrintCmd_CanExecute(object sender, CanExecuteRoutedEventArgs e)
         {
             e.CanExecute = CanPrintExecute(CurrentView);
+        }
+
+        /// <summary>
+        /// Opens a view of the selected drive; a view that can't be made (a hidden value it lacks)
+        /// is reported as the event the definition names, and the other views stay open.
+        /// </summary>
+        private void OpenView(string definitionId, Action open)
+        {
+            try
+            {
+                open();
+            }
+            catch (Exception err)
+            {
+                EventStorage.AddAndReport(new DCTEvent(EventDefinitionManager.GetDefinitionText(definitionId) + EventDefinitionManager.FormatException(err.Message), GetCurrentDrive().DriveName, DCTEvent.EventType.ERROR));
+            }
         }
 
         private void HasDrive(object sender, CanExecuteRoutedEventArgs e)

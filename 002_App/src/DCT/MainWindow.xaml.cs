@@ -47,7 +47,7 @@ namespace DCT
             get
             {
                 return _viewMultiMonitoringCommand ?? (_viewMultiMonitoringCommand = new global::App.Drives.RelayCommand(
-                            param => CurrentDriveWindows.CreateMultiMonitorPanel(),
+                            param => OpenView("MONITOR1", () => CurrentDriveWindows.CreateMultiMonitorPanel()),
                             param => GetCurrentDrive() != null));
             }
         }

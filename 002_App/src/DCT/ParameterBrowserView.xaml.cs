@@ -2091,15 +2091,22 @@ namespace DCT
 				RoutedCommand ctxNewMultiMonitoringCmd = new RoutedCommand("newMultiMonitorCmd", typeof(global::App.Drives.MultiMonitorPanel));
 				this.CommandBindings.Add(new CommandBinding(ctxNewMultiMonitoringCmd, delegate (object sender, ExecutedRoutedEventArgs e)
 				{
-					MainWindow window = Application.Current.MainWindow as MainWindow;
-					global::App.Drives.MultiMonitorPanel panel = window.WindowManager.DriveWindows[m_drive].CreateMultiMonitorPanel();
-					foreach (ItemListObject item in listParam.SelectedItems)
+					try
 					{
-						if (!(item is DummyILO))
-							panel.CreateSignalFromItem(item.Item, m_drive);
+						MainWindow window = Application.Current.MainWindow as MainWindow;
+						global::App.Drives.MultiMonitorPanel panel = window.WindowManager.DriveWindows[m_drive].CreateMultiMonitorPanel();
+						foreach (ItemListObject item in listParam.SelectedItems)
+						{
+							if (!(item is DummyILO))
+								panel.CreateSignalFromItem(item.Item, m_drive);
+						}
+					}
+					catch (Exception ex)
+					{
+						EventStorage.AddAndReport(new DCTEvent(EventDefinitionManager.GetDefinitionText("MONITOR1") + EventDefinitionManager.FormatException(ex.Message), m_drive.DriveName, DCTEvent.EventType.ERROR));
 					}
 				}));
-				monitorItem.Items.Add(new MenuItem { Header = "New multi-monitoring", Command = ctxNewMultiMonitoringCmd });
+				monitorItem.Items.Add(new MenuItem { Header = m_languageManager.GetValueFromLanguageFileByID("lang_text_dct_parameter_0057"), Command = ctxNewMultiMonitoringCmd });
 
 				MainWindow mainWindow = Application.Current.MainWindow as MainWindow;
 
