@@ -631,11 +631,11 @@ namespace DCT
         }
 
         /// <summary>
-        /// Monitors, LLP views, parameter browsers and fault diagnostics can be printed.
+        /// Monitors, multi-monitoring, LLP views, parameter browsers and fault diagnostics can be printed.
         /// </summary>
         public bool CanPrintExecute(LiveUserControlBase view)
         {
-            return view is MonitorView || view is DCT.LLP.LLPView || view is ParameterBrowserView || view is FaultDiagnosticsView;
+            return view is MonitorView || view is global::App.Drives.MultiMonitorPanel || view is DCT.LLP.LLPView || view is ParameterBrowserView || view is FaultDiagnosticsView;
         }
 
         /// <summary>
@@ -676,6 +676,14 @@ namespace DCT
                 {
                     DocumentTemplate template = new MonitorTemplate(1, 1, comment, drive.DriveName, filePath, viewName);
                     ((MonitorView)view).FillPrintData(ref printQueue, ref template, ref xps, 1, 1, comment, drive.DriveName, filePath, viewName);
+                }
+                else if (view is global::App.Drives.MultiMonitorPanel)
+                {
+                    // The panel's chart goes on a monitor page, as a monitor's diagram does.
+                    DocumentTemplate template = new MonitorTemplate(1, 1, comment, drive.DriveName, filePath, viewName);
+                    template.AddDiagram(((global::App.Drives.MultiMonitorPanel)view).RenderPrintImage(view.RenderSize));
+                    template.FixCanvasColumns();
+                    xps.AddPage(printQueue, template.PageContent);
                 }
                 else if (view is DCT.LLP.LLPView)
                 {
