@@ -468,8 +468,9 @@ namespace DCT
         #region Window events
 
         /// <summary>
-        /// Files named on the command line are opened; without them the start-up prompt asks
-        /// whether to go online.
+        /// Files named on the command line are opened, unless it names a command (whose files are
+        /// its own and which runs by itself); without either the start-up prompt asks whether to
+        /// go online.
         /// </summary>
         private void Window_Loaded(object sender, RoutedEventArgs e)
         {
@@ -480,17 +481,18 @@ namespace DCT
             }
             App.Language.UpdateToCurrentLanguage();
 
+            bool command = global::App.Drives.CommandLine.CreateProcessor().Find(App.Parameters) != null;
             bool fileOpened = false;
             foreach (string param in App.Parameters)
             {
-                if (File.Exists(param))
+                if (!command && File.Exists(param))
                 {
                     OpenFile(param);
                     fileOpened = true;
                 }
             }
 
-            if (!fileOpened && !app.Silent)
+            if (!fileOpened && !command && !app.Silent)
             {
                 StartupView startup = new StartupView();
                 startup.Owner = this;
