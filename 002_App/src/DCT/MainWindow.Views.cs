@@ -65,13 +65,13 @@ namespace DCT
 
             CommandBindings.Add(new CommandBinding(NewDriveCmd, (s, e) => CreateNewDrive()));
             CommandBindings.Add(new CommandBinding(CommunicationSettingsCmd, (s, e) => CreateCommunication(GetCurrentDrive(), false, this), HasDrive));
-            CommandBindings.Add(new CommandBinding(ParameterBrowserCmd, (s, e) => CurrentDriveWindows.CreateParameterBrowserView(), HasDrive));
-            CommandBindings.Add(new CommandBinding(UserSetCmd, (s, e) => CreateUserSet(), HasDrive));
-            CommandBindings.Add(new CommandBinding(MonitorCmd, (s, e) => CurrentDriveWindows.CreateMonitorView(false), HasDrive));
-            CommandBindings.Add(new CommandBinding(FaultDiagnosticsCmd, (s, e) => CurrentDriveWindows.CreateFaultDiagnosticsView(), HasDrive));
+            CommandBindings.Add(new CommandBinding(ParameterBrowserCmd, (s, e) => OpenView("PBV6", () => CurrentDriveWindows.CreateParameterBrowserView()), HasDrive));
+            CommandBindings.Add(new CommandBinding(UserSetCmd, (s, e) => OpenView("PBV6", CreateUserSet), HasDrive));
+            CommandBindings.Add(new CommandBinding(MonitorCmd, (s, e) => OpenView("MONITOR1", () => CurrentDriveWindows.CreateMonitorView(false)), HasDrive));
+            CommandBindings.Add(new CommandBinding(FaultDiagnosticsCmd, (s, e) => OpenView("FDV2", () => CurrentDriveWindows.CreateFaultDiagnosticsView()), HasDrive));
             CommandBindings.Add(new CommandBinding(DataloggerCmd, (s, e) => CurrentDriveWindows.CreateDataloggerView(null), HasDrive));
             CommandBindings.Add(new CommandBinding(LLPCmd, (s, e) => CurrentDriveWindows.CreateLLPView(GetCurrentDrive()), HasDrive));
-            CommandBindings.Add(new CommandBinding(CompareCmd, (s, e) => CurrentDriveWindows.CreateParameterCompareView(), HasDrive));
+            CommandBindings.Add(new CommandBinding(CompareCmd, (s, e) => OpenView("COMP1", () => CurrentDriveWindows.CreateParameterCompareView()), HasDrive));
             CommandBindings.Add(new CommandBinding(OperatingBarCmd, (s, e) => CurrentDriveWindows.ToggleOperatingBar(), HasDrive));
             CommandBindings.Add(new CommandBinding(DriveInfoCmd, (s, e) => ShowDriveInfo(), HasDrive));
             CommandBindings.Add(new CommandBinding(ServiceInfoCmd, (s, e) => ShowServiceInfo(), HasDrive));
@@ -181,6 +181,22 @@ namespace DCT
         private void PrintCmd_CanExecute(object sender, CanExecuteRoutedEventArgs e)
         {
             e.CanExecute = CanPrintExecute(CurrentView);
+        }
+
+        /// <summary>
+        /// Opens a view of the selected drive; a view that can't be made (a hidden value it lacks)
+        /// is reported as the event the definition names, and the other views stay open.
+        /// </summary>
+        private void OpenView(string definitionId, Action open)
+        {
+            try
+            {
+                open();
+            }
+            catch (Exception err)
+            {
+                EventStorage.AddAndReport(new DCTEvent(EventDefinitionManager.GetDefinitionText(definitionId) + EventDefinitionManager.FormatException(err.Message), GetCurrentDrive().DriveName, DCTEvent.EventType.ERROR));
+            }
         }
 
         private void HasDrive(object sender, CanExecuteRoutedEventArgs e)
@@ -615,11 +631,11 @@ namespace DCT
         }
 
         /// <summary>
-        /// Monitors, LLP views, parameter browsers and fault diagnostics can be printed.
+        /// Monitors, multi-monitoring, LLP views, parameter browsers and fault diagnostics can be printed.
         /// </summary>
         public bool CanPrintExecute(LiveUserControlBase view)
         {
-            return view is MonitorView || view is DCT.LLP.LLPView || view is ParameterBrowserView || view is FaultDiagnosticsView;
+            return view is MonitorView || view is global::App.Drives.MultiMonitorPanel || view is DCT.LLP.LLPView || view is ParameterBrowserView || view is FaultDiagnosticsView;
         }
 
         /// <summary>
@@ -660,6 +676,14 @@ namespace DCT
                 {
                     DocumentTemplate template = new MonitorTemplate(1, 1, comment, drive.DriveName, filePath, viewName);
                     ((MonitorView)view).FillPrintData(ref printQueue, ref template, ref xps, 1, 1, comment, drive.DriveName, filePath, viewName);
+                }
+                else if (view is global::App.Drives.MultiMonitorPanel)
+                {
+                    // The panel's chart goes on a monitor page, as a monitor's diagram does.
+                    DocumentTemplate template = new MonitorTemplate(1, 1, comment, drive.DriveName, filePath, viewName);
+                    template.AddDiagram(((global::App.Drives.MultiMonitorPanel)view).RenderPrintImage(view.RenderSize));
+                    template.FixCanvasColumns();
+                    xps.AddPage(printQueue, template.PageContent);
                 }
                 else if (view is DCT.LLP.LLPView)
                 {
