@@ -2211,7 +2211,7 @@ namespace App.Drives
 
         /// <summary>
         /// The other version showed its filter panel (ValidationResultView, in a FilterMenuItem),
-        /// which shares XMLParameterization.cs with types in no source: the menu holds a checkable
+        /// whose host is in no source: the menu holds a checkable
         /// item per result state instead, checked while the rows of that state are hidden.
         /// </summary>
         private void FilterByResults()

@@ -270,7 +270,7 @@ namespace App.Drives
                     if (options.GetConvPairtable != null)
                     {
 
-                        ComboBox dummy = new ComboBox();
+                        SourceComboBox dummy = new SourceComboBox(options.GetConvPairtable);
                         // The limits are passed as shown text. N/A or any non-numeric text turns
                         // off the range filtering of the list.
                         InitializeComboBoxValues(byteoffset, options.GetConvPairtable, ref dummy, Minbox.Text, Maxbox.Text);
@@ -334,7 +334,7 @@ namespace App.Drives
             return false;
         }
 
-        private void InitializeComboBoxValues(int index, ConvPairTable info, ref ComboBox combo, string minBoxValue, string maxBoxValue)
+        private void InitializeComboBoxValues(int index, ConvPairTable info, ref SourceComboBox combo, string minBoxValue, string maxBoxValue)
         {
             try
             {
@@ -381,7 +381,7 @@ namespace App.Drives
                                 // CPComboItem.
                                 itembind2.Mode = BindingMode.TwoWay;
 
-                                ComboBoxItem newComboBoxItem = new ComboBoxItem { Tag = itemTemp };
+                                ComboBoxItem newComboBoxItem = new CpComboBoxItem(itemTemp);
 
 
                                 BindingExpressionBase bindingExpressionTemp = newComboBoxItem.SetBinding(ComboBoxItem.ContentProperty, itembind1);
@@ -410,7 +410,7 @@ namespace App.Drives
                             itembind2.Source = itemTemp;
                             itembind2.Mode = BindingMode.TwoWay;
 
-                            ComboBoxItem newComboBoxItem = new ComboBoxItem { Tag = itemTemp };
+                            ComboBoxItem newComboBoxItem = new CpComboBoxItem(itemTemp);
 
 
                             BindingExpressionBase bindingExpressionTemp = newComboBoxItem.SetBinding(ComboBoxItem.ContentProperty, itembind1);
@@ -508,10 +508,10 @@ namespace App.Drives
                     TextBlockOldMin = ((TextBlock)minStackPanel.Children[valueStackPanel.Children.IndexOf((TextBox)sender)]).Text;
                     TextBlockOldMax = ((TextBlock)maxStackPanel.Children[valueStackPanel.Children.IndexOf((TextBox)sender)]).Text;
                 }
-                else if (sender is ComboBox)
+                else if (sender is SourceComboBox)
                 {
                     Element = Convert.ToInt32(((ComboBox)sender).Name.Replace(m_ComboBoxName, ""));
-                    CPComboItem temporaryItem = (CPComboItem)((ComboBoxItem)((ComboBox)sender).SelectedItem).Tag;
+                    CPComboItem temporaryItem = ((CpComboBoxItem)((ComboBox)sender).SelectedItem).ComboItem;
                     TempBoxValue = temporaryItem.Value.ToString();
                     TextBlockOldMin = ((TextBlock)minStackPanel.Children[valueStackPanel.Children.IndexOf((ComboBox)sender)]).Text;
                     TextBlockOldMax = ((TextBlock)maxStackPanel.Children[valueStackPanel.Children.IndexOf((ComboBox)sender)]).Text;
