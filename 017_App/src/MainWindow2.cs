@@ -23,7 +23,7 @@ namespace App
     /// This is the main code behind the Main Form application.
     /// It connects the wizard pages and the actions done on the main form.
     /// </summary>
-    public partial class MainWindow2 : System.Windows.Window, IProgramHost, IStepHost
+    public partial class MainWindow2 : System.Windows.Window, IMessageHandler, IStepHost
     {
         // Create Command references used to bind the toolbar and menu items together
         public static RoutedCommand RecentFilesMenuCmd = new RoutedCommand();
@@ -47,7 +47,7 @@ namespace App
         private WizardStep m_CurrentTask;
         private bool m_Debug;
         private bool m_Interactive;
-        private Installer m_Installer;
+        private RecentItemsMenu m_Installer;
         private FilterListParser m_FilterListParser;
 
         /// <summary>
@@ -112,14 +112,14 @@ namespace App
                 // The recent file list is stored under the current user's registry key named after
                 // the company and product; if setup fails it is logged as information only and
                 // m_Installer may remain unusable.
-                m_Installer = new Installer();
+                m_Installer = new RecentItemsMenu();
                 m_Installer.Initialize(
                   this,
                   settingsMenuItem,
                   null,
                   Registry.CurrentUser,
                   @"Software\" + AppInfo.GetCompanyName() + @"\" + AppInfo.GetProductName(),
-                  Installer.MenuMode.Default);
+                  RecentItemsMenu.MenuScope.Primary);
 
             }
             catch (Exception ex)
@@ -376,7 +376,7 @@ namespace App
                     BackButton_Click(this, null);
                 }
 
-                m_Installer.AddRecentFile(sFileName);
+                m_Installer.AddPrimaryItem(sFileName);
                 VCXFileName = sFileName;
 
             }
@@ -602,7 +602,7 @@ namespace App
         /// <param name="autoProgress">If this variable set to true it will auto cycle to the next task</param>
         private void changeVCXFormQuery(String fileName, bool autoProgress)
         {
-            m_Installer.AddRecentFile(fileName);
+            m_Installer.AddPrimaryItem(fileName);
             VCXFileName = fileName;
 
             if (autoProgress)
@@ -933,7 +933,7 @@ namespace App
             {
                 // Recent files are saved before the domain is closed; a failure in either is
                 // logged and does not stop the window from closing.
-                m_Installer.Save();
+                m_Installer.Close();
                 m_Domain.Close();
             }
             catch (Exception ex)

@@ -1,14 +1,6 @@
 namespace App
 {
     /// <summary>
-    /// The window that opens project files.
-    /// </summary>
-    public interface IProgramHost
-    {
-        void OpenFile(string fileName);
-    }
-
-    /// <summary>
     /// What the filter list parser reads and sets on the program running it.
     /// </summary>
     public interface IStepHost

@@ -24,6 +24,12 @@ namespace App
             }
         }
 
+        /// <summary>A project chosen in the recent projects menu or on the project page is opened.</summary>
+        public void Handle(string fileName)
+        {
+            OpenFile(fileName);
+        }
+
         private void OptionsMenuExecute(object sender, ExecutedRoutedEventArgs e)
         {
             Window dialog = new Window();

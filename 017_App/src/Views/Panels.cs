@@ -63,7 +63,7 @@ namespace App
             dialog.Filter = "SUT project (*.vcx)|*.vcx";
             if (dialog.ShowDialog() == true)
             {
-                ((IProgramHost)Window.GetWindow(this)).OpenFile(dialog.FileName);
+                ((IMessageHandler)Window.GetWindow(this)).Handle(dialog.FileName);
             }
         }
 
