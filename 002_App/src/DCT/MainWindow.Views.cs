@@ -355,7 +355,7 @@ namespace DCT
         /// </summary>
         public void CreateNewDrive()
         {
-            CreateCommunication(new Drive(DriveProperties.DriveType.Normal), true, this);
+            CreateCommunication(new Drive(DriveProperties.DriveType.Normal, global::App.Drives.AppSettings.CommunicationTimeout), true, this);
         }
 
         /// <summary>
