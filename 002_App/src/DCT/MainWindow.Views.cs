@@ -576,9 +576,8 @@ namespace DCT
         /// A monitor writes its own file; the other views write the drive's tree (the fault tree
         /// for fault files) through SaveAs, on a thread of its own. The drive leaves UnsavedItems
         /// as its save starts, so while the window closes the last save to finish (SaveAs) closes
-        /// it. When the file is written the drive is no longer modified; SaveAs reports a failure
-        /// as an error event on its own thread before it raises SaveReadyEvent, and the drive then
-        /// stays modified.
+        /// it. When the file is written the drive is no longer modified; after a failure, which
+        /// SaveAs reports, the drive stays modified.
         /// </summary>
         private void SaveView(LiveUserControlBase view, Drive drive, SaveAs.Type type, string path)
         {
@@ -601,19 +600,9 @@ namespace DCT
             SaveAs saveAs = new SaveAs(this, type, drive.CommunicationSettings.Info, path, root,
                 drive.ConvPairTableStorage, drive.SDTFormatManager, App.GetVersion());
             Thread saveThread = new Thread(new ThreadStart(saveAs.Save));
-            bool saved = true;
-            EventAdded failed = delegate (DCTEvent report)
-            {
-                if (Thread.CurrentThread == saveThread && report.Type == DCTEvent.EventType.ERROR)
-                {
-                    saved = false;
-                }
-            };
-            EventStorage.EventAdded += failed;
             saveAs.SaveReadyEvent += delegate ()
             {
-                EventStorage.EventAdded -= failed;
-                Dispatcher.BeginInvoke(new Action(delegate () { SaveDone(drive, path, saved); }));
+                Dispatcher.BeginInvoke(new Action(delegate () { SaveDone(drive, path, saveAs.Saved); }));
             };
             Cursor = Cursors.Wait;
             saveThread.IsBackground = false;

@@ -16,6 +16,11 @@ namespace DCT
     {
         public delegate void SaveReadyEventDelegate();
         public event SaveReadyEventDelegate SaveReadyEvent;
+
+        /// <summary>
+        /// True once Save has run through without a failure; read when SaveReadyEvent is raised.
+        /// </summary>
+        public bool Saved { get; private set; }
         /// <summary>
         /// Each data kind has a native format and a CSV format; both values of a pair map to the
         /// same parser document type in Save.
@@ -175,13 +180,13 @@ namespace DCT
                     }
                 }
 
+                Saved = true;
             }
             catch (Exception err)
             {
                 EventStorage.AddAndReport(new DCTEvent(EventDefinitionManager.GetDefinitionText("SAVE1") + EventDefinitionManager.FormatException(err.Message), DCTEvent.EventType.ERROR));
             }
-            // Raised on success and on failure alike, so listeners cannot tell from this event
-            // alone whether the file was written.
+            // Raised on success and on failure alike; Saved tells which.
             if (SaveReadyEvent != null)
             {
                 SaveReadyEvent();
