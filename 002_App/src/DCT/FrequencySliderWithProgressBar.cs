@@ -1,9 +1,8 @@
 using System.Windows.Controls;
-using App.Drives;
 
 namespace DCT
 {
-    public class FrequencySliderWithProgressBar : ReleaseNotifyingSlider
+    public class FrequencySliderWithProgressBar : FrequencySlider
     {
         private ProgressBar m_PB;
 

@@ -29,7 +29,7 @@ namespace DCT
 
         #region Varibles
         private GalbeVan.Drive m_drive;
-        FrequencySliderWithProgressBar sliderFreq = new FrequencySliderWithProgressBar();
+        global::App.Drives.ProgressSlider sliderFreq = new global::App.Drives.ProgressSlider();
         private DispatcherTimer m_statusUpdateTimer;
         private Thread m_thread;
         private enum Command
@@ -396,7 +396,7 @@ namespace DCT
 
         private void UpdateToolbarValues()
         {
-            sliderFreq.ProgressValue = m_drive.GetSpeedReference();
+            sliderFreq.Progress = m_drive.GetSpeedReference();
         }
 
         private bool CanCoastStopExecute()
