@@ -10,7 +10,7 @@ namespace DCT.Tests.Printing
 {
     public class PrintCommentTests
     {
-        private class View : PrintOptions
+        private class View : global::Printing.IPrintableItem
         {
             public bool CanBePrinted { get { return true; } }
             public string DriveName { get { return "Drive1"; } }

@@ -50,15 +50,6 @@ namespace Printing
     {
         System.Data.DataTable GetDataTable();
     }
-    public interface IPrintableItem
-    {
-        bool CanBePrinted { get; }
-        string DriveName { get; }
-        string ViewName { get; }
-        string Comment { get; set; }
-        bool PrintComment { get; set; }
-        string FilePath { get; }
-    }
     public class PrintJobInfo
     {
         private string xpsFilename, description;

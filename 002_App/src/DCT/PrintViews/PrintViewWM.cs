@@ -1,5 +1,6 @@
 using App.Drives;
 using DCT.PrintViews;
+using PrintOptions = Printing.IPrintableItem;
 
 namespace DCT.PrintViews
 {
