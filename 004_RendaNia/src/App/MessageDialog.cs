@@ -1,4 +1,5 @@
 using System.Windows;
+using MessageBoxService = System.Windows.MessageBox;
 
 namespace App
 {
@@ -52,12 +53,10 @@ namespace App
 
         public MessageBoxResult Show()
         {
-            // The caption is passed before the text here, the reverse of the constructor argument
-            // order.
             return MessageBoxService.Show(
                 this.ownerWindow,
-                this.caption,
                 this.text,
+                this.caption,
                 this.buttons,
                 this.image,
                 this.defaultResult);
