@@ -1,10 +1,6 @@
-namespace DCT.PrintViews
+namespace Printing
 {
-    /// <summary>
-    /// A view as the print dialog sees it: the names printed in its header and the comment printed
-    /// with it.
-    /// </summary>
-    public interface PrintOptions
+    public interface IPrintableItem
     {
         bool CanBePrinted { get; }
         string DriveName { get; }
