@@ -17,6 +17,7 @@ using System.IO;
 using RendaNia.EventReporting;
 using DCT.Settings;
 using RendaNia.UIComponents;
+using CustomGridViewColumn = App.Drives.AutoResizeColumn;
 
 namespace DCT
 {

@@ -23,6 +23,7 @@ using RendaNia.EventReporting;
 using RendaNia.UIComponents;
 using Clipboard = System.Windows.Clipboard;
 using Point = System.Windows.Point;
+using CustomGridViewColumn = App.Drives.AutoResizeColumn;
 
 namespace DCT
 {
@@ -138,7 +139,7 @@ namespace DCT
 				SetToolbarIcons();
 
 				// User may change listview widths while app started..
-				CustomGridViewColumn.UpdateWidthValueEvent += new UpdateWidthValue(CustomGridViewColumn_UpdateWidthValueEvent);
+				CustomGridViewColumn.WidthChanged += new global::App.Drives.ColumnHandler(CustomGridViewColumn_UpdateWidthValueEvent);
 				listParam.AddHandler(Thumb.DragDeltaEvent, new DragDeltaEventHandler(Thumb_DragDelta),true);
 
 				listParam.ContextMenu = new ContextMenu();

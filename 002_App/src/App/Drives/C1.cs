@@ -2,7 +2,6 @@ namespace App.Drives {
     using DCT.Monitoring;
     using DCT.Monitoring.Enums;
     using StepSettings = DCT.Monitoring.MonitorUISettings;
-    using AutoResizeColumn = DCT.CustomGridViewColumn;
 
     public delegate void TabItemCloseHandler(DCT.TabItemWithClose tabItem);
 
