@@ -465,7 +465,7 @@ namespace DCT
 
             // Add a new tab for the view
             TabItemWithClose tiwc = new TabItemWithClose();
-            tiwc.EventTabitemClosing += new TabitemClosing(EventTabitemClosing);
+            tiwc.CloseRequested += new global::App.Drives.TabItemCloseHandler(EventTabitemClosing);
             tiwc.Content = lucb;
 
             if (lucb is MonitorView)

@@ -294,7 +294,7 @@ namespace DCT
         private TabItem NewSideTab(Drive drive)
         {
             TabItemWithClose tab = new TabItemWithClose();
-            tab.EventTabitemClosing += delegate (TabItemWithClose closing) { RemoveDrive(drive); };
+            tab.CloseRequested += delegate (TabItemWithClose closing) { RemoveDrive(drive); };
             tab.Tag = drive;
             tab.Header = drive.DriveName;
             // The drive's own area: its views in a tab control, its operating bar docked below.

@@ -2,6 +2,9 @@ using System;
 using System.Windows.Controls;
 using System.Windows.Media;
 using App.Drives;
+using RendaNia.EventReporting;
+using DriveKey = GalbeVan.Drive;
+using MainWindow3 = DCT.MainWindow;
 
 namespace DCT
 {
@@ -17,23 +20,17 @@ namespace DCT
         {
         }
 
-        public TabItemWithClose(TabModeKind mode
-                              , DriveKey key)
-            : base()
-        {
-            tabMode = mode;
-            Key = key;
-        }
-
         /// <summary>
-        /// Only this constructor stores a drive and hooks MouseEnter. Tabs built from a bare
-        /// DriveKey never get drag/drop on the header, and every indicator property falls back to
-        /// its unknown or hidden value.
+        /// Only this constructor stores a drive and hooks MouseEnter. Tabs built without a drive
+        /// never get drag/drop on the header, and every indicator property falls back to its
+        /// unknown or hidden value.
         /// </summary>
         public TabItemWithClose(TabModeKind mode, 
                                 GalbeVan.Drive drive)
-            : this(mode, (DriveKey)drive )
+            : base()
         {
+            tabMode = mode;
+            Key = drive;
             drivePerTab = drive;
             this.MouseEnter += new System.Windows.Input.MouseEventHandler(TabItemWithClose_MouseEnter);
         }
@@ -64,14 +61,25 @@ namespace DCT
         #endregion
 
         /// <summary>
-        /// The drive's PropertyChanged is subscribed here rather than in the constructor, and only
+        /// The drive's DriveStatusChanged is subscribed here rather than in the constructor, and only
         /// in Compact mode. If the template is applied again, the same handler is added once more,
         /// so each drive change then queues one extra NotifyDriveProperties.
         /// </summary>
         public override void OnApplyTemplate()
         {
             base.OnApplyTemplate();
-            var closeButton = GetTemplateChild(StringPool.ReadString( 88044 )) as Button;
+            Button closeButton = null;
+            try
+            {
+                closeButton = GetTemplateChild(StringPool.ReadString( 88044 )) as Button;
+            }
+            catch (TypeInitializationException err)
+            {
+                // The close button's part name is a hidden string (pool "DCT$"): without the pool
+                // the tab has no working close button, the failure goes to the event list and the
+                // tab is still shown.
+                EventStorage.AddEvent( new DCTEvent( err.Message, DCTEvent.EventType.Error ) );
+            }
             if (closeButton != null)
             {
                 closeButton.Click += new System.Windows.RoutedEventHandler(closeButton_Click);
@@ -81,7 +89,7 @@ namespace DCT
             {
                 if (tabMode == TabModeKind.Compact)
                 {
-                    drivePerTab.PropertyChanged += new GalbeVan.Drive.PropertyChangedEventHandler(DriveCommunicationProperties_PropertyChanged);
+                    drivePerTab.DriveStatusChanged += new GalbeVan.Drive.DriveStatusChangedDelegate(DriveCommunicationProperties_PropertyChanged);
                 }
             }
 
@@ -151,7 +159,7 @@ namespace DCT
         }
 
         /// <summary>
-        /// Tabs without a drive never arm the drag, so MouseMove can index WindowManager.Windows by
+        /// Tabs without a drive never arm the drag, so MouseMove can index WindowManager.DriveWindows by
         /// drivePerTab without meeting a null key.
         /// </summary>
         private void TabItemWithClose_MouseLeftButtonDown(object sender, System.Windows.Input.MouseButtonEventArgs e)
@@ -164,11 +172,10 @@ namespace DCT
         }
 
         /// <summary>
-        /// A drag starts only when the drive's window has at least one current device and the drive
-        /// is of type SIEMENS with CSV file type. Only the first device's MonitorSignalGroup is
-        /// offered. DoDragDrop blocks until the drop finishes. Exceptions, for example when
-        /// MainWindow is not a MainWindow3, are swallowed, and the finally block always disarms the
-        /// drag.
+        /// A drag starts only when the drive's window has at least one monitor. Only the first
+        /// monitor's MonitorSignalGroup is offered. DoDragDrop blocks until the drop finishes.
+        /// Exceptions, for example when MainWindow is not a DCT.MainWindow, are swallowed, and the
+        /// finally block always disarms the drag.
         /// </summary>
         private void TabItemWithClose_MouseMove(object sender, System.Windows.Input.MouseEventArgs e)
         {
@@ -178,19 +185,13 @@ namespace DCT
                 {
                     System.Windows.DragDropEffects allowedEffects = System.Windows.DragDropEffects.Move | System.Windows.DragDropEffects.Link;
                     MainWindow3 main = System.Windows.Application.Current.MainWindow as MainWindow3;
-                    if (main.WindowManager.Windows[drivePerTab].CurrentDevices.Count > 0)
+                    if (main.WindowManager.DriveWindows[drivePerTab].Monitors.Count > 0)
                     {
-                        if (drivePerTab.DriveProperties.Type == GalbeVan.DriveType.SIEMENS)
-                        {
-                            if (drivePerTab.DriveProperties.TypeOfFile == GalbeVan.DriveTypeOfFile.CSV)
-                            {
                                 // Das TabItem sendet die in ihm dargestellte MonitorSignalGroup an andere Drops.
                                 // Aktuell wird nur eine Signalgruppe versendet.
                                 System.Windows.DragDropEffects dragDropEffects =
                                 System.Windows.DragDrop.DoDragDrop(
-                                    this, main.WindowManager.Windows[drivePerTab].CurrentDevices[0].MonitorSignalGroup, allowedEffects);
-                            }
-                        }                    
+                                    this, main.WindowManager.DriveWindows[drivePerTab].Monitors[0].MonitorSignalGroup, allowedEffects);
                     }
                     m_IsMouseDown = false;
                 }
@@ -205,8 +206,8 @@ namespace DCT
         }
 
         /// <summary>
-        /// A drop is accepted by the same check as DragOver. The signal group is added to this
-        /// drive's window as a trace tab page, and then the selected page is refreshed. Handled is
+        /// A drop is accepted by the same check as DragOver. The signal group is opened in a new
+        /// monitor of this drive's window, whose tab becomes the selected one. Handled is
         /// set for any MonitorSignalGroup, so a group that does not match is consumed without
         /// effect rather than passed on.
         /// </summary>
@@ -220,8 +221,7 @@ namespace DCT
                     MainWindow3 main = System.Windows.Application.Current.MainWindow as MainWindow3;
                     if (Drop_CheckMatchingDrive(group))
                     {
-                        main.WindowManager.Windows[drivePerTab].AddTabPageTraceAdapter(drivePerTab, group);
-                        main.WindowManager.Windows[drivePerTab].UpdateSelectedTabPage();
+                        main.WindowManager.DriveWindows[drivePerTab].CreateMonitorView(group);
                     }
                     e.Handled = true;
                 }
@@ -232,21 +232,17 @@ namespace DCT
 
         /// <summary>
         /// A group matches only if its TargetInfo MCode and DeviceType equal those of this drive's
-        /// communicator and the drive is of type SIEMENS. Without a drive the result is always
-        /// false.
+        /// target. Without a drive the result is always false.
         /// </summary>
         private bool Drop_CheckMatchingDrive(DCT.Monitoring.MonitorSignalGroup group)
         {
             if (drivePerTab != null)
             {
-                if (group.TargetInfo.MCode == drivePerTab.CommunicationSettings.Communicator.MCode)
+                if (group.TargetInfo.MCode == drivePerTab.CommunicationSettings.Info.MCode)
                 {
-                    if (group.TargetInfo.DeviceType == drivePerTab.CommunicationSettings.Communicator.DeviceType)
+                    if (group.TargetInfo.DeviceType == drivePerTab.CommunicationSettings.Info.DeviceType)
                     {
-                        if (drivePerTab.DriveProperties.Type == GalbeVan.DriveType.SIEMENS)
-                        {
                             return true;
-                        }
                     }
                 }
             }
@@ -371,14 +367,14 @@ namespace DCT
         {
             get
             {
-                return AppSettings.MessageCatalog.GetText( StringPool.ReadString( 88065) );
+                return App.Language.GetValueFromLanguageFileByID( StringPool.ReadString( 88065) );
             }
         }
         public string DriveReadyToolTip
         {
             get
             {
-                return AppSettings.MessageCatalog.GetText( StringPool.ReadString( 88102));
+                return App.Language.GetValueFromLanguageFileByID( StringPool.ReadString( 88102));
             }
         }
         /// <summary>
@@ -391,19 +387,19 @@ namespace DCT
         {
             get
             {
-                string tooltip = AppSettings.MessageCatalog.GetText( StringPool.ReadString( 86531));
+                string tooltip = App.Language.GetValueFromLanguageFileByID( StringPool.ReadString( 86531));
                 if ( drivePerTab != null )
                 {
                     if ( drivePerTab.AktuelleStoerung() != string.Empty )
                     {
-                        tooltip += StringPool.ReadString( 6025) + AppSettings.MessageCatalog.GetText( StringPool.ReadString( 86457)) + drivePerTab.AktuelleStoerung();
+                        tooltip += StringPool.ReadString( 6025) + App.Language.GetValueFromLanguageFileByID( StringPool.ReadString( 86457)) + drivePerTab.AktuelleStoerung();
                     }
                 }
                 if ( drivePerTab != null )
                 {
                     if ( drivePerTab.LetzteStoerung() != string.Empty )
                     {
-                        tooltip += StringPool.ReadString( 6025) + AppSettings.MessageCatalog.GetText( StringPool.ReadString( 86494)) + drivePerTab.LetzteStoerung();
+                        tooltip += StringPool.ReadString( 6025) + App.Language.GetValueFromLanguageFileByID( StringPool.ReadString( 86494)) + drivePerTab.LetzteStoerung();
                     }
                 }
                 return ( tooltip );
@@ -413,19 +409,19 @@ namespace DCT
         {
             get
             {
-                string tooltip = AppSettings.MessageCatalog.GetText( StringPool.ReadString( 88139));
+                string tooltip = App.Language.GetValueFromLanguageFileByID( StringPool.ReadString( 88139));
                 if ( drivePerTab != null )
                 {
                     if ( drivePerTab.AktuelleAlarm() != string.Empty )
                     {
-                        tooltip += StringPool.ReadString( 6025) + AppSettings.MessageCatalog.GetText( StringPool.ReadString( 86457)) + drivePerTab.AktuelleAlarm();
+                        tooltip += StringPool.ReadString( 6025) + App.Language.GetValueFromLanguageFileByID( StringPool.ReadString( 86457)) + drivePerTab.AktuelleAlarm();
                     }
                 }
                 if ( drivePerTab != null )
                 {
                     if ( drivePerTab.LetzterAlarm() != string.Empty )
                     {
-                        tooltip += StringPool.ReadString( 6025) + AppSettings.MessageCatalog.GetText( StringPool.ReadString( 86494)) + drivePerTab.LetzterAlarm();
+                        tooltip += StringPool.ReadString( 6025) + App.Language.GetValueFromLanguageFileByID( StringPool.ReadString( 86494)) + drivePerTab.LetzterAlarm();
                     }
                 }
                 return ( tooltip );
@@ -439,15 +435,15 @@ namespace DCT
         {
             get
             {
-                string tooltip = AppSettings.MessageCatalog.GetText( StringPool.ReadString( 88176));
+                string tooltip = App.Language.GetValueFromLanguageFileByID( StringPool.ReadString( 88176));
                 if ( drivePerTab != null )
                 {
                     if ( drivePerTab.IsOnline )
                     {
-                        return ( tooltip + StringPool.ReadString( 2270) + AppSettings.MessageCatalog.GetText( StringPool.ReadString( 86161)) );
+                        return ( tooltip + StringPool.ReadString( 2270) + App.Language.GetValueFromLanguageFileByID( StringPool.ReadString( 86161)) );
                     }
                 }
-                return (tooltip + StringPool.ReadString( 2270) + AppSettings.MessageCatalog.GetText( StringPool.ReadString( 86568)) );
+                return (tooltip + StringPool.ReadString( 2270) + App.Language.GetValueFromLanguageFileByID( StringPool.ReadString( 86568)) );
             }
         }
 
@@ -554,7 +550,7 @@ namespace DCT
                     case GalbeVan.Drive.DriveRunning.running:
                         return ((Brush)System.Windows.Application.Current.Resources[StringPool.ReadString(86025)]);
                     default:
-                        ErrorLog.Write( new LogEntry( ToString() + StringPool.ReadString( 88717 ), LogEntry.LogSeverity.Error ) );
+                        EventStorage.AddEvent( new DCTEvent( ToString() + StringPool.ReadString( 88717 ), DCTEvent.EventType.Error ) );
                         return (new SolidColorBrush(Colors.White));
                             
                 }
@@ -571,7 +567,7 @@ namespace DCT
                     case GalbeVan.Drive.DriveReady.setOnOperate:
                         return ((Brush)System.Windows.Application.Current.Resources[StringPool.ReadString(86025)]);
                     default:
-                        ErrorLog.Write( new LogEntry( ToString() + StringPool.ReadString( 88636 ), LogEntry.LogSeverity.Error ) );
+                        EventStorage.AddEvent( new DCTEvent( ToString() + StringPool.ReadString( 88636 ), DCTEvent.EventType.Error ) );
                         return (new SolidColorBrush(Colors.White));
                 }
             }
@@ -587,7 +583,7 @@ namespace DCT
                     case GalbeVan.Drive.DriveFault.off2Active:
                         return ((Brush)System.Windows.Application.Current.Resources[StringPool.ReadString(86060)]);
                     default:
-                        ErrorLog.Write( new LogEntry( ToString() + StringPool.ReadString( 88555 ), LogEntry.LogSeverity.Error ) );
+                        EventStorage.AddEvent( new DCTEvent( ToString() + StringPool.ReadString( 88555 ), DCTEvent.EventType.Error ) );
                         return (new SolidColorBrush(Colors.White));
                 }
             }
@@ -603,11 +599,11 @@ namespace DCT
                     case GalbeVan.Drive.DriveAlarm.noAlarm:
                         return ((Brush)System.Windows.Application.Current.Resources[StringPool.ReadString(86093)]);
                     default:
-                        ErrorLog.Write( new LogEntry( ToString() + StringPool.ReadString( 88802 ), LogEntry.LogSeverity.Error ));
+                        EventStorage.AddEvent( new DCTEvent( ToString() + StringPool.ReadString( 88802 ), DCTEvent.EventType.Error ));
                         return (new SolidColorBrush(Colors.White));
                 }                
             }
-            ErrorLog.Write( new LogEntry( ToString() + StringPool.ReadString( 88883 ), LogEntry.LogSeverity.Error ));
+            EventStorage.AddEvent( new DCTEvent( ToString() + StringPool.ReadString( 88883 ), DCTEvent.EventType.Error ));
             return (new SolidColorBrush(Colors.White));
         }
     }
