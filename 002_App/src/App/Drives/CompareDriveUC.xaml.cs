@@ -1289,10 +1289,8 @@ namespace App.Drives
         }
 
         /// <summary>
-        /// The other version read four version strings per control model from its product record
-        /// (ConnectedProduct, ControlModel), which is in no source. DCT's drives keep their
-        /// identification as keyed entries, so the table gets a row per comparable entry of either
-        /// drive, named by the entry's language ID.
+        /// The table gets a row per comparable identification entry of either drive, named by the
+        /// entry's language ID, with each drive's value of that entry.
         /// </summary>
         private void CreateVersionTable( Drive drive1, Drive drive2 )
         {
@@ -1869,7 +1867,7 @@ namespace App.Drives
         {
             if( IsAttached )
             {
-                DCT.App.Help.UpdatePage( DCT.Help.HelpManager.HelpPages.Compare );
+                DCT.App.Help.UpdatePage( ( DCT.Help.HelpManager.HelpPages )ConstantPool.ReadInt32( 1004 ) );
             }
         }
 
@@ -2027,9 +2025,7 @@ namespace App.Drives
 
         private bool IsAvailableDriveUploadProgress( Drive drive )
         {
-            // The other version's parameter lock and its unlock dialog (ParameterPassword,
-            // DriveDialogWindow) are in no source: DCT's drives have no parameter lock, and the
-            // copy is written as the parameter browser writes a download.
+            // DCT's drives have no parameter lock, so a copy to a drive is always allowed.
             return true;
         }
 
@@ -2210,9 +2206,8 @@ namespace App.Drives
         }
 
         /// <summary>
-        /// The other version showed its filter panel (ValidationResultView, in a FilterMenuItem),
-        /// whose host is in no source: the menu holds a checkable
-        /// item per result state instead, checked while the rows of that state are hidden.
+        /// Opens a menu with a checkable item per result state, checked while the rows of that
+        /// state are hidden.
         /// </summary>
         private void FilterByResults()
         {
