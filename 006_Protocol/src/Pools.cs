@@ -5,8 +5,8 @@ using System.Resources;
 namespace Protocol
 {
     /// <summary>
-    /// The numbers of this library's packed table. The table is not in the repository and the
-    /// first commit holds no reader for it, so every read fails.
+    /// The numbers of this library's packed table. The table is not in this assembly, so every
+    /// read throws MissingManifestResourceException.
     /// </summary>
     internal static class PackedDataReader
     {

@@ -18,8 +18,8 @@ namespace Bootloader
     }
 
     /// <summary>
-    /// The strings of this library. Their table is not in the repository and the first commit
-    /// holds no reader for it, so every read fails.
+    /// The strings of this library. Their table is not in this assembly, so every read throws
+    /// MissingManifestResourceException.
     /// </summary>
     internal static class Utils
     {
@@ -70,8 +70,9 @@ namespace Bootloader
     }
 
     /// <summary>
-    /// Unpacks the embedded table. The resource is not in the repository and its unpacking is not
-    /// part of the first commit, so loading the table fails.
+    /// Unpacks the embedded table: it throws MissingManifestResourceException when the assembly
+    /// does not carry the table and NotSupportedException when it does, as the table is not
+    /// unpacked here.
     /// </summary>
     internal static class BlockReader
     {

@@ -1,5 +1,5 @@
 // Stand-in for the maker's file-system helpers (PELDEBEX.CommUtils.CFileSystem and
-// Util.Functions), written from FileHandler.RENLATOR and DCTFileVersion2.
+// Util.Functions), with the members FileHandler.RENLATOR and DCTFileVersion2 call.
 using System.IO;
 
 namespace PELDEBEX.CommUtils

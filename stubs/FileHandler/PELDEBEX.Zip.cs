@@ -1,5 +1,6 @@
 // Stand-in for the maker's zip-handler contracts (PELDEBEX.CommUtils.Data.ZipFileHandler,
-// PELDEBEX.CommInterfaces.ZIPFileHandlerProvider), written from FileHandler.Zip and ZipProvider.
+// PELDEBEX.CommInterfaces.ZIPFileHandlerProvider), with the members FileHandler.Zip and
+// ZipProvider use.
 namespace PELDEBEX.CommUtils.Data
 {
     /// <summary>

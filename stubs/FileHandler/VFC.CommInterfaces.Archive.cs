@@ -1,5 +1,5 @@
 // Stand-in for the maker's archive and logging contracts (VFC.CommInterfaces: IArchive,
-// IArchiveEntry, IArchiveProvider, ILog, ArchiveEntry, StringDefine), written from the callers in
+// IArchiveEntry, IArchiveProvider, ILog, ArchiveEntry, StringDefine), with the members used by
 // FileHandler (ZipArchive, ZipArchiveProvider, DCTFileProvider, DCTFileBase and its versions).
 using System.Collections.Generic;
 using System.IO;

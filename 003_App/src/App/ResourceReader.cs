@@ -6,9 +6,8 @@ namespace App
 {
 	/// <summary>
 	/// Pool of the hidden numeric constants of this part, kept in the embedded resource
-	/// "GalbeVan%". The resource is not in the repository and the first commit holds no decoder
-	/// for this part's resources, so the pool is unavailable: members that read a constant throw
-	/// InvalidOperationException.
+	/// "GalbeVan%". PoolResource loads no usable pool from it, so members that read a constant
+	/// throw InvalidOperationException.
 	/// </summary>
 	internal static class ResourceReader
 	{

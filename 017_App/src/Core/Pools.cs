@@ -3,8 +3,8 @@ using System.Resources;
 namespace App
 {
     /// <summary>
-    /// The numbers of SUT's hidden table. The table is not in the repository and the first commit
-    /// holds no reader for it, so every read fails.
+    /// The numbers of SUT's hidden table. The table is not in this assembly, so every read throws
+    /// MissingManifestResourceException.
     /// </summary>
     internal static class IntConstants
     {
