@@ -534,7 +534,14 @@ namespace DCT
             {
                 return;
             }
-            SaveView(view, drive, GetSaveType(view, Path.GetExtension(dlg.FileName)), dlg.FileName);
+            try
+            {
+                SaveView(view, drive, GetSaveType(view, Path.GetExtension(dlg.FileName)), dlg.FileName);
+            }
+            catch (Exception err)
+            {
+                EventStorage.AddAndReport(new DCTEvent(EventDefinitionManager.GetDefinitionText("MAIN10") + EventDefinitionManager.FormatException(err.Message), DCTEvent.EventType.ERROR));
+            }
         }
 
         private static Drive GetViewDrive(LiveUserControlBase view)
