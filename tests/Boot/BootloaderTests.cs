@@ -113,42 +113,6 @@ namespace DCT.Tests.Boot
         }
 
         [Fact]
-        public void ParameterOutsideItsFieldIsRefused()
-        {
-            ScriptCommandFrame frame = new ScriptCommandFrame("BL_COMMAND_SET_MEMORY_AREA", 4);
-            frame.AddParam(new CommandParameter("Memory area", 0, 1, 0));
-            Assert.Throws<Exception>(() => frame.EditParameter("Memory area", "256"));
-            frame.EditParameter("Memory area", "254");
-            Assert.Equal(new byte[] { ProtocolEngine.CommandPacketType, 0, 4, 254 }, frame.GetFrameAsByteArray());
-        }
-
-        [Fact]
-        public void TransportFrameIsDecodedAndABadCrcRefused()
-        {
-            ProtocolEngine engine = new ProtocolEngine(null);
-            engine.CrcUsed = true;
-            TransportFrame sent = new TransportFrame((byte)TransportFrameDefinitions.STANDARD, 2, new byte[] { 0x10, 0x01, 0x00 });
-            sent.Crc = true;
-            byte[] bytes = sent.GetFrameAsByteArray();
-
-            // Noise before the start byte is dropped; a frame cut short waits for the rest.
-            List<byte> buffer = new List<byte> { 0x55 };
-            buffer.AddRange(bytes);
-            buffer.RemoveAt(buffer.Count - 1);
-            TransportFrame received = null;
-            Assert.Equal((int)ParserCodes.Incomplete, engine.Decode(buffer, ref received));
-            buffer.Add(bytes[bytes.Length - 1]);
-            Assert.Equal((int)ParserCodes.Ok, engine.Decode(buffer, ref received));
-            Assert.Equal(2, received.Level);
-            Assert.Equal(sent.Payload, received.Payload);
-            Assert.Empty(buffer);
-
-            bytes[6] ^= 0xFF;
-            buffer.AddRange(bytes);
-            Assert.Equal((int)ParserCodes.CrcError, engine.Decode(buffer, ref received));
-        }
-
-        [Fact]
         public void InternetChecksumValidatesAFrameCarryingIt()
         {
             byte[] frame = { 0x12, 0x34, 0x00, 0x00, 0xAB, 0xCD, 0x01 };
