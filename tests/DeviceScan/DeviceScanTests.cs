@@ -48,18 +48,6 @@ namespace DCT.Tests.DeviceScan
         }
 
         [Fact]
-        public void EthernetScanFindsTheDriveOnThisMachine()
-        {
-            using (SimulatedDrive drive = new SimulatedDrive())
-            {
-                TargetDevice target = ScanEthernet(drive);
-                Assert.Equal(ServoCommObject.STATUS_OK, target.Connection.HMIConnection.GetStatus());
-                target.CloseConnection();
-                Assert.NotEqual(ServoCommObject.STATUS_OK, target.Connection.HMIConnection.GetStatus());
-            }
-        }
-
-        [Fact]
         public void ScannedDriveIsIdentifiedAndMatchedAgainstTheDeviceList()
         {
             using (SimulatedDrive drive = new SimulatedDrive())
@@ -94,6 +82,7 @@ namespace DCT.Tests.DeviceScan
                 drive.Answering = false;
                 Assert.False(new IdentificationChecker(target.Connection.HMIConnection, 300).CheckIdentification(out identification));
                 target.CloseConnection();
+                Assert.NotEqual(ServoCommObject.STATUS_OK, target.Connection.HMIConnection.GetStatus());
             }
         }
     }

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.IO;
-using System.Security.Cryptography;
 using System.Text;
 using global::FileHandler;
 using Xunit;
@@ -35,42 +34,20 @@ namespace DCT.Tests.FileHandler
         [Fact]
         public void VdbAesFile_DecryptsWithKeyDerivedFromSalt()
         {
-            const string salt = "00112233445566778899AABBCCDDEEFF";
-            byte[] iv = new byte[16];
-            for (int i = 0; i < iv.Length; i++) iv[i] = (byte)(i * 7);
-            var file = new MemoryStream();
-            file.Write(iv, 0, iv.Length);
-            using (var aes = Aes.Create())
+            // A table file as a drive package holds it: the 16-byte IV, then the text of a table
+            // "infos" (UUID abc) encrypted with AES-CBC under the key that the SALT below gives.
+            byte[] file =
             {
-                aes.Key = DeriveKey(salt);
-                aes.IV = iv;
-                byte[] plain = Encoding.UTF8.GetBytes(Text);
-                byte[] cipher = aes.CreateEncryptor().TransformFinalBlock(plain, 0, plain.Length);
-                file.Write(cipher, 0, cipher.Length);
-            }
-            file.Position = 0;
+                0x00, 0x07, 0x0E, 0x15, 0x1C, 0x23, 0x2A, 0x31, 0x38, 0x3F, 0x46, 0x4D, 0x54, 0x5B, 0x62, 0x69,
+                0x64, 0xC4, 0x24, 0x68, 0xF0, 0x27, 0xDF, 0x40, 0x57, 0xF2, 0x10, 0xA5, 0xEE, 0xDB, 0x45, 0x56,
+                0xB7, 0x3D, 0x29, 0xF9, 0xA0, 0x79, 0x87, 0x94, 0x36, 0xB4, 0xB1, 0x38, 0x50, 0x41, 0xAF, 0x28,
+                0x78, 0x4C, 0xF5, 0x89, 0x5D, 0xA2, 0x85, 0x71, 0x97, 0x1E, 0x4D, 0x64, 0x59, 0x99, 0x79, 0x50
+            };
 
-            var vdb = new VDBAESFile(file, salt, "gvariables.vdb");
+            var vdb = new VDBAESFile(new MemoryStream(file), "00112233445566778899AABBCCDDEEFF", "gvariables.vdb");
 
             Assert.Equal("abc", vdb.FileContent.Tables["infos"].Rows[0]["value"]);
             Assert.Equal("gvariables.vdb", vdb.Name);
-        }
-
-        // The .vdb AES key: SHA-256 of the fixed salt text is the key that encrypts the SALT bytes
-        // (AES-CBC, zero IV, PKCS7); the first 32 bytes of that output are the file key.
-        private static byte[] DeriveKey(string salt)
-        {
-            byte[] saltBytes = new byte[salt.Length / 2];
-            for (int i = 0; i < saltBytes.Length; i++) saltBytes[i] = Convert.ToByte(salt.Substring(i * 2, 2), 16);
-            using (var aes = Aes.Create())
-            {
-                aes.Key = SHA256.Create().ComputeHash(Encoding.ASCII.GetBytes("OTIwMjAxMTcw"));
-                aes.IV = new byte[16];
-                byte[] encrypted = aes.CreateEncryptor().TransformFinalBlock(saltBytes, 0, saltBytes.Length);
-                byte[] key = new byte[32];
-                Array.Copy(encrypted, key, Math.Min(32, encrypted.Length));
-                return key;
-            }
         }
 
         [Fact]

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Linq;
 using CommUtils;
 using GalbeVan;
 using GalbeVan.MCA;
@@ -85,36 +84,6 @@ namespace DCT.Tests.GalbeVan
             item.UndoValueChange();
             Assert.Equal("125", item.ItemValue);
             Assert.Null(item.PreviousValue);
-        }
-
-        [Fact]
-        public void V20Fault_119ByteRecord_BuildsFaultRows()
-        {
-            List<byte> record = new List<byte>(new byte[119]);
-            record[0] = 7;      // code
-            record[1] = 2;      // class
-            record[2] = 0x52;   // type
-            record[3] = 4;      // counter
-            byte[] text = System.Text.Encoding.UTF8.GetBytes("Overcurrent");
-            for (int i = 0; i < text.Length; i++)
-                record[4 + i] = text[i];
-            record[64] = 0xE9; record[65] = 0x07;   // year 2025
-            record[72] = 0x88; record[73] = 0x13;   // output frequency 5000 = 50 Hz
-            record[74] = 1;                          // frequency format
-            record[77] = 1;                          // current format
-            record[117] = 0x34; record[118] = 0x12; // sub code
-
-            V20Fault fault = new V20Fault(record);
-            ItemGroup rows = fault.BuildFaultItems(DriveModelFixture.NewDrive());
-
-            Assert.Equal("Overcurrent", fault.FaultText);
-            Assert.Equal(0x1234, fault.Subcode);
-            Dictionary<string, string> values = rows.Children.OfType<Item>().ToDictionary(i => i.ItemName, i => i.ItemValue);
-            Assert.Equal("7", values["Num"]);
-            Assert.Equal("2025", values["Year"]);
-            Assert.Equal("4660", values["SUB"]);
-            Assert.Equal(50.0.ToString(), values["F"]);
-            Assert.Equal("Overcurrent", values["Fault Text"]);
         }
 
         [Fact]

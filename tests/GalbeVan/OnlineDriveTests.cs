@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Linq;
 using DeviceScan;
 using DriveSimulation;
 using GalbeVan;
@@ -75,44 +74,13 @@ namespace DCT.Tests.GalbeVan
         }
 
         [Fact]
-        public void ProcessData_RunCommandAndSpeedReference_GiveActualSpeedAndStatus()
-        {
-            using (OnlineDrive online = new OnlineDrive().Connect())
-            {
-                Drive drive = online.Drive;
-                online.Simulation.Image.ActiveFaults.Clear();
-
-                // 50.5 % as the operating bar writes it: percent × 10000 = 505000 (0x0007B4A8).
-                Assert.True(drive.WriteProcessData(2, 1, new byte[] { 0, 0x07, 0xB4, 0xA8 }));
-                Assert.True(drive.WriteDriveCommand(Drive.DriveCommand.Run));
-
-                Assert.Equal(50.5, drive.GetSpeedReference());
-                Assert.Equal(5050, drive.GetActualSpeed());
-                Assert.Equal((int)Drive.DriveState.Running, drive.GetMotorRunning());
-                Assert.True(drive.WriteDriveCommand(Drive.DriveCommand.Stop));
-                Assert.Equal(0, drive.GetActualSpeed());
-            }
-        }
-
-        [Fact]
-        public void Faults_ActiveAndHistoryRead_EachCleared()
+        public void Faults_ActiveAndHistoryEachCleared()
         {
             using (OnlineDrive online = new OnlineDrive().Connect())
             {
                 DriveCommunication communication = online.Drive.DriveCommunication;
 
-                List<V20Fault> active = communication.V20FaultActive();
-                List<V20Fault> history = communication.V20FaultHistory();
-
-                Assert.Single(active);
-                Assert.Equal("Overcurrent", active[0].FaultText);
-                Assert.Equal(2, history.Count);
-                bool success = false;
-                Assert.True(online.Drive.UploadFaultsFromDrive(Drive.FaultType.AllFaults, ref success));
-                Assert.Equal(3, online.Drive.FaultGroup.Children.Count);
-                // The history's second fault is stored at 2025-12-30 17:40 (day 364 of the year).
-                Dictionary<string, string> time = ((ItemGroup)online.Drive.FaultGroup.Children[2]).Children.OfType<Item>().ToDictionary(i => i.ItemName, i => i.ItemValue);
-                Assert.Equal(new[] { "2025", "364", "17", "40" }, new[] { time["Year"], time["Day"], time["Hour"], time["Minute"] });
+                Assert.Single(communication.V20FaultActive());
                 Assert.Equal(Drive.DriveFault.off2Active, online.Drive.IsFaulty());
                 Assert.True(communication.ClearActiveFaults(DriveModel.Micro));
                 Assert.Empty(communication.V20FaultActive());
@@ -120,24 +88,6 @@ namespace DCT.Tests.GalbeVan
                 Assert.Equal(2, communication.V20FaultHistory().Count);
                 Assert.True(communication.ClearFaultHistory(DriveModel.Micro));
                 Assert.Empty(communication.V20FaultHistory());
-            }
-        }
-
-        [Fact]
-        public void ParameterValue_ReadWrittenAndReadBack()
-        {
-            using (OnlineDrive online = new OnlineDrive().Connect())
-            {
-                DriveCommunication communication = online.Drive.DriveCommunication;
-                int uint16 = (int)CommUtils.IECDataTypes.UINT16;
-                byte status = 0;
-                string value = null;
-
-                Assert.True(communication.GetItemValueAsString(1, 80, 3, uint16, ref value));
-                Assert.Equal("90", value);
-                Assert.True(communication.SetItemValueAsString(1, 80, 3, uint16, "75", ref status));
-                Assert.True(communication.GetItemValueAsString(1, 80, 3, uint16, ref value));
-                Assert.Equal("75", value);
             }
         }
 

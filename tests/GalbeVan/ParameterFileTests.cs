@@ -32,7 +32,7 @@ namespace DCT.Tests.GalbeVan
         }
 
         [Fact]
-        public void WriteXML_OpenXML_GivesTreeTablesAndCommentsBack_PasswordWrittenAsZero()
+        public void WrittenFile_OpensIntoAnOfflineDriveNamedAfterIt_TreeTablesAndCommentsBack_PasswordWrittenAsZero()
         {
             using (var tmp = new GalbeVanTempFolder())
             {
@@ -47,20 +47,20 @@ namespace DCT.Tests.GalbeVan
                 drive.SDTFormatManager.AddFormatterString(1, 41, 2, "%[M:1][L:2,2]h");
                 ItemGroup root = NewTree(drive);
 
-                string path = WriteParameterFile(drive, root, tmp.File("drive.dpd"));
+                string path = WriteParameterFile(drive, root, tmp.File("Pump 3.dpd"));
 
-                Drive opened = new Drive(DriveProperties.DriveType.File);
-                ItemGroup openedRoot = null;
-                ConvPairTables tables = null;
-                new ItemXMLParser(ItemXMLParser.Mode.READ, null, ItemXMLParser.DocumentType.UNDEFINED, null)
-                    .OpenXML(path, opened, ref openedRoot, ref tables);
-                opened.ConvPairTableStorage = tables;
+                // The main window opens a parameter file into a new offline drive.
+                Drive opened = DCT.DriveFileOpener.Open(path);
 
+                Assert.Equal("Pump 3", opened.DriveName);
+                Assert.Equal(DriveProperties.DriveType.File, opened.DriveProperties.Type);
+                Assert.Equal(path, opened.DriveProperties.FilePath);
                 Assert.Equal("1.2", opened.DriveProperties.Version);
                 Assert.Equal(DriveModelFixture.MCode, opened.CommunicationSettings.Info.MCode);
-                ItemGroup group = (ItemGroup)openedRoot.Children[0];
+                ItemGroup group = (ItemGroup)opened.RootGroup.Children[0];
                 Assert.Equal("Motor", group.DefaultName);
                 Item speed = (Item)group.Children[0];
+                Assert.Same(opened, speed.Drive);
                 Assert.Equal(102, speed.ItemID);
                 Assert.Equal("Nominal speed", speed.ItemName);
                 Assert.Equal("1450", speed.ItemValue);

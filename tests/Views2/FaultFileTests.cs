@@ -18,7 +18,15 @@ namespace DCT.Tests.Views2
             List<byte> record = new List<byte>(new byte[119]);
             record[0] = 7;      // code
             record[1] = 2;      // class
+            record[2] = 0x52;   // type
+            record[3] = 4;      // counter
+            byte[] text = System.Text.Encoding.UTF8.GetBytes("Overcurrent");
+            for (int i = 0; i < text.Length; i++)
+                record[4 + i] = text[i];
             record[64] = 0xE9; record[65] = 0x07;   // year 2025
+            record[72] = 0x88; record[73] = 0x13;   // output frequency 5000 = 50 Hz
+            record[74] = 1;                          // frequency format
+            record[77] = 1;                          // current format
             record[117] = 0x34; record[118] = 0x12; // sub code
 
             ItemGroup root = new ItemGroup(drive, 0, 0, 0);
@@ -54,6 +62,8 @@ namespace DCT.Tests.Views2
                 Assert.Equal("7", values["Num"]);
                 Assert.Equal("2025", values["Year"]);
                 Assert.Equal("4660", values["SUB"]);
+                Assert.Equal(50.0.ToString(), values["F"]);
+                Assert.Equal("Overcurrent", values["Fault Text"]);
                 Assert.NotNull(convPairTables);
             }
             finally
