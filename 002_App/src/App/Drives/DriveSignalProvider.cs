@@ -451,9 +451,9 @@ namespace App.Drives
                 ChannelSettings intsig = new ChannelSettings(ds.Devices[0], item.ItemName);
                 intsig.Decimals = (uint)item.EditableDecimals;
                 intsig.DataType = (uint)item.ItemIECType;
-                intsig.VariableModule = (uint)item.Module;
-                intsig.VariableRow = (uint)item.Row;
-                intsig.VariableTable = (uint)item.Table;
+                intsig.VariableModule = (uint)item.MTR.m_Module;
+                intsig.VariableRow = (uint)item.MTR.m_Row;
+                intsig.VariableTable = (uint)item.MTR.m_Table;
                 intsig.VariableID = (uint)item.ItemID;
                 intsig.MonitorMax = double.TryParse(item.ItemMax, out double itemMax) ? itemMax : 0;
                 intsig.MonitorMin = double.TryParse(item.ItemMin, out double itemMin) ? itemMin : 0;
