@@ -161,7 +161,7 @@ namespace MultiMonitor.VM
                 source.Start();
             _isStarted = true;
 
-            ISession session = CreateSession();
+            ISession session = Collection.DataSources.Any() ? CreateSession() : null;
             if (session != null)
             {
                 TickUnit unit = Collection.DataSources.First().PointTickUnit;
