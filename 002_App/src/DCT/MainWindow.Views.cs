@@ -333,6 +333,10 @@ namespace DCT
                     {
                         ((MonitorView)view).ApplyMonitorSettings();
                     }
+                    else if (view is global::App.Drives.MultiMonitorPanel)
+                    {
+                        ((global::App.Drives.MultiMonitorPanel)view).ApplyRendererOptions();
+                    }
                 }
             }
             ApplyFaultDiagnosticsSettings();
