@@ -1988,7 +1988,20 @@ namespace DCT
             // requires the configured folder to exist.
             if (snapPath.Length == 0)
                 snapPath = System.Environment.CurrentDirectory;
-            snapName = SnapshotFile.NextFreeName(snapPath, snapBaseName, App.Options.MonitorOptions.SnapShotFormatOption.ToString());
+            int fileIndex = 0;
+            String snapNameNoPath;
+            // Numbered names with six digits are tried in turn, snap000000.png and upward, until
+            // the name is unused, so existing snapshots are never overwritten.
+            do
+            {
+                snapNameNoPath = snapBaseName;
+                snapNameNoPath += String.Format("{0:000000}", fileIndex);
+                snapNameNoPath += ".";
+                snapNameNoPath += App.Options.MonitorOptions.SnapShotFormatOption.ToString();
+                snapName = Path.Combine(snapPath, snapNameNoPath);
+                fileIndex++;
+            }
+            while (File.Exists(snapName));
 
             if (App.Options.MonitorOptions.SnapShotFormatOption == Settings.MonitoringOptions.SnapShotFormats.DMD)
             {

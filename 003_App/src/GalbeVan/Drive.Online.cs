@@ -360,15 +360,6 @@ namespace GalbeVan
 		}
 
 		/// <summary>
-		/// Writes the control word (process data word 1).
-		/// </summary>
-		public bool WriteDriveCommand(DriveCommand command)
-		{
-			uint word = (uint)command;
-			return WriteProcessData(PD_CONTROL_INDEX, 1, new byte[] { (byte)(word >> 24), (byte)(word >> 16), (byte)(word >> 8), (byte)word });
-		}
-
-		/// <summary>
 		/// 2 when the motor runs, 0 when it stands.
 		/// </summary>
 		public int GetMotorRunning()
@@ -454,17 +445,6 @@ namespace GalbeVan
 			uint word;
 			if (ReadProcessDataWord(PD_SPEED_REFERENCE_INDEX, out word))
 				return word / 10000.0;
-			return 0;
-		}
-
-		/// <summary>
-		/// The actual speed the drive reports; 0 when it cannot be read.
-		/// </summary>
-		public int GetActualSpeed()
-		{
-			ushort speed = 0;
-			if (m_isOnline && m_driveCommunication != null && m_driveCommunication.ReadActualSpeed(out speed))
-				return speed;
 			return 0;
 		}
 

@@ -90,7 +90,6 @@ namespace GalbeVan
 		/// <summary>Process data words (4 bytes each, most significant first): status word,
 		/// control word, speed reference, actual speed.</summary>
 		private const byte PD_STATUS_INDEX = 0;
-		private const byte PD_CONTROL_INDEX = 1;
 		private const byte PD_SPEED_REFERENCE_INDEX = 2;
 
 		/// <summary>Bits of the status word; running and reverse are the bits of the control word
