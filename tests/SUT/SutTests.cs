@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.IO.Compression;
+using System.Linq;
 using System.Text;
 using App;
 using Mboot;
@@ -118,6 +120,41 @@ namespace DCT.Tests.SUT
             Assert.Equal(1, Dialogs.ErrorCount);
         }
 
+        [WpfFact]
+        public void SupportExportPackagesTheLogAndValidatesThePackageAgainstItsFolder()
+        {
+            // The steps of the main window's export thread: backup, collect, package, validate.
+            ExportFiles.ExportDirectory = Path.Combine(m_folder, "Export");
+            string line = "export " + Guid.NewGuid().ToString("N");
+            File.AppendAllText(AppInfo.LogPath, line);
+            BackupHelper.RunTempBackup();
+            BackupHelper.ArchiveLogFile();
+            Assert.Equal(0, Dialogs.ErrorCount);
+
+            string collected = Path.Combine(m_folder, "collect");
+            Directory.CreateDirectory(collected);
+            foreach (FileInfo file in ExportFiles.Files)
+            {
+                File.Copy(file.FullName, Path.Combine(collected, file.Name));
+            }
+            string package = ExportFiles.CreatePackage(collected, AppInfo.GetProductName());
+            using (ZipArchive zip = ZipFile.OpenRead(package))
+            {
+                ZipArchiveEntry log = zip.Entries.First(e => e.Name.EndsWith(Path.GetFileName(AppInfo.LogPath)));
+                using (StreamReader reader = new StreamReader(log.Open()))
+                {
+                    Assert.EndsWith(line, reader.ReadToEnd());
+                }
+                Assert.NotNull(zip.GetEntry("Log.txt"));
+                Assert.NotNull(zip.GetEntry("Logs.zip"));
+            }
+            PathValidator validator = new ZipPathValidator();
+            Assert.True(validator.Validate(package, collected));
+
+            File.AppendAllText(Path.Combine(collected, "Log.txt"), "later");
+            Assert.False(validator.Validate(package, collected));
+        }
+
         [Fact(Skip = "Needs the hidden Mboot% table (EmbeddedData/IntTable), not in the repository")]
         public void ProgrammingStepRunsTheBootloaderLogic()
         {
@@ -145,6 +182,18 @@ namespace DCT.Tests.SUT
 
             Assert.True(domain.Succeeded, domain.ErrorMessage);
             Assert.Equal(new byte[] { 1, 2 }, board.GetArea(2));
+        }
+    }
+
+    /// <summary>A test that needs WPF: skipped under Mono, which has none.</summary>
+    public sealed class WpfFactAttribute : FactAttribute
+    {
+        public WpfFactAttribute()
+        {
+            if (Type.GetType("Mono.Runtime") != null)
+            {
+                Skip = "Needs WPF (PresentationFramework), which Mono does not have";
+            }
         }
     }
 }

@@ -232,6 +232,7 @@ namespace RendaNia
             AddDefinition("SERVICEINFO9", "Failed to delete temporary service info files.");
             AddDefinition("SERVICEINFO10", "Drive is offline.");
             AddDefinition("SERVICEINFO11", "Failed to get communication diagnostics for service info.");
+            AddDefinition("SERVICEINFO12", "Failed to copy session files for service info.");
 
             //drivemodelnames
             AddDefinition("DRIVEMODELNAMES1", "Drive model #MODEL# not supported.");

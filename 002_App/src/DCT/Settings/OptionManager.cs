@@ -44,7 +44,7 @@ namespace DCT.Settings
             {
                 // Any read, parse or upgrade failure keeps the defaults built in the constructor
                 // and reports false.
-                EventStorage.AddEvent(new DCTEvent(EventDefinitionManager.GetDefinitionText("OPTIONS1") + EventDefinitionManager.FormatException(oLoadEx.Message), DCTEvent.EventType.SessionDebug));
+                EventStorage.AddEvent(new DCTEvent(EventDefinitionManager.GetDefinitionText("OPT2") + EventDefinitionManager.FormatException(oLoadEx.Message), DCTEvent.EventType.SessionDebug));
                 return false;
             }
 
@@ -80,7 +80,7 @@ namespace DCT.Settings
                 }
                 catch (Exception oSaveEx)
                 {
-                    EventStorage.AddEvent(new DCTEvent(EventDefinitionManager.GetDefinitionText("OPTIONS2") + EventDefinitionManager.FormatException(oSaveEx.Message), DCTEvent.EventType.SessionDebug));
+                    EventStorage.AddEvent(new DCTEvent(EventDefinitionManager.GetDefinitionText("OPT3") + EventDefinitionManager.FormatException(oSaveEx.Message), DCTEvent.EventType.SessionDebug));
                     return false;
                 }
             }

@@ -1,3 +1,4 @@
+// Stand-in for the maker's text rotation (Cryptography.Rot39), which DCT's start uses to store the brand file's trial date.
 namespace Cryptography
 {
     /// <summary>
