@@ -291,6 +291,11 @@ namespace Acquisition
             // If any step before this throws, the working folder is left behind in the temp path.
             Directory.Delete(workingFolder, AppConfig.GetInt(1012) != 0);
 
+            if (!ok)
+            {
+                throw new IOException("Could not create archive " + projectFileName);
+            }
+
         }
 
         /// <summary>
