@@ -617,7 +617,7 @@ namespace Acquisition
                             fileNumberStr = fileNumberStr + tmp[i];
                 }
                 if (fileNumberStr == string.Empty) throw new Exception("no file number");
-                date = tmp.Remove(tmp.IndexOf(fileNumberStr, fileNumberStr.Length));
+                date = tmp.Remove(tmp.IndexOf(fileNumberStr));
                 fileNumber = Convert.ToInt32(fileNumberStr);
                 localPath = filePath.Replace(tmp, "").Replace(extention, "");
                 extension = extention;
