@@ -347,7 +347,14 @@ namespace DataLogger
         {
             if (Stopped != null)
             {
-                if (e.Result != null)
+                if (e.Error != null)
+                {
+                    DLFacadeReturn err = new DLFacadeReturn();
+                    err.Exception = e.Error;
+                    err.OperationSuccessful = false;
+                    Stopped(err);
+                }
+                else if (e.Result != null)
                 {
                     // Stopped gets null when the polling stopped without an error.
                     Stopped(e.Result as DLFacadeReturn);
