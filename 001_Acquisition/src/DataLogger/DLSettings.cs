@@ -131,12 +131,12 @@ namespace DataLogger
             if (m_triggers[1].ActualCategory == SignalCategoryType.BitMask && m_triggers[2].ActualCategory == SignalCategoryType.BitMask)
                 return new DLFacadeReturn(false, new ArgumentException("Two bit masks defined"));
 
-            // The range operators compare against two constants, so a bit mask in either compare
-            // slot leaves one bound undefined.
+            // The range operators compare against two constants, so anything other than a constant
+            // in either compare slot leaves one bound undefined.
             if ((Config.Operator == OperatorType.GreaterThanOneOrLessThanTwo ||
                  Config.Operator == OperatorType.LessThanOneAndGreaterThanTwo) &&
-                 (m_triggers[1].ActualCategory == SignalCategoryType.BitMask ||
-                  m_triggers[2].ActualCategory == SignalCategoryType.BitMask))
+                 (m_triggers[1].ActualCategory != SignalCategoryType.Constant ||
+                  m_triggers[2].ActualCategory != SignalCategoryType.Constant))
                 return new DLFacadeReturn(false, new ArgumentException("Invalid operator defined!"));
             
             if (m_triggers.Count == 3)
