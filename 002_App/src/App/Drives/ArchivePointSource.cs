@@ -72,11 +72,11 @@ namespace App.Drives
         /// <returns>True if operation succeeded</returns>
         public bool LoadArchive()
         {
+            Stream stream = null;
             try
             {
                 ErrorReported = false;
                 IsBusy = true;
-                Stream stream = null;
                 // IsXmlFile parses the whole file once only to decide which format to use.
                 // Anything that is not well-formed XML is treated as a packed archive.
                 var isAStandardDctFile = IsXmlFile(_path);
@@ -167,6 +167,10 @@ namespace App.Drives
             {
                 // IsBusy is cleared on every path, including early returns and exceptions.
                 IsBusy = false;
+                if (stream != null)
+                {
+                    stream.Dispose();
+                }
             }
 
             return true;
