@@ -47,6 +47,15 @@ namespace App.Drives
 		{
 			System.Windows.Controls.StackPanel itemContainer = (System.Windows.Controls.StackPanel)base.Template.FindName("ItemContainer", this);
 
+			if (fTextBox != null)
+			{
+				fTextBox.ItemTextChanged -= new ItemEditorBase.TextChangedHandler(fTextBox_ItemTextChanged);
+				fTextBox.ItemTextChanging -= new ItemEditorBase.BoolChangedHandler(fTextBox_ItemTextChanging);
+				itemContainer.Children.Remove(fTextBox.Grid);
+				base.ControlList.Remove(fTextBox);
+				fTextBox = null;
+			}
+
 			//Das erste Containerkind reprasentiert das Label, entfernen falls vorhanden
 			if (itemContainer.Children.Count == 4)
 			{
@@ -326,6 +335,7 @@ namespace App.Drives
 						fUseBitCheckBox.Checked -= new RoutedEventHandler(UseBitCheckBox_Checked);
 						fUseBitCheckBox.IsChecked = (CommUtils.EnumCommon.YESNO.YES == CommUtils.EnumCommon.YESNO.YES);
 						fUseBitCheckBox.Checked += new RoutedEventHandler(UseBitCheckBox_Checked);
+						ModeItemValue = "1";
 					}
 				}
 				if (fGear.LLPInputLineBlock.LLPInputBlock.LLPInputBlockVisibility == LLPControlCommon.HIDDEN)
@@ -336,6 +346,7 @@ namespace App.Drives
 						fUseBitCheckBox.Unchecked -= new RoutedEventHandler(UseBitCheckBox_Unchecked);
 						fUseBitCheckBox.IsChecked = (CommUtils.EnumCommon.YESNO.YES == CommUtils.EnumCommon.YESNO.NO);
 						fUseBitCheckBox.Unchecked += new RoutedEventHandler(UseBitCheckBox_Unchecked);
+						ModeItemValue = "0";
 
 					}
 				}
