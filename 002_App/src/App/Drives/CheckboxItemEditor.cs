@@ -63,9 +63,11 @@ namespace App.Drives
 
                             FlagCheckBox checkbox = new FlagCheckBox(kvp.Value);
                             checkbox.Margin = new Thickness(ConstantPool.ReadDouble(9800), ConstantPool.ReadDouble(9808), ConstantPool.ReadDouble(9816), ConstantPool.ReadDouble(9824));
-                            // Int32.Parse throws on a non-numeric value, unlike the TryParse used
+                            // An empty or non-numeric value reads as zero, as with the TryParse used
                             // in the read-only view.
-                            checkbox.IsChecked = (((Int32.Parse(Value) & kvp.Value) == ConstantPool.ReadInt32(9832)) ? 1 : 0) == ConstantPool.ReadInt32(9836);
+                            int flags;
+                            Int32.TryParse(Value, out flags);
+                            checkbox.IsChecked = (((flags & kvp.Value) == ConstantPool.ReadInt32(9832)) ? 1 : 0) == ConstantPool.ReadInt32(9836);
                             checkbox.Height = ConstantPool.ReadDouble(9840);
                             // Checked and Unchecked share one handler so both directions update
                             // the value the same way.
