@@ -47,10 +47,9 @@ namespace App.Drives
                     if (enumHelp.UseEnumNumber(numList[i]))
                     {
                         string enumResult = string.Empty;
-                        // Text is looked up by list position i here, while the selection check
-                        // below looks it up by the enum number; the two lookups use different
-                        // keys.
-                        bool enumSucess = enumHelp.GetEnumListItemText(i, ref enumResult);
+                        // Text is looked up by the enum number here, the same key the selection
+                        // check below uses.
+                        bool enumSucess = enumHelp.GetEnumListItemText(numList[i], ref enumResult);
                         CPComboItem ans = new CPComboItem(enumResult, numList[i], numList[i + 1] != 0);
 
                         ComboBoxItem myControl = new CpComboBoxItem(ans);
