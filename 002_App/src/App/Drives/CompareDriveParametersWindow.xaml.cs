@@ -20,6 +20,7 @@ namespace App.Drives
 		ObservableCollection<DriveViewModel> driveItems;
         Drive mainDrive;
         private bool throwOnIncompatible;
+        private readonly List<Drive> loadedDrives = new List<Drive>();
         
         public DriveCompareWindow(Drive sourceDrive,List<Drive> drives, List<Item> items)
             : this(sourceDrive,drives, items, false, false)
@@ -191,6 +192,10 @@ namespace App.Drives
 
 	                foreach (DriveViewModel drive in drives)
 	                {
+		                if (loadedDrives.Exists(delegate(Drive loaded) { return loaded == drive.DriveObject; }))
+		                {
+			                drive.Ready = true;
+		                }
 		                driveItems.Add(drive);
 	                }
                 }
@@ -502,17 +507,22 @@ namespace App.Drives
 	    }
 
         /// <summary>
-        /// Drives are matched by reference. A notification for a drive not in the list changes
-        /// nothing, and several rows with the same drive would all be marked ready.
+        /// Drives are matched by reference. A notification for a drive not yet in the list is
+        /// remembered so its row is marked ready when added, and several rows with the same
+        /// drive would all be marked ready.
         /// </summary>
         private void OnValuesLoadedToDrive(object sender, Drive loadedDrive)
         {
-            foreach (DriveViewModel drive in driveItems)
+            lock (driveItems)
             {
-                if (drive.DriveObject == loadedDrive)
+                loadedDrives.Add(loadedDrive);
+                foreach (DriveViewModel drive in driveItems)
                 {
-                    // Successully Set Up
-                    drive.Ready = true;
+                    if (drive.DriveObject == loadedDrive)
+                    {
+                        // Successully Set Up
+                        drive.Ready = true;
+                    }
                 }
             }
         }
