@@ -132,10 +132,14 @@ drive = drv;
 break;
 }
 }
-// Unlike the first pass, a tab without a drive is never accepted here.
+// As in the first pass, a tab without a drive is accepted only for one tab mode; it has nothing to save.
 if (drive == null)
 {
+if ((int)twc.TabMode != ConstantPool.ReadInt32(6640))
+{
 throw new Exception("Problem with tabitems");
+}
+continue;
 }
 switch ((int)twc.TabMode - ConstantPool.ReadInt32(6668))
 {
