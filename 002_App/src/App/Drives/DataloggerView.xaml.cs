@@ -372,7 +372,7 @@ namespace DCT
                             // For enabled signals, the previous reading is added again at the new
                             // X before the current one. Each change then draws as a vertical step
                             // rather than a slope.
-                            if (lastSelection.HasValue)
+                            if (lastSelection.HasValue && lastSelection.Value.SignalValues.Count > i)
                             {
                                 signalPointHistory[MonitorSignalGroup.MonitorSignals[i].Line].Add(new Point(pollIntervalSeconds, lastSelection.Value.SignalValues[i].ActualValue));
                             }
