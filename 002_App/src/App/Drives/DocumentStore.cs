@@ -1126,7 +1126,7 @@ namespace App.Drives
                 // example, a scrollbar at 120 and a width of 30 give an origin of 150.
                 MonitorClient.MonitorControl.XAxis.OriginPosition = valScrollbarPos + valXAxisWidth;
             }
-            catch(System.Xml.XPath.XPathException)
+            catch(Exception)
             {
                 return false;
             }
