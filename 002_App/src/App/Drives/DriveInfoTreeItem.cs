@@ -72,11 +72,11 @@ namespace App.Drives
             }
             else if (node is GroupNode2)
             {
-                // Nothing is changed when visible children exist, so a group that was collapsed
-                // earlier stays collapsed here.
+                // A group with visible children is shown again, so a group that was collapsed
+                // earlier reappears here.
                 if (((GroupNode2)node).HasVisibleChildren() == true)
                 {
-
+                    Visibility = System.Windows.Visibility.Visible;
                 }
                 else
                 {
