@@ -143,10 +143,10 @@ namespace App.Drives
                     }
                 }
 
-                // OK is enabled only while at least one ticked drive is still loading its target
-                // or drive info; with nothing ticked it stays disabled. The state is only
+                // OK is enabled only while no ticked drive is still loading its target or drive
+                // info; with nothing ticked it stays disabled. The state is only
                 // recomputed on the next tick, up to 1.5 seconds after a checkbox change.
-                if (m_listItems.Count > 0 && OneDriveIsLoading() == true)
+                if (m_listItems.Count > 0 && GetSelectedDrives().Count > 0 && OneDriveIsLoading() == false)
                 {
                     okButton.IsEnabled = m_listItems.Count > 0;
                 }
