@@ -253,7 +253,10 @@ namespace App.Drives
 				{
 					if (extension.ToLower() == ".dfd")
 					{
-						store.LoadDocument((DocumentStore.DataSource)ConstantPool.ReadInt32(29487), filePath, title);
+						if (!store.LoadDocument((DocumentStore.DataSource)ConstantPool.ReadInt32(29487), filePath, title))
+						{
+							throw new Exception(null);
+						}
 					}
 					else
 					{
@@ -288,7 +291,10 @@ namespace App.Drives
 			}
 			else if ((int)fileKind == ConstantPool.ReadInt32(29499))
 			{
-				store.LoadDocument((DocumentStore.DataSource)ConstantPool.ReadInt32(29503), filePath, title);
+				if (!store.LoadDocument((DocumentStore.DataSource)ConstantPool.ReadInt32(29503), filePath, title))
+				{
+					throw new Exception(null);
+				}
 			}
 		}
 		/// <summary>
