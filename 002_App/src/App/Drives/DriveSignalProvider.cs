@@ -228,6 +228,11 @@ namespace App.Drives
                 }
             }
 
+            foreach (Drive removedDrive in _drives.Keys.Where(d => !_deviceConfiguration.Drives.Contains(d)).ToList())
+            {
+                _drives.Remove(removedDrive);
+            }
+
             // map the drives to valueselectors
             return _drives.Values.ToList();
         }
@@ -297,6 +302,7 @@ namespace App.Drives
                         else
                         {
                             // add an error object to the list
+                            typeSignals.Clear();
                             typeSignals.Add(new ValueSelectorVM<object>(null, AppHost.Localizer.GetLocalizedString("NoVirtualPortSignalFields")));
                         }
                         break;
@@ -324,6 +330,7 @@ namespace App.Drives
                         else
                         {
                             // add an error object to the list
+                            typeSignals.Clear();
                             typeSignals.Add(new ValueSelectorVM<object>(null, AppHost.Localizer.GetLocalizedString("NoVirtualPortSignalFields")));
                         }
                         break;
