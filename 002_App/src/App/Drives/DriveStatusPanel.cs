@@ -467,8 +467,7 @@ namespace App.Drives
         }
         /// <summary>
         /// Opens or refreshes the fault diagnostics window when the fault state flips on a
-        /// connected drive. It indexes WindowManager.Windows without a key check, so the drive must
-        /// have a window entry.
+        /// connected drive. It does nothing when the drive has no entry in WindowManager.Windows.
         /// </summary>
         private void StopMotorVisibility(GalbeVan.Drive selectedDCT)
         {
@@ -477,6 +476,10 @@ namespace App.Drives
             {
 
                 MainWindow3 app = Application.Current.MainWindow as MainWindow3;
+                if (!app.WindowManager.Windows.ContainsKey(selectedDCT))
+                {
+                    return;
+                }
                 FaultTreeWindow d = app.WindowManager.Windows[selectedDCT].DesactivationControl;
                 if (d == null)
                 {
