@@ -93,7 +93,7 @@ namespace App.Drives {
                 if (Settings.ActualSampleIntervalMs > 1000) {
                     return (ulong)((long)Settings.ActualSampleIntervalMs + 500/2) / (double)TimeSpan.TicksPerSecond;
                 }
-                return TimeSpan.TicksPerMillisecond; // 1ms
+                return 1; // 1ms
             }
         }
 
@@ -308,7 +308,7 @@ namespace App.Drives {
         public void OnSignalChanged(ChannelSettings signal) {
         }
 
-        public bool IsStarted => _sampler.IsStopped;
+        public bool IsStarted => !_sampler.IsStopped;
 
         public bool IsOnline => Device.IsOnline;
 
