@@ -235,7 +235,7 @@ namespace App.Drives
         public void AddViewerFile(Drive drive, string fileName)
         {
             var viewer = new MonitorWindow(drive, false);
-            viewer.LoadSettingsFromString(fileName);
+            viewer.LoadSettingsFromString(File.ReadAllText(fileName));
             AddDriveView(viewer);
             
         }
