@@ -711,9 +711,13 @@ namespace App.Drives
                                             }
                                         }
                                     }
+                                    if (!session.OperationSuccessful)
+                                    {
+                                        continue;
+                                    }
                                     IArchive loggerArchive = new ZipArchive(_systemLogger);
-                                    // The logger is written to the archive even when OpenSession
-                                    // reports that it failed.
+                                    // A logger whose OpenSession reports that it failed is
+                                    // skipped and not written to the archive.
                                     session.ReturnValue.WriteToArchive(ref loggerArchive);
                                     MemoryStream loggerStream;
                                     if (zipArchiveProvider.SaveArchive(loggerArchive, out loggerStream))
