@@ -548,7 +548,7 @@ namespace App.Drives
                     GridViewColumn gridColumn = new GridViewColumn();
                     gridColumn.Header = column.ColumnName;
 
-                    gridColumn.DisplayMemberBinding = new Binding("Rows[0]." + column.ColumnName + "[1]");
+                    gridColumn.DisplayMemberBinding = new Binding("[" + column.ColumnName.Replace("^", "^^").Replace("[", "^[").Replace("]", "^]").Replace(",", "^,") + "]");
 
                     // column add to gridview.
                     ((GridView)listView.View).Columns.Add(gridColumn);
@@ -1433,8 +1433,9 @@ namespace App.Drives
                 get
                 {
                     // Parsed with the current culture each time it is compared; text that is not a
-                    // number throws.
-                    return double.Parse(Text);
+                    // number gives NaN, which sorts first.
+                    double result;
+                    return double.TryParse(Text, out result) ? result : double.NaN;
                 }
             }
             /// <summary>
