@@ -101,6 +101,7 @@ namespace App.Drives
 
         public static void PopulateComboBox(ref ComboBox comboBox, ref Item item)
         {
+            comboBox.Items.Clear();
             ComboSource comboSource = null;
             // An item without a combo source leaves the list empty and disables the box.
             if (item.TryGetComboSource(ref comboSource))
