@@ -243,7 +243,7 @@ namespace App.Drives
                 }
                 // Choosing the combo entry whose value is 10 clears both the bit and the signal
                 // value, and raises a change event for each one that was not already empty.
-                if (this.GetComboText(10.ToString()).Equals(text))
+                if (num == 10)
                 {
                     // Only a non-empty value is cleared, so choosing that entry again raises no
                     // further events.
