@@ -203,8 +203,8 @@ namespace App.Drives {
                         this.writer.WriteLine(separator + text);
                         return;
                     }
-                    // In CODESYS mode the group name goes into the Fault column slot; otherwise it
-                    // goes into the Group column.
+                    // In CODESYS mode the group name goes into the Fault or Group column slot,
+                    // whichever comes first; otherwise it goes into the Group column.
                     if (!this.isCodesys) {
                         switch (columnHeader) {
                             case ColumnHeader.Index:
@@ -229,6 +229,7 @@ namespace App.Drives {
                                 bool ret = ((GalbeVan.Element)group).GetParaName(ref sParaName);
                                 text = "\t" + sParaName + separator;
                                 break;
+                            case ColumnHeader.Group:
                             case ColumnHeader.Fault:
                                 text = text + group.GroupName + separator;
                                 flag = true;
