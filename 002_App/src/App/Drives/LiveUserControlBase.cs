@@ -183,7 +183,7 @@ namespace App.Drives
                         }
                     }
                 }
-                else
+                else if (m_TabItem != null)
                 {
                     // When detached, the header is read from the stored tab item, because the view
                     // no longer has a TabItem parent.
