@@ -187,8 +187,8 @@ namespace App.Drives
                     {
                         var mainWindow = Application.Current.MainWindow as MainWindow3;
                         stringsXmlData = (XmlDataProvider)mainWindow.FindResource("Strings");
-                        // The absolute path is passed with UriKind.Relative.
-                        stringsXmlData.Source = new Uri(p, UriKind.Relative);
+                        // The path is passed with UriKind.RelativeOrAbsolute.
+                        stringsXmlData.Source = new Uri(p, UriKind.RelativeOrAbsolute);
                     }
 
                     // Must run after dctLanguageDocuments is set, because the group names below
@@ -268,9 +268,9 @@ namespace App.Drives
                         if (language != (LanguageCode)ConstantPool.ReadInt32(16196))
                         {
                             document = new XmlDocument();
-                            // Replace swaps every occurrence of the language name in the full
-                            // path, including in folder names.
-                            document.Load(parameterFile.FullName.Replace(languageName, LanguageNames.GetName((LanguageCode)ConstantPool.ReadInt32(16200))));
+                            // Replace swaps every occurrence of the language name in the file
+                            // name only; folder names are kept.
+                            document.Load(Path.Combine(parameterFile.DirectoryName, parameterFile.Name.Replace(languageName, LanguageNames.GetName((LanguageCode)ConstantPool.ReadInt32(16200)))));
                             defaultParameters = ReadParameterSet(document);
                         }
                         else
