@@ -234,10 +234,12 @@ namespace App.Drives
                 }
                 else
                 {
-                    // This path assumes the archive held readable settings. If dMS is null, this
-                    // line throws.
-                    MonitorSignalGroup.TargetInfo = dMS.TargetInfo; //set target info even if empty
-                    ApplySignalGroup(dMS);
+                    // The signal group is applied only when the archive held readable settings.
+                    if (dMS != null)
+                    {
+                        MonitorSignalGroup.TargetInfo = dMS.TargetInfo; //set target info even if empty
+                        ApplySignalGroup(dMS);
+                    }
 
                     ErrorLog.Report(new LogEntry(
                                         AppSettings.MessageCatalog.Translate(
