@@ -107,7 +107,7 @@ namespace App.Drives
             {
                 // The command is created on first read and cached in the backing field, so the
                 // static copy and the instance property refer to one and the same object.
-                return _applicationSaveCommand ?? (_applicationSaveCommand = new RelayCommand(param => this.OpenDriveFromArgument(param), param => this.CanOpenDrive(param)));
+                return _applicationSaveCommand ?? (_applicationSaveCommand = new RelayCommand(param => this.SaveFile(param as LiveUserControlBase), param => this.CanApplicationSaveAs(param)));
             }
         }
         private ICommand _applicationSaveCommand;
