@@ -156,11 +156,11 @@ namespace App.Drives
                     return;
                 }
 
-                // The backup name is built from the file name alone, with no directory, so it is
-                // resolved against the process working directory; for "C:\d\a.f2d" it is
-                // "a_ori.f2d", not "C:\d\a_ori.f2d".
-                backupPath = Path.GetFileNameWithoutExtension(filePath) +
-                             "_ori" + Path.GetExtension(filePath);
+                // The backup name is built in the directory of the original file; for
+                // "C:\d\a.f2d" it is "C:\d\a_ori.f2d".
+                backupPath = Path.Combine(Path.GetDirectoryName(filePath),
+                             Path.GetFileNameWithoutExtension(filePath) +
+                             "_ori" + Path.GetExtension(filePath));
 
                 try
                 {
@@ -170,6 +170,8 @@ namespace App.Drives
                 }
                 catch (IOException ex)
                 {
+                    backupPath = string.Empty;
+
                     ErrorLog.ReportError(
                         new LogEntry(
                             AppSettings.MessageCatalog.Translate(
@@ -190,7 +192,10 @@ namespace App.Drives
                 // SaveFile only starts the save on a foreground thread and returns, so the backup
                 // is deleted as soon as the save starts, not when it finishes; a save that fails
                 // later on its thread is not rolled back here.
-                System.IO.File.Delete(backupPath);
+                if (!backupPath.Equals(string.Empty))
+                {
+                    System.IO.File.Delete(backupPath);
+                }
                 drive.DriveProperties.FileModified = false;
             }
             catch (Exception ex)
