@@ -187,14 +187,13 @@ namespace App.Drives
         }
 
         /// <summary>
-        /// The property reads and writes the isPrinting field, so the printing flag and the
-        /// automatic fault diagnostics setting share one value; RefreshFaultDiagnostics overwrites
-        /// it on every workspace refresh.
+        /// Holds the automatic fault diagnostics setting, kept apart from the printing flag;
+        /// RefreshFaultDiagnostics sets it on every workspace refresh.
         /// </summary>
         public bool ShowFaultDiagnosticsWindow
         {
-            get { return isPrinting; }
-            private set { isPrinting = value; }
+            get;
+            private set;
         }
  
         /// <summary>
@@ -509,7 +508,7 @@ namespace App.Drives
         {
             try
             {
-                // The setting value goes into the shared isPrinting field through the property.
+                // The setting value is stored in the property's own backing value.
                 ShowFaultDiagnosticsWindow = AppSettings.AppConfig.FaultOptions.OpenAutomatically;
 
                 foreach (GalbeVan.Drive d in drives.Items)
