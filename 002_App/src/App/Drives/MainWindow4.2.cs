@@ -263,7 +263,9 @@ namespace App.Drives
                             pending.ItemsList.ItemsDone += 1;
                             #endregion
                         }
-
+                    }
+                    else
+                    {
                         retryPending = true;
                     }
                 }
