@@ -285,7 +285,9 @@ namespace App.Drives {
             DCT.Settings.ColumnOption column = null;
             // Visits every configured column without stopping early. The row matches if the search
             // text appears in any one of them.
-            while (AppSettings.AppConfig.ParameterAndValueOptions.NextColumn(out column)) {
+            while (((cell != null) 
+                        && (cell.Item != null) 
+                        && AppSettings.AppConfig.ParameterAndValueOptions.NextColumn(out column))) {
                 if ((column.Name == default(RendaNia.ColumnName))) {
                     // Both sides are lowercased with the same culture, so the comparison ignores
                     // case. A new CultureInfo is built on each compare.
