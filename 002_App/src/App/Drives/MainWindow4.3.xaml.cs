@@ -341,8 +341,10 @@ namespace App.Drives {
         }
 
         private void textFind_GotMouseCapture(object sender, MouseEventArgs e) {
-            filterEnabled = false;
-            this.SearchTextBox.Text = string.Empty;
+            if ( this.SearchTextBox.Text.Equals(localizer.LookupText(StringPool.ReadString(23231))) ) {
+                filterEnabled = false;
+                this.SearchTextBox.Text = string.Empty;
+            }
             e.Handled = false;
         }
 
