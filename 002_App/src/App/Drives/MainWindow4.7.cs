@@ -11,6 +11,7 @@ namespace App.Drives {
             try {
                 GalbeVan.DriveProperties.DriveKind oldType = drive.CommunicationSettings.Kind;
                 GalbeVan.TargetInfo targetInfo = drive.CommunicationSettings.TargetInfo;
+                var driveInformation = drive.DriveInformation;
                 FileHandler.DCTArchiveFile.DCTFileProvider fileProvider = new FileHandler.DCTArchiveFile.DCTFileProvider(new FileHandler.Archive.ZipArchiveProvider(logger), logger);
                 FileHandler.DCTArchiveFile.DCTFileVersion0 dctFile = fileProvider.OpenFile(stream);
                 
@@ -25,7 +26,9 @@ namespace App.Drives {
                 if (oldType != default(GalbeVan.DriveProperties.DriveKind)) {
                     if (drive.CommunicationSettings.Kind != oldType) {
                         ErrorLog.ReportError(new LogEntry(TextHelper.PrefixText(StringPool.ReadString(84510)), drive.DriveName, (LogEntry.LogSeverity)ConstantPool.ReadInt32(28887)));
+                        drive.CommunicationSettings.Kind = oldType;
                         drive.CommunicationSettings.TargetInfo = targetInfo;
+                        drive.DriveInformation = driveInformation;
                         return;
                     }
                 }
