@@ -62,9 +62,9 @@ namespace App.Drives
                     string[] split = stopTime.Split(':');
                     this.timedStopTimer = new DispatcherTimer();
                     // The TimeSpan(hours, minutes, seconds) overload is used, so the three
-                    // colon-separated fields map onto it in reverse order. Int32.Parse throws if a
+                    // colon-separated fields map onto it in the same order. Int32.Parse throws if a
                     // field is not numeric.
-                    this.timedStopTimer.Interval = new System.TimeSpan(Int32.Parse(split[2]), Int32.Parse(split[1]), Int32.Parse(split[0]));
+                    this.timedStopTimer.Interval = new System.TimeSpan(Int32.Parse(split[0]), Int32.Parse(split[1]), Int32.Parse(split[2]));
                     this.timedStopTimer.Tick += this.TimedStopTimer_Tick;
                     this.timedStopTimer.Start();
                 }
