@@ -113,6 +113,11 @@ namespace App.Drives
             }
             else
             {
+                if (refreshTimer != null)
+                {
+                    refreshTimer.Stop();
+                    refreshTimer.Tick -= TriggerTimer_Tick;
+                }
                 refreshTimer = new System.Windows.Threading.DispatcherTimer();
                 // The five-argument TimeSpan constructor takes milliseconds last, so
                 // TriggerPostSamples sets the milliseconds of the interval; a value of 500 adds
