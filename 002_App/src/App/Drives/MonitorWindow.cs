@@ -24,9 +24,9 @@ namespace DCT
             {
                 if (acquisitionThread != null)
                 {
-                    // The thread is only signalled while it is running, so a thread that is
-                    // blocked or has stopped is left as it is.
-                    if (acquisitionThread.ThreadState == ThreadState.Running)
+                    // The thread is only signalled while it is alive, so a thread that has
+                    // stopped is left as it is.
+                    if (acquisitionThread.IsAlive)
                     {
                         isAcquiring = ConstantPool.ReadInt32(14800) != 0;
                         // Setting pauseEvent releases the acquisition thread from its wait, so it
