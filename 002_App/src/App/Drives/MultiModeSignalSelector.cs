@@ -66,9 +66,9 @@ namespace App.Drives
         SignalComboItem comboItem = new SignalComboItem( signalItem );
         int index = ValueComboBox.Items.Add( comboItem );
       }
-      // When no signal's value equals the item value the first signal is selected, and an empty
+      // When no signal's ID equals the item value the first signal is selected, and an empty
       // signal list throws here during construction.
-      ValueComboBox.SelectedItem = FindByValue( valueItem.ItemValue );
+      ValueComboBox.SelectedItem = FindById( valueItem.ItemValue );
     }
 
     /// <summary>
