@@ -69,7 +69,8 @@ namespace App.Drives
 
             SetToolboxIcons();
             SetLabelStyles();
-            _multiMonitorVM.State.AutoScroll = ConstantPool.ReadInt32(3040) != 0;
+            if (_multiMonitorVM != null)
+                _multiMonitorVM.State.AutoScroll = ConstantPool.ReadInt32(3040) != 0;
 
             MultiMonitorViewControl.DataContext = _multiMonitorVM;
             SignalGridControl.DataContext = _signalViewVm;
