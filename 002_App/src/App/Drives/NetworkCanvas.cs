@@ -212,10 +212,10 @@ namespace App.Drives {
     }
     row = (byte)(row + (byte)1);
    }
-   // Draws a plain line for each of slots 0..9 that has no entry. This uses Blue as a 0-based row
-   // here, while the first loop places slot n at row n-1.
+   // Draws a plain line for each of slots 1..10 that has no entry, placing slot n at row n-1 as
+   // the first loop does.
    for (byte index = (byte)0;index < MaxSlots;index = (byte)(index + (byte)1)) {
-    if (!this.HasSlot(slots, index)) {
+    if (!this.HasSlot(slots, (byte)(index + (byte)1))) {
      Rect rect = new Rect(/*X*/ this.GetBlockX(block) + 70, /*Y*/ this.GetBlockY(block) + 10 + (double)20 * index + 10 - 10, /*Width*/ 376, /*Height*/ 2);
      Line line = this.DrawLine(dc, rect.Right, rect.Right - 70 - 376, rect.Top, rect.Top);
     }
