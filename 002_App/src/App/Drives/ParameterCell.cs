@@ -146,8 +146,8 @@ namespace App.Drives
                         return false;
                     }
                     // The value is scaled to the integer form the converter checks, e.g. 12.345
-                    // with 2 editable decimals gives 1234.5, rounded to 1234. The limit checks
-                    // below compare the unscaled parsedValue.
+                    // with 2 editable decimals gives 1234.5, rounded to 1234. The offline type-limit
+                    // check below compares the unscaled parsedValue; the item limits use scaledValue.
                     scaledValue =  parsedValue * Math.Pow(10.0, (double)item.EditableDecimals);
                     scaledValue = Math.Round(scaledValue, 0); //The round method is a workaround for the floating point precision problem
                     if (converter.TryValidate(iecType,
@@ -173,9 +173,9 @@ namespace App.Drives
                         }
                         // UnformattedMin and UnformattedMax are 0 when there is no item, which
                         // allows only zero.
-                        if (parsedValue <= Convert.ToDouble(UnformattedMax))
+                        if (scaledValue <= Convert.ToDouble(UnformattedMax))
                         {
-                            if(parsedValue >= Convert.ToDouble(UnformattedMin))
+                            if(scaledValue >= Convert.ToDouble(UnformattedMin))
                             {
                                 return true;
                             }
