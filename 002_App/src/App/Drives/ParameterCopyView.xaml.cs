@@ -88,6 +88,7 @@ namespace App.Drives
                 }
             }
             );
+            _mcaparameterWorker.IsBackground = true;
             _mcaparameterWorker.Start();
         }
 
