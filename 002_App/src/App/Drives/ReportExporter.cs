@@ -265,7 +265,7 @@ namespace App.Drives
                     }
                 }
 
-                if (isEmpty)
+                if (!isEmpty)
                 {
                     if (!string.IsNullOrEmpty(line.ToString()))
                     {
