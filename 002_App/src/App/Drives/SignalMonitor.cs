@@ -255,7 +255,7 @@ namespace App.Drives
             Boolean playSounds = false;
             Action action = null;
 
-            while (!StopEvent.WaitOne(0, false))
+            while (!StopEvent.WaitOne(0, false) && (Thread.CurrentThread == TheTimerThread))
             {
                 time = 0.0;
                 do
@@ -313,12 +313,22 @@ namespace App.Drives
             GetMonitorSignalsFromTreeView();
 
             LastCounterValue = GetCounterValue();
+            Boolean FirstPass = true;
 
-            while (!StopEvent.WaitOne(0, false))
+            while (!StopEvent.WaitOne(0, false) && (Thread.CurrentThread == TheThread))
             {
-                // The event is polled with no wait. If the timer has not set it since the last
-                // read, this thread resets the view and ends.
-                if (!ReadValuesEvent.WaitOne(0, false))
+                // The first pass waits for the timer's first interval. After that the event is
+                // polled with no wait. If the timer has not set it since the last read, this
+                // thread resets the view and ends.
+                if (FirstPass)
+                {
+                    FirstPass = false;
+                    if (WaitHandle.WaitAny(new WaitHandle[] { ReadValuesEvent, StopEvent }) != 0)
+                    {
+                        continue;
+                    }
+                }
+                else if (!ReadValuesEvent.WaitOne(0, false))
                 {
                     View.Dispatcher.Invoke(DispatcherPriority.Send, new RefreshCallback(View.ResetState));
                     break;
