@@ -72,8 +72,10 @@ namespace App.Drives
             readEvent.Set();
             stopEvent.Set();
 
-            // The fields are cleared without joining, so worker threads may still be finishing
-            // their current pass after Stop returns.
+            // The worker threads are joined before the fields are cleared, so no pass from this
+            // run is still going when Start resets the events.
+            readThread.Join();
+            triggerThread.Join();
             readThread = null;
             triggerThread = null;
         }
@@ -152,11 +154,11 @@ namespace App.Drives
         {
             while (!stopEvent.WaitOne((50), (true)))
             {
-                // The read thread ends if no tick signal arrives within 10 ms of its 50 ms wait.
-                // It also ends when CanRead fails. Either way readThread stays non-null, so Start
+                // The read pass is skipped if no tick signal arrives within 10 ms of its 50 ms wait.
+                // The thread ends when CanRead fails; readThread then stays non-null, so Start
                 // does nothing until Stop is called.
                 if (!readEvent.WaitOne((10), (true)))
-                    return;
+                    continue;
                 if (CanRead())
                 {
                     ReadSignals();
