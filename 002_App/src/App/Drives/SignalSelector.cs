@@ -44,9 +44,8 @@ namespace App.Drives
           if ( flagSet.IsValid( values[ i ] ) )
           {
             string text = string.Empty;
-            // The text is looked up by loop index while the entry's value is values[i], so the two
-            // lookups use different keys.
-            bool hasText = flagSet.TryGetText( i, ref text );
+            // The text is looked up by the entry's value, values[i].
+            bool hasText = flagSet.TryGetText( values[ i ], ref text );
             CPComboItem comboItem = new CPComboItem( text, values[i], true );
             ComboBoxItem boxItem = new CpComboBoxItem( comboItem );
             boxItem.HorizontalContentAlignment = System.Windows.HorizontalAlignment.Left;
