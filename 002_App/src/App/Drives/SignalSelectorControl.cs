@@ -881,9 +881,8 @@ namespace App.Drives
                                                                 // string used when element addresses are composed.
                                                                 separators[ConstantPool.ReadInt32(13680)]=(char)ConstantPool.ReadInt32(13684);
                                                                 // Values with fewer parts than the three compared
-                                                                // fail the non-variable branch through the length
-                                                                // check. The variable branch indexes the parts
-                                                                // without that check.
+                                                                // fail both branches through the length
+                                                                // check.
                                                                 string[] nodeparts=signal.Signal.Split(separators);
 
                                                                 // For element and definition variables, the parts
@@ -893,7 +892,7 @@ namespace App.Drives
                                                                 if(Selection.IsElementVariable
                                                                 ||Selection.IsDefinitionVariable)
                                                                 {
-                                                                    if(nodeparts[ConstantPool.ReadInt32
+                                                                    if(nodeparts.Length==ConstantPool.ReadInt32(13700)&&nodeparts[ConstantPool.ReadInt32
                                                                     (13688)]==Item.VariableDesc.Module.ToString()&&nodeparts[ConstantPool.ReadInt32
                                                                     (13692)]==Item.VariableDesc.Table.ToString()&&nodeparts[ConstantPool.ReadInt32
                                                                     (13696)]==Item.VariableDesc.Row.ToString())
