@@ -379,7 +379,7 @@ namespace App.Drives
             {
                 // Data that is neither a cell list nor text keeps the Link effect.
                 e.Effects = DragDropEffects.Link;
-                object _DraggableItem = e.Data.GetData(typeof(Object));
+                object _DraggableItem = e.Data.GetData(typeof(List<ParameterCell>)) ?? e.Data.GetData(typeof(string));
 
                 if (_DraggableItem is List<ParameterCell>)
                 {
