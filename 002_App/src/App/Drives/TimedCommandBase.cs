@@ -119,12 +119,17 @@ namespace App.Drives
         private void SetTimeoutOption(string value)
         {
             // Convert the given Option (string) to an Int
-            var parsed = int.TryParse(value, out TimeoutSeconds);
+            var parsed = int.TryParse(value, out var seconds);
+            if (!parsed || seconds < 0)
+            {
+                return;
+            }
+            TimeoutSeconds = seconds;
             // The interval is reset while the timer is stopped, so the countdown restarts from the
             // new value, not from when the options were filled.
             timer.Stop();
             timer.Interval = new TimeSpan(0, 0, 0, TimeoutSeconds, 0);
-            // A value that fails to parse leaves TimeoutSeconds at 0, which clears this flag, yet
+            // A value of 0 clears this flag, yet
             // the timer is still restarted with a zero interval.
             TimeoutCommandLaunched = TimeoutSeconds != 0 ? true : false;
             timer.Start();
