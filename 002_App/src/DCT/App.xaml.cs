@@ -156,8 +156,10 @@ namespace DCT
                 }
                 Application.Current.ShutdownMode = sMode;
             }
-            catch (Exception)
+            catch (Exception exc)
             {
+                Application.Current.ShutdownMode = sMode;
+                EventStorage.AddAndReport(new DCTEvent("Failed to load options and brand settings. " + exc.Message, DCTEvent.EventType.Error));
             }
 
             if (!Silent)
@@ -201,7 +203,8 @@ namespace DCT
             }
             catch (Exception exc)
             {
-                // If an exception leaves here, ShutdownMode is not restored from sMode.
+                // ShutdownMode is restored from sMode before the error is reported.
+                Application.Current.ShutdownMode = sMode;
                 EventStorage.AddAndReport(new DCTEvent("Failed to initialize language file. " + exc.Message, DCTEvent.EventType.Error));
             }
             Help.AutomaticHelpUsed = Options.AppOptions.AutomaticHelp;
@@ -571,7 +574,7 @@ namespace DCT
             bool tmpBool4;
             if (res != null && bool.TryParse(res.ToString(), out tmpBool4))
             {
-                m_enableLoadingTool = false;
+                m_enableLoadingTool = tmpBool4;
             }
         }
         /// <summary>
