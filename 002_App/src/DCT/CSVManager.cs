@@ -373,14 +373,22 @@ namespace DCT
                                         {
                                             string str = string.Empty;
                                             int value = 0;
-                                            if (Int32.TryParse(item.ItemValue, out value))
+                                            if (!Int32.TryParse(item.ItemValue, out value))
+                                            {
+                                                s += item.ItemFormattedValue + m_separatingCharacter;
+                                            }
+                                            else
                                             {
                                                 // When the value is not an integer or has no text in
-                                                // the table, nothing is appended for this column, so
-                                                // the following fields shift one column left.
+                                                // the table, the formatted value is written instead,
+                                                // so the following fields keep their columns.
                                                 if (convPairTable.GetText(value, ref str))
                                                 {
                                                     s += item.ItemValue + " = " + str + m_separatingCharacter;
+                                                }
+                                                else
+                                                {
+                                                    s += item.ItemFormattedValue + m_separatingCharacter;
                                                 }                                                 
                                             }
                                         }
