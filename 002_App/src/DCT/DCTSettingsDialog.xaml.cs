@@ -1573,15 +1573,21 @@ namespace DCT
             // An empty recording path gives -1, which turns off the size limit.
             if (path.Length > 0)
             {
-                // Only the first character of the recording path is used as the drive name. A path
-                // such as "C:\data" gives drive "C".
-                string driveLetter = path[0].ToString();
-                DriveInfo driveInfo = new DriveInfo(driveLetter);
-                if (driveInfo != null)
+                try
                 {
-                    // AvailableFreeSpace is a long, so this is integer division and the fraction
-                    // is dropped. For example, 5368709120 bytes gives 5120 MB.
-                    return driveInfo.AvailableFreeSpace / 1048576;
+                    // Only the first character of the recording path is used as the drive name. A path
+                    // such as "C:\data" gives drive "C".
+                    string driveLetter = path[0].ToString();
+                    DriveInfo driveInfo = new DriveInfo(driveLetter);
+                    if (driveInfo != null)
+                    {
+                        // AvailableFreeSpace is a long, so this is integer division and the fraction
+                        // is dropped. For example, 5368709120 bytes gives 5120 MB.
+                        return driveInfo.AvailableFreeSpace / 1048576;
+                    }
+                }
+                catch (Exception)
+                {
                 }
             }
 
