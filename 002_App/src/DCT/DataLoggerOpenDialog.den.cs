@@ -123,9 +123,15 @@ namespace DCT
         
         void Datalogger_RunWorkerCompleted(object sender, System.ComponentModel.RunWorkerCompletedEventArgs e)
         {
-            // If DoWork throws, reading e.Result rethrows that exception; the null check covers
-            // only a result that was never set.
-            if (e.Result != null)
+            // If DoWork throws, the error is reported and e.Result, which would rethrow it, is
+            // not read; the null check covers only a result that was never set.
+            if (e.Error != null)
+            {
+                EventStorage.AddAndReport(new DCTEvent(EventDefinitionManager.GetDefinitionText("DATALOGGER2") + System.Environment.NewLine + EventDefinitionManager.FormatException(e.Error.ToString()), m_Drive.DriveName, DCTEvent.EventType.WARNING));
+                foreach (ListItemWrapper loadingItem in listSessions.Items)
+                    loadingItem.IsLoading = false;
+            }
+            else if (e.Result != null)
             {
                 // The result list holds the session at index 0 and the path at index 1, the same
                 // order as in LoadSession_DoWork.
