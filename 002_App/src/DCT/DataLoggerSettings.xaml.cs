@@ -124,7 +124,7 @@ namespace DCT
                         }
                     case SignalCategoryType.BitMask:
                         {
-                            editBitmask.Text = trigger.Signal;
+                            editBitmask.Text = trigger.Signal.StartsWith("0x", StringComparison.OrdinalIgnoreCase) ? trigger.Signal.Substring(2) : trigger.Signal;
                             break;
                         }
 
@@ -799,8 +799,9 @@ namespace DCT
             double i;
             // The new text is checked as if appended to the end, whatever the caret position. A
             // keystroke that would make the whole text unparsable is dropped, using the current
-            // culture's number format.
-            e.Handled = !double.TryParse(((TextBox)sender).Text + e.Text, out i);
+            // culture's number format, except a lone minus sign that starts a negative value.
+            string text = ((TextBox)sender).Text + e.Text;
+            e.Handled = !double.TryParse(text, out i) && text != CultureInfo.CurrentCulture.NumberFormat.NegativeSign;
         }
 
         private void editFaultTriggerID_PreviewTextInput(object sender, TextCompositionEventArgs e)
