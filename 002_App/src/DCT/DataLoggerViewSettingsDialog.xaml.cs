@@ -208,7 +208,8 @@ namespace DCT
                 Color color = EditColor(brushColor.Color);
                 btnLineColor.Background = new SolidColorBrush(color);
 
-                MonitorSignal ms = (comboLines.SelectedItem as ComboBoxItem).DataContext as MonitorSignal;
+                ComboBoxItem selectedItem = comboLines.SelectedItem as ComboBoxItem;
+                MonitorSignal ms = selectedItem != null ? selectedItem.DataContext as MonitorSignal : null;
 
                 if (ms != null)
                 {
