@@ -332,16 +332,19 @@ namespace DCT
 
                                 break;
                             case DriveModel.VFC_10100_E_BV_200:
-                                if (readAll)
+                                lock (this)
                                 {
-                                    m_drive.DriveCommunication.ReadMondeoDriveInfoValues(GetDriveInfos());
-                                    // Extra items of a non-STANDARD type are read only once, on
-                                    // the first full pass. Refresh cycles never touch them again.
-                                    m_drive.DriveCommunication.ReadReadMondeoExtraInfo(GetExtraDriveInfos());
-                                }
-                                else
-                                {
-                                    m_drive.DriveCommunication.ReadMondeoDriveInfoValues(GetDriveInfosForUpdate());
+                                    if (readAll)
+                                    {
+                                        m_drive.DriveCommunication.ReadMondeoDriveInfoValues(GetDriveInfos());
+                                        // Extra items of a non-STANDARD type are read only once, on
+                                        // the first full pass. Refresh cycles never touch them again.
+                                        m_drive.DriveCommunication.ReadReadMondeoExtraInfo(GetExtraDriveInfos());
+                                    }
+                                    else
+                                    {
+                                        m_drive.DriveCommunication.ReadMondeoDriveInfoValues(GetDriveInfosForUpdate());
+                                    }
                                 }
                                 break;
                         }
@@ -455,8 +458,8 @@ namespace DCT
                 if (this.m_updateThread != null)
                 {
                     // Abort is done under lock(this). The worker takes the same lock around each
-                    // Micro read, so a thread abort cannot land inside a ReadMicroDriveInfoValues
-                    // call. Mondeo reads do not take this lock and can be cut off mid-call.
+                    // Micro and Mondeo read, so a thread abort cannot land inside a drive read
+                    // call.
                     this.m_updateThread.Abort();
                 }
             }
