@@ -46,9 +46,8 @@ namespace DCT.LLP.Functionality.SubControls
                     if (convTable.IsVisible(values[i]))
                     {
                         string text = string.Empty;
-                        // The text is looked up by loop index, not by values[i], so entries only
-                        // line up while the table's values equal their positions.
-                        convTable.GetText(i, ref text);
+                        // The text is looked up by the entry's value, values[i].
+                        convTable.GetText(values[i], ref text);
                         cbi = new ComboBoxItem();
                         cbi.HorizontalContentAlignment = System.Windows.HorizontalAlignment.Left;
                         cbi.VerticalContentAlignment = System.Windows.VerticalAlignment.Center;
