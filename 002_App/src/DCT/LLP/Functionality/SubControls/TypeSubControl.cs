@@ -40,9 +40,8 @@ namespace DCT.LLP.Functionality.SubControls
                     if (convTable.IsVisible(values[i]))
                     {
                         string text = string.Empty;
-                        // As in the mode cell, the text is looked up by loop index, which holds
-                        // only while the table's values equal their positions.
-                        convTable.GetText(i, ref text);
+                        // The text is looked up by the entry's value.
+                        convTable.GetText(values[i], ref text);
                         cbi = new ComboBoxItem();
                         cbi.HorizontalContentAlignment = System.Windows.HorizontalAlignment.Left;
                         cbi.VerticalContentAlignment = System.Windows.VerticalAlignment.Center;
@@ -108,10 +107,12 @@ namespace DCT.LLP.Functionality.SubControls
         public override string GetTextForBlockText()
         {
             ConvPairTable convTable = null;
-            // Needs a conversion table here; when there is none, convTable stays null and the next
-            // lookup throws.
-            m_item.GetConvPairTable(ref convTable);
+            // Needs a conversion table here; when there is none, no text is shown.
             string update = string.Empty;
+            if (!m_item.GetConvPairTable(ref convTable))
+            {
+                return update;
+            }
             int itemIntValue = 0;
             int.TryParse(m_item.ItemValue, out itemIntValue);
             convTable.GetText(itemIntValue, ref update);
