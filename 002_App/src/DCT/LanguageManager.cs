@@ -300,7 +300,7 @@ namespace DCT
                 foreach (XmlNode parameterTextNode in node.ChildNodes)
                 {
                     // Contains matches the prefix anywhere in the ID, not only at the start.
-                    if (parameterTextNode.Attributes[m_IDAttributeName] != null && parameterTextNode.Attributes[m_IDAttributeName].Value.Contains(m_eventDefinitionIDprefix))
+                    if (parameterTextNode.Attributes != null && parameterTextNode.Attributes[m_IDAttributeName] != null && parameterTextNode.Attributes[m_IDAttributeName].Value.Contains(m_eventDefinitionIDprefix))
                     {
                         // The prefix is stripped to form the event key; for example
                         // "lang_text_event_LANG1" becomes "LANG1".
