@@ -340,8 +340,8 @@ namespace DCT {
 		void editInterval_TextChanged(object sender, TextChangedEventArgs e) {
 			if (editInterval == null)
 				return;
-			double i = double.NaN;
-			if (double.TryParse(editInterval.Text, out i) == false) {
+			int i;
+			if (int.TryParse(editInterval.Text, out i) == false) {
 				editInterval.Background = new SolidColorBrush(System.Windows.Media.Colors.Red);
 			} else {
 				editInterval.Background = new SolidColorBrush(System.Windows.Media.Colors.White);
@@ -523,6 +523,14 @@ namespace DCT {
 		/// Stores the dialog settings into the currently used monitor settings and view
 		/// </summary>
 		private bool StoreSettings() {
+			// The interval box is marked red while its text is not a whole number; nothing is
+			// stored until it is corrected.
+			int interval;
+			if (int.TryParse(editInterval.Text, out interval) == false) {
+				editInterval.Focus();
+				return false;
+			}
+
 			// The casts rely on these backgrounds always being SolidColorBrush instances, which
 			// the constructor and the colour click handlers set.
 			m_uiSettings.BackgroundColor = ((SolidColorBrush)btnBGColor.Background).Color;
@@ -564,9 +572,8 @@ namespace DCT {
 			MonitorSignal ms;
 
 			try {
-				// int.Parse throws on text like "2.5", and the catch makes the dialog stay open
-				// without a message. Values under 20 ask for confirmation only when the option is
-				// enabled.
+				// Text like "2.5" was refused at the start, before any setting was changed. Values
+				// under 20 ask for confirmation only when the option is enabled.
 				m_uiSettings.SampleInterval = int.Parse(editInterval.Text);
 				if (App.Options.MonitorOptions.ShowWarningIfSmallSamplingInterval && m_uiSettings.SampleInterval < 20) {
 					if (MessageBox.Show(App.Language.GetValueFromLanguageFileByID("lang_text_dct_monitor_0001"), App.Language.GetValueFromLanguageFileByID("lang_text_reporting_0006"), MessageBoxButton.YesNo, MessageBoxImage.Question) == MessageBoxResult.No) {
