@@ -192,6 +192,10 @@ namespace DCT.Monitoring
 					elapsed = (double)(QueryCounter() - startTicks) / (double)QueryFreq();
 				} while (View.SampleInterval > elapsed * 1000);
 
+				// A timer thread replaced by a newer Start ends here without ticking.
+				if (TheTimerThread != Thread.CurrentThread)
+					return;
+
 				// Restarted right after the wait ends, so time spent reading values is counted in
 				// the next interval.
 				startTicks = QueryCounter();
@@ -210,11 +214,15 @@ namespace DCT.Monitoring
 				// Wait, while checking stop event. Waits until "signal" by timer event or 20 second timeout
 				if (ReadValuesEvent.WaitOne(20000, false) == false)
 				{  // Timeout -> stop monitoring
+					if (TheThread != Thread.CurrentThread) // Replaced by a newer Start
+						return;
 					View.Dispatcher.Invoke(DispatcherPriority.Normal, new SampleTimerStopDelegate(View.ThreadStopMonitoring));
 					return;
 				}
 				else
 				{ // Try if some signals have changed
+					if (TheThread != Thread.CurrentThread) // Replaced by a newer Start
+						return;
 					// Checked only after a tick, so a signal change takes effect on the next
 					// sample.
 					if (SignalsChangedEvent.WaitOne(0, false) == true)
