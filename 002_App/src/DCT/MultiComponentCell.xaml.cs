@@ -350,7 +350,8 @@ namespace DCT
                 if (!Int32.TryParse(parentItemListObject.UnformattedValue, out currentItem))
                     return;
 
-                parentItemListObject.CPTable.GetText(currentItem, ref cpTableText);
+                if (parentItemListObject.CPTable != null)
+                    parentItemListObject.CPTable.GetText(currentItem, ref cpTableText);
 
                 if ((o as ComboBox).SelectedIndex == -1)
                     return;
