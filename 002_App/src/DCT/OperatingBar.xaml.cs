@@ -364,14 +364,19 @@ namespace DCT
            
             while (true)
             {
-                switch ( m_executeCommand )
+                // Only one pending command is held, and the latest one set wins. The pending
+                // command is taken here, so a command set by the UI during a write is kept.
+                Command command = m_executeCommand;
+                if (command != Command.NoCommand)
+                    m_executeCommand = Command.NoCommand;
+                switch ( command )
                 {
                     // Reset is sent as a pulse. The word with 0x04 set is held for 200 ms, then a
                     // word without the reset bit clears it again.
                     case Command.Reset:
                         GenerateAndWritePD(Command.Reset);
                         Thread.Sleep(200);
-                        GenerateAndWritePD(Command.NoCommand);
+                        GenerateAndWritePD(Command.Control);
                         break;
                     // While idle, the run flag is dropped whenever the drive does not report ready
                     // (0x02). This keeps the next word from carrying a stale run bit.
@@ -382,13 +387,10 @@ namespace DCT
                         }
                         break;
                     default:
-                        GenerateAndWritePD(m_executeCommand);
+                        GenerateAndWritePD(command);
                         break;
                 }
 
-                // Only one pending command is held, and the latest one set wins. A command set by
-                // the UI while a write is in progress is replaced here with NoCommand.
-                m_executeCommand = Command.NoCommand;
                 Thread.Sleep(1);
             }
         }
