@@ -395,7 +395,10 @@ namespace DCT
                         {
                             m_drive.SetWorkingStatus(Drive.WorkingStatusSource.TAB_WINDOW, m_languageManager.GetValueFromLanguageFileByID("lang_text_dct_parameter_0015"), true);
                             UploadSelected();
-                            m_workerState = WorkerState.Idle;
+                            if (m_workerState == WorkerState.UploadSelected)
+                            {
+                                m_workerState = WorkerState.Idle;
+                            }
                             break;
                         }
 
@@ -579,7 +582,10 @@ namespace DCT
                         {
                             m_drive.SetWorkingStatus(Drive.WorkingStatusSource.TAB_WINDOW, m_languageManager.GetValueFromLanguageFileByID("lang_text_dct_parameter_0019"), true);
                             UploadAll();
-                            m_workerState = WorkerState.Idle;
+                            if (m_workerState == WorkerState.UploadAll)
+                            {
+                                m_workerState = WorkerState.Idle;
+                            }
                             break;
                         }
 
@@ -1887,13 +1893,12 @@ namespace DCT
 				// refused.
 				e.Effects = DragDropEffects.None;
 
-				object data = e.Data.GetData(typeof(object));
-				if (data is List<ItemListObject>)
+				if (e.Data.GetDataPresent(typeof(List<ItemListObject>)))
 				{
 					e.Effects = DragDropEffects.Link;
 					e.Handled = true;
 				}
-				else if (data is string)
+				else if (e.Data.GetDataPresent(typeof(string)))
 				{
 					e.Effects = DragDropEffects.Copy;
 					e.Handled = true;
