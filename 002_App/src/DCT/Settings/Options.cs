@@ -811,11 +811,11 @@ namespace DCT.Settings
         /// <returns></returns>
         public bool NextVisibleColumn(out ColumnOption tableColumn)
         {
-            // Walks positions 0..Count-1 and keeps its place in m_actualIndex between calls, so
-            // callers loop "while (NextVisibleColumn(out c))" to get the visible active columns in
-            // Index order. With the default columns (indices 0, 1, 2, 8 and Count = 4) only
-            // indices 0..3 are checked, so the Reset column at index 8 is never returned.
-            while (m_actualIndex < TableColumns.Count)
+            // Walks index values 0 up to the highest column Index and keeps its place in
+            // m_actualIndex between calls, so callers loop "while (NextVisibleColumn(out c))" to
+            // get the visible active columns in Index order. With the default columns (indices
+            // 0, 1, 2, 8) indices 0..8 are checked, so the Reset column at index 8 is returned.
+            while (TableColumns.Any(c => c.Index >= m_actualIndex))
             {
                 // serch table column with the actual index
                 ColumnOption findTableColumn = null;
