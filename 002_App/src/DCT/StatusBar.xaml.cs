@@ -379,21 +379,21 @@ namespace DCT
                 // forward once per new fault, not on every refresh.
                 if (isFault == 2)
                 {
-                    // This branch indexes DriveWindows by m_drive, not by the drive argument, and
-                    // assumes an entry for it exists.
-                    if (window.ShowFaultDiagnosticsWindow && !m_faultOn && drive.CommunicationSettings.Model == DriveModel.Neptune)
+                    // This branch indexes DriveWindows by the drive argument and only when an
+                    // entry for it exists.
+                    if (window.ShowFaultDiagnosticsWindow && !m_faultOn && drive.CommunicationSettings.Model == DriveModel.Neptune && window.WindowManager.DriveWindows.ContainsKey(drive))
                     {
                         // Active Fault
-                        if (window.WindowManager.DriveWindows[m_drive].FaultDiagnostics == null)
+                        if (window.WindowManager.DriveWindows[drive].FaultDiagnostics == null)
                         {
                             // Display the window if it does not exist, else we do not care
-                            window.WindowManager.DriveWindows[m_drive].CreateFaultDiagnosticsView();
+                            window.WindowManager.DriveWindows[drive].CreateFaultDiagnosticsView();
                             window.ApplyFaultDiagnosticsSettings();
                         }
                         else
                         {
                             // Else we move the pointer to the window
-                            window.WindowManager.DriveWindows[m_drive].FaultDiagnostics.BringToScreen();
+                            window.WindowManager.DriveWindows[drive].FaultDiagnostics.BringToScreen();
                         }
                     }
                     m_faultOn = true;
@@ -438,6 +438,7 @@ namespace DCT
                 MotorDirection.Text = App.Language.GetValueFromLanguageFileByID("lang_text_dct_0075");
                 ReadyLed.Fill = StatusGreyLed;
                 RunLed.Fill = StatusGreyLed;
+                m_faultOn = false;
                 FaultLed.Fill = StatusGreyLed;
                 AlarmLed.Fill = StatusGreyLed;
                 DataLoggerLed.Fill = StatusGreyLed;
