@@ -183,7 +183,7 @@ namespace DCT
             {
                 if (m_IsMouseDown)
                 {
-                    System.Windows.DragDropEffects allowedEffects = System.Windows.DragDropEffects.Move | System.Windows.DragDropEffects.Link;
+                    System.Windows.DragDropEffects allowedEffects = System.Windows.DragDropEffects.Move | System.Windows.DragDropEffects.Link | System.Windows.DragDropEffects.Copy;
                     MainWindow3 main = System.Windows.Application.Current.MainWindow as MainWindow3;
                     if (main.WindowManager.DriveWindows[drivePerTab].Monitors.Count > 0)
                     {
