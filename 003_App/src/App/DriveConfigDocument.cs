@@ -234,10 +234,12 @@ namespace App
             string strTemp;
             XmlNode oNode;
 
-            // The path uses the numeric IDs as element names, for example "ROOT/3/12/5". XML names
-            // cannot start with a digit, so this lookup finds nothing in documents built here.
-            // AppendChild on the null result then throws.
-            strTemp = sXMLTAG_ROOT + "/" + oItemGroup.Module.ToString() + "/" + oItemGroup.Table.ToString() + "/" + oItemGroup.Row.ToString();
+            // The path selects the first ItemGroup under ROOT whose Module, Table and Row
+            // attributes match the group's IDs. If no such group was written, the result is null.
+            strTemp = sXMLTAG_ROOT + "//" + sXMLTAG_ITEMGROUP
+                    + "[@" + sXMLTAG_CONVPAIRTABLE_TYPE_MODUL + "='" + oItemGroup.Module.ToString() + "'"
+                    + " and @" + sXMLTAG_CONVPAIRTABLE_TYPE_TABLE + "='" + oItemGroup.Table.ToString() + "'"
+                    + " and @" + sXMLTAG_CONVPAIRTABLE_TYPE_ROW + "='" + oItemGroup.Row.ToString() + "']";
 
             oNode   = m_oXmlDoc.SelectSingleNode(strTemp);
 
@@ -814,9 +816,18 @@ namespace App
             XmlNode item2AppendItem2NameChild = item2.AppendChild(item2name);
 
             XmlElement item2Value = m_oXmlDoc.CreateElement(sXMLTAG_ATTRIBUTEVALUE_TYPE_VALUE);
-            // Value.ToString() throws when Value is null. Unlike WriteItemAttribute, byte arrays
-            // are not hex-encoded here, so they are written as their type name.
-            XmlText item2valueChild = m_oXmlDoc.CreateTextNode(realItem.Value.ToString());
+            // A null value is written as empty text. Byte arrays are hex-encoded with the
+            // "Byte[]:" prefix, as in WriteItemAttribute.
+            string strFieldValue = "";
+            if (realItem.Value is byte[])
+            {
+                strFieldValue = BYTE_ARR + BitConverter.ToString((byte[])realItem.Value).Replace("-", "");
+            }
+            else if (realItem.Value != null)
+            {
+                strFieldValue = realItem.Value.ToString();
+            }
+            XmlText item2valueChild = m_oXmlDoc.CreateTextNode(strFieldValue);
 
             XmlNode item2ValueAppendChild = item2Value.AppendChild(item2valueChild);
             XmlNode item2AppendItem2ValueChild = item2.AppendChild(item2Value);
@@ -877,7 +888,10 @@ namespace App
 
         public void AddItemAttribute(GalbeVan.Item oDctItem, GalbeVan.ItemAttribute oItem)
         {
-            string strNode = sXMLTAG_ROOT + "/" + oDctItem.Module.ToString() + "/" + oDctItem.Table.ToString() + "/" + oDctItem.Row.ToString();
+            string strNode = sXMLTAG_ROOT + "//" + sXMLTAG_ITEM
+                           + "[@" + sXMLTAG_CONVPAIRTABLE_TYPE_MODUL + "='" + oDctItem.Module.ToString() + "'"
+                           + " and @" + sXMLTAG_CONVPAIRTABLE_TYPE_TABLE + "='" + oDctItem.Table.ToString() + "'"
+                           + " and @" + sXMLTAG_CONVPAIRTABLE_TYPE_ROW + "='" + oDctItem.Row.ToString() + "']";
 
             XmlNode node = m_oXmlDoc.SelectSingleNode(strNode);
 
@@ -928,15 +942,15 @@ namespace App
             }
 
             // If the parent is neither an ItemGroup nor an Item, the path has an empty step
-            // between "ROOT/" and the module. SelectSingleNode then throws an XPath exception.
-            string strCompleteXPath = sXMLTAG_ROOT + "/" + strXPath + "/"
-                                    + oDctItemAttribute.Parent.Module.ToString () + "/"
-                                    + oDctItemAttribute.Parent.Table.ToString  () + "/"
-                                    + oDctItemAttribute.Parent.Row.ToString    () + "/" +  sXMLTAG_ITEMATTRIBUTE + "/"
-                                    + oDctItemAttribute.Module.ToString () + "/"
-                                    + oDctItemAttribute.Table.ToString  () + "/"
-                                    + oDctItemAttribute.Row.ToString    () + "/" + sXMLTAG_ATTRIBUTEVALUE + "/"
-                                    + oDctItemAttribute.Name;
+            // before the parent's ID filter. SelectSingleNode then throws an XPath exception.
+            string strCompleteXPath = sXMLTAG_ROOT + "//" + strXPath
+                                    + "[@" + sXMLTAG_CONVPAIRTABLE_TYPE_MODUL + "='" + oDctItemAttribute.Parent.Module.ToString () + "'"
+                                    + " and @" + sXMLTAG_CONVPAIRTABLE_TYPE_TABLE + "='" + oDctItemAttribute.Parent.Table.ToString  () + "'"
+                                    + " and @" + sXMLTAG_CONVPAIRTABLE_TYPE_ROW + "='" + oDctItemAttribute.Parent.Row.ToString    () + "']/" + sXMLTAG_ITEMATTRIBUTE
+                                    + "[@" + sXMLTAG_CONVPAIRTABLE_TYPE_MODUL + "='" + oDctItemAttribute.Module.ToString () + "'"
+                                    + " and @" + sXMLTAG_CONVPAIRTABLE_TYPE_TABLE + "='" + oDctItemAttribute.Table.ToString  () + "'"
+                                    + " and @" + sXMLTAG_CONVPAIRTABLE_TYPE_ROW + "='" + oDctItemAttribute.Row.ToString    () + "'"
+                                    + " and " + sXMLTAG_ATTRIBUTEVALUE_TYPE_NAME + "='" + oDctItemAttribute.Name + "']";
 
             XmlNode _XMLNodeAttribute = m_oXmlDoc.SelectSingleNode(strCompleteXPath);
 
