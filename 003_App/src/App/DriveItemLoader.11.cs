@@ -154,7 +154,7 @@ namespace App
                 byte length = 5;
                 if (!((DataSource)protocol).TryReadBlock(deviceAddress, index, subIndex, ref  data, ref length))
                 {
-                    commFailed = false;
+                    commFailed = true;
                     return false;
                 }
 
@@ -167,7 +167,7 @@ namespace App
                 WriteLog(new LogEntry("SDT Communication Manager :" + "SDT communication error" + ":" + err.Message, drive.DriveName, LogEntry.LogLevel.SDT_COM_ERROR));
             }
 
-            commFailed = false;
+            commFailed = true;
             return false;
         }
         public bool TryReadParameter(ref byte length, ref byte[] data)
@@ -323,6 +323,7 @@ namespace App
 
                 // Slots 0x10 to 0x19 are all mapped to 0xFF before the cache lookup, so they share
                 // one cache key.
+                int driveslot = slot;
                 if ((slot >= 0x10) && (slot <= 0x19))
                 {
                     slot = 0xFF;
@@ -336,19 +337,18 @@ namespace App
                 else
                 {
                     int drivenumber = 21;
-                    int driveslot = slot;
                     int tiltySlotNum = 107;
                     int tiltyindex = 2;
                     // The name index defaults to slot - 16. For example, slot 0x20 (32) gives 16.
                     int tiltydataindex_from = slot - 16;
 
-                    // driveslot is copied after the 0xFF remap, so this branch cannot be taken for
+                    // driveslot is copied before the 0xFF remap, so this branch is taken for
                     // a remapped slot.
                     if ((driveslot >= 0x10) && (driveslot <= 0x19))
                     {
                         drivenumber = 31;
                         tiltySlotNum = 109;
-                        tiltydataindex_from = 25 - slot;
+                        tiltydataindex_from = 25 - driveslot;
                     }
 
 
