@@ -192,9 +192,11 @@ namespace App
                     List<DriveVariable> items = itemAttributes.Select(x => ToObjectAddress(x)).ToList();
                     if (!protocol.ReadValue(items, out IECtypes, out byteValues))
                     {
-                        // Runs only when the batch read fails; the per-item reads append to the
-                        // lists that batch read returned, so the counts still have to match
+                        // Runs only when the batch read fails; the per-item reads fill new
+                        // lists, so the counts still have to match
                         // items.Count, checked below, before any value is assigned.
+                        IECtypes = new List<IECDataTypes>();
+                        byteValues = new List<byte[]>();
                         foreach (DriveVariable item in items)
                         {
                             List<IECDataTypes> singleType;
