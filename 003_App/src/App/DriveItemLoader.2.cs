@@ -308,8 +308,7 @@ namespace App
             if (rows != null)
             {
                 int index = 0;
-                // Rows are taken in steps of two, so with 6 rows the entries at positions 1, 3 and
-                // 5 are read and the rows in between are skipped.
+                // Rows are taken one at a time, so every row of the table is read.
                 while (index < rows.Rows.Count)
                 {
                     // ReadEntryAt expects a one-based row, so index 0 is passed as row 1.
@@ -320,7 +319,7 @@ namespace App
                     {
                         entries.Add(entry);
                     }
-                    index += 2;
+                    index += 1;
                 }
             }
             return entries;
