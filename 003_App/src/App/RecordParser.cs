@@ -597,7 +597,7 @@ namespace App
                 {
                     value = padCharacter + value;
 
-                    if (value.Length == startPosition)
+                    if (value.Length >= startPosition)
                         break;
                 }
             }
