@@ -44,18 +44,22 @@ namespace App
                
 
         /// <summary>
-        /// Locks this group then the target; two threads comparing a and b in opposite order can
-        /// block each other.
+        /// Copies the target's entries under its lock, then compares under this group's lock, so
+        /// only one lock is held at a time.
         /// </summary>
         public bool IsSameAs(SettingsBase target)
         {
+            Dictionary<string, LocalizedValue> other;
+            lock (target.entries)
+            {
+                other = new Dictionary<string, LocalizedValue>(target.entries);
+            }
             lock (entries)
             {
-                lock (target.entries)
                 {
                     // Count is checked first, so groups with different key sets of the same size
                     // still reach the loop.
-                    if (this.entries.Count != target.entries.Count)  //Quando o número de itens no dicionatio é diferente encerramos o teste
+                    if (this.entries.Count != other.Count)  //Quando o número de itens no dicionatio é diferente encerramos o teste
                         return false;
 
                     foreach (string key in entries.Keys)
@@ -64,7 +68,8 @@ namespace App
                         // reads as empty there.
                         if (this.GetEntry(key).Comparable)
                         {
-                            if (!this.GetEntry(key).Value.Equals(target.GetEntry(key).Value))
+                            LocalizedValue otherEntry = other.ContainsKey(key) ? other[key] : new LocalizedValue(string.Empty,string.Empty,false);
+                            if (!this.GetEntry(key).Value.Equals(otherEntry.Value))
                                 return false;
                         }
                     }
