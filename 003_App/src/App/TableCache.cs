@@ -154,10 +154,10 @@ public class TableCache : IItemRepository {
                         }
                     }
                 }
-                // This pass runs with an empty link when no header row matched. Rows whose link
-                // value is also empty then receive this description too.
+                // This pass is skipped when no header row matched or the link is empty, so rows
+                // without a link value do not receive this description.
                 foreach (DataRow linkedRow in headerTable.Rows) {
-                    if (link == linkedRow[StringResources.ReadString(18009)].ToString()) {
+                    if (link != "" && link == linkedRow[StringResources.ReadString(18009)].ToString()) {
                         linkedControlId = System.Convert.ToInt32(linkedRow[StringResources.ReadString(4830)].ToString());
                         linkedTargetId = System.Convert.ToInt32(linkedRow[StringResources.ReadString(4855)].ToString());
                         if (!Tables.ContainsKey((linkedControlId << ResourceReader.ReadInt32(11553)) + linkedTargetId)) {
@@ -255,8 +255,7 @@ public class TableCache : IItemRepository {
                 if (label == "") {
                     break;
                 }
-                // If the type read fails, the index does not advance. The next iteration then
-                // reads the same label again.
+                // If the type read fails, the loop stops.
                 if (packageSource.c855bd846e8bce5c6993632b68abed196(sourceId, controlId, targetId, ResourceReader.ReadInt32(11645), System.Convert.ToString(index + ResourceReader.ReadInt32(11649)), ref dataType)) {
                     if (dataType == "") {
                         dataType = StringResources.ReadString(369);
@@ -275,6 +274,9 @@ public class TableCache : IItemRepository {
                     label = string.Empty;
                     dataType = StringResources.ReadString(369);
                     recordLength = ResourceReader.ReadInt32(11657);
+                }
+                else {
+                    break;
                 }
             }
             string tableName = string.Empty;
@@ -466,12 +468,12 @@ public class TableCache : IItemRepository {
                     if (entry.File is VBNFile) {
                         // rowNumber is shifted by a constant to become a row index. The count
                         // check compares against that shifted value.
-                        if (((VBNFile) entry.File).AsDataTable.Rows.Count >= rowNumber - ResourceReader.ReadInt32(11925)) {
+                        if (((VBNFile) entry.File).AsDataTable.Rows.Count > rowNumber - ResourceReader.ReadInt32(11925)) {
                             return ((VBNFile) entry.File).AsDataTable.Rows[rowNumber - ResourceReader.ReadInt32(11929)];
                         }
                     }
                     if (entry.File is VDBFile) {
-                        if (((VDBFile) entry.File).FileContent.Tables[tableName].Rows.Count >= rowNumber - ResourceReader.ReadInt32(11933)) {
+                        if (((VDBFile) entry.File).FileContent.Tables[tableName].Rows.Count > rowNumber - ResourceReader.ReadInt32(11933)) {
                             return ((VDBFile) entry.File).FileContent.Tables[tableName].Rows[rowNumber - ResourceReader.ReadInt32(11937)];
                         }
                     }
