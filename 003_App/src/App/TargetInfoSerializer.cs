@@ -260,9 +260,11 @@ namespace App
 						myVersionInfoMondeo.StringSetting05 = oAttr.Value;
 						break;
 					case NodeNames.SWPackageID:
+						myVersionInfoMicro.Heading = oAttr.Value;
 						myVersionInfoMondeo.StringSetting01 = oAttr.Value;
 						break;
 					case NodeNames.SWPackageVersion:
+						myVersionInfoMicro.Footer = oAttr.Value;
 						myVersionInfoMondeo.StringSetting02 = oAttr.Value;
 						break;
 					case NodeNames.APISWID:
