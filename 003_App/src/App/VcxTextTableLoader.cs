@@ -64,9 +64,12 @@ namespace App
                                     }
                                 }
                             }
-                            // Skips the English check below, so when the current language is 0,
-                            // the English fallback is never filled from this package.
-                            continue;
+                            // Skips the English check below unless the current language is 0, so
+                            // the English fallback is still filled from this package.
+                            if ((int)CurrentLanguage != 0)
+                            {
+                                continue;
+                            }
                         }
                         // English package "lang-0", read every time as the fallback with its own
                         // table name "TextViewNormalEn".
