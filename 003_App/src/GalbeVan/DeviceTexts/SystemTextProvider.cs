@@ -73,7 +73,7 @@ namespace GalbeVan.DeviceTexts
 								}
 							}
 						}
-						else if (s is VCXPackage && s.Path.Equals(langPrefix + (int)_defaultLanguage))
+						if (s is VCXPackage && s.Path.Equals(langPrefix + (int)_defaultLanguage))
 						{
 							foreach (VCXFileSystemElement f in s.Children)
 							{
