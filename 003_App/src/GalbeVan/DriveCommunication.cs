@@ -1940,7 +1940,7 @@ namespace GalbeVan
 		/// <param name="moduleID">ID of table where the item is.</param>
 		/// <param name="tableID">ID of table where the item is.</param>
 		/// <param name="rowID">ID of table where the item is.</param>
-		/// <param name="circularCounter">Circualr loop counter. (currently not used)</param>
+		/// <param name="circularCounter">Circualr loop counter.</param>
 		/// <param name="name">Name of the attribute.</param>
 		/// <param name="UseStoredInfo">Determines if informaion is collected from the drive
 		/// or locally stored memory.</param>
@@ -2099,7 +2099,7 @@ namespace GalbeVan
 
 				// try again
 				return FindCorrectAttributeValue(ref attribute, Convert.ToInt32(module), Convert.ToInt32(table),
-													Convert.ToInt32(var), name, circularCounter++, UseStoredInfo, sessionID);
+													Convert.ToInt32(var), name, circularCounter + 1, UseStoredInfo, sessionID);
 			}
 			catch (Exception e)
 			{
