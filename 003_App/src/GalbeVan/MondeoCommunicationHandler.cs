@@ -277,6 +277,8 @@ namespace GalbeVan
 
                         size = 0;
                     }
+                    else
+                        break;
                 }
 
                 string tableName = string.Empty;
