@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using RendaNia.EventReporting;
 
 namespace GalbeVan.VCXHandling
@@ -105,7 +106,7 @@ namespace GalbeVan.VCXHandling
             {
                 scale = scale.Replace("#", "");
                 
-                double.TryParse(scale, out result);
+                double.TryParse(scale, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out result);
                 
             }
 
