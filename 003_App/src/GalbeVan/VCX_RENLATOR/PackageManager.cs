@@ -317,7 +317,7 @@ namespace GalbeVan.VCX_RENLATOR
         }
 
         /// <summary>
-        /// Only new or changed files are parsed. A file that cannot be parsed is deleted from disk
+        /// Only new or changed files are parsed. A user file that cannot be parsed is deleted from disk
         /// so it is not retried on every scan.
         /// </summary>
         private static List<DriveFileInfo> RebuildAndSaveRENLATORInfos(List<FileInfo> files, List<DriveFileInfo> infos)
@@ -337,6 +337,7 @@ namespace GalbeVan.VCX_RENLATOR
                 catch (Exception ex)
                 {
                     Console.WriteLine("Error handling file!" + ex.Message);
+                    if (!(ex is IOException) && !(ex is UnauthorizedAccessException) && !m_supportFileLocation.Equals(FI.DirectoryName))
                     try
                     {
                         File.Delete(FI.FullName);
