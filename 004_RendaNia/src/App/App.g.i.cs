@@ -76,7 +76,7 @@ namespace App {
                 
                 bitmap.BeginInit();
                 
-                bitmap.UriSource = new System.Uri(filePath);
+                bitmap.UriSource = new System.Uri(System.IO.Path.GetFullPath(filePath));
                 
                 bitmap.EndInit();
                 
@@ -97,7 +97,7 @@ namespace App {
                 
                 bitmap.BeginInit();
                 
-                bitmap.UriSource = new System.Uri(filePath);
+                bitmap.UriSource = new System.Uri(System.IO.Path.GetFullPath(filePath));
                 
                 bitmap.EndInit();
                 
