@@ -115,7 +115,7 @@ namespace App
                 return;
             }
             // ActualWidth is read before Width is set to 0, otherwise the cached value would be 0.
-            this.cachedWidth = base.ActualWidth;
+            this.cachedWidth = base.ActualWidth > 0.0 ? base.ActualWidth : base.Width;
             base.Width = 0.0;
             return;
         }
