@@ -164,14 +164,18 @@ namespace App
             }
         }
         /// <summary>
-        /// Writes each entry under the shared name prefix plus its position, 0 first. Values beyond
-        /// the current count are not deleted; saving 3 entries over 5 older ones leaves suffixes 3
-        /// and 4 in place.
+        /// Writes each entry under the shared name prefix plus its position, 0 first. All older
+        /// values are deleted first, so saving 3 entries over 5 older ones leaves only suffixes 0
+        /// to 2.
         /// </summary>
         private void SavePrimaryItems()
         {
             try
             {
+                foreach (string oldName in primaryKey.GetValueNames())
+                {
+                    primaryKey.DeleteValue(oldName, false);
+                }
                 int index = 0;
                 foreach (string item in primaryItems)
                 {
@@ -193,6 +197,10 @@ namespace App
                 {
                     secondaryKey.SetValue("c176ed200ce21b63fa446bea8e4b35e1b" + index.ToString(), item);
                     index += 1;
+                }
+                for (; index < maxItems; index += 1)
+                {
+                    secondaryKey.DeleteValue("c176ed200ce21b63fa446bea8e4b35e1b" + index.ToString(), false);
                 }
             }
             catch (Exception ex)
