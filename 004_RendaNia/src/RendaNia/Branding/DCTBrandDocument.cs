@@ -327,7 +327,7 @@ namespace RendaNia.Branding
 			Window window = null;
 			Option option = null;
 			window = new Window("monitor_settings");
-			option = new Option("icon", "monitor_settings_icon");
+			option = new Option("icon", "monitoring_settings_icon");
 			window.AddElement(option);
 			return window;
 		}
