@@ -373,14 +373,14 @@ namespace RendaNia.EventReporting
             {
                 // A bare file name is made relative to the current directory so that it has a
                 // directory part to split off.
-                if(!m_path.Contains(@"\"))
+                if(!m_path.Contains(@"\") && !m_path.Contains("/"))
                 {
                     m_path = @".\" + m_path;
                 }
 
-                // Only backslashes are treated as separators, so a path that uses forward slashes
-                // alone is split at the prefix added above.
-                int lastSlash = m_path.LastIndexOf(@"\");
+                // Both backslashes and forward slashes are treated as separators, so the last one
+                // of either kind splits off the directory part.
+                int lastSlash = m_path.LastIndexOfAny(new char[] { '\\', '/' });
                 string dir = m_path.Substring(0, lastSlash);
                 if (!Directory.Exists(dir))
                 {
