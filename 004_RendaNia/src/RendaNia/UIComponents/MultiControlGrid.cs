@@ -219,6 +219,8 @@ namespace RendaNia.UIComponents
             m_comboBox.MinWidth = SUB_CONTROL_MIN_WIDTH;
             m_comboBox.Style = comboBoxStyle;
             m_comboBox.KeyDown +=new KeyEventHandler(m_comboBox_KeyDown);
+            m_comboBox.SelectionChanged +=new SelectionChangedEventHandler(m_comboBox_SelectionChanged);
+            m_comboBox.LostFocus +=new RoutedEventHandler(m_comboBox_LostFocus);
             m_grid.Children.Add(m_comboBox);
         }
 
@@ -395,6 +397,8 @@ namespace RendaNia.UIComponents
         private void m_comboBox_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
             if (m_initializing) { e.Handled = true; return; }
+            // A selection set in code while the combo box is not the open editor saves nothing.
+            if (CurrentControl != SubControls.ComboBox) { return; }
             ChangeControl(SubControls.TextBlock);
             Save();
         }
@@ -419,6 +423,9 @@ namespace RendaNia.UIComponents
         private void m_comboBox_LostFocus(object sender, RoutedEventArgs e)
         {
             if (m_initializing) { e.Handled = true; return; }
+            // Focus moving into the drop-down, or leaving after the editor already closed, saves
+            // nothing.
+            if (CurrentControl != SubControls.ComboBox || m_comboBox.IsKeyboardFocusWithin) { return; }
             ChangeControl(SubControls.TextBlock);
             Save();
         }
