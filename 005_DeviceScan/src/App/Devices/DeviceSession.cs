@@ -48,11 +48,11 @@ namespace App.Devices
 					// default and the result is false.
 					if (list.Count > 133)
 					{
-						// The buffer is seven bytes shorter than the reply, and only every third
-						// index from 2 is filled, each from the reply byte one position later;
-						// other indices stay zero.
+						// The buffer is seven bytes shorter than the reply, and every index is
+						// filled from the reply byte one position later; the first reply byte is
+						// not part of the record.
 						byte[] array = new byte[-7 + list.Count];
-						for (int i = 2; i < array.Length; i += 3)
+						for (int i = 0; i < array.Length; i++)
 						{
 							array[i] = list.ElementAt(i + 1);
 						}
