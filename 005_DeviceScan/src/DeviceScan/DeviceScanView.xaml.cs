@@ -349,6 +349,7 @@ namespace DeviceScan
 					if ((target.Connection.InBootMode && this.AllowSelectingDevicesInBootMode) || !target.Connection.InBootMode)
 					{
 						//Remove Connection to the target if chosen
+						lock (m_PortList)
 						foreach (Connection connection in m_PortList)
 						{
 							if (connection == target.Connection)
@@ -431,9 +432,9 @@ namespace DeviceScan
 							connection.Opened = false;
 							bool inBootMode;
 							connection.Device = Utils.GetCurrentDevice(port, out inBootMode);
-							// Only ports whose device reports boot mode get a data link and
-							// protocol detector here. Other ports are not added to m_PortList, so
-							// this loop does not list them.
+							// inBootMode is true when the port could be opened; such a port gets a
+							// data link and protocol detector here and is added to m_PortList. The
+							// detector then tells boot mode from a normal drive.
 							if (inBootMode)
 							{
 								connection.Type = Connection.ConnectionType.Serial;
@@ -527,6 +528,7 @@ namespace DeviceScan
 				#region Check identification
 				// Only connections not yet Opened are examined. Setting Opened after a row is
 				// queued makes each connection produce its row once per scan.
+				lock (m_PortList)
 				for (int i = 0; i < m_PortList.Count; i++)
 				{
 					Connection connection = m_PortList[i];
@@ -658,22 +660,14 @@ namespace DeviceScan
 		#region methods
 		/// <summary>
 		/// NaN makes each column autosize to its content. It is reapplied after every added row so
-		/// widths follow the new data. The indices assume all twelve columns are present.
+		/// widths follow the new data. Every column still present is reset.
 		/// </summary>
 		private void DataLoadedInvoke()
 		{
-			((GridView)m_TargetView.View).Columns[0].Width = double.NaN;
-			((GridView)m_TargetView.View).Columns[1].Width = double.NaN;
-			((GridView)m_TargetView.View).Columns[2].Width = double.NaN;
-			((GridView)m_TargetView.View).Columns[3].Width = double.NaN;
-			((GridView)m_TargetView.View).Columns[4].Width = double.NaN;
-			((GridView)m_TargetView.View).Columns[5].Width = double.NaN;
-			((GridView)m_TargetView.View).Columns[6].Width = double.NaN;
-			((GridView)m_TargetView.View).Columns[7].Width = double.NaN;
-			((GridView)m_TargetView.View).Columns[8].Width = double.NaN;
-			((GridView)m_TargetView.View).Columns[9].Width = double.NaN;
-			((GridView)m_TargetView.View).Columns[10].Width = double.NaN;
-			((GridView)m_TargetView.View).Columns[11].Width = double.NaN;
+			foreach (GridViewColumn column in ((GridView)m_TargetView.View).Columns)
+			{
+				column.Width = double.NaN;
+			}
 		}
 
 		/// <summary>
@@ -682,16 +676,15 @@ namespace DeviceScan
 		/// <param name="columns">The specified columns</param>
 		private void SetVisibilityOfColumns(VisibleColumns columns)
 		{
-			// Each removal shifts later columns left. For example, after index 2 is removed, index
-			// 3 is the column that was "Brand" in the markup, not "Drive type". Later indices
-			// therefore refer to the shifted positions.
+			// Each removal shifts later columns left. Columns are therefore removed from the
+			// highest index down, so every index still refers to its position in the markup.
 			if (columns == null) { return; }
-			if (!columns.DriveName) { bool result = ((GridView)m_TargetView.View).Columns.Remove(((GridView)m_TargetView.View).Columns[2]); }
-			if (!columns.DriveType) { bool result = ((GridView)m_TargetView.View).Columns.Remove(((GridView)m_TargetView.View).Columns[3]); }
-			if (!columns.Brand) { bool result = ((GridView)m_TargetView.View).Columns.Remove(((GridView)m_TargetView.View).Columns[4]); }
-			if (!columns.Media) { bool result = ((GridView)m_TargetView.View).Columns.Remove(((GridView)m_TargetView.View).Columns[5]); }
-			if (!columns.Port) { bool result = ((GridView)m_TargetView.View).Columns.Remove(((GridView)m_TargetView.View).Columns[6]); }
 			if (!columns.Device) { bool result = ((GridView)m_TargetView.View).Columns.Remove(((GridView)m_TargetView.View).Columns[7]); }
+			if (!columns.Port) { bool result = ((GridView)m_TargetView.View).Columns.Remove(((GridView)m_TargetView.View).Columns[6]); }
+			if (!columns.Media) { bool result = ((GridView)m_TargetView.View).Columns.Remove(((GridView)m_TargetView.View).Columns[5]); }
+			if (!columns.Brand) { bool result = ((GridView)m_TargetView.View).Columns.Remove(((GridView)m_TargetView.View).Columns[4]); }
+			if (!columns.DriveType) { bool result = ((GridView)m_TargetView.View).Columns.Remove(((GridView)m_TargetView.View).Columns[3]); }
+			if (!columns.DriveName) { bool result = ((GridView)m_TargetView.View).Columns.Remove(((GridView)m_TargetView.View).Columns[2]); }
 		}
 
 		/// <summary>
