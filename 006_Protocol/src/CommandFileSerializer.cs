@@ -701,6 +701,19 @@ namespace Protocol
             return sResult;
         }
 
+        private string requestValueToString(Request cmd)
+        {
+            if (cmd.IsMulti && cmd.Keys != null)
+            {
+                string[] aParts = new string[cmd.Keys.Length];
+                for (int i = 0; i < cmd.Keys.Length; i++)
+                    aParts[i] = cmd.Keys[i].ToString("X");
+                return string.Join(PackedStringTable.ReadString(1220), aParts);
+            }
+
+            return cmd.Cas.ToString("X");
+        }
+
         private void createXmlRoot(ref XmlTextWriter xmlw)
         {
             try
@@ -726,10 +739,10 @@ namespace Protocol
                 xmlw.WriteStartElement(PackedStringTable.ReadString(2605), PackedStringTable.ReadString(1394), null);
 
                 ushort iAddress = prop.Address;
-                xmlw.WriteAttributeString(PackedStringTable.ReadString(903), iAddress.ToString());
+                xmlw.WriteAttributeString(PackedStringTable.ReadString(903), iAddress.ToString("X"));
 
                 ushort iBodySize = prop.BodySize;
-                xmlw.WriteAttributeString(PackedStringTable.ReadString(2108), iBodySize.ToString());
+                xmlw.WriteAttributeString(PackedStringTable.ReadString(2108), iBodySize.ToString("X"));
 
                 IECTypeConverter typeConverter = new IECTypeConverter();
                 ushort iKind = prop.Kind;
@@ -949,15 +962,9 @@ namespace Protocol
                     xmlwr.WriteStartElement(PackedStringTable.ReadString(2605), PackedStringTable.ReadString(3180), PackedStringTable.ReadString(2610));
                     xmlwr.WriteAttributeString(PackedStringTable.ReadString(894), PackedStringTable.ReadString(1011));
 
-                    string sValue = string.Empty;
-
-                    // The value attribute holds the decimal address of the record's parent, or an
-                    // empty string for a top-level record.
-                    if (cm2send.Record.Parent != null)
-                    {
-                        ushort iParent = cm2send.Record.Parent.Address;
-                        sValue = iParent.ToString();
-                    }
+                    // The value attribute holds the response key or keys in hex, as parseProperty
+                    // reads them.
+                    string sValue = requestValueToString(cm2send);
 
                     xmlwr.WriteAttributeString(PackedStringTable.ReadString(903), sValue);
 
@@ -994,13 +1001,7 @@ namespace Protocol
                     xmlwr.WriteStartElement(PackedStringTable.ReadString(2605), PackedStringTable.ReadString(3180), PackedStringTable.ReadString(2610));
                     xmlwr.WriteAttributeString(PackedStringTable.ReadString(894), PackedStringTable.ReadString(1011));
 
-                    string sValue = string.Empty;
-
-                    if (cm2send.Record.Parent != null)
-                    {
-                        ushort iParent = cm2send.Record.Parent.Address;
-                        sValue = iParent.ToString();
-                    }
+                    string sValue = requestValueToString(cm2send);
 
                     xmlwr.WriteAttributeString(PackedStringTable.ReadString(903), sValue);
 
