@@ -493,8 +493,9 @@ namespace Protocol
                                 case 7:
                                 case 8:
                                     // Array kinds encode every entry as one element and pack them
-                                    // back to back from offset. An entry the converter rejects is
-                                    // skipped silently, which shifts all later elements forward.
+                                    // back to back from offset. An entry the converter rejects
+                                    // leaves its element zero-filled, so later elements keep their
+                                    // positions.
                                     foreach (string value in values)
                                     {
                                         if (typeConverter.c804aa5089af91313831752861538a48c(value, typeConverter.c2d2d719270fa61b2441b7aa22764cd88(kind), ref encoded))
@@ -505,6 +506,10 @@ namespace Protocol
                                             }
                                             Array.Copy(encoded, PackedDataReader.ReadInt32(2680), result, offset, encoded.Length);
                                             offset += (ushort)encoded.Length;
+                                        }
+                                        else
+                                        {
+                                            offset += (ushort)typeConverter.c68468149207a9b1e6d305e1776f44a66(typeConverter.c2d2d719270fa61b2441b7aa22764cd88(kind));
                                         }
                                     }
                                     return result;
@@ -659,7 +664,7 @@ namespace Protocol
                                 }
                                 byte[] characters = new byte[terminator];
                                 Array.Copy(data, PackedDataReader.ReadInt32(2836), characters, PackedDataReader.ReadInt32(2840), characters.Length);
-                                if (!typeConverter.c804aa5089af91313831752861538a48c(data, kind, ref text))
+                                if (!typeConverter.c804aa5089af91313831752861538a48c(characters, kind, ref text))
                                 {
                                     break;
                                 }
@@ -711,6 +716,7 @@ namespace Protocol
                                 case 8:
                                     {
                                         int elementIndex = PackedDataReader.ReadInt32(2848);
+                                        decoded = PackedDataReader.ReadInt32(2872) != 0;
                                         // The element count is data.Length divided by the element
                                         // size, and trailing bytes are ignored. For example, 10
                                         // bytes with 4-byte elements give 2 entries and 2 bytes
@@ -732,22 +738,19 @@ namespace Protocol
                                             }
                                             else
                                             {
-                                                // This break leaves only the switch, not the while
-                                                // loop. The statements after the failed element
-                                                // still run.
+                                                // This break leaves the while loop, and decoded
+                                                // stays false for the check after the switch.
                                                 decoded = PackedDataReader.ReadInt32(2864) != 0;
                                                 break;
                                             }
                                             elementIndex += PackedDataReader.ReadInt32(2868);
                                         }
-                                        // This assignment runs after the loop whatever happened
-                                        // inside it.
-                                        decoded = PackedDataReader.ReadInt32(2872) != 0;
                                         break;
                                     }
                                 case 10:
                                     {
                                         int elementIndex = PackedDataReader.ReadInt32(2748);
+                                        decoded = PackedDataReader.ReadInt32(2792) != 0;
                                         while (elementIndex < data.Length / typeConverter.c68468149207a9b1e6d305e1776f44a66(typeConverter.c2d2d719270fa61b2441b7aa22764cd88(kind)))
                                         {
                                             byte[] element = new byte[typeConverter.c68468149207a9b1e6d305e1776f44a66(typeConverter.c2d2d719270fa61b2441b7aa22764cd88(kind))];
@@ -772,7 +775,6 @@ namespace Protocol
                                             }
                                             elementIndex += PackedDataReader.ReadInt32(2788);
                                         }
-                                        decoded = PackedDataReader.ReadInt32(2792) != 0;
                                         break;
                                     }
                                 default:
