@@ -96,11 +96,18 @@ namespace App.Utilities
         }
 
         /// <summary>
-        /// The path is ignored; this returns this node's own text, not a child's.
+        /// An empty path returns this node's own text; otherwise the named child resolves the rest.
         /// </summary>
         public string GetString(string path)
         {
-            return StringValue;
+            if (path == "")
+            {
+                return StringValue;
+            }
+
+            string name;
+            SplitFirstSegment(path, out name, out path);
+            return GetChild(name).GetString(path);
         }
 
         private int ResolveInt(string path)
