@@ -172,11 +172,11 @@ namespace App.Utilities
                     Msg.HmiMsg.Opcode = Convert.ToByte(0x03);
                     try
                     {
-                        // IntRetval and P1 both come from Args[1], and UValue is read from
-                        // Args[3], so Args[2] is ignored here. A value over 255 sets IntRetval and
-                        // then fails at P1, which leaves UValue unset.
+                        // IntRetval comes from Args[1], P1 from Args[2], and UValue is read from
+                        // Args[3]. A P1 over 255 sets IntRetval and then fails at P1, which
+                        // leaves UValue unset.
                         Msg.IntRetval = Convert.ToInt32(Args[1]);
-                        Msg.HmiMsg.P1 = Convert.ToByte(Args[1]);
+                        Msg.HmiMsg.P1 = Convert.ToByte(Args[2]);
                         Msg.HmiMsg.UValue = HexConverter.ParseHexBytes(Args[3]);
                     }
                     catch (Exception e)
