@@ -920,7 +920,7 @@ namespace Welvovia.NorvatiaBaseUtils
                     // Both helpers return a count of characters from the '%' itself. The loop's
                     // own i++ then skips the last ']' of the element.
                     i += getFormatElement(format, i, out eleSelector, out eleIndex);
-                    i += getFormatFormatters(format, i, formatters);
+                    i += getFormatFormatters(format, i + 1, formatters);
                     switch(eleSelector)
                     {
                         case "M": // Memory location
@@ -988,6 +988,8 @@ namespace Welvovia.NorvatiaBaseUtils
                 string[] formatter = str.Split("=".ToCharArray());
                 // A pair without '=' throws on formatter[1]. A repeated key keeps its last value.
                 formatters[formatter[0]] = formatter[1];
+                // Step past the ']' so the count covers the whole pair and a next '[' is seen.
+                i++;
             }
             return i;
             
@@ -1038,7 +1040,7 @@ namespace Welvovia.NorvatiaBaseUtils
             success = uint.TryParse(strBuff[1], out tmpVarMin) && success;
             // The seconds field is a fixed-point value with four decimals, so "12:30:05.5" gives
             // 5.5 s = 55000 in tenths of a millisecond.
-            success = TryParseReal4(strBuff[2], out tmpVarMsec) && success;
+            success = TryParseReal4(strBuff[2].Contains(".") ? strBuff[2] : strBuff[2] + ".0", out tmpVarMsec) && success;
             if (!success) 
             {
                 return false;
