@@ -158,8 +158,14 @@ namespace PrintUtils.FlowPrintingTools
                 // Only the first page on which a table runs over stores the header. It stays
                 // stored while following pages keep ending in the same table, and is cleared on
                 // the first page that does not end in a table.
+                ContainerVisual startTable = tableVisual;
                 if (PageEndsWithTable(visual, out tableVisual, out ContainerVisual headerVisual))
                 {
+                    if (_currentHeader != null && tableVisual != startTable)
+                    {
+                        _currentTable = tableVisual;
+                        _currentHeader = headerVisual;
+                    }
                     if (_currentHeader == null)
                     {
                         _currentTable = tableVisual;
