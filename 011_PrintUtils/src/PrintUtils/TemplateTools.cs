@@ -299,6 +299,8 @@ namespace PrintUtils
                     int currentIndexSpace = 0;
 
                     indexPosition = fileLocation.LastIndexOf("\\");
+                    if (indexPosition < 0)
+                        return fileLocation;
                     // The tail keeps its leading backslash, so the "\..." joined below produces a
                     // single separator.
                     tempFileName = fileLocation.Substring(indexPosition, fileLocation.Length - indexPosition);
@@ -311,12 +313,14 @@ namespace PrintUtils
                     // Cutting at reservedSpace may split a folder name; dropping back to the last
                     // backslash removes that partial segment.
                     indexPosition = newFilePath.LastIndexOf("\\");
-                    newFilePath = newFilePath.Substring(0, indexPosition);
+                    if (indexPosition >= 0)
+                        newFilePath = newFilePath.Substring(0, indexPosition);
 
                     // A second segment is dropped, so the result together with "\..." stays within
                     // roughly the reserved length.
                     indexPosition = newFilePath.LastIndexOf("\\");
-                    newFilePath = newFilePath.Substring(0, indexPosition);
+                    if (indexPosition >= 0)
+                        newFilePath = newFilePath.Substring(0, indexPosition);
 
                     newFilePath = newFilePath + "\\..." + tempFileName;
 
