@@ -81,15 +81,15 @@ namespace Printing
 				{
 					LastGroup = (ItemGroup) exportList[i].Parent;
 					AddRowGroups((ItemGroup) exportList[i].Parent, NewGroupList, ColumnHeaders,
-						table.RowGroups[0]);
+						table.RowGroups[1]);
 				}
 				else if ((ItemGroup)exportList[i].Parent != LastGroup)
 				{
-					AddRowGroups((ItemGroup) exportList[i].Parent, NewGroupList, ColumnHeaders, table.RowGroups[0]);
+					AddRowGroups((ItemGroup) exportList[i].Parent, NewGroupList, ColumnHeaders, table.RowGroups[1]);
 					LastGroup = (ItemGroup) exportList[i].Parent;
 				}
 
-				// Item rows go into RowGroups[1] and group header rows into RowGroups[0], so
+				// Item rows and group header rows both go into RowGroups[1], so
 				// CreateTable must make at least two row groups.
 				table.RowGroups[1].Rows.Add(ItemToTableRow(exportList[i], ColumnHeaders));
 			}
@@ -167,7 +167,7 @@ namespace Printing
 												{
 													// Shows the raw value, then the separator text, then
 													// its designation.
-													itemText = item.ItemValue + "Seperator_Divider" + itemText;
+													itemText = item.ItemValue + Localizer.GetString("Seperator_Divider") + itemText;
 												}
 											}
 										}
