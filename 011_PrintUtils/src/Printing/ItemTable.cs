@@ -605,15 +605,14 @@ namespace Printing
                                     }
                                     // The flag is set whenever a table attribute with a non-zero
                                     // table number is found, even when the value does not parse or
-                                    // has no text in the table. In that case the cell keeps
-                                    // whatever text it already had instead of falling back to the
-                                    // formatted value.
+                                    // has no text in the table. In that case the cell is still
+                                    // empty and falls back to the formatted value below.
                                     flag = ResourceReader.ReadInt(960) != 0;
                                     // テーブルを見つけ次第処理を終了させる。
                                     break;
                                 }
                                 // テーブルが見つからなかったらアイテム値を出力する。
-                                if (!flag)
+                                if (!flag || string.IsNullOrEmpty(block.Text))
                                 {
                                     block.Text = item.ItemFormattedValue;
                                 }
