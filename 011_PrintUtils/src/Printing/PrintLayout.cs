@@ -275,15 +275,18 @@ namespace Printing
                 {
                     //first split into 2 strings, one with the last part and the other up to the allowed characters
                     string strA = string.Empty;
-                    // This path needs a ">" in the tail and at least two more in the head.
-                    // Otherwise LastIndexOf returns -1, Substring throws, and the catch rewraps
-                    // the error.
+                    // Where a ">" is missing, that part of the text is kept without a cut at the
+                    // separator.
                     string strB = string.Empty;
 
                     int substrlen = 0;
 
                     //get the text after/including the last occurrence of the separator
                     int charSecs = remarks.LastIndexOf(@">");
+                    if (charSecs < 0)
+                    {
+                        charSecs = remarks.Length;
+                    }
 
                     strB = remarks.Substring(charSecs, remarks.Length - charSecs);
 
@@ -294,10 +297,16 @@ namespace Printing
 
                     //Then cut back to the last two separators
                     charSecs = strA.LastIndexOf(@">");
-                    strA = strA.Substring(0, charSecs);
+                    if (charSecs >= 0)
+                    {
+                        strA = strA.Substring(0, charSecs);
+                    }
 
                     charSecs = strA.LastIndexOf(@">");
-                    strA = strA.Substring(0, charSecs);
+                    if (charSecs >= 0)
+                    {
+                        strA = strA.Substring(0, charSecs);
+                    }
 
                     strA += @"...";
                     strA += strB;
@@ -845,8 +854,7 @@ namespace Printing
 
         /// <summary>
         /// Stretches the image to the content width, 1020, and puts it at _currentY. Afterwards
-        /// _currentY is reset to _headerTop + 24 rather than below the image, so the next content
-        /// may overlap it.
+        /// _currentY moves below the image.
         /// </summary>
         public void PlaceImage(ref System.Windows.Controls.Canvas canvas, System.Windows.Controls.Image image)
         {
@@ -854,12 +862,13 @@ namespace Printing
             System.Windows.Controls.Canvas.SetTop(image, _currentY);
             System.Windows.Controls.Canvas.SetLeft(image, _leftMargin);
             var childIndex = canvas.Children.Add(image);
-            _currentY = _headerTop + 24;
+            image.Measure(new System.Windows.Size(double.PositiveInfinity, double.PositiveInfinity));
+            _currentY += System.Convert.ToInt32(System.Math.Ceiling(image.DesiredSize.Height));
         }
 
         /// <summary>
-        /// Same as PlaceImage, but it sets the width only when fitWidth is true. Otherwise the
-        /// image keeps its own size.
+        /// Like PlaceImage, but it sets the width only when fitWidth is true, and afterwards resets
+        /// _currentY to _headerTop + 24. Otherwise the image keeps its own size.
         /// </summary>
         public void PlaceImageScaled(ref System.Windows.Controls.Canvas canvas, System.Windows.Controls.Image image, bool fitWidth)
         {
