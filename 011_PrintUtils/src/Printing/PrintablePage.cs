@@ -63,9 +63,9 @@ namespace Printing
             image = printContext.CreateThumbnail(pageSize);
             if(landscape)
             {
-                // For landscape, width and height swap on every call, so calling twice puts the
-                // paper back to portrait. Example: 800 x 1100 becomes 1100 x 800.
-                Theme.PaperSize = new System.Windows.Size(Theme.PaperSize.Height, Theme.PaperSize.Width);
+                // For landscape, the longer side becomes the width, so repeated calls keep the
+                // paper in landscape. Example: 800 x 1100 becomes 1100 x 800.
+                Theme.PaperSize = new System.Windows.Size(System.Math.Max(Theme.PaperSize.Width, Theme.PaperSize.Height), System.Math.Min(Theme.PaperSize.Width, Theme.PaperSize.Height));
                 pt.PageOrientation = PageOrientation.Landscape;
             }
             else
@@ -79,8 +79,9 @@ namespace Printing
             var pCap = new Paragraph();
             pCap.Inlines.Add(image);
 
-            // Each call appends another paragraph with a new image, so repeated calls add repeated
-            // pages of content.
+            // Each call first removes the blocks of the previous call, the thumbnail and the
+            // report blocks a derived page added, so repeated calls keep a single copy.
+            Blocks.Clear();
             Blocks.Add(pCap);
 
             return pt;
