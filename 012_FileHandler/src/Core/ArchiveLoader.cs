@@ -71,7 +71,7 @@ namespace Core
 
         public bool TrySave(string path, string comment, StoreBase collection)
         {
-            using (Stream stream = File.Open(path, FileMode.OpenOrCreate))
+            using (Stream stream = File.Open(path, FileMode.Create))
             {
                 return this.SaveToStream(stream, comment, collection);
             }
