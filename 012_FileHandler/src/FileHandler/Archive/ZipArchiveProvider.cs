@@ -31,7 +31,7 @@ namespace FileHandler.Archive
             }
             catch (UnauthorizedAccessException)
             {
-                ret = this.InnerOpenArchive(new FileStream(path, FileMode.Open, FileAccess.ReadWrite), password, out archive);
+                ret = this.InnerOpenArchive(new FileStream(path, FileMode.Open, FileAccess.Read), password, out archive);
             }
             return ret;
         }
