@@ -263,7 +263,7 @@ namespace FileHandler
                     // DatapoolTime counts seconds from 01.01.1992 01:00:00. Example: 86400 gives
                     // 02.01.1992 01:00:00.
                     DateTime dt = new DateTime(1992, 1, 1, 1, 0, 0).AddSeconds(i.FltTimeStamp.DatapoolTime);
-                    row["Time"] = dt.ToString("dd.MM.yyyy hh:mm:ss");
+                    row["Time"] = dt.ToString("dd.MM.yyyy HH:mm:ss");
                     row["Duration"] = i.FltTimeStamp.SecondsElapsedSinceFault;
                     row["Procedure Duration"] = ((double)i.FltTimeStamp.Values.ProcedureDurationSeconds).ToString("F2");
                     row["Elapsed Time"] = ((double)i.FltTimeStamp.Values.SecondsElapsedSinceFault).ToString("F2");
