@@ -39,7 +39,7 @@ namespace FileHandler
             arrayOFolders = currentFolderPath.Split('/');
             arrayOfNewPath = newPath.Split('/');
             // This is the index of the last folder kept. Each leading ".." moves it back by one.
-            intCutOff = arrayOFolders.Length - 1;
+            intCutOff = arrayOFolders.Length - (currentFolderPath.EndsWith("/") ? 2 : 1);
 
             //go into the parent folder as many times as needed
             foreach (string strFolder in arrayOfNewPath)
