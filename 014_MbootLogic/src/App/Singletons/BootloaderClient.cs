@@ -894,7 +894,7 @@ namespace App.Singletons
                         // The match uses Contains on the normalized entry name. A longer name that
                         // contains the searched text also counts as present. The searched text is
                         // not normalized, so it must already be in normalized form.
-                        if (ContainsCall.Invoke(NormalizeCall.Invoke(this.GetEntryName(input, num)), value))
+                        if (ContainsCall.Invoke(NormalizeCall.Invoke(this.GetEntryName(value, num)), input))
                         {
                             return ConstantPool.Get(2224) != 0;
                         }
