@@ -107,6 +107,7 @@ namespace MbootLogic
                     if (!CloseRelay())
                     {
                         m_MbootIsOnline = false;
+                        m_currentLevel = 0;
                         throw new Exception("Unable to close relays.");
                     }
                 }
@@ -118,6 +119,7 @@ namespace MbootLogic
             }
 
             m_MbootIsOnline = false;
+            m_currentLevel = 0;
         }
 
         /// <summary>
@@ -378,6 +380,7 @@ namespace MbootLogic
                 // set memory area
                 scFrameLocal = m_Mboot.GetSriptCommandFrame("BL_COMMAND_SET_MEMORY_AREA");
                 scFrameLocal.EditParameter("Memory area", memoryArea);
+                m_memoryArea = -1;
                 receivedScFrame = Send(scFrameLocal);
                 if (receivedScFrame == null)
                 {
@@ -607,12 +610,12 @@ namespace MbootLogic
             get
             {
                 string route = string.Empty;
-                // Channels are joined with dots. The separator is left out after any entry whose
-                // value equals the last entry.
-                foreach (string channel in m_currentRoute)
+                // Channels are joined with dots. The separator is left out after the last entry.
+                for (int i = 0; i < m_currentRoute.Count; i++)
                 {
+                    string channel = m_currentRoute[i];
                     route = route + channel;
-                    if (channel != m_currentRoute[m_currentRoute.Count - 1])
+                    if (i != m_currentRoute.Count - 1)
                     {
                         route = route + '.';
                     }
@@ -701,9 +704,16 @@ namespace MbootLogic
 
             // A keepalive is sent only after the send stopwatch passes the send timeout plus 1 s.
             // With the default 4000 ms that is 5 s since the last send started.
-            if (KeepAlive == true && m_sendTimer >= (m_sendTimeout + 1000) && m_MbootIsOnline == true)
+            if (KeepAlive == true && m_sendTimer >= (m_sendTimeout + 1000) && m_MbootIsOnline == true && Monitor.TryEnter(m_sendLock))
             {
-                SendKeepAlive();
+                try
+                {
+                    SendKeepAlive();
+                }
+                finally
+                {
+                    Monitor.Exit(m_sendLock);
+                }
             }
         }
 
@@ -1326,6 +1336,8 @@ namespace MbootLogic
         /// <returns>ScriptCommandFrame instance with received MbootLibrary.ScriptCommandFrame or null if fails.</returns>
         protected ScriptCommandFrame Send(TransportFrame tFrame, uint timeoutInMs, string waitingText)
         {
+            lock (m_sendLock)
+            {
             if (m_MbootIsOnline)
             {
                 // While a send waits longer than the online timeout, the online timeout is raised
@@ -1450,6 +1462,7 @@ namespace MbootLogic
             {
                 return null;
             }
+            }
         }
 
         /// <summary>
@@ -1521,6 +1534,7 @@ namespace MbootLogic
         private TimerCallback m_MbootLogicTimerCallback;
         private Timer m_MbootLogicTimer;
         private uint m_sendTimer;
+        private readonly object m_sendLock = new object();
         protected MbootMain m_Mboot;
         /// <summary>
         /// -1 cannot equal any byte area number, so the first Read or Write always sets the area.
