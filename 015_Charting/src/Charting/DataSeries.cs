@@ -181,9 +181,11 @@ namespace Charting
         /// </summary>
         public void AddPoints(IList<Point> newPoints)
         {
-            // Without try/finally, an exception inside the loop leaves the list locked and blocks
-            // the renderer.
+            // The finally block releases the list lock even when an exception occurs inside the
+            // loop, so the renderer is not blocked.
             Monitor.Enter(this.points);
+            try
+            {
             using (IEnumerator<Point> enumerator = newPoints.GetEnumerator())
             {
                 while (enumerator.MoveNext())
@@ -225,7 +227,11 @@ namespace Charting
                     }
                 }
             }
-            Monitor.Exit(this.points);
+            }
+            finally
+            {
+                Monitor.Exit(this.points);
+            }
             if (this.Refreshed != null)
             {
                 this.Refreshed();
