@@ -26,8 +26,8 @@ namespace Charting {
     }
 
     void dataTimer_Tick(object sender, System.EventArgs e) {
-      // Lines are only synced with the monitor after RequestClear, so a line added without one has
-      // no list and the indexer below throws KeyNotFoundException.
+      // Lines are only synced with the monitor after RequestClear; a line added without one gets
+      // its list when it is first read below.
       if (clearRequested) {
         SyncLines();
         clearRequested = false;
@@ -37,6 +37,9 @@ namespace Charting {
       float x = 0f;
       foreach (var line in monitor.Lines) {
         List<System.Windows.Point> points = line.LockPoints();
+        if (!linePoints.ContainsKey(line)) {
+          linePoints.Add(line, new List<System.Windows.Point>());
+        }
         // Only every second point is copied, so the source list is read as pairs.
         for (int i = 0; i < points.Count; i += 2) {
           var point = points[i];
@@ -93,7 +96,7 @@ namespace Charting {
         Pen p = new Pen(new SolidColorBrush(l.LineColor), 0.01);
         var points = linePoints[l];
         // Draws stored points as separate pairs (0-1, 2-3, ...), not a joined polyline.
-        for (int i = 0; i < points.Count - 2; i += 2) {
+        for (int i = 0; i + 1 < points.Count; i += 2) {
           drawingContext.DrawLine(p, points[i], points[i + 1]);
         }
         // Each pushed transform must be popped before the next line, or the shifts would add up.
@@ -133,9 +136,11 @@ namespace Charting {
     }
 
     public void Detach() {
+      dataTimer.Stop();
     }
 
     public void Attach() {
+      dataTimer.Start();
     }
 
   }
