@@ -219,23 +219,26 @@ namespace Charting
             if (pSurface != IntPtr.Zero)
             {
                 _paintBrush.Lock();
-                if (_refreshChart)
-                {
-                   RefreshChart();
-                    _refreshChart = false;
-                }
-                UpdateLineProperties();
-                _d3DImageSurface.SetMeasurePoints(_monitorId, _monitorEntity.EnableMeasurePoints);
                 try
                 {
+                    if (_refreshChart)
+                    {
+                       RefreshChart();
+                        _refreshChart = false;
+                    }
+                    UpdateLineProperties();
+                    _d3DImageSurface.SetMeasurePoints(_monitorId, _monitorEntity.EnableMeasurePoints);
                     _paintBrush.SetBackBuffer(D3DResourceType.IDirect3DSurface9, pSurface);
                     bool retVal = _d3DImageSurface.Render(_monitorId);
                     _paintBrush.AddDirtyRect(new Int32Rect(0, 0, _paintBrush.PixelWidth, _paintBrush.PixelHeight));
-                    _paintBrush.Unlock();
                 }
                 catch (ArgumentException)
                 {
                     return;
+                }
+                finally
+                {
+                    _paintBrush.Unlock();
                 }
             }
         }
