@@ -124,6 +124,8 @@ namespace Monitor
         {
             // Holds the buffer lock for the whole batch so the renderer never sees half of it.
             System.Threading.Monitor.Enter(samplebuffer);
+            try
+            {
             double range;
             foreach (var point in points)
             {
@@ -167,7 +169,11 @@ namespace Monitor
                 }
             }
 
-            System.Threading.Monitor.Exit(samplebuffer);
+            }
+            finally
+            {
+                System.Threading.Monitor.Exit(samplebuffer);
+            }
             // Raised once per batch, after the lock is released.
             if (ScrollbarUpdate != null)
             {
