@@ -200,6 +200,8 @@ namespace Monitor
             {
                 return;
             }
+            if (dxRenderer == null)
+                return;
             lineDataMutex.WaitOne();
 
             if (printStats)
@@ -227,7 +229,7 @@ namespace Monitor
                 if (backBuffer != IntPtr.Zero)
                 {
                     // Lock is held while the line list and data are updated and the frame renders.
-                    // If SetBackBuffer throws, the Unlock below is skipped.
+                    // If SetBackBuffer throws, the Unlock below still runs.
                     d3dImage.Lock();
 
                     // Update line changes if lines were added or removed
@@ -248,11 +250,14 @@ namespace Monitor
                         d3dImage.SetBackBuffer(D3DResourceType.IDirect3DSurface9, backBuffer);
                         dxRenderer.Render(chartID);
                         d3dImage.AddDirtyRect(new Int32Rect(0, 0, d3dImage.PixelWidth, d3dImage.PixelHeight));
-                        d3dImage.Unlock();
                     }
                     catch (ArgumentException)
                     {
                         //Bad window size i.e. 0
+                    }
+                    finally
+                    {
+                        d3dImage.Unlock();
                     }
                     lastRender = renderingArgs.RenderingTime;
                 }
