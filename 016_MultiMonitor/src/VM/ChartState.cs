@@ -101,13 +101,26 @@ namespace MultiMonitor.VM
             }
         }
         /// <summary>
-        /// Stops polling; handlers stay attached until the finalizer runs.
+        /// Stops polling and detaches the event handlers.
         /// </summary>
         public void TearDown()
         {
             if (RefreshTimer != null)
             {
                 this.RefreshTimer.Stop();
+            }
+
+            if (this.buffer != null)
+            {
+                this.buffer.lenghtOrPositionChanged -= this.Buffer_lenghtOrPositionChanged;
+            }
+
+            if (this.DataSource != null)
+            {
+                this.DataSource.PropertyChanged -= this.DataSource_PropertyChanged;
+                this.DataSource.DataSourceVmAdded -= this.DataSource_DataSourceVmAdded;
+                this.DataSource.DataSourceVmRemoved -= this.DataSource_DataSourceVmRemoved;
+                this.DataSource.BreakPointsVm.CollectionChanged -= this.DataSource_BreakPointCollectionChanged;
             }
         }
 
@@ -374,7 +387,7 @@ namespace MultiMonitor.VM
         }
         /// <summary>
         /// For non-Trend data the overview follows MinTick and MaxTick, but its right edge is
-        /// capped at the absolute value 86400. Alarm data spanning 0..100000 gives an overview of
+        /// capped at one day (86400 s) past its left edge. Alarm data spanning 0..100000 gives an overview of
         /// 0..86400. For Trend data over a day the overview is left as the auto-scroll step set it.
         /// </summary>
         private void UpdateHistoGram()
@@ -395,7 +408,7 @@ namespace MultiMonitor.VM
             {
                 if (this.DataSource.Type != PointDataSourceType.Trend)
                 {
-                    this.HistoGramMaxTick = ChartState.HistoGramMaxWidhtTicks;
+                    this.HistoGramMaxTick = this.HistoGramMinTick + ChartState.HistoGramMaxWidhtTicks;
                 }
             }
             // IsSpanOverHistoGramLimit is computed, so it is raised here whenever the ticks
@@ -604,7 +617,7 @@ namespace MultiMonitor.VM
 
         /// <summary>
         /// Adds and removes are queued on the dispatcher because the breakpoints collection is
-        /// bound to the view. A Reset clears it directly on the calling thread.
+        /// bound to the view. A Reset is queued the same way, so it runs after earlier queued changes.
         /// </summary>
         void DataSource_BreakPointCollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
         {
@@ -932,7 +945,7 @@ namespace MultiMonitor.VM
 
         void DataSourceBreakPoints_Reset()
         {
-            this.breakpoints.Clear();
+            this.Dispatcher.BeginInvoke((Action)(() => { this.breakpoints.Clear(); }));
         }
 
         void DataSource_RemoveBreakPoint(NotifyCollectionChangedEventArgs e)
