@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Globalization;
 
 namespace App
 {
@@ -32,9 +33,9 @@ namespace App
                 {
                     string logPath = AppInfo.LogPath;
                     DateTime dateTime = DateTime.Now;
-                    // The "u" format gives names like "2024-01-05 13:45:10Z-->app.log", which
-                    // contain a colon and a space.
-                    ExportFiles.CopyFile(logPath, dateTime.ToString("u") + "-->" + Path.GetFileName(AppInfo.LogPath));
+                    // The format gives names like "2024-01-05 13-45-10Z--app.log", which
+                    // contain a space.
+                    ExportFiles.CopyFile(logPath, dateTime.ToString("yyyy-MM-dd HH-mm-ss'Z'", CultureInfo.InvariantCulture) + "--" + Path.GetFileName(AppInfo.LogPath));
                 }
 			}
 			catch (Exception messageString)
@@ -53,7 +54,7 @@ namespace App
                 string logPath = AppInfo.LogPath;
 				string tempLogPath;
                 DateTime dateTime = DateTime.Now;
-                ExportFiles.CopyFile(logPath, dateTime.ToString("u") + "-->" + Path.GetFileName(AppInfo.LogPath));
+                ExportFiles.CopyFile(logPath, dateTime.ToString("yyyy-MM-dd HH-mm-ss'Z'", CultureInfo.InvariantCulture) + "--" + Path.GetFileName(AppInfo.LogPath));
 				tempLogPath = Path.GetTempFileName();
                 Dialogs.SaveReport(tempLogPath, ReportData.Current());
                 ExportFiles.CopyFile(tempLogPath, Path.Combine(ExportFiles.ExportDirectory, "Log.txt"));
