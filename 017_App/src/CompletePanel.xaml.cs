@@ -140,12 +140,12 @@ namespace App
         }
 
         /// <summary>
-        /// Runs on every visibility change, not only the first one. Each time the panel becomes
-        /// visible it creates and starts a new timer, and then resets all three bars.
+        /// Runs on every visibility change, not only the first one. When the panel becomes visible
+        /// and no timer is running, it creates and starts a new timer, and then resets all three bars.
         /// </summary>
         private void UserControl_IsVisibleChanged(object sender, DependencyPropertyChangedEventArgs e)
         {
-            if (this.Visibility == Visibility.Visible)
+            if ((bool)e.NewValue && (this.statusUpdateTimer == null || !this.statusUpdateTimer.IsEnabled))
             {
                 InitializeTimer();
                 Init();
