@@ -196,8 +196,8 @@ namespace App
                     else
                     {
                         // Without multiple disable bits, a segment counts as control bits exactly
-                        // when it is parameterized.
-                        scanSegment.IsControlBits = scanSegment.IsParameterized;
+                        // when it is not parameterized.
+                        scanSegment.IsControlBits = !scanSegment.IsParameterized;
                         if (scanSegment.IsParameterized)
                         {
                             if (!RuleMatcher.Matches(scanSegment))
