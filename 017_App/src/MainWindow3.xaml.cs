@@ -262,6 +262,24 @@ namespace App
             catch (ThreadAbortException)
             {
             }
+            catch (IOException ex)
+            {
+                if (this.currentStep != null)
+                {
+                    SetStepState(this.currentStep, StepState.Failed);
+                }
+                try
+                {
+                    if (this.tempCreationPath != string.Empty && Directory.Exists(this.tempCreationPath))
+                    {
+                        Directory.Delete(this.tempCreationPath, true);
+                    }
+                }
+                catch (IOException)
+                {
+                }
+                Dialogs.Show(new ErrorInfo(ex.Message, ErrorInfo.Level.Error));
+            }
         }
 
 
