@@ -39,7 +39,13 @@ namespace App
 
             // Pushes the initial state to the linked item and children without calling
             // CheckParent, so building the tree never checks an ancestor.
-            this.SyncLinked(this.IsChecked);
+            if (this.Linked != null && this.Linked.IsChecked != this.IsChecked)
+            {
+                this.Linked.model.IsChecked = this.IsChecked;
+                this.Linked.SetChecked(this.IsChecked);
+                this.Linked.RaisePropertyChanged(() => this.Linked.IsChecked);
+            }
+
             this.SetChecked(this.IsChecked);
             // Disabled and Hidden are read after the checked state is set, so they do not stop the
             // initial cascade.
