@@ -962,7 +962,7 @@ namespace App
             XmlNode itemAppendItemTypeChild2 = itemType.AppendChild(itemTypeType2);
 
             XmlElement itemValue2 = m_oXmlDoc.CreateElement(sXMLTAG_ATTRIBUTEVALUE_TYPE_VALUE);
-            XmlText itemValueChild2 = m_oXmlDoc.CreateTextNode(oItem.Value.ToString());
+            XmlText itemValueChild2 = m_oXmlDoc.CreateTextNode(oItem.Value is byte[] ? BYTE_ARR + BitConverter.ToString((byte[])oItem.Value).Replace("-", "") : Convert.ToString(oItem.Value));
 
             XmlNode itemValueAppendChild2 = itemValue2.AppendChild(itemValueChild2);
             XmlNode itemAppendItemValueChild2 = itemType.AppendChild(itemValue2);
