@@ -831,7 +831,7 @@ namespace DataLogger
                 {
                     throw new Exception("Failed to parse file number from file path.");
                 }
-                name = filenameWithNumber.Remove(filenameWithNumber.IndexOf(numberTemp, numberTemp.Length));
+                name = filenameWithNumber.Remove(filenameWithNumber.IndexOf(numberTemp));
                 number = Convert.ToInt32(numberTemp);
 
                 // Removes the name and extension by text replacement, so the same text appearing
