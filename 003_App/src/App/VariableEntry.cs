@@ -109,13 +109,13 @@ namespace App {
         /// <summary>
         /// Returns 1 when there is no scale text, and 0 when the text does not parse, since
         /// TryParse sets factor to 0 on failure. Single quotes are removed first, so "1'000" parses
-        /// as 1000 under the current culture.
+        /// as 1000.
         /// </summary>
         private double ParseScale(string scaleText) {
             double factor = 1;
             if (scaleText != null) {
                 scaleText = scaleText.Replace("'", "");
-                double.TryParse(scaleText, out factor);
+                double.TryParse(scaleText, System.Globalization.NumberStyles.Float | System.Globalization.NumberStyles.AllowThousands, System.Globalization.CultureInfo.InvariantCulture, out factor);
             }
             return factor;
         }
