@@ -374,6 +374,7 @@ namespace GalbeVan.VCX_RENLATOR
                 catch (Exception ex)
                 {
                     Console.WriteLine("Error handling file!" + ex.Message);
+                    if (!(ex is IOException) && !(ex is UnauthorizedAccessException) && !m_supportFileLocation.Equals(FI.DirectoryName))
                     try
                     {
                         File.Delete(FI.FullName);
