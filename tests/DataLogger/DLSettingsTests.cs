@@ -60,6 +60,16 @@ namespace DCT.Tests.DataLogger
         }
 
         [Fact]
+        public void RangeOperatorWithFaultInsteadOfSecondConstantIsRejected()
+        {
+            DLSettings settings = MakeSettings();
+            settings.Config.Operator = OperatorType.GreaterThanOneOrLessThanTwo;
+            settings.Triggers.Add(new DLTrigger("7", SignalCategoryType.FaultID, ""));
+            Assert.False(settings.ValidateTriggerConditions().OperationSuccessful);
+            Assert.Equal(string.Empty, settings.GetTriggerAsString());
+        }
+
+        [Fact]
         public void ConfigAndMetadataComeThroughTheirTables()
         {
             DLConfig config = new DLConfig(MakeSettings().Config.GetAsDataTable());
