@@ -102,8 +102,8 @@ namespace Printing {
         }
 
         /// <summary>
-        /// Builds the table and adds it to Blocks when the print ticket is requested, so each call
-        /// appends another table to the document.
+        /// Builds the table and adds it to Blocks when the print ticket is requested; the base call
+        /// first clears the blocks of an earlier call.
         /// </summary>
         public override System.Printing.PrintTicket CreatePrintTicket()        {
             var printTicket = base.CreatePrintTicket();
