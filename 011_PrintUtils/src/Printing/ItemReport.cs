@@ -156,8 +156,7 @@ namespace Printing
 										int table = Convert.ToInt32(attrib.Table);
 										// A found table only changes the text when the value
 										// parses as an int and has a designation. Otherwise
-										// itemText stays empty, because valueSet is still cleared
-										// and the formatted value is skipped.
+										// itemText stays empty and the formatted value is used.
 										if (((Element)item).Drive.ConvPairTableStorage.TryGetConvPairTable(module, table, ref cp))
 										{
 											int value = 0;
@@ -182,7 +181,7 @@ namespace Printing
 							}
 						}
 
-						if (valueSet)
+						if (valueSet || string.IsNullOrEmpty(itemText))
 						{
 							itemText = item.ItemFormattedValue;
 						}
