@@ -49,6 +49,17 @@ namespace DCT.Tests.FileHandler
         }
 
         [Fact]
+        public void GetAsDataTable_AfternoonFault_ShowsTimeIn24HourFormat()
+        {
+            byte[] data = Logbook(FaultSize, 0);
+            BitConverter.GetBytes(86400u + 12 * 3600).CopyTo(data, HeaderSize + 44);
+
+            DataTable table = new FaultBinaryFile(data).GetAsDataTable();
+
+            Assert.Equal("02.01.1992 13:00:00", table.Rows[0]["Time"]);
+        }
+
+        [Fact]
         public void GetAsDataTable_InvalidLayout_ThrowsInvalidDataException()
         {
             Assert.Throws<InvalidDataException>(() => new FaultBinaryFile(Logbook(0, 0)).GetAsDataTable());
