@@ -248,6 +248,8 @@ namespace Charting
             RenderingEventArgs args = (RenderingEventArgs)e;
             if (args.RenderingTime.TotalMilliseconds < _lastRenderingTime.TotalMilliseconds + ResourceReader.ReadDouble(1648))
                 return;
+            if (_d3DImageSurface == null)
+                return;
 
             bool renderBufferAvailable = _renderMutex.WaitOne();
 
