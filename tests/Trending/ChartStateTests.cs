@@ -39,5 +39,20 @@ namespace DCT.Tests.Trending
             Assert.Equal(200000.0 - 43200.0, state.ViewAreaxMax);
             state.TearDown();
         }
+
+        [Fact]
+        public void AlarmOverviewOverADayStartsAtItsFirstTick()
+        {
+            var source = new MemoryPointSource(Utils.Core.GUI.Trending.PointDataSourceType.Alarm);
+            source.MinTick = 100000;
+            source.SetMaxTick(200000);
+            var collection = new PointDataSourceCollection(0);
+            collection.AddDataSource(source);
+            var state = new ChartState(new ListLogger());
+            state.Initialize(collection, new AppendingBuffer());
+            Assert.Equal(100000.0, state.HistoGramMinTick);
+            Assert.Equal(100000.0 + 86400.0, state.HistoGramMaxTick);
+            state.TearDown();
+        }
     }
 }
