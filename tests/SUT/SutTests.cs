@@ -120,6 +120,20 @@ namespace DCT.Tests.SUT
             Assert.Equal(1, Dialogs.ErrorCount);
         }
 
+        [Fact]
+        public void ScanOrderFailsASegmentWithoutControlBits()
+        {
+            ItemNode root = new ItemNode();
+            root.Name = "project";
+            Segment(root, "Alpha_1");
+
+            FilterListParser parser = new FilterListParser(new Host());
+            parser.LoadFilterList(WriteFilterList("<Element Name=\"UseScanOrder\" Value=\"yes\"/>"));
+
+            Assert.False(parser.TryLoadRules(new RuleSource(root)));
+            Assert.True(((ItemNode)root.Children[0]).IsControlBits);
+        }
+
         [WpfFact]
         public void SupportExportPackagesTheLogAndValidatesThePackageAgainstItsFolder()
         {
