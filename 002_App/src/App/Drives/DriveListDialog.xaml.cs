@@ -60,6 +60,7 @@ namespace App.Drives
                 m_UpdateViewTimer.Interval = new TimeSpan(0, 0, 0, 1, 500);
                 m_UpdateViewTimer.Tick += new EventHandler(m_UpdateViewTimer_Tick);
                 m_UpdateViewTimer.Start();
+                this.Closed += (s, args) => m_UpdateViewTimer.Stop();
             }
             catch (Exception ex)
             {
