@@ -54,6 +54,7 @@ namespace App.Drives {
             NameLabel.Content = this.item.ItemName;
             IdLabel.Content = this.item.ItemID;
             GroupLayoutView.PopulateComboBox(ref this.ParentComboBox, ref this.parentItem);
+            StatusComboBox.Items.Clear();
             int ce = StatusComboBox.Items.Add(StringPool.ReadString(2762));
             int ch = StatusComboBox.Items.Add(StringPool.ReadString(66854));
         }
