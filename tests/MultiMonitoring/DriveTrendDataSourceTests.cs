@@ -138,6 +138,18 @@ namespace DCT.Tests.MultiMonitoring
         }
 
         [Fact]
+        public void IsStarted_TrueWhileSampling_FalseAfterStop()
+        {
+            var source = new DriveTrendDataSource(NewDrive("Drive 2"), null, new ManualClock(), new ListLogger());
+            source.Start();
+            bool whileSampling = source.IsStarted;
+            source.Stop();
+
+            Assert.True(whileSampling);
+            Assert.False(source.IsStarted);
+        }
+
+        [Fact]
         public void GetPoints_RangeInSeconds_UnknownSignalGetsNull()
         {
             var source = new DriveTrendDataSource(NewDrive("Drive 1"), null, new ManualClock(), new ListLogger());
