@@ -150,6 +150,21 @@ namespace DCT.Tests.MultiMonitoring
         }
 
         [Fact]
+        public void Refresh_OneDefaultSampleIntervalLater_NotifiesTheChart()
+        {
+            var clock = new ManualClock();
+            var source = new DriveTrendDataSource(NewDrive("Drive 3"), null, clock, new ListLogger());
+            int notified = 0;
+            source.PointsChanged += sender => notified++;
+
+            // The default sample interval is 500 ms.
+            clock.CurrentTimeMs = 500;
+            source.NotifyIfRefreshDue();
+
+            Assert.Equal(1, notified);
+        }
+
+        [Fact]
         public void GetPoints_RangeInSeconds_UnknownSignalGetsNull()
         {
             var source = new DriveTrendDataSource(NewDrive("Drive 1"), null, new ManualClock(), new ListLogger());
