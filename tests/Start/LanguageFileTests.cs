@@ -1,4 +1,6 @@
 using System.Reflection;
+using System.Xml;
+using RendaNia;
 using Xunit;
 
 namespace DCT.Tests.Start
@@ -22,6 +24,16 @@ namespace DCT.Tests.Start
             Assert.Equal("New drive", manager.GetValueFromLanguageFileByID("lang_text_dct_0032"));
             Assert.Equal("<New drive>", manager.GetValueFromLanguageFileByID("lang_text_dct_0167"));
             Assert.Equal(string.Empty, manager.GetValueFromLanguageFileByID("lang_text_dct_9999"));
+        }
+
+        [Fact]
+        public void CommentInTheLanguageRootDoesNotStopTheEventTexts()
+        {
+            // UpdateLanguage passes the selected file to UpdateEventDefinitions on a language switch.
+            XmlDocument file = new XmlDocument();
+            file.LoadXml("<Language><!-- events --><Text ID=\"lang_text_event_LANGTEST1\">Translated event.</Text></Language>");
+            typeof(LanguageManager).GetMethod("UpdateEventDefinitions", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(new LanguageManager(), new object[] { file });
+            Assert.Equal("Translated event.", EventDefinitionManager.GetDefinitionText("LANGTEST1"));
         }
     }
 }
