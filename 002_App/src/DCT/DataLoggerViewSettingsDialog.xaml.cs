@@ -219,9 +219,9 @@ namespace DCT
         }
 
         /// <summary>
-        /// Only colors the box as a hint: it accepts any double, e.g. "2.5" turns white, while OK
-        /// accepts only UInt16. The null check covers TextChanged firing during InitializeComponent
-        /// before the field is assigned.
+        /// Only colors the box as a hint: like OK, it accepts only UInt16, e.g. "2.5" turns red.
+        /// The null check covers TextChanged firing during InitializeComponent before the field is
+        /// assigned.
         /// </summary>
         private void editInterval_TextChanged(object sender, TextChangedEventArgs e)
         {
@@ -230,9 +230,9 @@ namespace DCT
                 return;
             }
 
-            double val = Double.NaN;
+            UInt16 val;
 
-            if (!Double.TryParse(editInterval.Text, out val))
+            if (!UInt16.TryParse(editInterval.Text, out val))
             {
                 editInterval.Background = new SolidColorBrush(Colors.Red);
             }
