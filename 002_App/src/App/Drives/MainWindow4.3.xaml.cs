@@ -329,14 +329,18 @@ namespace App.Drives {
         /// false so the event keeps going to other handlers.
         /// </summary>
         private void textFind_GotKeyboardFocus(object sender, KeyboardFocusChangedEventArgs e) {
-            filterEnabled = false;
-            this.SearchTextBox.Text = string.Empty;
+            if ( this.SearchTextBox.Text.Equals(localizer.LookupText(StringPool.ReadString(23231))) ) {
+                filterEnabled = false;
+                this.SearchTextBox.Text = string.Empty;
+            }
             e.Handled = false;
         }
 
         private void textFind_GotFocus(object sender, RoutedEventArgs e) {
-            filterEnabled = false;
-            this.SearchTextBox.Text = string.Empty;
+            if ( this.SearchTextBox.Text.Equals(localizer.LookupText(StringPool.ReadString(23231))) ) {
+                filterEnabled = false;
+                this.SearchTextBox.Text = string.Empty;
+            }
             e.Handled = false;
         }
 
