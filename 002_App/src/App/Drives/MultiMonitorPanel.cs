@@ -237,7 +237,7 @@ namespace App.Drives
                 }
             }
             _signalProvider.Dispose();
-            _multiMonitorVM.TearDown();
+            _multiMonitorVM?.TearDown();
         }
 
         public override void ViewActivated()
