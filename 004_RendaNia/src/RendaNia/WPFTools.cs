@@ -9,8 +9,8 @@ namespace RendaNia
     public class WPFTools
     {
         /// <summary>
-        /// Returns null when the file does not exist. new Uri needs an absolute path here; a
-        /// relative one throws.
+        /// Returns null when the file does not exist. A relative path is made absolute first,
+        /// since new Uri needs an absolute one.
         /// </summary>
         public static Image LoadImageFromFile(string file)
         {
@@ -19,7 +19,7 @@ namespace RendaNia
                 Image img = new Image();
                 BitmapImage bi3 = new BitmapImage();
                 bi3.BeginInit();
-                bi3.UriSource = new Uri(file);
+                bi3.UriSource = new Uri(System.IO.Path.GetFullPath(file));
                 bi3.EndInit();
                 img.Source = bi3;
 
@@ -38,7 +38,7 @@ namespace RendaNia
             {
                 BitmapImage bi3 = new BitmapImage();
                 bi3.BeginInit();
-                bi3.UriSource = new Uri(file);
+                bi3.UriSource = new Uri(System.IO.Path.GetFullPath(file));
                 bi3.EndInit();
 
                 return bi3;
