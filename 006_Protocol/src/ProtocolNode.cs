@@ -528,6 +528,10 @@ namespace Protocol
                                             Array.Copy(encoded, PackedDataReader.ReadInt32(2600), result, offset, encoded.Length);
                                             offset += (ushort)encoded.Length;
                                         }
+                                        else
+                                        {
+                                            offset += (ushort)typeConverter.c68468149207a9b1e6d305e1776f44a66(typeConverter.c2d2d719270fa61b2441b7aa22764cd88(kind));
+                                        }
                                     }
                                     return result;
                             }
