@@ -62,6 +62,25 @@ namespace DCT.Tests.RendaNia
         }
 
         [Fact]
+        public void LogFileWithForwardSlashPathCreatesItsFolder()
+        {
+            string dir = Path.Combine(Path.GetTempPath(), "rn_log_" + Guid.NewGuid().ToString("N"));
+            try
+            {
+                string file = dir + "/Fwd/sub/log.txt";
+                EventStorage.WriteSessionLogFile(file, "TestApp");
+                Assert.Contains("Application name: TestApp", File.ReadAllText(file));
+            }
+            finally
+            {
+                if (Directory.Exists(dir))
+                {
+                    Directory.Delete(dir, true);
+                }
+            }
+        }
+
+        [Fact]
         public void LogFilesHoldTheSelectedEventTypes()
         {
             string dir = Path.Combine(Path.GetTempPath(), "rn_log_" + Guid.NewGuid().ToString("N"));
