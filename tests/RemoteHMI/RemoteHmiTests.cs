@@ -117,6 +117,16 @@ namespace DCT.Tests.RemoteHMI
         }
 
         [Fact]
+        public void TimeOfDayWithWholeSecondsIsParsed()
+        {
+            byte[] whole = new byte[4];
+            byte[] withPoint = new byte[4];
+            Assert.True(clsBaseTypeHandler.TryParseBaseVar("12:30:05", IECDataTypes.TIME_OF_DAY, whole, 0, false));
+            Assert.True(clsBaseTypeHandler.TryParseBaseVar("12:30:05.0", IECDataTypes.TIME_OF_DAY, withPoint, 0, false));
+            Assert.Equal(withPoint, whole);
+        }
+
+        [Fact]
         public void MessagesReachTheirHandlers()
         {
             List<string> received = new List<string>();
