@@ -314,11 +314,11 @@ namespace App
 			{
 				// A bare file name is made relative to the current directory so that LastIndexOf
 				// below always finds a separator and Substring gets a folder.
-				if(!sPath.Contains(@"\"))
+				if(!sPath.Contains(@"\") && !sPath.Contains("/"))
 				{
 					sPath=@".\" + sPath;
 				}
-				int nIndex=sPath.LastIndexOf(@"\");
+				int nIndex=sPath.LastIndexOfAny(new char[] { '\\', '/' });
 				string sFolder=sPath.Substring(0,nIndex);
 				if(!Directory.Exists(sFolder))
 				{
