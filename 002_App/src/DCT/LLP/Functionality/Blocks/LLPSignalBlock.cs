@@ -337,6 +337,7 @@ namespace DCT.LLP.Functionality.Blocks
                         m_bitCheckBox.Checked -= UseBitCheckBox_Checked;
                         m_bitCheckBox.IsChecked = true;
                         m_bitCheckBox.Checked += UseBitCheckBox_Checked;                        
+                        ModeItemValue = ((int)InputMode.IDAndBit).ToString();
                     }
                 }
 
@@ -347,6 +348,7 @@ namespace DCT.LLP.Functionality.Blocks
                         m_bitCheckBox.Unchecked -= UseBitCheckBox_Unchecked;
                         m_bitCheckBox.IsChecked = false;
                         m_bitCheckBox.Unchecked += UseBitCheckBox_Unchecked;                        
+                        ModeItemValue = ((int)InputMode.ID).ToString();
                     }
                 }
             }
