@@ -320,7 +320,7 @@ namespace App.Drives
                         // A value that fails the type check or lies outside the unformatted
                         // min/max is dropped silently, and the item and its listeners keep the old
                         // value.
-                        if (@typeConverter.TryConvert(iecType, value.ToString(), ref converted, out convertedText) && number <= Convert.ToDouble(item.UnformattedItemMax) && number >= Convert.ToDouble(item.UnformattedItemMin))
+                        if (@typeConverter.TryConvert(iecType, value.ToString(), ref converted, out convertedText) && value <= Convert.ToDouble(item.UnformattedItemMax) && value >= Convert.ToDouble(item.UnformattedItemMin))
                         {
                             item.ItemEditableValue = Convert.ToString(number);
                             if (this.itemChanged != null)
