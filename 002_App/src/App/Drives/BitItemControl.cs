@@ -147,9 +147,9 @@ namespace App.Drives
 
 				if (iecTypeConverter.GetVariant(iecType, value.ToString(), ref varValue, out iecErrText))
 				{
-					if (valueFormatted <= System.Convert.ToDouble(fValueItem.UnformattedItemMax))
+					if (value <= System.Convert.ToDouble(fValueItem.UnformattedItemMax))
 					{
-						if (valueFormatted >= System.Convert.ToDouble(fValueItem.UnformattedItemMin))
+						if (value >= System.Convert.ToDouble(fValueItem.UnformattedItemMin))
 						{
 							fValueItem.ItemEditableValue = System.Convert.ToString(valueFormatted);
 							if (this.ItemChanged != null)
