@@ -1,5 +1,5 @@
 using Recording.Models;
-using A;
+using Utils.Core.IO.Monitoring;
 using Signal = Callbacks.SignalContext;
 using Device = Callbacks.IDevice;
 using System;

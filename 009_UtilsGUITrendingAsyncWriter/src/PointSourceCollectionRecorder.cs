@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Collections.Specialized;
 using Recording.Models;
-using A;
 using Signal = Callbacks.SignalContext;
 using Device = Callbacks.IDevice;
 using Utils.Core.GUI.Trending.Data;

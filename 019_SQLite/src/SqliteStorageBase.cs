@@ -8,7 +8,7 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using Utils.Core.IO.Monitoring.Enums;
-using A;
+using Utils.Core.IO.Monitoring;
 using Callbacks;
 using Recording.Models;
 using Utils.Core.GUI.Trending.Utils;

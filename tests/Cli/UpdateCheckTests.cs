@@ -12,7 +12,7 @@ namespace DCT.Tests.Cli
 {
     public class UpdateCheckTests
     {
-        private class Logger : A.ILogger
+        private class Logger : Utils.Core.IO.Monitoring.ILogger
         {
             public readonly List<string> Errors = new List<string>();
             public void Debug(string message) { }

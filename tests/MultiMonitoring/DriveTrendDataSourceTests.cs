@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using A;
+using Utils.Core.IO.Monitoring;
 using App.Drives;
 using Callbacks;
 using DCT.Tests.Trending;
@@ -12,7 +12,7 @@ using Utils.Adapter.IO.Monitoring.SQLite;
 using Utils.Core.GUI.Trending.Utils;
 using Utils.GUI.Trending.AsyncWriter;
 using Xunit;
-using Variable = A.Variable;
+using Variable = Utils.Core.IO.Monitoring.Variable;
 
 namespace DCT.Tests.MultiMonitoring
 {

@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using A;
+using Utils.Core.IO.Monitoring;
 using App.Drives;
 using Callbacks;
 using DCT.Tests.Trending;
@@ -10,8 +10,8 @@ using Recording.Models;
 using Utils.Adapter.IO.Monitoring.SQLite;
 using Utils.Core.GUI.Trending.Utils;
 using Xunit;
-using Variable = A.Variable;
-using Device = A.Device;
+using Variable = Utils.Core.IO.Monitoring.Variable;
+using Device = Utils.Core.IO.Monitoring.Device;
 
 namespace DCT.Tests.MultiMonitoring
 {

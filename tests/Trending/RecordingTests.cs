@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using System.IO;
-using A;
+using Utils.Core.IO.Monitoring;
 using MultiMonitor.VM;
 using Utils.Adapter.IO.Monitoring.SQLite;
 using Utils.GUI.Trending.AsyncWriter;

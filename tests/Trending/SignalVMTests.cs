@@ -1,5 +1,5 @@
 using System.Linq;
-using A;
+using Utils.Core.IO.Monitoring;
 using MultiMonitor.VM;
 using Xunit;
 

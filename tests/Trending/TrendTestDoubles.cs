@@ -29,7 +29,7 @@ namespace DCT.Tests.Trending
     /// <summary>
     /// Logger that keeps the errors.
     /// </summary>
-    internal class ListLogger : A.ILogger
+    internal class ListLogger : Utils.Core.IO.Monitoring.ILogger
     {
         public readonly List<string> Errors = new List<string>();
 

@@ -8,7 +8,7 @@ using System.Windows.Input;
 using System.Windows.Threading;
 using Utils.Core.GUI.Trending;
 using Utils.Core.GUI.Trending.Data;
-using Logger = A.ILogger;
+using Logger = Utils.Core.IO.Monitoring.ILogger;
 using Utils.GUI.Common.MVVM;
 using Utils.Core.GUI.Trending.Utils;
 using System.Collections.Specialized;

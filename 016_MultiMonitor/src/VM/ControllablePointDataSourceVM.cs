@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using System.Windows.Media;
-using A;
+using Utils.Core.IO.Monitoring;
 using Callbacks;
 using MultiMonitor.VM.Core;
 

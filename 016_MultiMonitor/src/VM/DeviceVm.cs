@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using A;
+using Utils.Core.IO.Monitoring;
 using Callbacks;
 
 namespace MultiMonitor.VM

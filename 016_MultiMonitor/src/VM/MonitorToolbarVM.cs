@@ -1,7 +1,7 @@
 using System;
 using System.Linq;
 using System.Windows.Input;
-using A;
+using Utils.Core.IO.Monitoring;
 using MultiMonitor.VM.Core;
 using Recording.Models;
 using Utils.Core.GUI.Trending.Utils;

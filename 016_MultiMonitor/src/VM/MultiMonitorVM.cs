@@ -1,7 +1,7 @@
 using System;
 using System.Linq;
 using System.Windows.Threading;
-using A;
+using Utils.Core.IO.Monitoring;
 using Utils.Core.GUI.Trending.Data;
 
 namespace MultiMonitor.VM

@@ -1,5 +1,5 @@
 using System.IO;
-using A;
+using Utils.Core.IO.Monitoring;
 using Recording.Models;
 using Utils.Adapter.IO.Monitoring.SQLite;
 

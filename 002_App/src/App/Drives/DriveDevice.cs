@@ -9,11 +9,11 @@ namespace App.Drives
     public static class DriveDevice
     {
         /// <summary>
-        /// Identification 0 is the device name (A.Device.DeviceName), here the drive's name.
+        /// Identification 0 is the device name (Utils.Core.IO.Monitoring.Device.DeviceName), here the drive's name.
         /// </summary>
-        public static A.Device GetDevice(this Drive drive)
+        public static Utils.Core.IO.Monitoring.Device GetDevice(this Drive drive)
         {
-            A.Device device = new A.Device();
+            Utils.Core.IO.Monitoring.Device device = new Utils.Core.IO.Monitoring.Device();
             device.Identification[0] = drive.DriveName;
             return device;
         }

@@ -7,7 +7,7 @@ using GalbeVan;
 using MultiMonitor.VM;
 using MultiMonitor.VM.Core;
 using MultiMonitor.Utils;
-using A;
+using Utils.Core.IO.Monitoring;
 using Utils.Adapter.GUI.Trending.Base.Renderer;
 using Utils.Core.IO.Monitoring.Enums;
 using Signal = Callbacks.SignalContext;

@@ -9,7 +9,7 @@ using Utils.Core.IO.Monitoring.Enums;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using A;
+using Utils.Core.IO.Monitoring;
 using App.UnixTime;
 using Callbacks;
 using Recording.Models;

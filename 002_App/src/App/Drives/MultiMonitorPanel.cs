@@ -25,7 +25,7 @@ using RendaNia;
 using LiveUserControlBase = DCT.LiveUserControlBase;
 using MainWindow3 = DCT.MainWindow;
 using DriveKey = GalbeVan.Drive;
-using ILogger2 = A.ILogger;
+using ILogger2 = Utils.Core.IO.Monitoring.ILogger;
 using MessageLogger = DCT.Updater.UpdateLogger;
 using ISignal = Callbacks.SignalContext;
 using ChannelKind = Utils.Core.IO.Monitoring.Enums.SignalType;

@@ -14,7 +14,7 @@ using Utils.Core.IO.Monitoring.Enums;
 using Utils.GUI.Common.MVVM;
 using Utils.GUI.Trending.AsyncWriter;
 using ContinuousMonitorError = Utils.GUI.Trending.AsyncWriter.ContinuousMonitor.ContinuousMonitorError;
-using A;
+using Utils.Core.IO.Monitoring;
 using Utils.Core.GUI.Trending.Utils;
 using Recording.Models;
 using Utils.Adapter.IO.Monitoring.SQLite;

@@ -6,7 +6,7 @@ using Utils.Core.GUI.Trending;
 using Utils.Core.GUI.Trending.Data;
 using Utils.Core.GUI.Trending.Utils;
 using Utils.Core.IO.Monitoring.Enums;
-using A;
+using Utils.Core.IO.Monitoring;
 using Recording.Models;
 using Signal = Callbacks.SignalContext;
 using IExportWriter = Recording.Models.ISession;

@@ -2,7 +2,7 @@ using DCT.UpdateService;
 using FileHandler;
 using System;
 using System.Collections.Generic;
-using A;
+using Utils.Core.IO.Monitoring;
 using DriveFileInfo = GalbeVan.VCX_RENLATOR.DriveFileInfo;
 
 namespace App.Drives

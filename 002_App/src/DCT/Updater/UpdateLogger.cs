@@ -6,7 +6,7 @@ namespace DCT.Updater
     /// <summary>
     /// Writes what the update check and the archive reader (ILog) log to DCT's event log.
     /// </summary>
-    public class UpdateLogger : A.ILogger, VFC.CommInterfaces.ILog
+    public class UpdateLogger : Utils.Core.IO.Monitoring.ILogger, VFC.CommInterfaces.ILog
     {
         public void Debug(string message)
         {

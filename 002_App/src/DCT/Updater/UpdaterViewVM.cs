@@ -11,7 +11,7 @@ using System.Windows.Input;
 using System.ComponentModel;
 using System.IO;
 using DCT.Updater;
-using A;
+using Utils.Core.IO.Monitoring;
 using GalbeVan.VCX_RENLATOR;
 
 namespace DCT.Updater

@@ -1,6 +1,6 @@
 using System;
 using System.Data.SQLite;
-using A;
+using Utils.Core.IO.Monitoring;
 
 namespace Utils.Adapter.IO.Monitoring.SQLite
 {

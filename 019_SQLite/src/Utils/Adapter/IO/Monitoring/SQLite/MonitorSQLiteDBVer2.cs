@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Data.SQLite;
-using A;
+using Utils.Core.IO.Monitoring;
 using IEvent = Callbacks.IBreakPoint;
 using Event = Recording.Models.DataItem;
 

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Data.SQLite;
 using System.Linq;
-using A;
+using Utils.Core.IO.Monitoring;
 
 namespace Utils.Adapter.IO.Monitoring.SQLite
 {

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using A;
+using Utils.Core.IO.Monitoring;
 using Callbacks;
 using Recording.Models;
 

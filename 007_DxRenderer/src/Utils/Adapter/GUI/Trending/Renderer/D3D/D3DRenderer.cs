@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Threading;
 using System.Windows.Interop;
-using A;
+using Utils.Core.IO.Monitoring;
 using Callbacks;
 using DxRenderer;
 using Recording.Models;

@@ -1,4 +1,4 @@
-namespace A
+namespace Utils.Core.IO.Monitoring
 {
     /// <summary>
     /// A recording in a trend database. DatabaseID is -1 until it is stored.

@@ -1,4 +1,4 @@
-namespace A
+namespace Utils.Core.IO.Monitoring
 {
     public class DatabaseLookup : IDatabaseLookup
     {

@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using Callbacks;
 using Utils.Core.IO.Monitoring.Enums;
 
-namespace A
+namespace Utils.Core.IO.Monitoring
 {
     /// <summary>
     /// A signal read back from a trend database.

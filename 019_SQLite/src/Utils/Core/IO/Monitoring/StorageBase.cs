@@ -1,4 +1,4 @@
-namespace A
+namespace Utils.Core.IO.Monitoring
 {
     /// <summary>
     /// Base of the trend database storages.

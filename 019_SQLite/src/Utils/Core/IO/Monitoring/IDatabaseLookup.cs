@@ -1,4 +1,4 @@
-namespace A
+namespace Utils.Core.IO.Monitoring
 {
     /// <summary>
     /// The schema version read from a trend database; -1 on error, 0 when there is none.

@@ -1,4 +1,4 @@
-namespace A
+namespace Utils.Core.IO.Monitoring
 {
     /// <summary>
     /// A column name and the value written into it.

@@ -1,4 +1,4 @@
-namespace A
+namespace Utils.Core.IO.Monitoring
 {
     /// <summary>
     /// One recording in a trend database: its row id and description.

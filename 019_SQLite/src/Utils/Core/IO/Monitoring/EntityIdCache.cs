@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 
-namespace A
+namespace Utils.Core.IO.Monitoring
 {
     /// <summary>
     /// Row ids of the identification entries, per device row id and key.

@@ -1,6 +1,6 @@
 using System;
 
-namespace A
+namespace Utils.Core.IO.Monitoring
 {
     /// <summary>
     /// Logger the trending and storage parts write to.

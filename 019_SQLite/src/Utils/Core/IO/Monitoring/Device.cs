@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using Callbacks;
 
-namespace A
+namespace Utils.Core.IO.Monitoring
 {
     /// <summary>
     /// A device read back from a trend database.
