@@ -3,7 +3,7 @@ namespace Protocol
     /// <summary>
     /// Severity of a message a node reports through its options.
     /// </summary>
-    public enum cab3e7c76ec9315575499bba055dff12e
+    public enum MessageSeverity
     {
         Information = 0,
         Warning = 1,
@@ -15,7 +15,7 @@ namespace Protocol
     /// </summary>
     public interface ce66f4ec441a2e4a8d47e9f5e879f4104
     {
-        void c9926ceefca2b392517ce6f041eccc237(string message, cab3e7c76ec9315575499bba055dff12e severity);
+        void c9926ceefca2b392517ce6f041eccc237(string message, MessageSeverity severity);
     }
 
     /// <summary>
@@ -40,7 +40,7 @@ namespace Protocol
     {
         public event DPCDebugInfoEventDelegate MessageReported;
 
-        public void c9926ceefca2b392517ce6f041eccc237(string message, cab3e7c76ec9315575499bba055dff12e severity)
+        public void c9926ceefca2b392517ce6f041eccc237(string message, MessageSeverity severity)
         {
             if (MessageReported != null)
             {
