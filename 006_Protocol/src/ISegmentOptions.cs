@@ -13,9 +13,9 @@ namespace Protocol
     /// <summary>
     /// Takes the messages a node reports while it reads or writes values.
     /// </summary>
-    public interface ce66f4ec441a2e4a8d47e9f5e879f4104
+    public interface IMessageSink
     {
-        void c9926ceefca2b392517ce6f041eccc237(string message, MessageSeverity severity);
+        void ReportMessage(string message, MessageSeverity severity);
     }
 
     /// <summary>
@@ -29,7 +29,7 @@ namespace Protocol
     /// <summary>
     /// What every node of a command file is handed: where it reports and how it words messages.
     /// </summary>
-    public interface ISegmentOptions : ce66f4ec441a2e4a8d47e9f5e879f4104, cb162ac0c542dbbaa16102944bb13a0d8
+    public interface ISegmentOptions : IMessageSink, cb162ac0c542dbbaa16102944bb13a0d8
     {
     }
 
@@ -40,7 +40,7 @@ namespace Protocol
     {
         public event DPCDebugInfoEventDelegate MessageReported;
 
-        public void c9926ceefca2b392517ce6f041eccc237(string message, MessageSeverity severity)
+        public void ReportMessage(string message, MessageSeverity severity)
         {
             if (MessageReported != null)
             {
