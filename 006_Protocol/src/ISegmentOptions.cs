@@ -21,15 +21,15 @@ namespace Protocol
     /// <summary>
     /// Gives the text shown for a message key.
     /// </summary>
-    public interface cb162ac0c542dbbaa16102944bb13a0d8
+    public interface IMessageTextProvider
     {
-        string c206eb0610b836ba44e03d14fbcd4e8bf(string key);
+        string GetText(string key);
     }
 
     /// <summary>
     /// What every node of a command file is handed: where it reports and how it words messages.
     /// </summary>
-    public interface ISegmentOptions : IMessageSink, cb162ac0c542dbbaa16102944bb13a0d8
+    public interface ISegmentOptions : IMessageSink, IMessageTextProvider
     {
     }
 
@@ -48,7 +48,7 @@ namespace Protocol
             }
         }
 
-        public string c206eb0610b836ba44e03d14fbcd4e8bf(string key)
+        public string GetText(string key)
         {
             return key;
         }
