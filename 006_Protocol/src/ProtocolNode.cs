@@ -682,7 +682,7 @@ namespace Protocol
                         case 10:
                         case 11:
                         case 12:
-                            ((IMessageSink)options).ReportMessage(String.Concat(((IMessageTextProvider)options).GetText(PackedStringTable.ReadString(9727)), PackedStringTable.ReadString(341), kind.ToString()), (MessageSeverity)PackedDataReader.ReadInt32(2876));
+                            options.ReportMessage(String.Concat(options.GetText(PackedStringTable.ReadString(9727)), PackedStringTable.ReadString(341), kind.ToString()), (MessageSeverity)PackedDataReader.ReadInt32(2876));
                             for (int index = PackedDataReader.ReadInt32(2880); index < data.Length; index += PackedDataReader.ReadInt32(2884))
                             {
                                 text += data[index].ToString(PackedStringTable.ReadString(6812));
@@ -704,7 +704,7 @@ namespace Protocol
                                 case 1:
                                 case 5:
                                 case 9:
-                                    ((IMessageSink)options).ReportMessage(String.Concat(((IMessageTextProvider)options).GetText(PackedStringTable.ReadString(9727)), PackedStringTable.ReadString(341), kind.ToString()), (MessageSeverity)PackedDataReader.ReadInt32(2876));
+                                    options.ReportMessage(String.Concat(options.GetText(PackedStringTable.ReadString(9727)), PackedStringTable.ReadString(341), kind.ToString()), (MessageSeverity)PackedDataReader.ReadInt32(2876));
                                     for (int index = PackedDataReader.ReadInt32(2880); index < data.Length; index += PackedDataReader.ReadInt32(2884))
                                     {
                                         text += data[index].ToString(PackedStringTable.ReadString(6812));
@@ -804,7 +804,7 @@ namespace Protocol
                                             // decoded check, so they never throw for content.
                                             return result;
                                         default:
-                                            ((IMessageSink)options).ReportMessage(String.Concat(((IMessageTextProvider)options).GetText(PackedStringTable.ReadString(9727)), PackedStringTable.ReadString(341), kind.ToString()), (MessageSeverity)PackedDataReader.ReadInt32(2876));
+                                            options.ReportMessage(String.Concat(options.GetText(PackedStringTable.ReadString(9727)), PackedStringTable.ReadString(341), kind.ToString()), (MessageSeverity)PackedDataReader.ReadInt32(2876));
                                             for (int index = PackedDataReader.ReadInt32(2880); index < data.Length; index += PackedDataReader.ReadInt32(2884))
                                             {
                                                 text += data[index].ToString(PackedStringTable.ReadString(6812));
