@@ -111,7 +111,7 @@ namespace Protocol
                         case 8:
                         case 13:
                         case 15:
-                            size += (ushort)typeConverter.c68468149207a9b1e6d305e1776f44a66(kind);
+                            size += (ushort)typeConverter.GetTypeSize(kind);
                             break;
                         case 14:
                             {
@@ -150,14 +150,14 @@ namespace Protocol
                                     foreach (string entry in Entries)
                                     {
                                         size += (ushort)typeConverter.
-                                            c68468149207a9b1e6d305e1776f44a66(typeConverter.
+                                            GetTypeSize(typeConverter.
                                             c2d2d719270fa61b2441b7aa22764cd88(kind));
                                     }
                                     break;
                                 default:
                                     if (type == PackedDataReader.ReadInt32(2248))
                                     {
-                                        size += (ushort)typeConverter.c68468149207a9b1e6d305e1776f44a66(kind);
+                                        size += (ushort)typeConverter.GetTypeSize(kind);
                                     }
                                     break;
                             }
@@ -396,7 +396,7 @@ namespace Protocol
                             if (!reverseByteOrder)
                             {
                                 ByteArrayReverser.ReverseRange((uint)PackedDataReader.ReadInt32(2532),
-                                    (uint)(typeConverter.c68468149207a9b1e6d305e1776f44a66(kind) - PackedDataReader.ReadInt32(2536)),
+                                    (uint)(typeConverter.GetTypeSize(kind) - PackedDataReader.ReadInt32(2536)),
                                     encoded);
                             }
                             Array.Copy(encoded, result, encoded.Length);
@@ -415,7 +415,7 @@ namespace Protocol
                             if (!reverseByteOrder)
                             {
                                 ByteArrayReverser.ReverseRange((uint)PackedDataReader.ReadInt32(2564),
-                                    (uint)(typeConverter.c68468149207a9b1e6d305e1776f44a66(kind) - PackedDataReader.ReadInt32(2568)),
+                                    (uint)(typeConverter.GetTypeSize(kind) - PackedDataReader.ReadInt32(2568)),
                                     encoded);
                             }
                             Array.Copy(encoded, result, encoded.Length);
@@ -444,7 +444,7 @@ namespace Protocol
                                 kind != PackedDataReader.ReadInt32(2608))
                             {
                                 ByteArrayReverser.ReverseRange((uint)PackedDataReader.ReadInt32(2612),
-                                    (uint)(typeConverter.c68468149207a9b1e6d305e1776f44a66(kind) - PackedDataReader.ReadInt32(2616)),
+                                    (uint)(typeConverter.GetTypeSize(kind) - PackedDataReader.ReadInt32(2616)),
                                     encoded);
                             }
                             Array.Copy(encoded, result, encoded.Length);
@@ -502,14 +502,14 @@ namespace Protocol
                                         {
                                             if (!reverseByteOrder)
                                             {
-                                                ByteArrayReverser.ReverseRange((uint)PackedDataReader.ReadInt32(2672), (uint)(typeConverter.c68468149207a9b1e6d305e1776f44a66(typeConverter.c2d2d719270fa61b2441b7aa22764cd88(kind)) - PackedDataReader.ReadInt32(2676)), encoded);
+                                                ByteArrayReverser.ReverseRange((uint)PackedDataReader.ReadInt32(2672), (uint)(typeConverter.GetTypeSize(typeConverter.c2d2d719270fa61b2441b7aa22764cd88(kind)) - PackedDataReader.ReadInt32(2676)), encoded);
                                             }
                                             Array.Copy(encoded, PackedDataReader.ReadInt32(2680), result, offset, encoded.Length);
                                             offset += (ushort)encoded.Length;
                                         }
                                         else
                                         {
-                                            offset += (ushort)typeConverter.c68468149207a9b1e6d305e1776f44a66(typeConverter.c2d2d719270fa61b2441b7aa22764cd88(kind));
+                                            offset += (ushort)typeConverter.GetTypeSize(typeConverter.c2d2d719270fa61b2441b7aa22764cd88(kind));
                                         }
                                     }
                                     return result;
@@ -523,14 +523,14 @@ namespace Protocol
                                         {
                                             if (!reverseByteOrder)
                                             {
-                                                ByteArrayReverser.ReverseRange((uint)PackedDataReader.ReadInt32(2592), (uint)(typeConverter.c68468149207a9b1e6d305e1776f44a66(typeConverter.c2d2d719270fa61b2441b7aa22764cd88(kind)) - PackedDataReader.ReadInt32(2596)), encoded);
+                                                ByteArrayReverser.ReverseRange((uint)PackedDataReader.ReadInt32(2592), (uint)(typeConverter.GetTypeSize(typeConverter.c2d2d719270fa61b2441b7aa22764cd88(kind)) - PackedDataReader.ReadInt32(2596)), encoded);
                                             }
                                             Array.Copy(encoded, PackedDataReader.ReadInt32(2600), result, offset, encoded.Length);
                                             offset += (ushort)encoded.Length;
                                         }
                                         else
                                         {
-                                            offset += (ushort)typeConverter.c68468149207a9b1e6d305e1776f44a66(typeConverter.c2d2d719270fa61b2441b7aa22764cd88(kind));
+                                            offset += (ushort)typeConverter.GetTypeSize(typeConverter.c2d2d719270fa61b2441b7aa22764cd88(kind));
                                         }
                                     }
                                     return result;
@@ -546,7 +546,7 @@ namespace Protocol
                                         kind != PackedDataReader.ReadInt32(2608))
                                     {
                                         ByteArrayReverser.ReverseRange((uint)PackedDataReader.ReadInt32(2612),
-                                            (uint)(typeConverter.c68468149207a9b1e6d305e1776f44a66(kind) - PackedDataReader.ReadInt32(2616)),
+                                            (uint)(typeConverter.GetTypeSize(kind) - PackedDataReader.ReadInt32(2616)),
                                             encoded);
                                     }
                                     Array.Copy(encoded, result, encoded.Length);
@@ -597,7 +597,7 @@ namespace Protocol
                             {
                                 ByteArrayReverser.ReverseRange((uint)PackedDataReader.ReadInt32(2700),
                                     (uint)
-                                    (typeConverter.c68468149207a9b1e6d305e1776f44a66(kind) - PackedDataReader.ReadInt32(2704)), data);
+                                    (typeConverter.GetTypeSize(kind) - PackedDataReader.ReadInt32(2704)), data);
                             }
                             if (!typeConverter.c804aa5089af91313831752861538a48c(data, kind, ref text))
                             {
@@ -613,7 +613,7 @@ namespace Protocol
                                 {
                                     ByteArrayReverser.ReverseRange((uint)PackedDataReader.ReadInt32(2716),
                                         (uint)
-                                        (typeConverter.c68468149207a9b1e6d305e1776f44a66(kind) - PackedDataReader.ReadInt32(2720)), data);
+                                        (typeConverter.GetTypeSize(kind) - PackedDataReader.ReadInt32(2720)), data);
                                 }
                                 if (!typeConverter.c804aa5089af91313831752861538a48c(data, kind, ref text))
                                 {
@@ -644,7 +644,7 @@ namespace Protocol
                             {
                                 ByteArrayReverser.ReverseRange((uint)PackedDataReader.ReadInt32(2800),
                                      (uint)
-                                     (typeConverter.c68468149207a9b1e6d305e1776f44a66(kind) - PackedDataReader.ReadInt32(2804)), data);
+                                     (typeConverter.GetTypeSize(kind) - PackedDataReader.ReadInt32(2804)), data);
                             }
                             if (!typeConverter.c804aa5089af91313831752861538a48c(data, kind, ref text))
                             {
@@ -725,9 +725,9 @@ namespace Protocol
                                         // size, and trailing bytes are ignored. For example, 10
                                         // bytes with 4-byte elements give 2 entries and 2 bytes
                                         // are dropped.
-                                        while (elementIndex < data.Length / typeConverter.c68468149207a9b1e6d305e1776f44a66(typeConverter.c2d2d719270fa61b2441b7aa22764cd88(kind)))
+                                        while (elementIndex < data.Length / typeConverter.GetTypeSize(typeConverter.c2d2d719270fa61b2441b7aa22764cd88(kind)))
                                         {
-                                            byte[] element = new byte[typeConverter.c68468149207a9b1e6d305e1776f44a66(typeConverter.c2d2d719270fa61b2441b7aa22764cd88(kind))];
+                                            byte[] element = new byte[typeConverter.GetTypeSize(typeConverter.c2d2d719270fa61b2441b7aa22764cd88(kind))];
                                             // Each element is copied into its own buffer before
                                             // reversal, so data itself is not reordered here.
                                             Array.Copy(data, elementIndex * element.Length, element, PackedDataReader.ReadInt32(2852), element.Length);
@@ -755,9 +755,9 @@ namespace Protocol
                                     {
                                         int elementIndex = PackedDataReader.ReadInt32(2748);
                                         decoded = PackedDataReader.ReadInt32(2792) != 0;
-                                        while (elementIndex < data.Length / typeConverter.c68468149207a9b1e6d305e1776f44a66(typeConverter.c2d2d719270fa61b2441b7aa22764cd88(kind)))
+                                        while (elementIndex < data.Length / typeConverter.GetTypeSize(typeConverter.c2d2d719270fa61b2441b7aa22764cd88(kind)))
                                         {
-                                            byte[] element = new byte[typeConverter.c68468149207a9b1e6d305e1776f44a66(typeConverter.c2d2d719270fa61b2441b7aa22764cd88(kind))];
+                                            byte[] element = new byte[typeConverter.GetTypeSize(typeConverter.c2d2d719270fa61b2441b7aa22764cd88(kind))];
                                             Array.Copy(data, elementIndex * element.Length, element, PackedDataReader.ReadInt32(2752), element.Length);
                                             if (!reverseByteOrder)
                                             {
@@ -789,7 +789,7 @@ namespace Protocol
                                             {
                                                 ByteArrayReverser.ReverseRange((uint)PackedDataReader.ReadInt32(2800),
                                                      (uint)
-                                                     (typeConverter.c68468149207a9b1e6d305e1776f44a66(kind) - PackedDataReader.ReadInt32(2804)), data);
+                                                     (typeConverter.GetTypeSize(kind) - PackedDataReader.ReadInt32(2804)), data);
                                             }
                                             if (!typeConverter.c804aa5089af91313831752861538a48c(data, kind, ref text))
                                             {
