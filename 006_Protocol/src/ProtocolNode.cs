@@ -145,13 +145,13 @@ namespace Protocol
                                 case 8:
                                 case 10:
                                     // Array kinds count one element per entry, sized by the
-                                    // element kind that c2d2d719270fa61b2441b7aa22764cd88 derives
+                                    // element kind that GetElementType derives
                                     // from this node's kind.
                                     foreach (string entry in Entries)
                                     {
                                         size += (ushort)typeConverter.
                                             GetTypeSize(typeConverter.
-                                            c2d2d719270fa61b2441b7aa22764cd88(kind));
+                                            GetElementType(kind));
                                     }
                                     break;
                                 default:
@@ -498,18 +498,18 @@ namespace Protocol
                                     // positions.
                                     foreach (string value in values)
                                     {
-                                        if (typeConverter.c804aa5089af91313831752861538a48c(value, typeConverter.c2d2d719270fa61b2441b7aa22764cd88(kind), ref encoded))
+                                        if (typeConverter.c804aa5089af91313831752861538a48c(value, typeConverter.GetElementType(kind), ref encoded))
                                         {
                                             if (!reverseByteOrder)
                                             {
-                                                ByteArrayReverser.ReverseRange((uint)PackedDataReader.ReadInt32(2672), (uint)(typeConverter.GetTypeSize(typeConverter.c2d2d719270fa61b2441b7aa22764cd88(kind)) - PackedDataReader.ReadInt32(2676)), encoded);
+                                                ByteArrayReverser.ReverseRange((uint)PackedDataReader.ReadInt32(2672), (uint)(typeConverter.GetTypeSize(typeConverter.GetElementType(kind)) - PackedDataReader.ReadInt32(2676)), encoded);
                                             }
                                             Array.Copy(encoded, PackedDataReader.ReadInt32(2680), result, offset, encoded.Length);
                                             offset += (ushort)encoded.Length;
                                         }
                                         else
                                         {
-                                            offset += (ushort)typeConverter.GetTypeSize(typeConverter.c2d2d719270fa61b2441b7aa22764cd88(kind));
+                                            offset += (ushort)typeConverter.GetTypeSize(typeConverter.GetElementType(kind));
                                         }
                                     }
                                     return result;
@@ -519,18 +519,18 @@ namespace Protocol
                                         scaledValue = double.Parse(value, numberFormat) *
                                                       Math.Pow(PackedDataReader.ReadDouble(2572), PackedDataReader.ReadDouble(2580));
                                         scaledValue = Math.Round(scaledValue, PackedDataReader.ReadInt32(2588));
-                                        if (typeConverter.c804aa5089af91313831752861538a48c(scaledValue.ToString(), typeConverter.c2d2d719270fa61b2441b7aa22764cd88(kind), ref encoded))
+                                        if (typeConverter.c804aa5089af91313831752861538a48c(scaledValue.ToString(), typeConverter.GetElementType(kind), ref encoded))
                                         {
                                             if (!reverseByteOrder)
                                             {
-                                                ByteArrayReverser.ReverseRange((uint)PackedDataReader.ReadInt32(2592), (uint)(typeConverter.GetTypeSize(typeConverter.c2d2d719270fa61b2441b7aa22764cd88(kind)) - PackedDataReader.ReadInt32(2596)), encoded);
+                                                ByteArrayReverser.ReverseRange((uint)PackedDataReader.ReadInt32(2592), (uint)(typeConverter.GetTypeSize(typeConverter.GetElementType(kind)) - PackedDataReader.ReadInt32(2596)), encoded);
                                             }
                                             Array.Copy(encoded, PackedDataReader.ReadInt32(2600), result, offset, encoded.Length);
                                             offset += (ushort)encoded.Length;
                                         }
                                         else
                                         {
-                                            offset += (ushort)typeConverter.GetTypeSize(typeConverter.c2d2d719270fa61b2441b7aa22764cd88(kind));
+                                            offset += (ushort)typeConverter.GetTypeSize(typeConverter.GetElementType(kind));
                                         }
                                     }
                                     return result;
@@ -725,9 +725,9 @@ namespace Protocol
                                         // size, and trailing bytes are ignored. For example, 10
                                         // bytes with 4-byte elements give 2 entries and 2 bytes
                                         // are dropped.
-                                        while (elementIndex < data.Length / typeConverter.GetTypeSize(typeConverter.c2d2d719270fa61b2441b7aa22764cd88(kind)))
+                                        while (elementIndex < data.Length / typeConverter.GetTypeSize(typeConverter.GetElementType(kind)))
                                         {
-                                            byte[] element = new byte[typeConverter.GetTypeSize(typeConverter.c2d2d719270fa61b2441b7aa22764cd88(kind))];
+                                            byte[] element = new byte[typeConverter.GetTypeSize(typeConverter.GetElementType(kind))];
                                             // Each element is copied into its own buffer before
                                             // reversal, so data itself is not reordered here.
                                             Array.Copy(data, elementIndex * element.Length, element, PackedDataReader.ReadInt32(2852), element.Length);
@@ -736,7 +736,7 @@ namespace Protocol
                                                 ByteArrayReverser.ReverseRange((uint)PackedDataReader.ReadInt32(2856),
                                                     (uint)(element.Length - PackedDataReader.ReadInt32(2860)), element);
                                             }
-                                            if (typeConverter.c804aa5089af91313831752861538a48c(element, typeConverter.c2d2d719270fa61b2441b7aa22764cd88(kind), ref text))
+                                            if (typeConverter.c804aa5089af91313831752861538a48c(element, typeConverter.GetElementType(kind), ref text))
                                             {
                                                 result.Add(text);
                                             }
@@ -755,16 +755,16 @@ namespace Protocol
                                     {
                                         int elementIndex = PackedDataReader.ReadInt32(2748);
                                         decoded = PackedDataReader.ReadInt32(2792) != 0;
-                                        while (elementIndex < data.Length / typeConverter.GetTypeSize(typeConverter.c2d2d719270fa61b2441b7aa22764cd88(kind)))
+                                        while (elementIndex < data.Length / typeConverter.GetTypeSize(typeConverter.GetElementType(kind)))
                                         {
-                                            byte[] element = new byte[typeConverter.GetTypeSize(typeConverter.c2d2d719270fa61b2441b7aa22764cd88(kind))];
+                                            byte[] element = new byte[typeConverter.GetTypeSize(typeConverter.GetElementType(kind))];
                                             Array.Copy(data, elementIndex * element.Length, element, PackedDataReader.ReadInt32(2752), element.Length);
                                             if (!reverseByteOrder)
                                             {
                                                 ByteArrayReverser.ReverseRange((uint)PackedDataReader.ReadInt32(2756),
                                                     (uint)(element.Length - PackedDataReader.ReadInt32(2760)), element);
                                             }
-                                            if (typeConverter.c804aa5089af91313831752861538a48c(element, typeConverter.c2d2d719270fa61b2441b7aa22764cd88(kind), ref text))
+                                            if (typeConverter.c804aa5089af91313831752861538a48c(element, typeConverter.GetElementType(kind), ref text))
                                             {
                                                 double scaledValue = double.Parse(text) /
                                                     Math.Pow(PackedDataReader.ReadDouble(2764), PackedDataReader.ReadDouble(2772));
