@@ -116,7 +116,7 @@ namespace Protocol
                         case 14:
                             {
                                 byte[] encoded = null;
-                                typeConverter.c804aa5089af91313831752861538a48c(entries[PackedDataReader.ReadInt32(2252)], PackedDataReader.ReadInt32(2256), ref encoded);
+                                typeConverter.ConvertToType(entries[PackedDataReader.ReadInt32(2252)], PackedDataReader.ReadInt32(2256), ref encoded);
                                 // The string-kind size follows the encoded length of the first
                                 // entry plus a fixed extra, so it changes with the text and its
                                 // encoding.
@@ -385,7 +385,7 @@ namespace Protocol
                             // Values are rounded before conversion so the text handed to the
                             // converter has a bounded number of decimals.
                             scaledValue = Math.Round(scaledValue, PackedDataReader.ReadInt32(2528));
-                            if (!typeConverter.c804aa5089af91313831752861538a48c(scaledValue.ToString(), kind, ref encoded))
+                            if (!typeConverter.ConvertToType(scaledValue.ToString(), kind, ref encoded))
                             {
                                 return result;
                             }
@@ -408,7 +408,7 @@ namespace Protocol
                             scaledValue = double.Parse(values[PackedDataReader.ReadInt32(2540)], numberFormat) *
                                           Math.Pow(PackedDataReader.ReadDouble(2544), PackedDataReader.ReadDouble(2552));
                             scaledValue = Math.Round(scaledValue, PackedDataReader.ReadInt32(2560));
-                            if (!typeConverter.c804aa5089af91313831752861538a48c(scaledValue.ToString(), kind, ref encoded))
+                            if (!typeConverter.ConvertToType(scaledValue.ToString(), kind, ref encoded))
                             {
                                 return result;
                             }
@@ -421,7 +421,7 @@ namespace Protocol
                             Array.Copy(encoded, result, encoded.Length);
                             return result;
                         case 14:
-                            if (!typeConverter.c804aa5089af91313831752861538a48c(values[PackedDataReader.ReadInt32(2668)], kind, ref encoded))
+                            if (!typeConverter.ConvertToType(values[PackedDataReader.ReadInt32(2668)], kind, ref encoded))
                             {
                                 return result;
                             }
@@ -434,7 +434,7 @@ namespace Protocol
                         case 5:
                         case 6:
                         case 15:
-                            if (!typeConverter.c804aa5089af91313831752861538a48c(values[PackedDataReader.ReadInt32(2604)], kind, ref encoded))
+                            if (!typeConverter.ConvertToType(values[PackedDataReader.ReadInt32(2604)], kind, ref encoded))
                             {
                                 return result;
                             }
@@ -498,7 +498,7 @@ namespace Protocol
                                     // positions.
                                     foreach (string value in values)
                                     {
-                                        if (typeConverter.c804aa5089af91313831752861538a48c(value, typeConverter.GetElementType(kind), ref encoded))
+                                        if (typeConverter.ConvertToType(value, typeConverter.GetElementType(kind), ref encoded))
                                         {
                                             if (!reverseByteOrder)
                                             {
@@ -519,7 +519,7 @@ namespace Protocol
                                         scaledValue = double.Parse(value, numberFormat) *
                                                       Math.Pow(PackedDataReader.ReadDouble(2572), PackedDataReader.ReadDouble(2580));
                                         scaledValue = Math.Round(scaledValue, PackedDataReader.ReadInt32(2588));
-                                        if (typeConverter.c804aa5089af91313831752861538a48c(scaledValue.ToString(), typeConverter.GetElementType(kind), ref encoded))
+                                        if (typeConverter.ConvertToType(scaledValue.ToString(), typeConverter.GetElementType(kind), ref encoded))
                                         {
                                             if (!reverseByteOrder)
                                             {
@@ -538,7 +538,7 @@ namespace Protocol
                             switch (type - PackedDataReader.ReadInt32(2520))
                             {
                                 case 0:
-                                    if (!typeConverter.c804aa5089af91313831752861538a48c(values[PackedDataReader.ReadInt32(2604)], kind, ref encoded))
+                                    if (!typeConverter.ConvertToType(values[PackedDataReader.ReadInt32(2604)], kind, ref encoded))
                                     {
                                         return result;
                                     }
@@ -599,7 +599,7 @@ namespace Protocol
                                     (uint)
                                     (typeConverter.GetTypeSize(kind) - PackedDataReader.ReadInt32(2704)), data);
                             }
-                            if (!typeConverter.c804aa5089af91313831752861538a48c(data, kind, ref text))
+                            if (!typeConverter.ConvertToType(data, kind, ref text))
                             {
                                 break;
                             }
@@ -615,7 +615,7 @@ namespace Protocol
                                         (uint)
                                         (typeConverter.GetTypeSize(kind) - PackedDataReader.ReadInt32(2720)), data);
                                 }
-                                if (!typeConverter.c804aa5089af91313831752861538a48c(data, kind, ref text))
+                                if (!typeConverter.ConvertToType(data, kind, ref text))
                                 {
                                     break;
                                 }
@@ -646,7 +646,7 @@ namespace Protocol
                                      (uint)
                                      (typeConverter.GetTypeSize(kind) - PackedDataReader.ReadInt32(2804)), data);
                             }
-                            if (!typeConverter.c804aa5089af91313831752861538a48c(data, kind, ref text))
+                            if (!typeConverter.ConvertToType(data, kind, ref text))
                             {
                                 break;
                             }
@@ -668,7 +668,7 @@ namespace Protocol
                                 }
                                 byte[] characters = new byte[terminator];
                                 Array.Copy(data, PackedDataReader.ReadInt32(2836), characters, PackedDataReader.ReadInt32(2840), characters.Length);
-                                if (!typeConverter.c804aa5089af91313831752861538a48c(characters, kind, ref text))
+                                if (!typeConverter.ConvertToType(characters, kind, ref text))
                                 {
                                     break;
                                 }
@@ -736,7 +736,7 @@ namespace Protocol
                                                 ByteArrayReverser.ReverseRange((uint)PackedDataReader.ReadInt32(2856),
                                                     (uint)(element.Length - PackedDataReader.ReadInt32(2860)), element);
                                             }
-                                            if (typeConverter.c804aa5089af91313831752861538a48c(element, typeConverter.GetElementType(kind), ref text))
+                                            if (typeConverter.ConvertToType(element, typeConverter.GetElementType(kind), ref text))
                                             {
                                                 result.Add(text);
                                             }
@@ -764,7 +764,7 @@ namespace Protocol
                                                 ByteArrayReverser.ReverseRange((uint)PackedDataReader.ReadInt32(2756),
                                                     (uint)(element.Length - PackedDataReader.ReadInt32(2760)), element);
                                             }
-                                            if (typeConverter.c804aa5089af91313831752861538a48c(element, typeConverter.GetElementType(kind), ref text))
+                                            if (typeConverter.ConvertToType(element, typeConverter.GetElementType(kind), ref text))
                                             {
                                                 double scaledValue = double.Parse(text) /
                                                     Math.Pow(PackedDataReader.ReadDouble(2764), PackedDataReader.ReadDouble(2772));
@@ -791,7 +791,7 @@ namespace Protocol
                                                      (uint)
                                                      (typeConverter.GetTypeSize(kind) - PackedDataReader.ReadInt32(2804)), data);
                                             }
-                                            if (!typeConverter.c804aa5089af91313831752861538a48c(data, kind, ref text))
+                                            if (!typeConverter.ConvertToType(data, kind, ref text))
                                             {
                                                 break;
                                             }
