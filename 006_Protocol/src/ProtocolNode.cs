@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 namespace Protocol
 {
     public class ProtocolNode
@@ -381,7 +382,7 @@ namespace Protocol
                     switch (type - PackedDataReader.ReadInt32(2512))
                     {
                         case 13:
-                            scaledValue = typeConverter.c81fc7deaff59a3aedc292832f265abd0(values[PackedDataReader.ReadInt32(2524)]);
+                            scaledValue = double.Parse(values[PackedDataReader.ReadInt32(2524)], CultureInfo.InvariantCulture);
                             // Values are rounded before conversion so the text handed to the
                             // converter has a bounded number of decimals.
                             scaledValue = Math.Round(scaledValue, PackedDataReader.ReadInt32(2528));
@@ -603,8 +604,8 @@ namespace Protocol
                             {
                                 break;
                             }
-                            result.Add(typeConverter.c32cef09ab8bf4bb9ea1bc0d70d33b633(
-                                Math.Round(double.Parse(text), PackedDataReader.ReadInt32(2708))));
+                            result.Add(
+                                Math.Round(double.Parse(text), PackedDataReader.ReadInt32(2708)).ToString(CultureInfo.InvariantCulture));
                             decoded = PackedDataReader.ReadInt32(2712) != 0;
                             break;
                         case 8:
