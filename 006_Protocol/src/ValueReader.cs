@@ -12,7 +12,7 @@ namespace Protocol {
 			}
 			// The copy runs before the size check, so any other size throws only after the copy
 			// has been made.
-			var buffer = new byte[size]; InstanceHolder63.Invoke (data, offset, buffer, 0, size); if (size!=4 && size!=8) {
+			var buffer = new byte[size]; Array.Copy (data, offset, buffer, 0, size); if (size!=4 && size!=8) {
 				throw new Exception (PackedStringTable.ReadString (6017));
 			}
 			if (swapBytes) {
@@ -43,12 +43,12 @@ namespace Protocol {
 		}private byte[] ReadAllBytes (string path) {
 			try{
 				// Reads one byte at a time until the end of the stream.
-				var stream = InstanceHolder20.Invoke (path, System.IO.FileMode.Open); var content = new byte[SharedHolder19.Call (stream)]; var index = 0; while (index<SharedHolder19.Call (stream)) {
-					content[index]=(byte)Marker10.Call (stream); index+=1;
+				var stream = new System.IO.FileStream (path, System.IO.FileMode.Open); var content = new byte[stream.Length]; var index = 0; while (index<stream.Length) {
+					content[index]=(byte)stream.ReadByte (); index+=1;
 				}
-				SharedHolder61.Call (stream); return content;
+				stream.Close (); return content;
 			}catch (Exception ex) {
-				throw InstanceHolder28.Invoke (InstanceHolder07.Invoke (PackedStringTable.ReadString (8606), SharedHolder43.Call (ex)));
+				throw new Exception (string.Concat (PackedStringTable.ReadString (8606), ex.Message));
 			}
 		}public void Close () {
 		}public void ReadRange (uint offset, uint size, byte[] data) {
@@ -56,28 +56,28 @@ namespace Protocol {
 				// The whole file is loaded on every call. The range must lie inside the current
 				// file.
 				var content = ReadAllBytes (filePath); if (offset+size>content.Length) {
-					throw InstanceHolder28.Invoke (PackedStringTable.ReadString (8649));
+					throw new Exception (PackedStringTable.ReadString (8649));
 				}if (size>data.Length) {
-					throw InstanceHolder28.Invoke (PackedStringTable.ReadString (8702));
+					throw new Exception (PackedStringTable.ReadString (8702));
 				}var target = 0; for (var index = offset; index<size+offset; index+=1) {
 					data[target]=content[index]; target+=1;
 				}
 			}catch (Exception ex) {
-				throw InstanceHolder28.Invoke (InstanceHolder07.Invoke (PackedStringTable.ReadString (8785), SharedHolder43.Call (ex)));
+				throw new Exception (string.Concat (PackedStringTable.ReadString (8785), ex.Message));
 			}
 		}public void WriteRange (uint offset, uint size, byte[] data) {
 			try{
 				// The file is rewritten in full with FileMode.Create. Because the range must fit,
 				// the file keeps its length.
 				var content = ReadAllBytes (filePath); if (offset+size>content.Length) {
-					throw InstanceHolder28.Invoke (PackedStringTable.ReadString (8649));
+					throw new Exception (PackedStringTable.ReadString (8649));
 				}if (size>data.Length) {
-					throw InstanceHolder28.Invoke (PackedStringTable.ReadString (8702));
+					throw new Exception (PackedStringTable.ReadString (8702));
 				}for (var index=0; index<size; index+=1) {
 					content[(int)offset+index]=data[index];
-				}var stream = InstanceHolder20.Invoke (filePath, System.IO.FileMode.Create); SharedHolder23.Call (stream, content, 0, content.Length); InstanceHolder59.Invoke (content, 0, content.Length); SharedHolder61.Call (stream);
+				}var stream = new System.IO.FileStream (filePath, System.IO.FileMode.Create); stream.Write (content, 0, content.Length); Array.Clear (content, 0, content.Length); stream.Close ();
 			}catch (Exception ex) {
-				throw InstanceHolder28.Invoke (InstanceHolder07.Invoke (PackedStringTable.ReadString (8838), SharedHolder43.Call (ex)));
+				throw new Exception (string.Concat (PackedStringTable.ReadString (8838), ex.Message));
 			}
 		}public bool IsCompatible (uint offset, uint size, uint option) {
 			return true;
@@ -87,7 +87,7 @@ namespace Protocol {
 			byte[] buffer = null; if (data.Length%2!=0) {
 				// The new array is zero-filled, so an odd length gets a trailing zero byte as
 				// padding.
-				buffer=new byte[data.Length+1]; InstanceHolder06.Invoke (data, buffer, data.Length);
+				buffer=new byte[data.Length+1]; Array.Copy (data, buffer, data.Length);
 			} else {
 				buffer=data;
 			}uint index = 0, sum = 0; for (; index<buffer.Length; index+=2) {
@@ -97,7 +97,7 @@ namespace Protocol {
 			}return ((ushort)~sum);
 		}public static bool Validate (byte[] data) {
 			byte[] buffer = null; if (data.Length%2!=0) {
-				buffer=new byte[data.Length+1]; InstanceHolder06.Invoke (data, buffer, data.Length);
+				buffer=new byte[data.Length+1]; Array.Copy (data, buffer, data.Length);
 			} else {
 				buffer=data;
 			}uint index = 0, sum = 0; for (; index<buffer.Length; index+=2) {
