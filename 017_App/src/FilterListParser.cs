@@ -426,7 +426,7 @@ namespace App
                 }
 
                 if (((IniSection)sections["header"]).GetValue("filedatetime") != string.Empty)
-                    InstanceHolder2.Set
+                    FileDateTimeSetter.Set
                         (SettingsAccessor.Get(host).Settings,
                         ((IniSection)sections["header"]).GetValue("filedatetime"));
 

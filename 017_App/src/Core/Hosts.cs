@@ -53,7 +53,7 @@ namespace App
         }
     }
 
-    internal static class InstanceHolder2
+    internal static class FileDateTimeSetter
     {
         internal static void Set(ProjectSettings settings, string fileDateTime)
         {
