@@ -10,7 +10,7 @@ namespace App.Drives
     {
         public static readonly TextSource Localizer = new TextSource();
 
-        public static DCT.Settings.Options AppOptions2
+        public static DCT.Settings.Options Options
         {
             get { return DCT.App.Options; }
         }

@@ -848,7 +848,7 @@ namespace App.Drives
             }
 
             // The brand check is skipped entirely when the IgnoreBrand option is set.
-            if (!AppHost.AppOptions2.AppOptions.IgnoreBrand)
+            if (!AppHost.Options.AppOptions.IgnoreBrand)
             {
                 if (!DeviceScan.DeviceList.IsDeviceAllowed(outInfo.DriveModelType, outInfo.Brand, outInfo.MCode, (int)outInfo.DeviceType))
                 {

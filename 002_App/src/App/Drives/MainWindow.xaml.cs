@@ -370,9 +370,9 @@ namespace App.Drives
                 // options once, at construction. Later changes to those options are not picked up
                 // here.
                 Diagnostics2.HmiOptions = new Diagnostics2.CommTimingOptions(
-                                AppHost.AppOptions2.CommOptions.HMIoptions.MessageSendDelayMs,
-                                AppHost.AppOptions2.CommOptions.HMIoptions.AckTimeoutMs,
-                                AppHost.AppOptions2.CommOptions.HMIoptions.Retries);
+                                AppHost.Options.CommOptions.HMIoptions.MessageSendDelayMs,
+                                AppHost.Options.CommOptions.HMIoptions.AckTimeoutMs,
+                                AppHost.Options.CommOptions.HMIoptions.Retries);
 
                 // InitializeComponent must run before any code touches named elements such as
                 // openMenuItem or statusBarState, which stay null until it runs.

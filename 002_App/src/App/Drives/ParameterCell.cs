@@ -156,7 +156,7 @@ namespace App.Drives
                         // With the ignore-limits option on and the drive offline, only the type's
                         // own range applies. If that check fails, it falls through to the item
                         // limits instead of being rejected.
-                        if (AppHost.AppOptions2.ParameterAndValueOptions.IgnoreMinMaxLimits)
+                        if (AppHost.Options.ParameterAndValueOptions.IgnoreMinMaxLimits)
                         {
                             if (!item.Drive.IsOnline)
                             {
@@ -275,7 +275,7 @@ namespace App.Drives
                 {
                     // Same condition as the offline branch in ValidateInput. The text shown here
                     // is item.NAtext, while the limits used for validation are unchanged.
-                    if (AppHost.AppOptions2.ParameterAndValueOptions.IgnoreMinMaxLimits)
+                    if (AppHost.Options.ParameterAndValueOptions.IgnoreMinMaxLimits)
                     {
                         if(!item.IsCatalogue())
                         {
@@ -313,7 +313,7 @@ namespace App.Drives
                 if (item != null)
                 {
                     // Mirrors Min; keep both in step.
-                    if (AppHost.AppOptions2.ParameterAndValueOptions.IgnoreMinMaxLimits)
+                    if (AppHost.Options.ParameterAndValueOptions.IgnoreMinMaxLimits)
                     {
                         if(!item.IsCatalogue())
                         {
@@ -584,7 +584,7 @@ namespace App.Drives
         /// </summary>
         public bool TooltipEnabled
         {
-            get { return (AppHost.AppOptions2.ParameterAndValueOptions.IsHelpVisible() ? 1 : 0) == 1; }
+            get { return (AppHost.Options.ParameterAndValueOptions.IsHelpVisible() ? 1 : 0) == 1; }
         }
         
         /// <summary>

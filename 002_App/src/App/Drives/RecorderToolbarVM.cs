@@ -292,33 +292,33 @@ namespace App.Drives
             // Only the configured folder is checked, so the command stays disabled while it does
             // not exist even though execution would fall back to the working directory for a blank
             // path.
-            return Directory.Exists(AppHost.AppOptions2.MonitorOptions.SnapFilePath);
+            return Directory.Exists(AppHost.Options.MonitorOptions.SnapFilePath);
         }
 
         public string SnapFilePath
         {
-            get { return AppHost.AppOptions2.MonitorOptions.SnapFilePath; }
+            get { return AppHost.Options.MonitorOptions.SnapFilePath; }
             set
             {
-                AppHost.AppOptions2.MonitorOptions.SnapFilePath = value;
+                AppHost.Options.MonitorOptions.SnapFilePath = value;
             }
         }
 
         public string SnapFileName
         {
-            get { return AppHost.AppOptions2.MonitorOptions.SnapName; }
+            get { return AppHost.Options.MonitorOptions.SnapName; }
             set
             {
-                AppHost.AppOptions2.MonitorOptions.SnapName = value;
+                AppHost.Options.MonitorOptions.SnapName = value;
             }
         }
 
         public int SnapShotFormat
         {
-            get { return AppHost.AppOptions2.MonitorOptions.SnapShotFormat; }
+            get { return AppHost.Options.MonitorOptions.SnapShotFormat; }
             set
             {
-                AppHost.AppOptions2.MonitorOptions.SnapShotFormat = value;
+                AppHost.Options.MonitorOptions.SnapShotFormat = value;
             }
         }
 
@@ -354,7 +354,7 @@ namespace App.Drives
         /// </summary>
         protected override ISession CreateSession()
         {
-            return new MonitorSQLiteSession(Logger, Path.Combine(AppHost.AppOptions2.MonitorOptions.RecordingFilePath, DefaultFileName));
+            return new MonitorSQLiteSession(Logger, Path.Combine(AppHost.Options.MonitorOptions.RecordingFilePath, DefaultFileName));
         }
 
         private string DefaultFileName

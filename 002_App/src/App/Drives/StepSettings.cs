@@ -29,7 +29,7 @@ namespace App.Drives
         /// option, so setting it on any StepSettings changes it for every instance and for the
         /// monitor.
         /// </summary>
-        public bool TimeFromZero { get { return AppHost.AppOptions2.MonitorOptions.TimeFromZero; } set { AppHost.AppOptions2.MonitorOptions.TimeFromZero = value; } }
+        public bool TimeFromZero { get { return AppHost.Options.MonitorOptions.TimeFromZero; } set { AppHost.Options.MonitorOptions.TimeFromZero = value; } }
         public int SampleInterval { get { return sampleInterval; } set { sampleInterval = value; } }
         public double CommonYMin { get { return commonYMin; } set { commonYMin = value; } }
         public double CommonYMax { get { return commonYMax; } set { commonYMax = value; } }
