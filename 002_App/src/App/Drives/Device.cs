@@ -46,11 +46,11 @@ namespace App.Drives
 		/// The list reference is stored as given, so the caller and this device share one list and
 		/// later changes show through both.
 		/// </summary>
-		private List<Parameter2> _ParameterList;
+		private List<ProjectParameter> _ParameterList;
 		/// <summary>
 		/// List of device parameters
 		/// </summary>
-		public List<Parameter2> ParameterList
+		public List<ProjectParameter> ParameterList
 		{
 			get { return _ParameterList; }
 			set { _ParameterList = value; }

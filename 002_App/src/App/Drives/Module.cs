@@ -38,8 +38,8 @@ namespace App.Drives
 			set { _ModuleReference = value; }
 		}
 
-		private List<Parameter2> _ParameterList;
-		public List<Parameter2> ParameterList
+		private List<ProjectParameter> _ParameterList;
+		public List<ProjectParameter> ParameterList
 		{
 			get { return _ParameterList; }
 			set { _ParameterList = value; }

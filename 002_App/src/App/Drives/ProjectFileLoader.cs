@@ -235,16 +235,16 @@ namespace App.Drives
         /// Inizializing the parameter data
         /// </summary>
         /// <param name="subElem"></param>
-        private List<Parameter2> ParseParameters(XmlElement subElem) {
+        private List<ProjectParameter> ParseParameters(XmlElement subElem) {
             if (subElem == null) {
                 return null;
             }
 
-            List<Parameter2> pData = new List<Parameter2>();
+            List<ProjectParameter> pData = new List<ProjectParameter>();
 
             foreach (XmlElement parameterElem in subElem.GetElementsByTagName("parameter")) {
                 // Name or Value is passed as null when the attribute is absent.
-                pData.Add(new Parameter2(this.GetXMLAttributeValue(parameterElem, "Name"), this.GetXMLAttributeValue(parameterElem, "Value")));
+                pData.Add(new ProjectParameter(this.GetXMLAttributeValue(parameterElem, "Name"), this.GetXMLAttributeValue(parameterElem, "Value")));
             }
 
             return pData;

@@ -3,7 +3,7 @@ namespace App.Drives
 	/// <summary>
 	/// Name and value are kept as raw strings, never parsed or validated.
 	/// </summary>
-	public class Parameter2
+	public class ProjectParameter
 	{
 		#region Members
 
@@ -30,7 +30,7 @@ namespace App.Drives
 		/// </summary>
 		/// <param name="name"></param>
 		/// <param name="value"></param>
-		public Parameter2(string name, string value)
+		public ProjectParameter(string name, string value)
 		{
 			Name = name;
 			Value = value;
