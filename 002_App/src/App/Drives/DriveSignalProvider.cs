@@ -428,7 +428,7 @@ namespace App.Drives
                 ControllablePointDataSourceVM<Drive> dataSourceVm = new ControllablePointDataSourceVM<Drive>(mds, _converters, _signalStrategyLogger);
                 // Each new drive data source takes the next primary colour; the secondary palette
                 // is handed on to the data source itself.
-                dataSourceVm.Color = ColorConverter2.ToColor(PrimaryPalette.NextColor());
+                dataSourceVm.Color = ArgbColorConverter.ToColor(PrimaryPalette.NextColor());
                 ds = dataSourceVm;
                 _pointDataSourceCollection.AddDataSource(ds);
             }

@@ -5,7 +5,7 @@ namespace MultiMonitor.Utils
     /// <summary>
     /// Packed ARGB colours (as the palettes and signals keep them) as WPF colours.
     /// </summary>
-    public static class ColorConverter2
+    public static class ArgbColorConverter
     {
         public static Color ToColor(int argb)
         {
