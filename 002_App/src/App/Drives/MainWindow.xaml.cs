@@ -235,8 +235,8 @@ namespace App.Drives
             get
             {
                 return _viewMonitoringCommand ?? (_viewMonitoringCommand = new RelayCommand(
-                            param => this.RunStep01(param),
-                            param => this.CanRunStep01(param)));
+                            param => this.ViewMonitoringMethod(param),
+                            param => this.CanViewMonitoring(param)));
             }
         }
         private ICommand _viewMonitoringCommand;
@@ -247,8 +247,8 @@ namespace App.Drives
             get
             {
                 return _viewFaultDiagnosticsCommand ?? (_viewFaultDiagnosticsCommand = new RelayCommand(
-                            param => this.RunStep02(param),
-                            param => this.CanRunStep02(param)));
+                            param => this.ViewFaultDiagnosticsMethod(param),
+                            param => this.CanViewFaultDiagnostics(param)));
             }
         }
         private ICommand _viewFaultDiagnosticsCommand;
@@ -259,8 +259,8 @@ namespace App.Drives
             get
             {
                 return _viewDataloggerCommand ?? (_viewDataloggerCommand = new RelayCommand(
-                            param => this.RunStep03(param),
-                            param => this.CanRunStep03(param)));
+                            param => this.ViewDataloggerMethod(param),
+                            param => this.CanViewDatalogger(param)));
             }
         }
         private ICommand _viewDataloggerCommand;
@@ -271,8 +271,8 @@ namespace App.Drives
             get
             {
                 return _viewDriveCustomizerCommand ?? (_viewDriveCustomizerCommand = new RelayCommand(
-                            param => this.RunStep04(param),
-                            param => this.CanRunStep04(param)));
+                            param => this.ViewDriveCustomizerMethod(param),
+                            param => this.CanViewDriveCustomizer(param)));
             }
         }
         private ICommand _viewDriveCustomizerCommand;
@@ -283,8 +283,8 @@ namespace App.Drives
             get
             {
                 return _viewUserSetCommand ?? (_viewUserSetCommand = new RelayCommand(
-                            param => this.RunStep05(param),
-                            param => this.CanRunStep05(param)));
+                            param => this.ViewUserSetMethod(param),
+                            param => this.CanViewUserSet(param)));
             }
         }
         private ICommand _viewUserSetCommand;
@@ -295,8 +295,8 @@ namespace App.Drives
             get
             {
                 return _viewCompareCommand ?? (_viewCompareCommand = new RelayCommand(
-                            param => this.RunStep06(param),
-                            param => this.CanRunStep06(param)));
+                            param => this.ViewCompareMethod(param),
+                            param => this.CanViewCompare(param)));
             }
         }
         private ICommand _viewCompareCommand;
@@ -307,7 +307,7 @@ namespace App.Drives
             get
             {
                 return _viewOperatingToolbarCommand ?? (_viewOperatingToolbarCommand = new RelayCommand(
-                            param => this.RunStep07(param),
+                            param => this.ViewOperatingToolbarMethod(param),
                             param => this.CanViewOperatingToolbar(param)));
             }
         }

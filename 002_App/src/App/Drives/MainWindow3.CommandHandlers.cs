@@ -15,155 +15,156 @@ namespace App.Drives
     public partial class MainWindow3 : Window, IDriveHost, IDriveStateListener, IDriveCommandTarget
     {
         /// <summary>
-        /// Each RunStepNN executes a command and each CanRunStepNN decides whether it is enabled;
-        /// steps 08, 13, 14, 15, 16 and 17 have no guard here.
+        /// Each XxxMethod executes the XxxCommand it is named after and each CanXxx decides whether
+        /// it is enabled; DriveNewDrive, ToolsLaunchLoadingTool, HelpAbout, HelpCheckForUpdates,
+        /// ReloadBrand and OpenBrand have no guard here.
         /// </summary>
-        private void RunStep01(object obj)
+        private void ViewMonitoringMethod(object obj)
         {
             ReloadDriveWindow2();
         }
 
-        private bool CanRunStep01(object parameter)
+        private bool CanViewMonitoring(object parameter)
         {
             return CanUseCommunication();
         }
 
-        private void RunStep02(object obj)
+        private void ViewFaultDiagnosticsMethod(object obj)
         {
             ShowDriveSettings();
         }
 
-        private bool CanRunStep02(object parameter)
+        private bool CanViewFaultDiagnostics(object parameter)
         {
             return IsCommunicationEnabled();
         }
 
-        private void RunStep03(object obj)
+        private void ViewDataloggerMethod(object obj)
         {
             ApplyDriveSettings();
         }
 
-        private bool CanRunStep03(object parameter)
+        private bool CanViewDatalogger(object parameter)
         {
             return CanOpenDriveRemote();
         }
 
-        private void RunStep04(object obj)
+        private void ViewDriveCustomizerMethod(object obj)
         {
             ShowDriveView();
         }
 
-        private bool CanRunStep04(object parameter)
+        private bool CanViewDriveCustomizer(object parameter)
         {
             return ApplyDriveVisibility();
         }
 
-        private void RunStep05(object obj)
+        private void ViewUserSetMethod(object obj)
         {
             ReloadDriveWindow();
         }
 
-        private bool CanRunStep05(object parameter)
+        private bool CanViewUserSet(object parameter)
         {
             return IsDsdFileType();
         }
 
-        private void RunStep06(object obj)
+        private void ViewCompareMethod(object obj)
         {
             PerformStep06();
         }
 
-        private bool CanRunStep06(object parameter)
+        private bool CanViewCompare(object parameter)
         {
             return CanPerformStep06();
         }
 
-        private void RunStep07(object obj)
+        private void ViewOperatingToolbarMethod(object obj)
         {
             NotifyDriveChanged();
         }
 
-        private bool CanRunStep07(object parameter)
+        private bool CanViewOperatingToolbar(object parameter)
         {
             return IsDriveCommandAllowed();
         }
 
-        private void RunStep08(object obj)
+        private void DriveNewDriveMethod(object obj)
         {
             EnableDriveLoad();
         }
 
-        private void RunStep09(object obj)
+        private void DriveSettingsMethod(object obj)
         {
             DisableDriveLoad();
         }
 
-        private bool CanRunStep09(object parameter)
+        private bool CanDriveSettings(object parameter)
         {
             return IsNoDriveSelected();
         }
 
-        private void RunStep10(object obj)
+        private void DriveDiagnosticsMethod(object obj)
         {
             ShowDriveInfoDialog();
         }
 
-        private bool CanRunStep10(object parameter)
+        private bool CanDriveDiagnostics(object parameter)
         {
             return ContainsDriveType();
         }
 
-        private void RunStep11(object obj)
+        private void DriveInformationMethod(object obj)
         {
             OpenDriveProperties();
         }
 
-        private bool CanRunStep11(object parameter)
+        private bool CanDriveInformation(object parameter)
         {
             return HasSelectedDrive();
         }
 
-        private void RunStep12(object obj)
+        private void DriveServiceInfoMethod(object obj)
         {
             SaveDsdFile();
         }
 
-        private bool CanRunStep12(object parameter)
+        private bool CanDriveServiceInfo(object parameter)
         {
             return IsDriveWritable();
         }
 
-        private void RunStep13(object obj)
+        private void ToolsLaunchLoadingToolMethod(object obj)
         {
             OpenSavedDsdFile();
         }
 
-        private void RunStep14(object obj)
+        private void HelpAboutMethod(object obj)
         {
             PerformStep14();
         }
 
-        private void RunStep15(object obj)
+        private void HelpCheckForUpdatesMethod(object obj)
         {
             PerformStep15();
         }
 
-        private void RunStep16(object obj)
+        private void ReloadBrandMethod(object obj)
         {
             ClearStatus();
         }
 
-        private void RunStep17(object obj)
+        private void OpenBrandMethod(object obj)
         {
             PerformStep17();
         }
 
-        private void RunStep18(object obj)
+        private void PrintAllMethod(object obj)
         {
             PerformStep18();
         }
 
-        private bool CanRunStep18(object parameter)
+        private bool CanPrintAll(object parameter)
         {
             return HasPrintableViews();
         }

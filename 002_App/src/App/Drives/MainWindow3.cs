@@ -37,7 +37,7 @@ namespace App.Drives
             {
                 if (_driveNewDriveCommand == null)
                 {
-                    _driveNewDriveCommand = new RelayCommand(param => this.RunStep08(param));
+                    _driveNewDriveCommand = new RelayCommand(param => this.DriveNewDriveMethod(param));
                 }
                 return _driveNewDriveCommand;
             }
@@ -52,7 +52,7 @@ namespace App.Drives
             {
                 if (_driveSettingsCommand == null)
                 {
-                    _driveSettingsCommand = new RelayCommand(param => this.RunStep09(param), param => this.CanRunStep09(param));
+                    _driveSettingsCommand = new RelayCommand(param => this.DriveSettingsMethod(param), param => this.CanDriveSettings(param));
                 }
                 return _driveSettingsCommand;
             }
@@ -67,7 +67,7 @@ namespace App.Drives
             {
                 if (_driveDiagnosticsCommand == null)
                 {
-                    _driveDiagnosticsCommand = new RelayCommand(param => this.RunStep10(param), param => this.CanRunStep10(param));
+                    _driveDiagnosticsCommand = new RelayCommand(param => this.DriveDiagnosticsMethod(param), param => this.CanDriveDiagnostics(param));
                 }
                 return _driveDiagnosticsCommand;
             }
@@ -82,7 +82,7 @@ namespace App.Drives
             {
                 if (_driveInformationCommand == null)
                 {
-                    _driveInformationCommand = new RelayCommand(param => this.RunStep11(param), param => this.CanRunStep11(param));
+                    _driveInformationCommand = new RelayCommand(param => this.DriveInformationMethod(param), param => this.CanDriveInformation(param));
                 }
                 return _driveInformationCommand;
             }
@@ -97,7 +97,7 @@ namespace App.Drives
             {
                 if (_driveServiceInfoCommand == null)
                 {
-                    _driveServiceInfoCommand = new RelayCommand(param => this.RunStep12(param), param => this.CanRunStep12(param));
+                    _driveServiceInfoCommand = new RelayCommand(param => this.DriveServiceInfoMethod(param), param => this.CanDriveServiceInfo(param));
                 }
                 return _driveServiceInfoCommand;
             }
@@ -112,7 +112,7 @@ namespace App.Drives
             {
                 if (_toolsLaunchLoadingToolCommand == null)
                 {
-                    _toolsLaunchLoadingToolCommand = new RelayCommand(param => this.RunStep13(param));
+                    _toolsLaunchLoadingToolCommand = new RelayCommand(param => this.ToolsLaunchLoadingToolMethod(param));
                 }
                 return _toolsLaunchLoadingToolCommand;
             }
@@ -127,7 +127,7 @@ namespace App.Drives
             {
                 if (_helpAboutCommand == null)
                 {
-                    _helpAboutCommand = new RelayCommand(param => this.RunStep14(param));
+                    _helpAboutCommand = new RelayCommand(param => this.HelpAboutMethod(param));
                 }
                 return _helpAboutCommand;
             }
@@ -142,7 +142,7 @@ namespace App.Drives
             {
                 if (_helpCheckForUpdatesCommand == null)
                 {
-                    _helpCheckForUpdatesCommand = new RelayCommand(param => this.RunStep15(param));
+                    _helpCheckForUpdatesCommand = new RelayCommand(param => this.HelpCheckForUpdatesMethod(param));
                 }
                 return _helpCheckForUpdatesCommand;
             }
@@ -155,7 +155,7 @@ namespace App.Drives
             {
                 if (_reloadBrandCommand == null)
                 {
-                    _reloadBrandCommand = new RelayCommand(param => this.RunStep16(param));
+                    _reloadBrandCommand = new RelayCommand(param => this.ReloadBrandMethod(param));
                 }
                 return _reloadBrandCommand;
             }
@@ -167,7 +167,7 @@ namespace App.Drives
             {
                 if (_openBrandCommand == null)
                 {
-                    _openBrandCommand = new RelayCommand(param => this.RunStep17(param));
+                    _openBrandCommand = new RelayCommand(param => this.OpenBrandMethod(param));
                 }
                 return _openBrandCommand;
             }
@@ -179,8 +179,8 @@ namespace App.Drives
             {
                 if (_printAllCommand == null)
                 {
-                    _printAllCommand = new RelayCommand(param => this.RunStep18(param),
-                                                        param => this.CanRunStep18(param));
+                    _printAllCommand = new RelayCommand(param => this.PrintAllMethod(param),
+                                                        param => this.CanPrintAll(param));
                 }
                 return _printAllCommand;
             }
