@@ -33,7 +33,7 @@ namespace App.Drives
                 // after that.
                 if (_zoomResetCommand == null)
                 {
-                    _zoomResetCommand = new RelayCommand(ExecuteCommand9, CanExecuteCommand7);
+                    _zoomResetCommand = new RelayCommand(ExecuteZoomReset, CanExecuteZoomReset);
                 }
                 return _zoomResetCommand;
             }
@@ -48,7 +48,7 @@ namespace App.Drives
             {
                 if (_rulersToScreenCommand == null)
                 {
-                    _rulersToScreenCommand = new RelayCommand(ExecuteCommand10);
+                    _rulersToScreenCommand = new RelayCommand(ExecuteRulersToScreen);
                 }
                 return _rulersToScreenCommand;
             }
@@ -63,7 +63,7 @@ namespace App.Drives
             {
                 if (_hRulersEnableCommand == null)
                 {
-                    _hRulersEnableCommand = new RelayCommand(ExecuteCommand11, CanExecuteCommand8);
+                    _hRulersEnableCommand = new RelayCommand(ExecuteHRulersEnable, CanExecuteHRulersEnable);
                 }
                 return _hRulersEnableCommand;
             }
@@ -78,7 +78,7 @@ namespace App.Drives
             {
                 if (_vRulersEnableCommand == null)
                 {
-                    _vRulersEnableCommand = new RelayCommand(ExecuteCommand12, CanExecuteCommand9);
+                    _vRulersEnableCommand = new RelayCommand(ExecuteVRulersEnable, CanExecuteVRulersEnable);
                 }
                 return _vRulersEnableCommand;
             }
@@ -93,7 +93,7 @@ namespace App.Drives
             {
                 if (_saveSnapshotCommand == null)
                 {
-                    _saveSnapshotCommand = new RelayCommand(ExecuteCommand13, CanExecuteCommand10);
+                    _saveSnapshotCommand = new RelayCommand(ExecuteSaveSnapshot, CanExecuteSaveSnapshot);
                 }
                 return _saveSnapshotCommand;
             }
@@ -107,7 +107,7 @@ namespace App.Drives
             {
                 if (_nextBookMarkCommand == null)
                 {
-                    _nextBookMarkCommand = new RelayCommand(ExecuteCommand14, CanExecuteCommand11);
+                    _nextBookMarkCommand = new RelayCommand(ExecuteNextBookMark, CanExecuteNextBookMark);
                 }
                 return _nextBookMarkCommand;
             }
@@ -122,7 +122,7 @@ namespace App.Drives
             {
                 if (_previousBookMarkCommand == null)
                 {
-                    _previousBookMarkCommand = new RelayCommand(ExecuteCommand15, CanExecuteCommand12);
+                    _previousBookMarkCommand = new RelayCommand(ExecutePreviousBookMark, CanExecutePreviousBookMark);
                 }
                 return _previousBookMarkCommand;
             }
@@ -134,7 +134,7 @@ namespace App.Drives
             {
                 if (_moveItemUpCommand == null)
                 {
-                    _moveItemUpCommand = new RelayCommand(ExecuteCommand16, CanExecuteCommand13);
+                    _moveItemUpCommand = new RelayCommand(ExecuteMoveItemUp, CanExecuteMoveItemUp);
                 }
                 return _moveItemUpCommand;
             }
@@ -146,7 +146,7 @@ namespace App.Drives
             {
                 if (_moveItemDownCommand == null)
                 {
-                    _moveItemDownCommand = new RelayCommand(ExecuteCommand17, CanExecuteCommand14);
+                    _moveItemDownCommand = new RelayCommand(ExecuteMoveItemDown, CanExecuteMoveItemDown);
                 }
                 return _moveItemDownCommand;
             }
@@ -160,7 +160,7 @@ namespace App.Drives
             {
                 if (_resetLimitsCommand == null)
                 {
-                    _resetLimitsCommand = new RelayCommand(ExecuteCommand18);
+                    _resetLimitsCommand = new RelayCommand(ExecuteResetLimits);
                 }
                 return _resetLimitsCommand;
             }
@@ -173,7 +173,7 @@ namespace App.Drives
             {
                 if (_removeLineDownCommand == null)
                 {
-                    _removeLineDownCommand = new RelayCommand(ExecuteCommand19, CanExecuteCommand15);
+                    _removeLineDownCommand = new RelayCommand(ExecuteRemoveLine, CanExecuteRemoveLine);
                 }
                 return _removeLineDownCommand;
             }

@@ -315,71 +315,71 @@ namespace App.Drives
 
         #region Commands
         /// <summary>
-        /// The numbering of the CanExecute methods does not follow the Execute methods.
-        /// CanExecuteCommand1 belongs to no Execute method of the same number, so check the pairing
-        /// where the commands are built.
+        /// Each ExecuteXxx runs the XxxCommand it is named after and each CanExecuteXxx decides
+        /// whether that command may run; Settings, ZoomRuler, RulersToScreen and ResetLimits have
+        /// no CanExecute method.
         /// </summary>
-        private void ExecuteCommand1(object parameter)
+        private void ExecuteSettings(object parameter)
         {
             StartMonitoring();
         }
 
-        private void ExecuteCommand2(object parameter)
+        private void ExecuteStart(object parameter)
         {
             RequestFlush();
         }
 
-        private bool CanExecuteCommand1(object parameter)
+        private bool CanExecuteStart(object parameter)
         {
             return CanResetView();
         }
 
-        private void ExecuteCommand3(object parameter)
+        private void ExecuteRecord(object parameter)
         {
             RecordNow();
         }
 
-        private bool CanExecuteCommand2(object parameter)
+        private bool CanExecuteRecord(object parameter)
         {
             return CanRecordNow();
         }
 
-        private void ExecuteCommand4(object parameter)
+        private void ExecutePause(object parameter)
         {
             ReloadSignals();
         }
 
-        private bool CanExecuteCommand3(object parameter)
+        private bool CanExecutePause(object parameter)
         {
             return IsMonitorRunning();
         }
 
-        private void ExecuteCommand5(object parameter)
+        private void ExecuteStop(object parameter)
         {
             ResetMonitor();
         }
 
-        private bool CanExecuteCommand4(object parameter)
+        private bool CanExecuteStop(object parameter)
         {
             return IsMonitorPaused();
         }
 
-        private void ExecuteCommand6(object parameter)
+        private void ExecuteClear(object parameter)
         {
             ShowTimeDialog();
         }
 
-        private bool CanExecuteCommand5(object parameter)
+        private bool CanExecuteClear(object parameter)
         {
             return CanRecord();
         }
 
-        private void ExecuteCommand7(object parameter)
+        private void ExecuteZoomRuler(object parameter)
         {
             ClearChart();
         }
 
-        private void ExecuteCommand8(object parameter)
+        private void ExecuteAutoscroll(object parameter)
         {
             ToggleAutoscroll();
         }
@@ -387,27 +387,27 @@ namespace App.Drives
         /// <summary>
         /// Returns the state of the autoscroll check rather than whether the command may run.
         /// </summary>
-        private bool CanExecuteCommand6(object parameter)
+        private bool CanExecuteAutoscroll(object parameter)
         {
             return SyncAutoscrollChecked();
         }
 
-        private void ExecuteCommand9(object parameter)
+        private void ExecuteZoomReset(object parameter)
         {
             ResetZoom();
         }
 
-        private bool CanExecuteCommand7(object parameter)
+        private bool CanExecuteZoomReset(object parameter)
         {
             return IsZoomComplete();
         }
 
-        private void ExecuteCommand10(object parameter)
+        private void ExecuteRulersToScreen(object parameter)
         {
             RefreshChartView();
         }
 
-        private void ExecuteCommand11(object parameter)
+        private void ExecuteHRulersEnable(object parameter)
         {
             ToggleHorizontalRulers();
         }
@@ -415,12 +415,12 @@ namespace App.Drives
         /// <summary>
         /// Returns the state of the horizontal rulers check.
         /// </summary>
-        private bool CanExecuteCommand8(object parameter)
+        private bool CanExecuteHRulersEnable(object parameter)
         {
             return SyncHorizontalRulersChecked();
         }
 
-        private void ExecuteCommand12(object parameter)
+        private void ExecuteVRulersEnable(object parameter)
         {
             ToggleVerticalRulers();
         }
@@ -428,37 +428,37 @@ namespace App.Drives
         /// <summary>
         /// Returns the state of the vertical rulers check.
         /// </summary>
-        private bool CanExecuteCommand9(object parameter)
+        private bool CanExecuteVRulersEnable(object parameter)
         {
             return SyncVerticalRulersChecked();
         }
 
-        private void ExecuteCommand13(object parameter)
+        private void ExecuteSaveSnapshot(object parameter)
         {
             SaveSnapshot();
         }
 
-        private bool CanExecuteCommand10(object parameter)
+        private bool CanExecuteSaveSnapshot(object parameter)
         {
             return SnapFolderExists();
         }
 
-        private void ExecuteCommand14(object parameter)
+        private void ExecuteNextBookMark(object parameter)
         {
             ScrollNextSplitter();
         }
 
-        private bool CanExecuteCommand11(object parameter)
+        private bool CanExecuteNextBookMark(object parameter)
         {
             return CanScrollNext();
         }
 
-        private void ExecuteCommand15(object parameter)
+        private void ExecutePreviousBookMark(object parameter)
         {
             ScrollPreviousSplitter();
         }
 
-        private bool CanExecuteCommand12(object parameter)
+        private bool CanExecutePreviousBookMark(object parameter)
         {
             return CanScrollPrevious();
         }
@@ -467,32 +467,32 @@ namespace App.Drives
         /// True moves in one direction and false in the other. The same flag must be passed to
         /// CanMoveSelectedSignal.
         /// </summary>
-        private void ExecuteCommand16(object parameter)
+        private void ExecuteMoveItemUp(object parameter)
         {
             ReorderSelectedSignal(true);
         }
 
-        private bool CanExecuteCommand13(object parameter)
+        private bool CanExecuteMoveItemUp(object parameter)
         {
             return CanMoveSelectedSignal(true);
         }
 
-        private void ExecuteCommand17(object parameter)
+        private void ExecuteMoveItemDown(object parameter)
         {
             ReorderSelectedSignal(false);
         }
 
-        private bool CanExecuteCommand14(object parameter)
+        private bool CanExecuteMoveItemDown(object parameter)
         {
             return CanMoveSelectedSignal(false);
         }
 
-        private void ExecuteCommand18(object parameter)
+        private void ExecuteResetLimits(object parameter)
         {
             ScaleSelectedSignals();
         }
 
-        private void ExecuteCommand19(object parameter)
+        private void ExecuteRemoveLine(object parameter)
         {
             MoveSelectedSignals();
         }
@@ -500,7 +500,7 @@ namespace App.Drives
         /// <summary>
         /// Returns true when no signal is selected.
         /// </summary>
-        private bool CanExecuteCommand15(object parameter)
+        private bool CanExecuteRemoveLine(object parameter)
         {
             return IsNoSignalSelected();
         }

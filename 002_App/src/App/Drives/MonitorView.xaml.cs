@@ -160,7 +160,7 @@ public partial class MonitorView : LiveUserControlBase, IMonitorSignalHost, IDat
         get
         {
             if (_settingsCommand == null)
-                _settingsCommand = new RelayCommand(ExecuteCommand1);
+                _settingsCommand = new RelayCommand(ExecuteSettings);
             return _settingsCommand;
         }
     }
@@ -170,7 +170,7 @@ public partial class MonitorView : LiveUserControlBase, IMonitorSignalHost, IDat
         get
         {
             if (_startCommand == null)
-                _startCommand = new RelayCommand(ExecuteCommand2, CanExecuteCommand1);
+                _startCommand = new RelayCommand(ExecuteStart, CanExecuteStart);
             return _startCommand;
         }
     }
@@ -180,7 +180,7 @@ public partial class MonitorView : LiveUserControlBase, IMonitorSignalHost, IDat
         get
         {
             if (_recordCommand == null)
-                _recordCommand = new RelayCommand(ExecuteCommand3, CanExecuteCommand2);
+                _recordCommand = new RelayCommand(ExecuteRecord, CanExecuteRecord);
             return _recordCommand;
         }
     }
@@ -190,7 +190,7 @@ public partial class MonitorView : LiveUserControlBase, IMonitorSignalHost, IDat
         get
         {
             if (_pauseCommand == null)
-                _pauseCommand = new RelayCommand(ExecuteCommand4, CanExecuteCommand3);
+                _pauseCommand = new RelayCommand(ExecutePause, CanExecutePause);
             return _pauseCommand;
         }
     }
@@ -200,7 +200,7 @@ public partial class MonitorView : LiveUserControlBase, IMonitorSignalHost, IDat
         get
         {
             if (_stopCommand == null)
-                _stopCommand = new RelayCommand(ExecuteCommand5, CanExecuteCommand4);
+                _stopCommand = new RelayCommand(ExecuteStop, CanExecuteStop);
             return _stopCommand;
         }
     }
@@ -210,7 +210,7 @@ public partial class MonitorView : LiveUserControlBase, IMonitorSignalHost, IDat
         get
         {
             if (_clearCommand == null)
-                _clearCommand = new RelayCommand(ExecuteCommand6, CanExecuteCommand5);
+                _clearCommand = new RelayCommand(ExecuteClear, CanExecuteClear);
             return _clearCommand;
         }
     }
@@ -220,7 +220,7 @@ public partial class MonitorView : LiveUserControlBase, IMonitorSignalHost, IDat
         get
         {
             if (_zoomRulerCommand == null)
-                _zoomRulerCommand = new RelayCommand(ExecuteCommand7);
+                _zoomRulerCommand = new RelayCommand(ExecuteZoomRuler);
             return _zoomRulerCommand;
         }
     }
@@ -230,7 +230,7 @@ public partial class MonitorView : LiveUserControlBase, IMonitorSignalHost, IDat
         get
         {
             if (_autoscrollCommand == null)
-                _autoscrollCommand = new RelayCommand(ExecuteCommand8, CanExecuteCommand6);
+                _autoscrollCommand = new RelayCommand(ExecuteAutoscroll, CanExecuteAutoscroll);
             return _autoscrollCommand;
         }
     }
