@@ -1,5 +1,5 @@
 // Stand-in for the boot board behind the serial port: a chain of bootloader modules reached
-// through relays, answering the frames of the Mboot protocol (see 013's TransportFrame,
+// through relays, answering the frames of the Mboot protocol (see Mboot's TransportFrame,
 // ScriptCommandFrame, DataFrame and ProtocolEngine). It reads the command definition file the
 // host uses for the codes and parameter layout, keeps its memory areas in memory and answers
 // every frame at once through DataReceived.

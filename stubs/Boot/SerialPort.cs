@@ -1,5 +1,5 @@
 // Stand-in for the maker's serial port layer that the Mboot library sat on (the port interface,
-// its settings and the raw frame it sends), with the members 013 (Bootloader) and 017 call;
+// its settings and the raw frame it sends), with the members Mboot and SUT call;
 // a real port wraps System.IO.Ports.SerialPort, the board stand-in (BootBoard) answers in memory.
 using System;
 

@@ -1,6 +1,6 @@
 // Stand-in for the target description of the maker's communication framework
 // (VFC.CommInterfaces.TargetInfo and ConnectionInfo): the device a SUT project programs and the
-// interface it is reached through. Only what 017 reads.
+// interface it is reached through. Only what SUT reads.
 namespace VFC.CommInterfaces
 {
     public partial class ConnectionInfo

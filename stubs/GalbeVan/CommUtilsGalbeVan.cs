@@ -1,5 +1,5 @@
 // Stand-in for the maker's communication framework (CommUtils): the members the drive model of
-// 003 (GalbeVan) calls that the shared stand-in in stubs/Comm does not declare.
+// GalbeVan calls that the shared stand-in in stubs/Comm does not declare.
 namespace CommUtils
 {
     /// <summary>

@@ -13,7 +13,7 @@ namespace DCT.Tests.Boot
 {
     public class BootloaderTests : IDisposable
     {
-        // The numbers and strings of 013's "Mboot%" table and 006's packed table are not in the
+        // The numbers and strings of Mboot's "Mboot%" table and Protocol's packed table are not in the
         // repository; the jobs that read them stay skipped with this reason.
         private const string NeedsMbootTable = "Needs the hidden Mboot% table (EmbeddedData/IntTable), not in the repository";
         private const string NeedsProtocolTable = "Needs the hidden packed table of Protocol (PackedDataReader/PackedStringTable), not in the repository";
