@@ -204,38 +204,38 @@ namespace DCT.Settings
             {
                 case 1:
                     //on Line
-                    this.TableColumns.Add(new ColumnOption(true, true, Convert.ToInt32(0), ColumnName.Index, DCTSettingsForm.ParamIndex));
-                    this.TableColumns.Add(new ColumnOption(true, true, Convert.ToInt32(1), ColumnName.VariableText, DCTSettingsForm.ParamInfo));
-                    this.TableColumns.Add(new ColumnOption(true, true, Convert.ToInt32(2), ColumnName.Min, DCTSettingsForm.ParamMin));
-                    this.TableColumns.Add(new ColumnOption(true, true, Convert.ToInt32(3), ColumnName.Max, DCTSettingsForm.ParamMax));
-                    this.TableColumns.Add(new ColumnOption(true, false, Convert.ToInt32(4), ColumnName.Default, DCTSettingsForm.ParamDefault));
-                    this.TableColumns.Add(new ColumnOption(true, true, Convert.ToInt32(5), ColumnName.ID, DCTSettingsForm.ParamScale));
-                    this.TableColumns.Add(new ColumnOption(true, false, Convert.ToInt32(6), ColumnName.Unit, DCTSettingsForm.ParamUnit));
-                    this.TableColumns.Add(new ColumnOption(true, true, Convert.ToInt32(7), ColumnName.Value, DCTSettingsForm.ParamOfflineValue));
-                    this.TableColumns.Add(new ColumnOption(true, true, Convert.ToInt32(8), ColumnName.Help, DCTSettingsForm.ParamOnlineValue));
+                    this.TableColumns.Add(new ColumnOption(true, true, 0, ColumnName.Index, DCTSettingsForm.ParamIndex));
+                    this.TableColumns.Add(new ColumnOption(true, true, 1, ColumnName.VariableText, DCTSettingsForm.ParamInfo));
+                    this.TableColumns.Add(new ColumnOption(true, true, 2, ColumnName.Min, DCTSettingsForm.ParamMin));
+                    this.TableColumns.Add(new ColumnOption(true, true, 3, ColumnName.Max, DCTSettingsForm.ParamMax));
+                    this.TableColumns.Add(new ColumnOption(true, false, 4, ColumnName.Default, DCTSettingsForm.ParamDefault));
+                    this.TableColumns.Add(new ColumnOption(true, true, 5, ColumnName.ID, DCTSettingsForm.ParamScale));
+                    this.TableColumns.Add(new ColumnOption(true, false, 6, ColumnName.Unit, DCTSettingsForm.ParamUnit));
+                    this.TableColumns.Add(new ColumnOption(true, true, 7, ColumnName.Value, DCTSettingsForm.ParamOfflineValue));
+                    this.TableColumns.Add(new ColumnOption(true, true, 8, ColumnName.Help, DCTSettingsForm.ParamOnlineValue));
                     break;
                 default:
                     //standalone
-                    this.TableColumns.Add(new ColumnOption(true, true, Convert.ToInt32(0), ColumnName.Index, DCTSettingsForm.ParamIndex));
-                    this.TableColumns.Add(new ColumnOption(true, true, Convert.ToInt32(1), ColumnName.VariableText, DCTSettingsForm.ParamInfo));
-                    this.TableColumns.Add(new ColumnOption(true, true, Convert.ToInt32(2), ColumnName.Min, DCTSettingsForm.ParamMin));
-                    this.TableColumns.Add(new ColumnOption(true, true, Convert.ToInt32(3), ColumnName.Max, DCTSettingsForm.ParamMax));
-                    this.TableColumns.Add(new ColumnOption(true, false, Convert.ToInt32(4), ColumnName.Default, DCTSettingsForm.ParamDefault));
-                    this.TableColumns.Add(new ColumnOption(true, true, Convert.ToInt32(5), ColumnName.ID, DCTSettingsForm.ParamScale));
-                    this.TableColumns.Add(new ColumnOption(true, false, Convert.ToInt32(6), ColumnName.Unit, DCTSettingsForm.ParamUnit));
-                    this.TableColumns.Add(new ColumnOption(true, true, Convert.ToInt32(7), ColumnName.Value, DCTSettingsForm.ParamOfflineValue));
-                    this.TableColumns.Add(new ColumnOption(true, false, Convert.ToInt32(8), ColumnName.Help, DCTSettingsForm.ParamOnlineValue));
+                    this.TableColumns.Add(new ColumnOption(true, true, 0, ColumnName.Index, DCTSettingsForm.ParamIndex));
+                    this.TableColumns.Add(new ColumnOption(true, true, 1, ColumnName.VariableText, DCTSettingsForm.ParamInfo));
+                    this.TableColumns.Add(new ColumnOption(true, true, 2, ColumnName.Min, DCTSettingsForm.ParamMin));
+                    this.TableColumns.Add(new ColumnOption(true, true, 3, ColumnName.Max, DCTSettingsForm.ParamMax));
+                    this.TableColumns.Add(new ColumnOption(true, false, 4, ColumnName.Default, DCTSettingsForm.ParamDefault));
+                    this.TableColumns.Add(new ColumnOption(true, true, 5, ColumnName.ID, DCTSettingsForm.ParamScale));
+                    this.TableColumns.Add(new ColumnOption(true, false, 6, ColumnName.Unit, DCTSettingsForm.ParamUnit));
+                    this.TableColumns.Add(new ColumnOption(true, true, 7, ColumnName.Value, DCTSettingsForm.ParamOfflineValue));
+                    this.TableColumns.Add(new ColumnOption(true, false, 8, ColumnName.Help, DCTSettingsForm.ParamOnlineValue));
                     break;
             }
 
             // The columns with Index 9 to 14 are the same in both modes. They are added after the
             // switch, so the full layout always holds Index 0 to 14.
-            this.TableColumns.Add(new ColumnOption(true, true, Convert.ToInt32(9), ColumnName.Comment, DCTSettingsForm.ParamComment));
-            this.TableColumns.Add(new ColumnOption(true, false, Convert.ToInt32(10), ColumnName.AccessLevel, DCTSettingsForm.ParamAccessLevel)); 
-            this.TableColumns.Add(new ColumnOption(true, false, Convert.ToInt32(11), ColumnName.Unique, DCTSettingsForm.ParamUnique));
-            this.TableColumns.Add(new ColumnOption(true, false, Convert.ToInt32(12), ColumnName.NonVolatile, DCTSettingsForm.ParamNonVolatile));
-            this.TableColumns.Add(new ColumnOption(true, false, Convert.ToInt32(13), ColumnName.Dangerous, DCTSettingsForm.ParamDangerous));
-            this.TableColumns.Add(new ColumnOption(true, false, Convert.ToInt32(14), ColumnName.ControlActive, DCTSettingsForm.ParamControlActive));        
+            this.TableColumns.Add(new ColumnOption(true, true, 9, ColumnName.Comment, DCTSettingsForm.ParamComment));
+            this.TableColumns.Add(new ColumnOption(true, false, 10, ColumnName.AccessLevel, DCTSettingsForm.ParamAccessLevel)); 
+            this.TableColumns.Add(new ColumnOption(true, false, 11, ColumnName.Unique, DCTSettingsForm.ParamUnique));
+            this.TableColumns.Add(new ColumnOption(true, false, 12, ColumnName.NonVolatile, DCTSettingsForm.ParamNonVolatile));
+            this.TableColumns.Add(new ColumnOption(true, false, 13, ColumnName.Dangerous, DCTSettingsForm.ParamDangerous));
+            this.TableColumns.Add(new ColumnOption(true, false, 14, ColumnName.ControlActive, DCTSettingsForm.ParamControlActive));        
 
         }
 
