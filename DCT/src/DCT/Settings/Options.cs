@@ -338,18 +338,16 @@ namespace DCT.Settings
             // line 294.
             StopCriteriaOption = Convert.ToInt32(StopCriteria.RecordPredefinedTime);
 
-            // Convert.ToInt32(true) is 1, so the expression is just true. The same pattern with
-            // false, used elsewhere, yields false.
-            ShowSymbolsInPrint = Convert.ToInt32(true) != 0;
-            EnableSignalPropertiesWindow = Convert.ToInt32(true) != 0;
+            ShowSymbolsInPrint = true;
+            EnableSignalPropertiesWindow = true;
 
-            ShowWarningIfTooManySignals = Convert.ToInt32(true) != 0;
-            ShowWarningIfSmallSamplingInterval = Convert.ToInt32(true) != 0;
+            ShowWarningIfTooManySignals = true;
+            ShowWarningIfSmallSamplingInterval = true;
             
             // Starts empty. Column entries are added elsewhere, and an empty list is what gets
             // saved if none are added.
             MonitorTrendSignalTableColumns = new List<MonitorTrendSignalTableColumn>();
-            VerticalRulerPositionTypeIsAbsolute = Convert.ToInt32(true) != 0;
+            VerticalRulerPositionTypeIsAbsolute = true;
         }
 
         private Color _colorBackGround = Colors.White;
@@ -521,10 +519,10 @@ namespace DCT.Settings
         /// </summary>
         public ApplicationOptions(bool initDefaults)
         {
-            PrintAll = Convert.ToInt32(true) != 0;
+            PrintAll = true;
             Language = "en-US";
             CheckForUpdatesVisibility = Visibility.Hidden;
-            AutomaticUpdateCheck = Convert.ToInt32(true) != 0;
+            AutomaticUpdateCheck = true;
         }
     }
 
@@ -658,7 +656,7 @@ namespace DCT.Settings
             DriveType = Convert.ToInt32(USettings.WWSerialConnectionDriveType.C_D);
             BaudRate = Convert.ToInt32(USettings.WWBaudRate.b19200);
             ComPort = "COM1";
-            AutoScanOn = Convert.ToInt32(true) != 0;
+            AutoScanOn = true;
 
             Port = DefaultHMITCPPort;
            
@@ -679,7 +677,7 @@ namespace DCT.Settings
         
         public DebugOptions(bool initDefault)
         {
-            LogActive = Convert.ToInt32(false) != 0;
+            LogActive = false;
         }
 
     }
@@ -767,33 +765,33 @@ namespace DCT.Settings
             // A fresh list drops whatever the field initialiser created, so the default columns
             // below are not appended to an existing set.
             TableColumns = new List<ColumnOption>();
-            LoadWholeFaultTreeStructure = Convert.ToInt32(true) != 0;
-            OpenAutomatically = Convert.ToInt32(true) != 0; 
+            LoadWholeFaultTreeStructure = true;
+            OpenAutomatically = true; 
             // This overrides the History value set on line 703, so a freshly initialised options
             // object loads nothing automatically. The field initialiser (History) still applies to
             // objects built with the parameterless constructor.
             DefaultAction = Convert.ToInt32(AutoLoad.None);
 
             //    visible,   active, id, name,       width
-            TableColumns.Add(new ColumnOption(Convert.ToInt32(true) != 0, // Date
-                                              Convert.ToInt32(true) != 0,
+            TableColumns.Add(new ColumnOption(true, // Date
+                                              true,
                                               0,
                                               RendaNia.ColumnName.Date,
                                               100));
-            TableColumns.Add(new ColumnOption(Convert.ToInt32(true) != 0, // Time
-                                              Convert.ToInt32(true) != 0,
+            TableColumns.Add(new ColumnOption(true, // Time
+                                              true,
                                               1,
                                               RendaNia.ColumnName.Hour,
                                               100));
-            TableColumns.Add(new ColumnOption(Convert.ToInt32(true) != 0, // Number 
-                                              Convert.ToInt32(true) != 0,
+            TableColumns.Add(new ColumnOption(true, // Number 
+                                              true,
                                               2,
                                               RendaNia.ColumnName.Number,
                                               50));
             // Indices 3 to 7 are left free. Column lookup is by the Index value and not by list
             // position.
-            TableColumns.Add(new ColumnOption(Convert.ToInt32(true) != 0, // Reset
-                                              Convert.ToInt32(true) != 0,
+            TableColumns.Add(new ColumnOption(true, // Reset
+                                              true,
                                               8,
                                               RendaNia.ColumnName.Reset,
                                               100));
@@ -836,7 +834,7 @@ namespace DCT.Settings
                     {
                         tableColumn = findTableColumn;
                         m_actualIndex++;
-                        return Convert.ToInt32(true) != 0;
+                        return true;
                     }
                 }
                 m_actualIndex++; 
@@ -846,7 +844,7 @@ namespace DCT.Settings
             // there.
             m_actualIndex = 0;
             tableColumn = null;
-            return Convert.ToInt32(false) != 0;
+            return false;
         }
     }
 
@@ -894,7 +892,7 @@ namespace DCT.Settings
         public ColumnOption()
         {
             // Deserialized columns always start visible because Visible is excluded from XML.
-            Visible = Convert.ToInt32(true) != 0;
+            Visible = true;
         }
         
         /// <summary>
