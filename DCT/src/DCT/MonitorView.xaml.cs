@@ -840,7 +840,7 @@ namespace DCT
                         Decimal pageBreakIndex = Convert.ToDecimal(index - 1);   // - 1 because we started filling this page from the previous one.
                         Decimal totalSignals = Convert.ToDecimal(this.MonitorSignalGroup.MonitorSignals.Count);
                         Decimal pagesLeft = totalSignals / pageBreakIndex;
-                        totalPages = Convert.ToInt32(Math.Round(pagesLeft + Convert.ToDecimal(0.5)));
+                        totalPages = Convert.ToInt32(Math.Round(pagesLeft + 0.5m));
                         break;
                     }
 
