@@ -220,7 +220,7 @@ namespace App.Drives
                 {
                     // Removing only the selector; signal lists cached in _signals for that drive
                     // are kept and reused when it comes online again.
-                    bool result = _drives.Remove(drive);
+                    _drives.Remove(drive);
                 }
                 else if (!_drives.ContainsKey(drive) && drive.IsOnline)
                 {
@@ -281,7 +281,7 @@ namespace App.Drives
                                     }
                                     else
                                     {
-                                        bool result = typeSignals.Remove(signal);
+                                        typeSignals.Remove(signal);
                                     }
                                 }
 
@@ -375,12 +375,12 @@ namespace App.Drives
                             continue;
                         }
                         // ... otherwise remove it
-                        bool result = signals.Remove(signal);
+                        signals.Remove(signal);
                     }
                     else
                     {
                         // the item cannot be an item, maybe a "drive not online" item that has to be removed.
-                        bool result = signals.Remove(signal);
+                        signals.Remove(signal);
                     }
                 }
                 // Add device signals
