@@ -309,7 +309,7 @@ namespace App.Drives
                 {
                     // Focuses the first value control. It is cast to Control because both TextBox
                     // and ComboBox derive from it.
-                    bool result = ((Control)valueStackPanel.Children[0]).Focus();
+                    ((Control)valueStackPanel.Children[0]).Focus();
                 }
             }
             catch (Exception ex)
@@ -637,8 +637,7 @@ namespace App.Drives
         /// <param name="e"></param>
         private void CancelButtonCmdCanExecute(object sender, CanExecuteRoutedEventArgs e)
         {
-            bool result = true;
-            e.CanExecute = result;
+            e.CanExecute = true;
         }
         #endregion
 
