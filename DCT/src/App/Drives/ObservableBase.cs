@@ -17,7 +17,7 @@ namespace App.Drives
 			// could leave it null.
 			if (this.PropertyChanged != null)
 			{
-				this.PropertyChanged((object)this, new PropertyChangedEventArgs(propertyName));
+				this.PropertyChanged(this, new PropertyChangedEventArgs(propertyName));
 			}
 		}
 
