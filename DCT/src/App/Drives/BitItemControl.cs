@@ -333,7 +333,7 @@ namespace App.Drives
 					if (fUseBitCheckBox.IsChecked == false)
 					{
 						fUseBitCheckBox.Checked -= new RoutedEventHandler(UseBitCheckBox_Checked);
-						fUseBitCheckBox.IsChecked = (CommUtils.EnumCommon.YESNO.YES == CommUtils.EnumCommon.YESNO.YES);
+						fUseBitCheckBox.IsChecked = true;
 						fUseBitCheckBox.Checked += new RoutedEventHandler(UseBitCheckBox_Checked);
 						ModeItemValue = "1";
 					}
@@ -344,7 +344,7 @@ namespace App.Drives
 					{
 
 						fUseBitCheckBox.Unchecked -= new RoutedEventHandler(UseBitCheckBox_Unchecked);
-						fUseBitCheckBox.IsChecked = (CommUtils.EnumCommon.YESNO.YES == CommUtils.EnumCommon.YESNO.NO);
+						fUseBitCheckBox.IsChecked = false;
 						fUseBitCheckBox.Unchecked += new RoutedEventHandler(UseBitCheckBox_Unchecked);
 						ModeItemValue = "0";
 
@@ -360,7 +360,7 @@ namespace App.Drives
 		public void ResetCheckBox()
 		{
 			fUseBitCheckBox.Checked -= new RoutedEventHandler(UseBitCheckBox_Checked);
-			fUseBitCheckBox.IsChecked = (CommUtils.EnumCommon.YESNO.YES == CommUtils.EnumCommon.YESNO.NO);
+			fUseBitCheckBox.IsChecked = false;
 			fUseBitCheckBox.Checked += new RoutedEventHandler(UseBitCheckBox_Checked);
 		}
 
@@ -374,10 +374,10 @@ namespace App.Drives
 			{
 				if (fGear.LLPInputLineBlock.LLPInputBlock.SignalItem.ItemValue != ValueItem.ItemID.ToString())
 				{
-					return (CommUtils.EnumCommon.YESNO.YES == CommUtils.EnumCommon.YESNO.YES);
+					return true;
 				}
 			}
-			return (CommUtils.EnumCommon.YESNO.YES == CommUtils.EnumCommon.YESNO.NO);
+			return false;
 		}
 
 		public GalbeVan.Item ValueItem { get; set; }

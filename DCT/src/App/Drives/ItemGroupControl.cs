@@ -76,11 +76,11 @@ namespace App.Drives
 
 				if (fGear == null)
 				{
-					LLPInputBlock.SignBehind = (CommUtils.EnumCommon.YESNO.YES == CommUtils.EnumCommon.YESNO.NO);
+					LLPInputBlock.SignBehind = false;
 				}
 				else
 				{
-					LLPInputBlock.SignBehind = (CommUtils.EnumCommon.YESNO.YES == CommUtils.EnumCommon.YESNO.YES);
+					LLPInputBlock.SignBehind = true;
 				}
 			}
 			get
