@@ -165,11 +165,11 @@ namespace App.Drives
         {
             if (this.signalSelector.CurrentMode == EditorMode.Local || this.signalSelector.CurrentMode == EditorMode.SelectedMode)
             {
-                int signalNumber = Convert.ToInt32(false);
+                int signalNumber = 0;
                 // A value that does not parse leaves signalNumber at 0, which is below 17, so the
                 // canvas entry is reset.
                 int.TryParse(this.valueItem.ItemValue, out signalNumber);
-                int position = Convert.ToInt32(0);
+                int position = 0;
                 // Signal values below 17 never select a bit position; from 17 up, the offset from
                 // 17 is split into blocks of 16, so 17 gives position 0 and 49 gives position 2.
                 if (signalNumber >= 17)
@@ -276,7 +276,7 @@ namespace App.Drives
                         return;
                     }
                     IECTypeConverter @typeConverter = new IECTypeConverter();
-                    int iecType = Convert.ToInt32(false);
+                    int iecType = 0;
                     // A missing or invalid IEC type throws, and the caller of the text-changed
                     // handler gets the exception.
                     if (!item.TryGetIecType(ref iecType))
@@ -306,8 +306,8 @@ namespace App.Drives
                     {
                         string convertedText = string.Empty;
                         object converted = null;
-                        double number = Convert.ToDouble(0);
-                        double value = Convert.ToDouble((ushort)0);
+                        double number = 0.0;
+                        double value = 0.0;
                         if (!double.TryParse(text, out number))
                         {
                             return;
@@ -345,7 +345,7 @@ namespace App.Drives
             FlagSet comboSource = null;
             if (this.modeItem.TryGetComboSource(ref comboSource))
             {
-                int num = Convert.ToInt32(false);
+                int num = 0;
                 if (int.TryParse(text, out num))
                 {
                     string comboText = string.Empty;
@@ -486,7 +486,7 @@ namespace App.Drives
         {
             get
             {
-                int position = Convert.ToInt32(false);
+                int position = 0;
                 int.TryParse(this.modeItem.ItemValue, out position);
                 return (EditorMode)position;
             }
