@@ -402,8 +402,8 @@ namespace DCT.Settings
                 // NaN, or any stored height of 4 percent or less, reads back as 30 percent, so a
                 // collapsed or uninitialised table is restored to a usable size. The raw value is
                 // still what gets stored.
-                if (Double.IsNaN(_gridSignalTableHeight) || _gridSignalTableHeight <= (double)4)
-                    return (double)30;
+                if (Double.IsNaN(_gridSignalTableHeight) || _gridSignalTableHeight <= 4.0)
+                    return 30.0;
 
                 return _gridSignalTableHeight;
             }
