@@ -111,13 +111,13 @@ namespace App.Drives {
             {
                 if (!(items[index] is EmptyParameterCell))
                 {
-                    if ((object)currentGroup != null)
+                    if (currentGroup != null)
                     {
                         if (!(((GalbeVan.Element)((ParameterCell)items[index]).Item).Parent is GalbeVan.ItemGroup))
                         {
                             throw new System.Exception(StringPool.ReadString(34134));
                         }
-                        if ((object)((GalbeVan.Element)((ParameterCell)items[index]).Item).Parent != (object)currentGroup)
+                        if (((GalbeVan.Element)((ParameterCell)items[index]).Item).Parent != currentGroup)
                         {
                             if (!page.TryAddGroup((GalbeVan.ItemGroup)((GalbeVan.Element)((ParameterCell)items[index]).Item).Parent, itemGroups))
                             {
