@@ -139,7 +139,7 @@ namespace App.Drives
         /// </summary>
         public void ApplyDriveState(GalbeVan.Drive targetDrive, bool refresh)
         {
-            bool result = DriveInfoBuilder.RefreshDrive(targetDrive, refresh);
+            DriveInfoBuilder.RefreshDrive(targetDrive, refresh);
         }
 
         #endregion
