@@ -111,7 +111,7 @@ namespace DeviceScan
 					{
 						this.m_EthernetScanner = new Scanner_x64();
 					}
-					int result = m_EthernetScanner.SetBrandIDFactoryScanSetting(BrandIDList);
+					m_EthernetScanner.SetBrandIDFactoryScanSetting(BrandIDList);
 					m_EthernetScanner.NewMessage += new EthernetHMIScannerNotificationMessageInterface(Scanner_NewMessage);
 				}
 			}
@@ -201,7 +201,7 @@ namespace DeviceScan
 			//Close ethernet
 			if (m_EthernetScanner != null)
 			{
-				int result = m_EthernetScanner.Close();
+				m_EthernetScanner.Close();
 			}
 
 			this.ClearScan();
@@ -419,7 +419,7 @@ namespace DeviceScan
 						// previous COM5 becomes [COM5, COM3, COM1].
 						if (portList.Contains(m_PreviousPort))
 						{
-							bool result = portList.Remove(m_PreviousPort);
+							portList.Remove(m_PreviousPort);
 							portList.Insert(0, m_PreviousPort);
 						}
 					}
@@ -679,12 +679,12 @@ namespace DeviceScan
 			// Each removal shifts later columns left. Columns are therefore removed from the
 			// highest index down, so every index still refers to its position in the markup.
 			if (columns == null) { return; }
-			if (!columns.Device) { bool result = ((GridView)m_TargetView.View).Columns.Remove(((GridView)m_TargetView.View).Columns[7]); }
-			if (!columns.Port) { bool result = ((GridView)m_TargetView.View).Columns.Remove(((GridView)m_TargetView.View).Columns[6]); }
-			if (!columns.Media) { bool result = ((GridView)m_TargetView.View).Columns.Remove(((GridView)m_TargetView.View).Columns[5]); }
-			if (!columns.Brand) { bool result = ((GridView)m_TargetView.View).Columns.Remove(((GridView)m_TargetView.View).Columns[4]); }
-			if (!columns.DriveType) { bool result = ((GridView)m_TargetView.View).Columns.Remove(((GridView)m_TargetView.View).Columns[3]); }
-			if (!columns.DriveName) { bool result = ((GridView)m_TargetView.View).Columns.Remove(((GridView)m_TargetView.View).Columns[2]); }
+			if (!columns.Device) { ((GridView)m_TargetView.View).Columns.Remove(((GridView)m_TargetView.View).Columns[7]); }
+			if (!columns.Port) { ((GridView)m_TargetView.View).Columns.Remove(((GridView)m_TargetView.View).Columns[6]); }
+			if (!columns.Media) { ((GridView)m_TargetView.View).Columns.Remove(((GridView)m_TargetView.View).Columns[5]); }
+			if (!columns.Brand) { ((GridView)m_TargetView.View).Columns.Remove(((GridView)m_TargetView.View).Columns[4]); }
+			if (!columns.DriveType) { ((GridView)m_TargetView.View).Columns.Remove(((GridView)m_TargetView.View).Columns[3]); }
+			if (!columns.DriveName) { ((GridView)m_TargetView.View).Columns.Remove(((GridView)m_TargetView.View).Columns[2]); }
 		}
 
 		/// <summary>
@@ -813,7 +813,7 @@ namespace DeviceScan
 			{
 				//scanning via ethernet
 				m_EthernetScanner.StopScanner();
-				int result = m_EthernetScanner.StartScanner();
+				m_EthernetScanner.StartScanner();
 			}
 
 			m_DataLoaded = false;
