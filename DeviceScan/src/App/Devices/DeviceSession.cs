@@ -128,20 +128,20 @@ namespace App.Devices
 					deviceName = this.DecodeBytes(list3.ElementAt(0));
 					CommUtils.IECTypeConverter converter = new CommUtils.IECTypeConverter();
 					string data = string.Empty;
-					bool flag2 = converter.ConvertToType(list3.ElementAt(1), (int)list2.ElementAt(1), ref data);
+					converter.ConvertToType(list3.ElementAt(1), (int)list2.ElementAt(1), ref data);
 					// A failed parse leaves address at 0 rather than failing the lookup.
-					bool flag3 = int.TryParse(data, out address);
+					int.TryParse(data, out address);
 					if (list3.Count > 2)
 					{
 						string data2 = string.Empty;
-						bool flag4 = converter.ConvertToType(list3.ElementAt(2), (int)list2.ElementAt(2), ref data2);
-						bool flag5 = int.TryParse(data2, out code);
+						converter.ConvertToType(list3.ElementAt(2), (int)list2.ElementAt(2), ref data2);
+						int.TryParse(data2, out code);
 					}
 					if (list3.Count > 3)
 					{
 						string data3 = string.Empty;
-						bool flag6 = converter.ConvertToType(list3.ElementAt(3), (int)list2.ElementAt(3), ref data3);
-						bool flag7 = int.TryParse(data3, out subCode);
+						converter.ConvertToType(list3.ElementAt(3), (int)list2.ElementAt(3), ref data3);
+						int.TryParse(data3, out subCode);
 						// A non-zero sub-code switches matching from address range to exact code
 						// and sub-code.
 						if (subCode != 0)
