@@ -155,7 +155,7 @@ namespace Charting
         }
         internal void RemoveSplitter(ChartMarker nextSplitter)
         {
-            bool result = Splitters.Remove(nextSplitter);
+            Splitters.Remove(nextSplitter);
             Splitters = Splitters.OrderBy(s => s.Position).ToList();
             InvalidateVisual();
         }
