@@ -585,7 +585,7 @@ namespace App
                 process.StartInfo.Arguments = @" -f" + "\"" + TempPath + "\"" + @" " + AppInfo.Settings.GeneralOptions.UpdaterDebug.ToString();
                 // Start our the downloader....
                 process.StartInfo.FileName = Path.GetDirectoryName(settings.Path) + @"\UpdaterSUT.exe";
-                bool result = process.Start();
+                process.Start();
             }
             catch (Exception ex)
             {
