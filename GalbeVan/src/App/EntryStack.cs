@@ -100,7 +100,7 @@ namespace App
 				
 				// The stored expected value is passed to the item's CheckValue; the returned flag
 				// does not affect what Pop returns.
-				bool result = tmpFileHeader.Target.CheckValue(tmpFileHeader.State);
+				tmpFileHeader.Target.CheckValue(tmpFileHeader.State);
                 return tmpFileHeader.Target;
             }
 			catch (Exception e)

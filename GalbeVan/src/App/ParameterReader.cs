@@ -106,7 +106,7 @@ namespace App
                     length = (ushort)(ResourceReader.ReadInt32(10545) * header.SystemParameterCount + ResourceReader.ReadInt32(10549) * header.ApplicationParameterCount);
                     // The result is ignored; when the read fails, parameterData may stay null or
                     // hold partial data.
-                    bool result = archive.ReadStreamedPlain(dataAddress, length, ref parameterData);
+                    archive.ReadStreamedPlain(dataAddress, length, ref parameterData);
                 }
 
                 // Convert bytes received to data structure and return it
