@@ -850,7 +850,7 @@ namespace GalbeVan
 									if (currentRow.Table.Columns.Contains("OptVar") &&
 										Convert.ToInt32(currentRow["OptVar"]) != 0)
 									{
-										UploadAttributeFromDrive(newgroup, Convert.ToInt32(0), 80,
+										UploadAttributeFromDrive(newgroup, 0, 80,
 																 Convert.ToInt32(currentRow["OptVar"]), "OptVar",
 																 UseStoredInfo, sessionID);
 									}
@@ -1630,7 +1630,7 @@ namespace GalbeVan
 						{
 							if (Convert.ToInt16(currentRow[column.ColumnName + "Table"]) != 0xFF)
 							{
-								UploadAttributeFromDrive(newItem, Convert.ToInt32(0),
+								UploadAttributeFromDrive(newItem, 0,
 														 Convert.ToInt32(currentRow[column.ColumnName + "Table"]),
 														 Convert.ToInt32(currentRow[column]), column.ColumnName.ToString(), UseStoredInfo, sessionID);
 								continue;
@@ -1644,7 +1644,7 @@ namespace GalbeVan
 								continue;
 							}
 
-                            UploadAttributeFromDrive(newItem, Convert.ToInt32(0), 80,
+                            UploadAttributeFromDrive(newItem, 0, 80,
 													 Convert.ToInt32(currentRow["UnitCPVar"]), column.ColumnName.ToString(),
 													 UseStoredInfo, sessionID);
 							continue;
