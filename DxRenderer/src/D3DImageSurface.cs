@@ -131,7 +131,7 @@ namespace DxRenderer
       this.Dispose(true);
       // Suppressing finalization is harmless here but keeps a finalizer added in a subclass from
       // running after cleanup.
-      GC.SuppressFinalize((object) this);
+      GC.SuppressFinalize(this);
     }
   }
 }
