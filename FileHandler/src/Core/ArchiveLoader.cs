@@ -23,7 +23,7 @@ namespace Core
 
         public bool TryLoad(string path, out StoreBase collection)
         {
-            return this.TryLoad(path, (string) null, out collection);
+            return this.TryLoad(path, null, out collection);
         }
 
         public bool TryLoad(string path, string comment, out StoreBase collection)
@@ -44,7 +44,7 @@ namespace Core
 
         public bool TryLoad(StoreEntry entry, out StoreBase collection)
         {
-            return this.TryLoad(entry, (string) null, out collection);
+            return this.TryLoad(entry, null, out collection);
         }
 
         public bool TryLoad(StoreEntry entry, string comment, out StoreBase collection)
@@ -56,7 +56,7 @@ namespace Core
 
         public bool TryLoad(Stream stream, out StoreBase collection)
         {
-            return this.TryLoad(stream, (string) null, out collection);
+            return this.TryLoad(stream, null, out collection);
         }
 
         public bool TryLoad(Stream stream, string comment, out StoreBase collection)
@@ -66,7 +66,7 @@ namespace Core
 
         public bool TrySave(string path, StoreBase collection)
         {
-            return this.TrySave(path, (string) null, collection);
+            return this.TrySave(path, null, collection);
         }
 
         public bool TrySave(string path, string comment, StoreBase collection)
@@ -79,7 +79,7 @@ namespace Core
 
         public bool TrySave(StoreBase collection, out MemoryStream output)
         {
-            return this.TrySave(collection, (string) null, out output);
+            return this.TrySave(collection, null, out output);
         }
 
         public bool TrySave(StoreBase collection, string comment, out MemoryStream output)
