@@ -95,19 +95,19 @@ namespace MultiMonitor.Overlay
 			Rect rectToInvalidate = Rect.Empty;
 			if (this.Type == RulerType.Left)
 			{
-				rectToInvalidate = new Rect(LinePosition - 4, (double)0, 5, parent.RenderSize.Height);
+				rectToInvalidate = new Rect(LinePosition - 4, 0.0, 5, parent.RenderSize.Height);
 			}
 			else if (this.Type == RulerType.Right)
 			{
-				rectToInvalidate = new Rect(LinePosition - 1, (double)0, 5, parent.RenderSize.Height);
+				rectToInvalidate = new Rect(LinePosition - 1, 0.0, 5, parent.RenderSize.Height);
 			}
 			else if (this.Type == RulerType.Top)
 			{
-				rectToInvalidate = new System.Windows.Rect((double)0, LinePosition - 4, parent.RenderSize.Width, 5);
+				rectToInvalidate = new System.Windows.Rect(0.0, LinePosition - 4, parent.RenderSize.Width, 5);
 			}
 			else if (this.Type == RulerType.Bottom)
 			{
-				rectToInvalidate = new Rect((double)0, LinePosition - 1, parent.RenderSize.Width, 5);
+				rectToInvalidate = new Rect(0.0, LinePosition - 1, parent.RenderSize.Width, 5);
 			}
 			return rectToInvalidate;
 		}
