@@ -458,13 +458,13 @@ namespace MbootLogic
                     UpdateFileLoadingStatus(true, ("Loading file. Path " + path), ((uint)file.Length), ((uint)loadedBytes));
 
                     // Separate one hex frame from file
-                    while (loadedBytes < (int)file.Length && file[loadedBytes] != 0x0A && file[loadedBytes] != 0x0D)
+                    while (loadedBytes < file.Length && file[loadedBytes] != 0x0A && file[loadedBytes] != 0x0D)
                     {
                         dataText = dataText + (char)file[loadedBytes];
                         loadedBytes++;
                     }
                     // Pass extra line feeds and carriage returns
-                    while (loadedBytes < (int)file.Length && (file[loadedBytes] == 0x0A || file[loadedBytes] == 0x0D))
+                    while (loadedBytes < file.Length && (file[loadedBytes] == 0x0A || file[loadedBytes] == 0x0D))
                     {
                         loadedBytes++;
                     }
@@ -500,7 +500,7 @@ namespace MbootLogic
 
                     dataText = string.Empty;
 
-                } while (loadedBytes < (int)file.Length);
+                } while (loadedBytes < file.Length);
                 UpdateFileLoadingStatus(true, ("Loading file. Path " + path), ((uint)file.Length), ((uint)loadedBytes));
 
                 scFrameLocal = m_Mboot.GetSriptCommandFrame("BL_COMMAND_WRITE");
