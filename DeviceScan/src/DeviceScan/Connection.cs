@@ -105,7 +105,7 @@ namespace DeviceScan
         /// </summary>
         public void TagScanTime()
         {
-            waitTimeExpected = (0 != 0);
+            waitTimeExpected = false;
             this.dateTimeLastScan = DateTime.Now;
         }
 

@@ -70,7 +70,7 @@ namespace DeviceScan
                         Identification.PropertiesType = ConvertEndian(Identification.PropertiesType);
                         Identification.VB_id = ConvertEndian(Identification.VB_id);
                         Identification.VS_id = ConvertEndian(Identification.VS_id);
-                        return (0x01 == 0x01);
+                        return true;
                     }
                 }
             }
@@ -78,7 +78,7 @@ namespace DeviceScan
             {
             }
             Identification = default(IdentificationStructure);
-            return (0 == 1);
+            return false;
         }
 
         /// <summary>
@@ -92,7 +92,7 @@ namespace DeviceScan
             name = string.Empty;
             segmentLabel = -32768;
             customerCode = -32768;
-            bool CustomerSegmentActive = (0 == 1);
+            bool CustomerSegmentActive = false;
             // Only this code triggers a read from the device; other codes go straight to matching
             // by descriptionNumber 0.
             if (mCode.Equals("MCODE_PLACEHOLDER"))
@@ -138,7 +138,7 @@ namespace DeviceScan
                         // code instead of the description-number range.
                         if (customerCode != 0)
                         {
-                            CustomerSegmentActive = (0x01 == 0x01);
+                            CustomerSegmentActive = true;
                         }
                     }
                 }
@@ -148,7 +148,7 @@ namespace DeviceScan
                     name = string.Empty;
                     type = string.Empty;
                     brand = string.Empty;
-                    return (0 == 1);
+                    return false;
                 }
             }
             foreach (var Info in deviceList)
@@ -170,7 +170,7 @@ namespace DeviceScan
                             type = Info.Brand + "SEPARATOR_PLACEHOLDER" + Info.DriveTypeName;
                             brand = Info.Brand;
                             driveType = Info.DriveType;
-                            return (0x01 == 0x01);
+                            return true;
                         }
                     }
                     else if (Info.IsInDescriptionNumberArea(descriptionNumber))
@@ -182,7 +182,7 @@ namespace DeviceScan
                         type = Info.Brand + "SEPARATOR_PLACEHOLDER" + Info.DriveTypeName;
                         brand = Info.Brand;
                         driveType = Info.DriveType;
-                        return (0x01 == 0x01);
+                        return true;
                     }
                 }
             }
@@ -192,7 +192,7 @@ namespace DeviceScan
             type = string.Empty;
             brand = string.Empty;
             driveType = (0);
-            return (0 == 1);
+            return false;
         }
 
         /// <summary>
