@@ -28,7 +28,7 @@ namespace DeviceScan
         /// </summary>
         public bool CheckIdentification(out IdentificationStructure Identification)
         {
-            return GetIdentificationStructure((0x01), out Identification);
+            return GetIdentificationStructure(0x01, out Identification);
         }
 
         /// <summary>
@@ -57,9 +57,9 @@ namespace DeviceScan
                         // The buffer is at least 44 bytes and never smaller than the structure,
                         // and the copy is capped at the buffer size. A short reply leaves the
                         // remaining bytes as whatever the unmanaged allocation held.
-                        int bufferSize = Math.Max((44), Marshal.SizeOf(typeof(IdentificationStructure)));
+                        int bufferSize = Math.Max(44, Marshal.SizeOf(typeof(IdentificationStructure)));
                         IntPtr Buffer = Marshal.AllocHGlobal(bufferSize);
-                        Marshal.Copy(emis, (0), Buffer, Math.Min(emis.Length, bufferSize));
+                        Marshal.Copy(emis, 0, Buffer, Math.Min(emis.Length, bufferSize));
                         Identification = (IdentificationStructure)Marshal.PtrToStructure(Buffer, typeof(IdentificationStructure));
                         Marshal.FreeHGlobal(Buffer);
                         // These 16-bit fields arrive in the opposite byte order to the host, so
@@ -102,8 +102,8 @@ namespace DeviceScan
                 List<IECDataTypes> types = new List<IECDataTypes>();
                 List<byte[]> data = new List<byte[]>();
                 List<clsMtr> reqColCust = new List<clsMtr>();
-                reqCollection.Add(new clsMtr((970), (973), (977)));
-                reqCollection.Add(new clsMtr((980), (983), (987)));
+                reqCollection.Add(new clsMtr(970, 973, 977));
+                reqCollection.Add(new clsMtr(980, 983, 987));
                 ExternalMessageInterface2 obj = GExE;
                 List<string> devlist = new List<string>();
                 devlist.Add("2372516209");
@@ -116,23 +116,23 @@ namespace DeviceScan
                 }
                 if (GExE.GetVariables(reqCollection, out types, out data))
                 {
-                    name = GetAsString(data[(1)]);
+                    name = GetAsString(data[1]);
                     IECTypeConverter converter = new IECTypeConverter();
                     string strval = string.Empty;
-                    converter.ConvertToType(data[(2)], (int)types[(2)], ref strval);
+                    converter.ConvertToType(data[2], (int)types[2], ref strval);
                     int.TryParse(strval, out descriptionNumber);
                     // Index 2 is read again for segmentLabel, so it gets the same value as
                     // descriptionNumber.
-                    if (data.Count > (2))
+                    if (data.Count > 2)
                     {
                         string valueSegmentLabel = string.Empty;
-                        converter.ConvertToType(data[(2)], (int)types[(2)], ref valueSegmentLabel);
+                        converter.ConvertToType(data[2], (int)types[2], ref valueSegmentLabel);
                         int.TryParse(valueSegmentLabel, out segmentLabel);
                     }
-                    if (data.Count > (3))
+                    if (data.Count > 3)
                     {
                         string valueCustomerCode = string.Empty;
-                        converter.ConvertToType(data[(3)], (int)types[(3)], ref valueCustomerCode);
+                        converter.ConvertToType(data[3], (int)types[3], ref valueCustomerCode);
                         int.TryParse(valueCustomerCode, out customerCode);
                         // A nonzero customer code switches matching to segment label and customer
                         // code instead of the description-number range.
@@ -144,7 +144,7 @@ namespace DeviceScan
                 }
                 else
                 {
-                    driveType = (0);
+                    driveType = 0;
                     name = string.Empty;
                     type = string.Empty;
                     brand = string.Empty;
@@ -191,7 +191,7 @@ namespace DeviceScan
             name = string.Empty;
             type = string.Empty;
             brand = string.Empty;
-            driveType = (0);
+            driveType = 0;
             return false;
         }
 
@@ -202,7 +202,7 @@ namespace DeviceScan
         {
             byte[] valebyte = BitConverter.GetBytes(value);
             Array.Reverse(valebyte);
-            return BitConverter.ToUInt16(valebyte, (0));
+            return BitConverter.ToUInt16(valebyte, 0);
         }
 
         /// <summary>
