@@ -77,7 +77,7 @@ namespace App.Singletons
         }
         public object ExecuteCommand(string command, byte[] data, string parameters, string argument)
         {
-            int index = default(int);
+            int index = 0;
             try
             {
                 if (SingletonHolder12.Invoke(command, ""))
