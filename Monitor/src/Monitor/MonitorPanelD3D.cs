@@ -114,7 +114,7 @@ namespace Monitor
 
             currentLines = new Dictionary<int, Line>();
 
-            if (dxRenderer.Initialize(chartID) == (IntPtr)0)
+            if (dxRenderer.Initialize(chartID) == IntPtr.Zero)
             {
                 MessageBox.Show(Application.Current.MainWindow, "Failed to initialize monitoring control." +
                     Environment.NewLine + "Monitoring requires Direct3D acceleration.",
