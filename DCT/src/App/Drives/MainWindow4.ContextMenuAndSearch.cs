@@ -325,30 +325,32 @@ namespace App.Drives {
         #region textbox
 
         /// <summary>
-        /// Getting focus clears the placeholder text and turns the filter off. e.Handled stays
-        /// false so the event keeps going to other handlers.
+        /// Getting focus clears the placeholder text and turns the filter off; a typed search term
+        /// stays.
         /// </summary>
-        private void textFind_GotKeyboardFocus(object sender, KeyboardFocusChangedEventArgs e) {
+        private void ClearSearchPlaceholder() {
             if ( this.SearchTextBox.Text.Equals(localizer.LookupText(StringPool.ReadString(23231))) ) {
                 filterEnabled = false;
                 this.SearchTextBox.Text = string.Empty;
             }
+        }
+
+        /// <summary>
+        /// The focus handlers clear the placeholder. e.Handled stays false so the event keeps
+        /// going to other handlers.
+        /// </summary>
+        private void textFind_GotKeyboardFocus(object sender, KeyboardFocusChangedEventArgs e) {
+            ClearSearchPlaceholder();
             e.Handled = false;
         }
 
         private void textFind_GotFocus(object sender, RoutedEventArgs e) {
-            if ( this.SearchTextBox.Text.Equals(localizer.LookupText(StringPool.ReadString(23231))) ) {
-                filterEnabled = false;
-                this.SearchTextBox.Text = string.Empty;
-            }
+            ClearSearchPlaceholder();
             e.Handled = false;
         }
 
         private void textFind_GotMouseCapture(object sender, MouseEventArgs e) {
-            if ( this.SearchTextBox.Text.Equals(localizer.LookupText(StringPool.ReadString(23231))) ) {
-                filterEnabled = false;
-                this.SearchTextBox.Text = string.Empty;
-            }
+            ClearSearchPlaceholder();
             e.Handled = false;
         }
 
