@@ -63,7 +63,7 @@ namespace App
             {
                 int i;
                 var r = int.TryParse(Subtitle, out i);
-                return r ? true : false;
+                return r;
             }
         }
     }
