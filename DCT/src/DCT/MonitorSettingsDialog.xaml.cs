@@ -574,7 +574,7 @@ namespace DCT {
 			try {
 				// Text like "2.5" was refused at the start, before any setting was changed. Values
 				// under 20 ask for confirmation only when the option is enabled.
-				m_uiSettings.SampleInterval = int.Parse(editInterval.Text);
+				m_uiSettings.SampleInterval = interval;
 				if (App.Options.MonitorOptions.ShowWarningIfSmallSamplingInterval && m_uiSettings.SampleInterval < 20) {
 					if (MessageBox.Show(App.Language.GetValueFromLanguageFileByID("lang_text_dct_monitor_0001"), App.Language.GetValueFromLanguageFileByID("lang_text_reporting_0006"), MessageBoxButton.YesNo, MessageBoxImage.Question) == MessageBoxResult.No) {
 						return false;
