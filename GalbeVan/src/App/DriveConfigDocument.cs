@@ -816,18 +816,7 @@ namespace App
             XmlNode item2AppendItem2NameChild = item2.AppendChild(item2name);
 
             XmlElement item2Value = m_oXmlDoc.CreateElement(sXMLTAG_ATTRIBUTEVALUE_TYPE_VALUE);
-            // A null value is written as empty text. Byte arrays are hex-encoded with the
-            // "Byte[]:" prefix, as in WriteItemAttribute.
-            string strFieldValue = "";
-            if (realItem.Value is byte[])
-            {
-                strFieldValue = BYTE_ARR + BitConverter.ToString((byte[])realItem.Value).Replace("-", "");
-            }
-            else if (realItem.Value != null)
-            {
-                strFieldValue = realItem.Value.ToString();
-            }
-            XmlText item2valueChild = m_oXmlDoc.CreateTextNode(strFieldValue);
+            XmlText item2valueChild = m_oXmlDoc.CreateTextNode(fieldValueText(realItem.Value));
 
             XmlNode item2ValueAppendChild = item2Value.AppendChild(item2valueChild);
             XmlNode item2AppendItem2ValueChild = item2.AppendChild(item2Value);
@@ -927,6 +916,15 @@ namespace App
             XmlNode itemAppendChild = node.AppendChild(item);
         }
 
+        /// <summary>
+        /// The text of a field value: a null value is empty text, and byte arrays are hex-encoded
+        /// with the "Byte[]:" prefix, as in WriteItemAttribute.
+        /// </summary>
+        private static string fieldValueText(object value)
+        {
+            return value is byte[] ? BYTE_ARR + BitConverter.ToString((byte[])value).Replace("-", "") : Convert.ToString(value);
+        }
+
         public void AddFieldReference(ItemAttribute oDctItemAttribute, DriveElement oItem)
         {
             string strXPath = string.Empty;
@@ -962,7 +960,7 @@ namespace App
             XmlNode itemAppendItemTypeChild2 = itemType.AppendChild(itemTypeType2);
 
             XmlElement itemValue2 = m_oXmlDoc.CreateElement(sXMLTAG_ATTRIBUTEVALUE_TYPE_VALUE);
-            XmlText itemValueChild2 = m_oXmlDoc.CreateTextNode(oItem.Value is byte[] ? BYTE_ARR + BitConverter.ToString((byte[])oItem.Value).Replace("-", "") : Convert.ToString(oItem.Value));
+            XmlText itemValueChild2 = m_oXmlDoc.CreateTextNode(fieldValueText(oItem.Value));
 
             XmlNode itemValueAppendChild2 = itemValue2.AppendChild(itemValueChild2);
             XmlNode itemAppendItemValueChild2 = itemType.AppendChild(itemValue2);
