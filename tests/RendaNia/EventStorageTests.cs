@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using RendaNia;
 using RendaNia.EventReporting;
+using DCT.Tests.FileHandler;
 using Xunit;
 
 namespace DCT.Tests.RendaNia
@@ -64,19 +65,11 @@ namespace DCT.Tests.RendaNia
         [Fact]
         public void LogFileWithForwardSlashPathCreatesItsFolder()
         {
-            string dir = Path.Combine(Path.GetTempPath(), "rn_log_" + Guid.NewGuid().ToString("N"));
-            try
+            using (TempFolder temp = new TempFolder())
             {
-                string file = dir + "/Fwd/sub/log.txt";
+                string file = temp.Path + "/Fwd/sub/log.txt";
                 EventStorage.WriteSessionLogFile(file, "TestApp");
                 Assert.Contains("Application name: TestApp", File.ReadAllText(file));
-            }
-            finally
-            {
-                if (Directory.Exists(dir))
-                {
-                    Directory.Delete(dir, true);
-                }
             }
         }
 
