@@ -80,5 +80,28 @@ namespace DCT.Tests.FileHandler
                 Assert.Throws<System.Exception>(() => zip.GetFileFromZip(outer, "missing.txt", out bytes));
             }
         }
+
+        [Fact]
+        public void Zip_AddFileToZip_WithPassword_StoresTheAddedFileEncrypted()
+        {
+            using (var tmp = new TempFolder())
+            {
+                var zip = new Zip { Password = "pw" };
+                string src = Path.Combine(tmp.Path, "src");
+                Directory.CreateDirectory(src);
+                File.WriteAllText(Path.Combine(src, "first.txt"), "first");
+                string archive = tmp.File("protected.zip");
+                Assert.True(zip.CreateZip(archive, src));
+                string extra = tmp.File("extra.txt");
+                File.WriteAllText(extra, "extra");
+
+                Assert.True(zip.AddFileToZip(archive, extra));
+
+                using (var check = new ZipFile(archive))
+                {
+                    Assert.True(check.Cast<ZipEntry>().Single(e => e.Name.EndsWith("extra.txt")).IsCrypted);
+                }
+            }
+        }
     }
 }

@@ -153,9 +153,12 @@ namespace FileHandler
                 {
                     throw new Exception("File path " + filePath + " cannot be found.");
                 }
-                // No password is set on this ZipFile, so a file added here is stored without
-                // encryption even when Password is set.
+                // A set Password encrypts the added file like the rest of the archive.
                 var zipFile = new ZipFile(zipFilePath);
+                if (!string.IsNullOrEmpty(Password))
+                {
+                    zipFile.Password = Password;
+                }
                 zipFile.BeginUpdate();
                 zipFile.Add(filePath);
                 // Changes are written only at CommitUpdate; when an exception comes before Close,
