@@ -103,5 +103,26 @@ namespace DCT.Tests.FileHandler
                 }
             }
         }
+
+        [Fact]
+        public void Zip_ZipOneFile_ArchivesOnlyTheGivenFile()
+        {
+            using (var tmp = new TempFolder())
+            {
+                string src = Path.Combine(tmp.Path, "src");
+                Directory.CreateDirectory(src);
+                string file = Path.Combine(src, "a.txt");
+                File.WriteAllText(file, "alpha");
+                File.WriteAllText(Path.Combine(src, "other.txt"), "other");
+                string archive = tmp.File("one.zip");
+
+                Zip.ZipOneFile(archive, file);
+
+                using (var check = new ZipFile(archive))
+                {
+                    Assert.Equal(new[] { "a.txt" }, check.Cast<ZipEntry>().Select(e => e.Name).ToArray());
+                }
+            }
+        }
     }
 }

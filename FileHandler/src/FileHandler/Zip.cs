@@ -346,10 +346,9 @@ namespace FileHandler
         }
         public static void ZipOneFile(string targetFilePath, string filePath)
         {
-            // The extension is appended after the full file name, so a.txt becomes the filter
-            // \a.txt.txt; FastZip reads this string as a regular-expression filter over the whole
-            // source directory.
-            string tempPath = "\\" + Path.GetFileName(filePath) + Path.GetExtension(filePath);
+            // FastZip reads this string as a regular-expression filter over the full path of each
+            // file in the source directory, so the anchored, escaped full path takes this file alone.
+            string tempPath = "^" + System.Text.RegularExpressions.Regex.Escape(Path.GetFullPath(filePath)) + "$";
             FastZip fz = new FastZip();
             // The archive is built from the file's whole folder with subfolders included, and only
             // names that match the filter are taken. No password is applied because the method is
