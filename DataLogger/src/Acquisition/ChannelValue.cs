@@ -18,8 +18,7 @@ namespace Acquisition
         {
             get
             {
-                // Configured default returned when decoding fails or the text does not parse. A
-                // failed TryParse also sets e to 0.
+                // Configured default returned when decoding fails or the text does not parse.
                 double e = AppConfig.GetDouble(1544);
                 if (cachedValue.HasValue)
                     e = (double) cachedValue;
@@ -28,7 +27,7 @@ namespace Acquisition
                     IECTypeConverter f = new IECTypeConverter();
                     string g = String.Empty;
                     if ( f.c63dbdce511fc05db0064f0a413efe684(this.Payload, this.Length, ref g) )
-                        Double.TryParse(g, out e);
+                        e = Double.TryParse(g, out double parsed) ? parsed : e;
                 }
 
                 // Only a payload of the configured length is scaled by the configured divisor.
