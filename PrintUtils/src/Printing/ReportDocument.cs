@@ -20,7 +20,7 @@ namespace Printing
 
         public ReportDocument(PrintRequest request, IDocumentSource source, bool isPortrait,
             Size pageSize)
-            : base(request, source, isPortrait, pageSize)
+            : base(request, source, !isPortrait, pageSize)
         {
             _ObjectVM = source;
             HeaderNameInfo = "Информация";
