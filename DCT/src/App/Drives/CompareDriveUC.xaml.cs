@@ -1216,17 +1216,16 @@ namespace App.Drives
                 return;
             }
 
-            m_fullDrive = firstDrive;
-            m_drive2 = secondDrive;
-
             // Drives of different product types are not compared, and the previous rows stay as
-            // they were. Note that m_fullDrive and m_drive2 have already been reassigned by this
-            // point.
+            // they were, with the drives they were compared against.
             if( firstDrive.CommunicationSettings.Info.DriveModelType != secondDrive.CommunicationSettings.Info.DriveModelType )
             {
                 MessageBoxResult result = MessageBoxService.Show( Application.Current.MainWindow, EventDefinitionManager.GetDefinitionText( StringPool.ReadString( 5196 ) ), EventDefinitionManager.GetDefinitionText( StringPool.ReadString( 5207 ) ), MessageBoxButton.OK, MessageBoxImage.Warning );
                 return;
             }
+
+            m_fullDrive = firstDrive;
+            m_drive2 = secondDrive;
 
             CreateVersionTable( firstDrive, secondDrive );
             m_compareWithDefault = false;
