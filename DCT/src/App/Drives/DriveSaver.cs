@@ -41,6 +41,8 @@ namespace App.Drives
 		private TargetInfo _targetInfo;
 		private DataTable _dataTable;
 		private IMonitorSignalHost _monitorSignalHost;
+		/// <summary>True once Save has written the file; read it in a Completed handler.</summary>
+		public bool Saved { get; private set; }
 		public event DriveSaver.SaveCompletedHandler Completed
 		{
 			add
@@ -94,7 +96,8 @@ namespace App.Drives
 		}
 		/// <summary>
 		/// Every failure, including an unsupported kind, is caught and logged here rather than
-		/// rethrown, so callers learn of completion only through Completed.
+		/// rethrown, so callers learn of completion only through Completed, and of success through
+		/// Saved.
 		/// </summary>
 		public void Save()
 		{
@@ -203,6 +206,7 @@ namespace App.Drives
 					break;
 				}
 				}
+				this.Saved = true;
 				// A non-null owner must be MainWindow3; any other window type is reported as a
 				// save error even though the file was already written.
 				if (this._ownerWindow != null)

@@ -185,17 +185,12 @@ namespace App.Drives
                             LogEntry.LogSeverity.System));
                 }
 
+                // SaveFile only starts the save on a foreground thread and returns; the backup is
+                // deleted on that thread once the file is written, and kept if the save fails.
                 SaveFile(view, filePath,
                     kind,
-                    group);
+                    group, backupPath);
 
-                // SaveFile only starts the save on a foreground thread and returns, so the backup
-                // is deleted as soon as the save starts, not when it finishes; a save that fails
-                // later on its thread is not rolled back here.
-                if (!backupPath.Equals(string.Empty))
-                {
-                    System.IO.File.Delete(backupPath);
-                }
                 drive.DriveProperties.FileModified = false;
             }
             catch (Exception ex)
@@ -217,7 +212,7 @@ namespace App.Drives
 
         public void SaveFile(LiveUserControlBase view,
             string filePath, DriveSaver.SaveFileKind kind,
-            ItemGroup group)
+            ItemGroup group, string backupPath)
         {
             try
             {
@@ -322,6 +317,11 @@ namespace App.Drives
                     // ResetCursorAsync is hooked to Completed to undo the wait cursor set just
                     // below once the save thread finishes.
                     saver.Completed += ResetCursorAsync;
+
+                    if (!backupPath.Equals(string.Empty))
+                    {
+                        saver.Completed += () => { if (saver.Saved) System.IO.File.Delete(backupPath); };
+                    }
                 }
 
                 Thread saveThread = null;
