@@ -101,7 +101,7 @@ namespace App.Drives
                 {
                     MessageBoxResult result = MessageBox.Show("Do you really want to close " + drive.DriveName + "?", "DCT", MessageBoxButton.YesNo, MessageBoxImage.Warning);
 
-                    // Both Yes and No remove the drive.
+                    // Only Yes removes the drive; No keeps it open.
                     if (result == MessageBoxResult.Yes)
                     {
                         // closeResult is not read, so the drive is removed the same way whatever
@@ -112,7 +112,6 @@ namespace App.Drives
                     }
                     else if (result == MessageBoxResult.No)
                     {
-                        RemoveDrive(drive);
                         return;
                     }
                     else if (result == MessageBoxResult.Cancel)
