@@ -182,7 +182,7 @@ namespace App.Drives
                         _oListViewItem.Item.DefaultIndex = _oListViewItem.Item.ItemIndex;
                         _oItemToRestoreList.Add(_oListViewItem.Item);
                     }
-                    bool IsInRangeResult = _oSelectedItemGroup.IsInRange(_oListViewItem.Item);
+                    _oSelectedItemGroup.AddDragDropItem(_oListViewItem.Item);
                 }
 
                 // The writer is built only after every selected item has a DefaultIndex. Building
