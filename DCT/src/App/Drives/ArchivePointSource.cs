@@ -217,7 +217,7 @@ namespace App.Drives
         /// </summary>
         public override TickUnit PointTickUnit
         {
-            get { return TickUnit.Usec; }
+            get { return TickUnit.CYCLE; }
         }
 
         /// <summary>
