@@ -123,14 +123,15 @@ namespace App.Drives
                     }
                 }
                 
-                // Type 14 gets only a length check of at most 24 characters and then falls to
-                // return false. It never reaches the numeric or limit checks.
+                // Type 14 gets only a length check of at most 24 characters and is then accepted.
+                // It never reaches the numeric or limit checks.
                 if (item.ItemIECType == 14)
                 { //IEC_INT64, the only type with 64bits
                     if(input.Length > 24)
                     { //failed first value test: String length
                         return false;
                     }
+                    return true;
                 }
                 else
                 { //first attempt at int parsing
