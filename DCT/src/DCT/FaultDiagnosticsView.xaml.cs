@@ -791,8 +791,8 @@ namespace DCT
         {
             String searchText = m_languageManager.GetValueFromLanguageFileByID("lang_text_dct_0020");
 
-            // For placeholder or empty text the filter is reset, but the table is not rebuilt.
-            // Rows filtered out before stay hidden until the next rebuild.
+            // For placeholder or empty text the filter is reset and the table rebuilt, so rows
+            // filtered out before show again.
             if (listParam != null && textFind.Text != searchText && textFind.Text != string.Empty)
             {
                 m_listFilter = textFind.Text;
@@ -804,6 +804,10 @@ namespace DCT
             else
             {
                 m_listFilter = string.Empty;
+                if (m_LastSelectedParameterTreeItem != null)
+                {
+                    CreateItemListView(m_LastSelectedParameterTreeItem);
+                }
             }
         }
 
