@@ -476,6 +476,7 @@ namespace DCT
       {
         try
         {
+          SetCurrentServiceInfo(ServiceInfos.Faults);
           // This step and the ones after it need the drive online with Mode 1. When that check
           // fails, the step is marked Failed and logged, and the remaining steps still run.
           if (!CanContinue())
@@ -483,7 +484,6 @@ namespace DCT
             throw new Exception(RendaNia.EventDefinitionManager.GetDefinitionText("SERVICEINFO10"));
           }
 
-          SetCurrentServiceInfo(ServiceInfos.Faults);
           SetCurrentServiceInfoStatus(ServiceInfoStatus.Loading);
           bool succ = true;
           m_drive.UploadFaultsFromDrive(Drive.FaultType.ALL, ref succ);
@@ -504,12 +504,12 @@ namespace DCT
       {
         try
         {
+          SetCurrentServiceInfo(ServiceInfos.DriveInfo);
           if (!CanContinue())
           {
             throw new Exception(RendaNia.EventDefinitionManager.GetDefinitionText("SERVICEINFO10"));
           }
 
-          SetCurrentServiceInfo(ServiceInfos.DriveInfo);
           SetCurrentServiceInfoStatus(ServiceInfoStatus.Loading);
 
           // Cleared before the UI thread is asked for work, so the wait loop below cannot see the
@@ -548,12 +548,12 @@ namespace DCT
       {
         try
         {
+          SetCurrentServiceInfo(ServiceInfos.GeneralInfo);
           if (!CanContinue())
           {
             throw new Exception(RendaNia.EventDefinitionManager.GetDefinitionText("SERVICEINFO10"));
           }
 
-          SetCurrentServiceInfo(ServiceInfos.GeneralInfo);
           SetCurrentServiceInfoStatus(ServiceInfoStatus.Loading);
 
           StringBuilder generalInfoBuilder = new StringBuilder();
@@ -583,12 +583,12 @@ namespace DCT
       {
         try
         {
+          SetCurrentServiceInfo(ServiceInfos.Events);
           if (!CanContinue())
           {
             throw new Exception(RendaNia.EventDefinitionManager.GetDefinitionText("SERVICEINFO10"));
           }
 
-          SetCurrentServiceInfo(ServiceInfos.Events);
           SetCurrentServiceInfoStatus(ServiceInfoStatus.Loading);
 
           EventStorage.WriteLogFile(true, true, true, Path.Combine(m_directoryPath, m_currentServiceInfo.FileName), m_applicationVersion);
@@ -606,12 +606,12 @@ namespace DCT
       {
         try
         {
+          SetCurrentServiceInfo(ServiceInfos.SessionFiles);
           if (!CanContinue())
           {
             throw new Exception(RendaNia.EventDefinitionManager.GetDefinitionText("SERVICEINFO10"));
           }
 
-          SetCurrentServiceInfo(ServiceInfos.SessionFiles);
           SetCurrentServiceInfoStatus(ServiceInfoStatus.Loading);
 
           // Saves the current session and starts a new one, so that the session files listed next
