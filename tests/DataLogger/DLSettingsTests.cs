@@ -1,5 +1,7 @@
+using System.Collections.Generic;
 using System.Data;
 using DataLogger;
+using GalbeVan;
 using Xunit;
 
 namespace DCT.Tests.DataLogger
@@ -95,6 +97,24 @@ namespace DCT.Tests.DataLogger
             Assert.Equal("2026-03-01 10:20:30", metadata.RealTime);
             Assert.Null(metadata.Software);
             Assert.Equal(3, metadata.GetAsDataTable().Rows.Count);
+        }
+
+        [Fact]
+        public void ItemPickedByAddressIsFoundAgain()
+        {
+            // No variable name and an ID of 0: the pick is kept as a module:table:row address.
+            Drive drive = new Drive(DriveProperties.DriveType.File);
+            Item driveItem = new Item(drive, 2, 5, 7);
+            ItemAttribute id = new ItemAttribute(drive, 2, 5, 7, Item.TABLE_COLUMN_NAME_ID);
+            id.Value = "0";
+            driveItem.AddElement(id);
+            DCT.ComboItemWrapper item = new DCT.ComboItemWrapper(driveItem);
+            DCT.DataLoggerSettingsSignal row = new DCT.DataLoggerSettingsSignal(drive, new DLSignal("", SignalCategoryType.VariableName, ""));
+
+            row.SelectedItem = item;
+
+            Assert.Equal("2:5:7", row.Signal.Signal);
+            Assert.Same(item, row.FindCorrect(new List<DCT.ComboItemWrapper> { item }, row.Signal));
         }
     }
 }
