@@ -8,20 +8,19 @@ namespace App
     public partial class DriveItemLoader
     {
         /// <summary>
-        /// Reads the archive only on the first call while activeMicro is null, then always returns
-        /// the cached RecordSet, so the fileId of later calls has no effect.
+        /// Reads the archive while nothing is cached or fileId is not the cached file's id, else
+        /// returns the cached RecordSet; a failed read returns null and caches nothing.
         /// </summary>
         public   RecordSet GetArchiveFile(uint fileId)
         {
-            if (activeMicro == null)
+            if (activeMicro == null || activeMicroFileId != fileId)
             {
                 var archive = GetMicroCommunication(new uint?((uint)ResourceReader.ReadInt32(6461)), null, (ushort)ResourceReader.ReadInt32(6465), (MicroModuleType)ResourceReader.ReadInt32(6469));
                 byte[] rawData = null;
                 var readResult = archive.ReadRaw(fileId, (ushort)ResourceReader.ReadInt32(6473), ref rawData);
-                // The record is built and cached even when rawData is still null or readResult
-                // reports a failure; later calls return this cached RecordSet without reading the
-                // archive again.
-                activeMicro = new RecordSet(rawData);
+                // Only a successful read is cached; after a failed one the next call reads again.
+                activeMicro = readResult ? new RecordSet(rawData) : null;
+                activeMicroFileId = fileId;
             }
             return activeMicro;
         }

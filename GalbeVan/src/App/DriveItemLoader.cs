@@ -24,6 +24,7 @@ namespace App {
         private IItemRepository dataSource;
 
         private RecordSet activeMicro;
+        private uint activeMicroFileId;
 
         private List<TableProvider> pendingRequests = new List<TableProvider>();
 
