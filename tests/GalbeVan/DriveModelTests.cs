@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Data;
 using CommUtils;
 using GalbeVan;
 using GalbeVan.MCA;
@@ -41,6 +42,24 @@ namespace DCT.Tests.GalbeVan
 
             Assert.Equal("08h 005min", info.GetFormattedValue(new byte[] { 8, 5, 0 }, ""));
             Assert.Equal("1F", info.GetFormattedValue(new byte[] { 31, 0, 0 }, "%[M:1][B:16]"));
+        }
+
+        [Fact]
+        public void SpecialDataType_FromTable_DefaultFormatLooksUpConversionPairs()
+        {
+            ConvPairTables tables = new ConvPairTables();
+            ConvPairTable modes = new ConvPairTable(2, 17);
+            modes.AddPair(3, 0, 0, 0, "Ramp", "1");
+            tables.AddConvPairTable(modes);
+            DataTable members = new DataTable();
+            members.Columns.Add("Offset");
+            members.Columns.Add("Type");
+            members.Columns.Add("TableSize");
+            members.Columns.Add("MemberName");
+            members.Rows.Add(0, (int)IECDataTypes.UINT8, 0, "Mode");
+            SpecialDataTypeFormatInfo info = new SpecialDataTypeFormatInfo(1002, members, "%[M:1][C:2,17]", new SpecialDataTypeFormatManager(tables));
+
+            Assert.Equal("Ramp", info.GetFormattedValue(new byte[] { 3 }, ""));
         }
 
         [Fact]

@@ -50,9 +50,7 @@ namespace GalbeVan
                     rw["MemberName"].ToString()));
             }
             m_formatString = formatString;
-            // m_SDTFManager is still unassigned here, so the rule manager receives null; it is
-            // assigned on the next line.
-            m_formatRuleManager = new FormatRuleManager(m_SDTFManager, formatString);
+            m_formatRuleManager = new FormatRuleManager(manager, formatString);
             m_SDTFManager = manager;
         }
 
