@@ -63,6 +63,19 @@ namespace DCT.Tests.GalbeVan
         }
 
         [Fact]
+        public void SpecialDataType_FromMemberList_DefaultFormatLooksUpConversionPairs()
+        {
+            ConvPairTables tables = new ConvPairTables();
+            ConvPairTable modes = new ConvPairTable(2, 17);
+            modes.AddPair(3, 0, 0, 0, "Ramp", "1");
+            tables.AddConvPairTable(modes);
+            List<TypeMemberInfo> members = new List<TypeMemberInfo> { new TypeMemberInfo(0, (int)IECDataTypes.UINT8, 0, "Mode") };
+            SpecialDataTypeFormatInfo info = new SpecialDataTypeFormatInfo(1002, members, "%[M:1][C:2,17]", new SpecialDataTypeFormatManager(tables));
+
+            Assert.Equal("Ramp", info.GetFormattedValue(new byte[] { 3 }, ""));
+        }
+
+        [Fact]
         public void UndoManager_UndoesLatestEditFirst_RefusedWhileUndoRuns()
         {
             Drive drive = DriveModelFixture.NewDrive();

@@ -69,9 +69,7 @@ namespace GalbeVan
             // and Size.
             m_members = members;
             m_formatString = formatString;
-            // As in the other constructor, the rule manager is built before m_SDTFManager is
-            // assigned and so receives null.
-            m_formatRuleManager = new FormatRuleManager(m_SDTFManager, formatString);
+            m_formatRuleManager = new FormatRuleManager(manager, formatString);
             m_SDTFManager = manager;
         }
 
