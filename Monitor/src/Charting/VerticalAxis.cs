@@ -199,10 +199,9 @@ namespace Monitor
             var range = Max - Min;
             var delta = range * factor;
 
-            // As in the wheel handler, Max is computed before Min changes, so both use the
-            // same starting Min.
-            Max = Min + (range + delta) / 1.01f;
-            Min = Min + (range - delta) / 1.01f;
+            // As in the wheel handler, the centre stays fixed: each bound moves by half the change.
+            Max = Max + delta / 2;
+            Min = Min - delta / 2;
         }
 
         internal void PanVertically(Point current, Point previous)
