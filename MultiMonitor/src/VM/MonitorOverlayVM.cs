@@ -149,9 +149,9 @@ namespace MultiMonitor.VM
 
         /// <summary>
         /// Detaches the handlers attached to the collection, its data sources, the signal list,
-        /// State and the rulers.
+        /// State and the rulers. MultiMonitorVM.TearDown calls this when the view is closed.
         /// </summary>
-        ~MonitorOverlayVM()
+        public void TearDown()
         {
             if (_dataSourcesVmCollection != null)
             {

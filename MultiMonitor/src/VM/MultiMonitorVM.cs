@@ -55,7 +55,7 @@ namespace MultiMonitor.VM
         }
 
         /// <summary>
-        /// Stops the timer and the chart state's polling.
+        /// Stops the timer and the chart state's polling, and detaches the overlay's handlers.
         /// </summary>
         public void TearDown()
         {
@@ -64,6 +64,8 @@ namespace MultiMonitor.VM
                 timer.Stop();
                 timer.Tick -= OnTimerTick;
             }
+            if (OverlayVm != null)
+                OverlayVm.TearDown();
             State.TearDown();
         }
 
