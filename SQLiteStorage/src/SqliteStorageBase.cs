@@ -1319,8 +1319,8 @@ internal abstract class SqliteStorageBase : StorageBase
 		{
 			// All points go in one transaction with a single prepared command. Only the parameter
 			// values change per point.
-			SQLiteTransaction transaction = connection.BeginTransaction();
-			SQLiteCommand command = new SQLiteCommand();
+			using SQLiteTransaction transaction = connection.BeginTransaction();
+			using SQLiteCommand command = new SQLiteCommand();
 			command.Transaction = transaction;
 			command.CommandText = sql;
 			SQLiteParameter tickParameter = new SQLiteParameter("@Tick");
@@ -1356,8 +1356,8 @@ internal abstract class SqliteStorageBase : StorageBase
 					result = false;
 				}
 			}
-			// Commit runs even when some points were skipped. An exception before this line leaves
-			// the transaction uncommitted.
+			// Commit runs even when some points were skipped. An exception before this line rolls
+			// the transaction back when it is disposed.
 			transaction.Commit();
 		}
 		catch (SQLiteException e)
