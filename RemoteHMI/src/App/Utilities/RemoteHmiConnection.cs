@@ -424,6 +424,8 @@ namespace App.Utilities
                             }
                         }
                     }
+
+                    retval = true; // success
                 }
                 catch (Exception ex1)
                 {
@@ -438,8 +440,6 @@ namespace App.Utilities
                 {
                     Logger.Fail(response.Except);
                 }
-
-                retval = true; // success
             }
 
             bool released = Unlock();
