@@ -170,7 +170,7 @@ namespace MultiMonitor.VM
             }
             if (State != null)
                 State.PropertyChanged -= UpdateLinesProperty;
-            if (Rulers.ContainsKey(RulerType.Left)) Rulers[RulerType.Right].PropertyChanged -= RulersOnPropertyChanged;
+            if (Rulers.ContainsKey(RulerType.Left)) Rulers[RulerType.Left].PropertyChanged -= RulersOnPropertyChanged;
             if (Rulers.ContainsKey(RulerType.Right)) Rulers[RulerType.Right].PropertyChanged -= RulersOnPropertyChanged;
         }
 
