@@ -45,34 +45,24 @@ namespace DCT.Tests.GalbeVan
         }
 
         [Fact]
-        public void SpecialDataType_FromTable_DefaultFormatLooksUpConversionPairs()
+        public void SpecialDataType_FromTableOrMemberList_DefaultFormatLooksUpConversionPairs()
         {
             ConvPairTables tables = new ConvPairTables();
             ConvPairTable modes = new ConvPairTable(2, 17);
             modes.AddPair(3, 0, 0, 0, "Ramp", "1");
             tables.AddConvPairTable(modes);
-            DataTable members = new DataTable();
-            members.Columns.Add("Offset");
-            members.Columns.Add("Type");
-            members.Columns.Add("TableSize");
-            members.Columns.Add("MemberName");
-            members.Rows.Add(0, (int)IECDataTypes.UINT8, 0, "Mode");
-            SpecialDataTypeFormatInfo info = new SpecialDataTypeFormatInfo(1002, members, "%[M:1][C:2,17]", new SpecialDataTypeFormatManager(tables));
+            SpecialDataTypeFormatManager manager = new SpecialDataTypeFormatManager(tables);
+            DataTable table = new DataTable();
+            table.Columns.Add("Offset");
+            table.Columns.Add("Type");
+            table.Columns.Add("TableSize");
+            table.Columns.Add("MemberName");
+            table.Rows.Add(0, (int)IECDataTypes.UINT8, 0, "Mode");
+            List<TypeMemberInfo> list = new List<TypeMemberInfo> { new TypeMemberInfo(0, (int)IECDataTypes.UINT8, 0, "Mode") };
 
-            Assert.Equal("Ramp", info.GetFormattedValue(new byte[] { 3 }, ""));
-        }
-
-        [Fact]
-        public void SpecialDataType_FromMemberList_DefaultFormatLooksUpConversionPairs()
-        {
-            ConvPairTables tables = new ConvPairTables();
-            ConvPairTable modes = new ConvPairTable(2, 17);
-            modes.AddPair(3, 0, 0, 0, "Ramp", "1");
-            tables.AddConvPairTable(modes);
-            List<TypeMemberInfo> members = new List<TypeMemberInfo> { new TypeMemberInfo(0, (int)IECDataTypes.UINT8, 0, "Mode") };
-            SpecialDataTypeFormatInfo info = new SpecialDataTypeFormatInfo(1002, members, "%[M:1][C:2,17]", new SpecialDataTypeFormatManager(tables));
-
-            Assert.Equal("Ramp", info.GetFormattedValue(new byte[] { 3 }, ""));
+            // Each constructor hands the manager on to the default format's rules.
+            Assert.Equal("Ramp", new SpecialDataTypeFormatInfo(1002, table, "%[M:1][C:2,17]", manager).GetFormattedValue(new byte[] { 3 }, ""));
+            Assert.Equal("Ramp", new SpecialDataTypeFormatInfo(1002, list, "%[M:1][C:2,17]", manager).GetFormattedValue(new byte[] { 3 }, ""));
         }
 
         [Fact]
