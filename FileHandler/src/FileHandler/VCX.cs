@@ -323,7 +323,7 @@ namespace FileHandler
                                                ContentVDB.GetStringFromList(rootFolder.ContentFile.LoaderPath, loaderCode),
                                                "", 
                                                ContentVDB.GetStringFromList(rootFolder.ContentFile.LoaderKey, loaderCode),
-                                               "", "", "", GetStreamForFile(stream), GetUncompressedSize(GetEntryForFile(stream))));
+                                               "", "", "", GetStreamForFile(stream), GetEntryForFile(stream) != null ? GetUncompressedSize(GetEntryForFile(stream)) : 0));
                 }
             }
             foreach (Component package in rootFolder.ContentFile.Packages)
