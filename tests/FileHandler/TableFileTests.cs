@@ -32,6 +32,24 @@ namespace DCT.Tests.FileHandler
         }
 
         [Fact]
+        public void VdbFile_CellWithLineBreak_StaysOneRowThroughGetAsBinary()
+        {
+            var table = new DataTable("texts");
+            table.Columns.Add("Text");
+            table.Columns.Add("Row");
+            table.Rows.Add("Speed\nlimit", "1");
+            table.Rows.Add("Torque", "2");
+            var set = new DataSet();
+            set.Tables.Add(table);
+
+            var copy = new VDBFile(new VDBFile(set).GetAsBinary());
+
+            Assert.Equal(2, copy.FileContent.Tables["texts"].Rows.Count);
+            Assert.Equal("Speed\nlimit", copy.FileContent.Tables["texts"].Rows[0]["Text"]);
+            Assert.Equal("2", copy.FileContent.Tables["texts"].Rows[1]["Row"]);
+        }
+
+        [Fact]
         public void VdbAesFile_DecryptsWithKeyDerivedFromSalt()
         {
             // A table file as a drive package holds it: the 16-byte IV, then the text of a table

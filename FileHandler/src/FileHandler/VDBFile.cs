@@ -63,11 +63,10 @@ namespace FileHandler
         {
             var listString = new List<string>();
 
-            string line;
-            while ((line = content.ReadLine()) != null)
-            {
-                listString.Add(line.Replace("\r\n", CARRIAGERETURN.ToString()));
-            }
+            // A row ends at a line feed or a carriage return and line feed; a lone carriage return
+            // is a line break inside a cell.
+            var text = content.ReadToEnd().Replace("\r\n", NEWLINE.ToString());
+            listString.AddRange((text.EndsWith(NEWLINE.ToString()) ? text.Remove(text.Length - 1) : text).Split(NEWLINE));
 
             content.Close();
 
@@ -154,7 +153,7 @@ namespace FileHandler
                 {
                     case SEMICOLON:
                         {
-                            parsedValues.Add(currentParsedValue.Replace("\r\n", NEWLINE.ToString()).Replace("\n", CARRIAGERETURN.ToString()));
+                            parsedValues.Add(currentParsedValue.Replace(CARRIAGERETURN, NEWLINE));
                             currentParsedValue = string.Empty;
                         }
                         break;
@@ -169,7 +168,7 @@ namespace FileHandler
 
             if (currentParsedValue.Length > 0)
             {
-                parsedValues.Add(currentParsedValue.Replace("\r\n", NEWLINE.ToString()).Replace("\n", CARRIAGERETURN.ToString()));
+                parsedValues.Add(currentParsedValue.Replace(CARRIAGERETURN, NEWLINE));
             }
 
             return parsedValues;
@@ -211,8 +210,8 @@ namespace FileHandler
                 {
                     foreach (DataColumn column in row.Table.Columns)
                     {
-                        stringBuilder.Append(row[column].ToString().Replace(NEWLINE.ToString(), "\r\n")
-                                                     .Replace(CARRIAGERETURN.ToString(), "\n"));
+                        stringBuilder.Append(row[column].ToString().Replace("\r\n", NEWLINE.ToString())
+                                                     .Replace(NEWLINE, CARRIAGERETURN));
 
                         if (table.Columns.IndexOf(column) != table.Columns.Count - 1)
                         {
