@@ -105,6 +105,25 @@ namespace DCT.Tests.FileHandler
         }
 
         [Fact]
+        public void Zip_CreateZip_FromASingleFile_ArchivesThatFileAlone()
+        {
+            using (var tmp = new TempFolder())
+            {
+                string file = tmp.File("a.txt");
+                File.WriteAllText(file, "alpha");
+                File.WriteAllText(tmp.File("other.txt"), "other");
+                string archive = tmp.File("one.zip");
+
+                Assert.True(new Zip().CreateZip(archive, file));
+
+                using (var check = new ZipFile(archive))
+                {
+                    Assert.Equal(new[] { "a.txt" }, check.Cast<ZipEntry>().Select(e => e.Name).ToArray());
+                }
+            }
+        }
+
+        [Fact]
         public void Zip_ZipOneFile_ArchivesOnlyTheGivenFile()
         {
             using (var tmp = new TempFolder())

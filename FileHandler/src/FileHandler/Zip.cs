@@ -77,9 +77,17 @@ namespace FileHandler
                 {
                     zip.Password = Password;
                 }
-                // The true argument makes the walk include subfolders, and the empty filter takes
-                // every file.
-                zip.CreateZip(zipFilePath, sourceFilePath, true, string.Empty);
+                // A single file is taken alone from its folder by a filter that matches its full
+                // path only; for a folder the true argument makes the walk include subfolders, and
+                // the empty filter takes every file.
+                if (File.Exists(sourceFilePath))
+                {
+                    zip.CreateZip(zipFilePath, Path.GetDirectoryName(Path.GetFullPath(sourceFilePath)), false, "^" + System.Text.RegularExpressions.Regex.Escape(Path.GetFullPath(sourceFilePath)) + "$");
+                }
+                else
+                {
+                    zip.CreateZip(zipFilePath, sourceFilePath, true, string.Empty);
+                }
                 return true;
             }
             catch (Exception ex)
