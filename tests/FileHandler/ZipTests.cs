@@ -124,6 +124,29 @@ namespace DCT.Tests.FileHandler
         }
 
         [Fact]
+        public void Zip_AddFolderToZip_AddsTheFolderWithItsFiles()
+        {
+            using (var tmp = new TempFolder())
+            {
+                var zip = new Zip();
+                string src = Path.Combine(tmp.Path, "src");
+                string inner = Path.Combine(tmp.Path, "inner");
+                Directory.CreateDirectory(src);
+                Directory.CreateDirectory(Path.Combine(inner, "sub"));
+                File.WriteAllText(Path.Combine(src, "first.txt"), "first");
+                File.WriteAllText(Path.Combine(inner, "sub", "deep.txt"), "deep");
+                string archive = tmp.File("outer.zip");
+                Assert.True(zip.CreateZip(archive, src));
+
+                Assert.True(zip.AddFolderToZip(archive, inner));
+
+                byte[] bytes;
+                zip.GetFileFromZip(archive, "inner/sub/deep.txt", out bytes);
+                Assert.Equal("deep", Encoding.ASCII.GetString(bytes));
+            }
+        }
+
+        [Fact]
         public void Zip_ZipOneFile_ArchivesOnlyTheGivenFile()
         {
             using (var tmp = new TempFolder())

@@ -201,10 +201,20 @@ namespace FileHandler
                 }
 
                 var zipFile = new ZipFile(zipFilePath);
+                if (!string.IsNullOrEmpty(Password))
+                {
+                    zipFile.Password = Password;
+                }
+                // Entry names start at the folder's own name. AddDirectory adds only the directory
+                // entry, so the folder's files, subfolders included, are added one by one.
+                var folder = new DirectoryInfo(folderPath);
+                zipFile.NameTransform = new ZipNameTransform(folder.Parent.FullName);
                 zipFile.BeginUpdate();
-                // AddDirectory adds the directory entry itself, and this call does not walk the
-                // folder's contents.
-                zipFile.AddDirectory(folderPath);
+                zipFile.AddDirectory(folder.FullName);
+                foreach (var file in folder.GetFiles("*", SearchOption.AllDirectories))
+                {
+                    zipFile.Add(file.FullName);
+                }
                 zipFile.CommitUpdate();
                 zipFile.Close();
                 return true;
