@@ -88,5 +88,17 @@ namespace DCT.Tests.FileHandler
                 Assert.ThrowsAny<Exception>(() => new RENLATOR(renamed));
             }
         }
+
+        [Fact]
+        public void SaveFileToPath_WithTextsAndNoIdentification_Throws()
+        {
+            using (var tmp = new TempFolder())
+            {
+                var package = new RENLATOR((RENLATORIdentification)null);
+                var texts = new Texts { LanguageLinkFile = Vdb("Sprachen.vdb", "link"), DCTLanguages = new Dictionary<int, DCTLanguage>() };
+
+                Assert.ThrowsAny<Exception>(() => package.SaveFileToPath(tmp.File("drive.vcg"), texts));
+            }
+        }
     }
 }

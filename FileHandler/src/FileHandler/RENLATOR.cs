@@ -311,7 +311,11 @@ namespace FileHandler
                         this.IdentificationInfo.ContainsTexts = true;
                     }
                 }
-                catch { }
+                catch (Exception ex)
+                {
+                    Directory.Delete(pathToCreatePackage, true);
+                    throw new Exception("Error in saving texts to package " + fileName + ": " + ex.Message, ex);
+                }
             }
 
             foreach (string tableKey in this.Files.Keys)
