@@ -347,8 +347,8 @@ namespace FileHandler
                 }
             }
 
-            // The zip is written only if the identification XML was saved; FilePath is set and the
-            // temp folder is removed either way.
+            // The zip is written only if the identification XML was saved; otherwise the temp
+            // folder is removed and the failure is thrown without setting FilePath.
             if (this._saveIdentificationInfo(pathToCreatePackage))
             {
                 if (!Directory.Exists(Path.GetDirectoryName(fileName)))
@@ -356,6 +356,11 @@ namespace FileHandler
                     DirectoryInfo dic = Directory.CreateDirectory(Path.GetDirectoryName(fileName));
                 }
                 bool suc = zip.CreateZip(fileName, pathToCreatePackage);
+            }
+            else
+            {
+                Directory.Delete(pathToCreatePackage, true);
+                throw new Exception("Error in saving " + cIdentificationInfoName + " to package " + fileName);
             }
            
             this.FilePath = fileName;
