@@ -230,23 +230,29 @@ namespace App.Drives
                     case ".f2d":
                         isDriveFile = true;
 
-                        // For a drive file only these four kinds are accepted, and each is mapped
-                        // to its running counterpart; any other kind, including Fault, User,
-                        // Monitor, View, Free and Recorded as passed in by the first SaveFile,
-                        // throws.
+                        // For a drive file each accepted kind is mapped to its drive file
+                        // counterpart: the parameter, fault and monitor kinds passed in by the
+                        // first SaveFile go with Load/New, FaultProcess and MonitorProcess; any
+                        // other kind throws.
                         switch (kind)
                         {
                             case DriveSaver.SaveFileKind.Load:
                             case DriveSaver.SaveFileKind.New:
+                            case DriveSaver.SaveFileKind.Recorded:
+                            case DriveSaver.SaveFileKind.Free:
+                            case DriveSaver.SaveFileKind.View:
                                 kind = DriveSaver.SaveFileKind.Recorded;
                                 break;
                             case DriveSaver.SaveFileKind.Process:
                                 kind = DriveSaver.SaveFileKind.Running;
                                 break;
                             case DriveSaver.SaveFileKind.FaultProcess:
+                            case DriveSaver.SaveFileKind.Fault:
                                 kind = DriveSaver.SaveFileKind.RunningFault;
                                 break;
                             case DriveSaver.SaveFileKind.MonitorProcess:
+                            case DriveSaver.SaveFileKind.User:
+                            case DriveSaver.SaveFileKind.Monitor:
                                 kind = DriveSaver.SaveFileKind.MonitorRunning;
                                 break;
                             default:
