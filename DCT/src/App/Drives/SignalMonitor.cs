@@ -415,9 +415,11 @@ namespace App.Drives
                     String FormattedValue = String.Empty;
                     Double FormattedValueD = 0.0;
                     Boolean ReadValue = TheDrive.ReadDSPData(Signal.ID, ref FormattedValue);
-                    // If parsing fails, FormattedValueD stays 0 and that 0 is still recorded.
-                    // Neither HasValue nor ReadValue is checked.
+                    // A failed read or unparsable text records nothing for this signal in this
+                    // pass, as a failed block read does below.
                     Boolean HasValue = Double.TryParse(FormattedValue, out FormattedValueD);
+                    if (!ReadValue || !HasValue)
+                        continue;
                     // The drive sends values scaled by 10^EditableDesimals. For example, a raw
                     // 1234 with 2 decimals becomes 12.34.
                     FormattedValueD /= Math.Pow(10, Signal.EditableDesimals);
@@ -493,6 +495,8 @@ namespace App.Drives
                     Double FormattedValueD = 0.0;
 
                     Boolean HasValue = Double.TryParse(driveValues[i], out FormattedValueD);
+                    if (!HasValue)
+                        continue;
                     FormattedValueD /= Math.Pow(10, signal.EditableDesimals);
 
                     signal.SetValue(FormattedValueD);
