@@ -225,8 +225,10 @@ namespace App.Drives
                         var text = string.Empty;
                         if (dataSource.Device.ReadValueToMonitor((int)channel.VariableID, ref text))
                         {
-                            // A parse failure yields 0, which is still stored and plotted.
-                            double.TryParse(text, out double value);
+                            // Text that does not parse records nothing for this signal, as a
+                            // failed read does.
+                            if (!double.TryParse(text, out double value))
+                                continue;
                             channel.CurrentValue = value;
                             dataSource.AddPoint(channel, sampleTimeSec, value);
                             // The derivative reference is set once, on the first value the channel
@@ -280,7 +282,8 @@ namespace App.Drives
                             previousValue = currentValue;
                         }
 
-                        double.TryParse(values[index], out double value);
+                        if (!double.TryParse(values[index], out double value))
+                            continue;
                         channel.CurrentValue = value;
                         dataSource.AddPoint(channel, sampleTimeSec, value);
                         if (channel.DerivateTimeSec == null)
