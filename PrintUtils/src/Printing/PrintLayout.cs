@@ -867,8 +867,8 @@ namespace Printing
         }
 
         /// <summary>
-        /// Like PlaceImage, but it sets the width only when fitWidth is true, and afterwards resets
-        /// _currentY to _headerTop + 24. Otherwise the image keeps its own size.
+        /// Like PlaceImage, but it sets the width only when fitWidth is true. Otherwise the image
+        /// keeps its own size. Afterwards _currentY moves below the image.
         /// </summary>
         public void PlaceImageScaled(ref System.Windows.Controls.Canvas canvas, System.Windows.Controls.Image image, bool fitWidth)
         {
@@ -879,7 +879,8 @@ namespace Printing
             System.Windows.Controls.Canvas.SetTop(image, _currentY);
             System.Windows.Controls.Canvas.SetLeft(image, _leftMargin);
             var childIndex = canvas.Children.Add(image);
-            _currentY = _headerTop + 24;
+            image.Measure(new System.Windows.Size(double.PositiveInfinity, double.PositiveInfinity));
+            _currentY += System.Convert.ToInt32(System.Math.Ceiling(image.DesiredSize.Height));
         }
 
         /// <summary>
