@@ -2388,6 +2388,7 @@ internal abstract class SqliteStorageBase : StorageBase
 
 	public bool AddEvents(IList<IEvent> events)
 	{
+		bool result = true;
 		foreach (IEvent evt in events)
 		{
 			try
@@ -2411,8 +2412,9 @@ internal abstract class SqliteStorageBase : StorageBase
 				else
 				{
 					// A failed insert is logged, and the loop goes on with the next event. The
-					// method still returns true.
+					// method then returns false.
 					logger.Error("Execute event insert command failed: " + (evt.Description ?? ""));
+					result = false;
 				}
 			}
 			catch (Exception e)
@@ -2421,7 +2423,7 @@ internal abstract class SqliteStorageBase : StorageBase
 				return false;
 			}
 		}
-		return true;
+		return result;
 	}
 
 	public virtual bool TryLoadRecords(DeviceInfo device, out IList<IEvent> events)

@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.IO;
 using Utils.Core.IO.Monitoring;
 using MultiMonitor.VM;
+using Recording.Models;
 using Utils.Adapter.IO.Monitoring.SQLite;
 using Utils.GUI.Trending.AsyncWriter;
 using Xunit;
@@ -32,6 +33,19 @@ namespace DCT.Tests.Trending
             Assert.Equal(0, source.GetPointsCalls);
             Assert.False(File.Exists(path));
             state.TearDown();
+        }
+
+        [Fact]
+        public void EventInsertThatFailsIsReportedAsFailed()
+        {
+            NativeSqlite.PlaceBesideShadowCopy();
+            // A database file without the Event table, so the insert fails.
+            string path = Path.Combine(Path.GetTempPath(), "dct-empty-" + Path.GetRandomFileName() + ".db");
+            var storage = new MonitorSQLiteDBVer2(new ListLogger(), "Data Source=" + path + ";Version=3;", new Database(1, path));
+            Assert.True(storage.SetConnection());
+            Assert.False(storage.AddEvent(new DataItem { Description = "Start" }));
+            storage.CloseConnection();
+            File.Delete(path);
         }
     }
 }
