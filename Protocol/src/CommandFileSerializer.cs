@@ -880,8 +880,8 @@ namespace Protocol
 
                 XmlNode ndRoot = xmlDoc.DocumentElement;
 
-                // A root without children produces no requests, and the returned list is whatever
-                // the instance already held.
+                // A root without children produces no requests, and the returned list is empty.
+                m_cmdsets = new List<Request>();
                 if (ndRoot.HasChildNodes)
                     parseDocument(ndRoot);
 
@@ -914,6 +914,7 @@ namespace Protocol
 
                 XmlNode ndRoot = xmlDoc.DocumentElement;
 
+                m_cmdsets = new List<Request>();
                 if (ndRoot.HasChildNodes)
                     parseDocument(ndRoot);
 
