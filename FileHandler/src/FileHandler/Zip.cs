@@ -77,12 +77,12 @@ namespace FileHandler
                 {
                     zip.Password = Password;
                 }
-                // A single file is taken alone from its folder by a filter that matches its full
-                // path only; for a folder the true argument makes the walk include subfolders, and
-                // the empty filter takes every file.
+                // A single file is taken alone from its folder by OnlyFileFilter; for a folder the
+                // true argument makes the walk include subfolders, and the empty filter takes every
+                // file.
                 if (File.Exists(sourceFilePath))
                 {
-                    zip.CreateZip(zipFilePath, Path.GetDirectoryName(Path.GetFullPath(sourceFilePath)), false, "^" + System.Text.RegularExpressions.Regex.Escape(Path.GetFullPath(sourceFilePath)) + "$");
+                    zip.CreateZip(zipFilePath, Path.GetDirectoryName(Path.GetFullPath(sourceFilePath)), false, OnlyFileFilter(sourceFilePath));
                 }
                 else
                 {
@@ -362,11 +362,17 @@ namespace FileHandler
                 throw new Exception("Error in getting file from zip file:" + e.Message);
             }
         }
+        /// <summary>
+        /// FastZip reads its filter as a regular expression over the full path of each file in the
+        /// source directory, so the anchored, escaped full path takes this file alone.
+        /// </summary>
+        private static string OnlyFileFilter(string filePath)
+        {
+            return "^" + System.Text.RegularExpressions.Regex.Escape(Path.GetFullPath(filePath)) + "$";
+        }
         public static void ZipOneFile(string targetFilePath, string filePath)
         {
-            // FastZip reads this string as a regular-expression filter over the full path of each
-            // file in the source directory, so the anchored, escaped full path takes this file alone.
-            string tempPath = "^" + System.Text.RegularExpressions.Regex.Escape(Path.GetFullPath(filePath)) + "$";
+            string tempPath = OnlyFileFilter(filePath);
             FastZip fz = new FastZip();
             // The archive is built from the file's whole folder with subfolders included, and only
             // names that match the filter are taken. No password is applied because the method is
